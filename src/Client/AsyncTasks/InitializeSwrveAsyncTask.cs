@@ -1,0 +1,30 @@
+/*
+ * Starts the Swrve component when the swrveTracking runtime feature is enabled. Init is skipped if
+ * Swrve already reports itself initialized.
+ */
+using JacksonDunstan.Coroutines;
+using Poker.Client.Platform;
+using Swrve.TimeSDK;
+
+namespace Poker.Client.AsyncTasks
+{
+	public class InitializeSwrveAsyncTask : AsyncTask
+	{
+		//--- Constructors ---
+		public InitializeSwrveAsyncTask() : base()
+		{
+		}
+
+		//--- Methods ---
+		public override void DoTask()
+		{
+			if (Core.RuntimeManager.IsFeatureEnabled("swrveTracking"))
+			{
+				if (SwrveComponent.Instance.IsInitialized == false)
+				{
+					SwrveComponent.Instance.Init();
+				}
+			}
+		}
+	}
+}

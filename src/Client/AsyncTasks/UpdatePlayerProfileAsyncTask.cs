@@ -1,0 +1,37 @@
+/*
+ * Starts a GameSparksManager.Verify call with a callback that receives the verified flag and does
+ * nothing with it.
+ */
+using Core;
+using GameSparks.Api.Requests;
+using JacksonDunstan.Coroutines;
+using Newtonsoft.Json.Linq;
+using Poker.Client.API;
+using Poker.Client.Core;
+using Poker.Client.GameSparks;
+using Poker.Client.Player;
+using Poker.Shared.DataModel;
+using Poker.Shared.Managers;
+using Swrve.TimeSDK;
+using UnityEngine;
+using Object = System.Object;
+
+namespace Poker.Client.AsyncTasks
+{
+	public class UpdatePlayerProfileAsyncTask : AsyncTask
+	{
+		//--- Constructors ---
+		public UpdatePlayerProfileAsyncTask() : base()
+		{
+		}
+
+		//--- Methods ---
+        static System.Action<bool> asw;
+		public override void DoTask()
+		{
+			GameSparksManager.Verify(delegate (bool verified)
+			{
+			});
+		}
+	}
+}

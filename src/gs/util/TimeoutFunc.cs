@@ -1,0 +1,7 @@
+/*
+ * Declares a delegate type with no parameters and no return value.
+ */
+namespace gs.util
+{
+    public delegate void TimeoutFunc();
+}
