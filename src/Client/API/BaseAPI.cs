@@ -66,7 +66,7 @@ namespace Poker.Client.API
 			LogEventRequest request,
 			Action<JSONObject> successCallback,
 			Action<string> failureCallback,
-			bool handleCriticalFailure,
+			bool handleCriticalFailure = false,
 			StringList handledErrors = null)
 		{
 			// Every later retry reuses this tracker and its counters instead of creating a new

@@ -62,7 +62,7 @@ namespace Poker.Client.API.Impl
                         JSONObject response = new JSONObject(responseSuccess.ScriptData.JSON);
                         ServerTimestampManager.Update(responseSuccess);
                         // Every type other than PVE is stored in the PvP fields.
-                        if(energyType == PlayerModel.EnergyTypes.PVE)
+                        if(energyType == PlayerModel.EnergyTypes.PvE)
                         {
                             // A missing value falls back to 0, and a missing timestamp falls back
                             // to an empty string.
@@ -104,7 +104,7 @@ namespace Poker.Client.API.Impl
             int replenishEnergyCost;
             // PvE and PvP refills read their cost from different settings, and each defaults to 10
             // when its setting is missing.
-            if(energyType == PlayerModel.EnergyTypes.PVE)
+            if(energyType == PlayerModel.EnergyTypes.PvE)
             {
                 replenishEnergyCost = GameSettings.GetInt("ProductBuy", "replenish_energy_cost", 10);
             }
@@ -144,7 +144,7 @@ namespace Poker.Client.API.Impl
                     (responseSuccess) => {
                         JSONObject response = new JSONObject(responseSuccess.ScriptData.JSON);
                         ServerTimestampManager.Update(responseSuccess);
-                        if(energyType == PlayerModel.EnergyTypes.PVE)
+                        if(energyType == PlayerModel.EnergyTypes.PvE)
                         {
                             // Currency is spent only here, after the server accepts the refill, so
                             // a failed request leaves the balance untouched.

@@ -1,6 +1,7 @@
 /*
  * Looks up the test allied-commander text asset in Resources and, when it cannot be loaded,
- * reports a failure message through the failure callback instead.
+ * reports a failure message through the failure callback instead. Removing an ally succeeds at
+ * once.
  */
 using System;
 using UnityEngine;
@@ -28,6 +29,15 @@ namespace Poker.Client.API.Impl
 				}
 
 				return;
+			}
+		}
+
+		override public void RemoveAlly(string allyProfileId, Action<JSONObject> successCallback, Action<string> failureCallback)
+		{
+			// No allies are kept locally, so there is nothing to remove.
+			if (successCallback != null)
+			{
+				successCallback(new JSONObject());
 			}
 		}
 	}

@@ -1,0 +1,156 @@
+/*
+ * Part of the game-server stand-in: the event scripts for what the backend runs around play: the
+ * runtime feature switches, the invite campaign, targeted notifications and the daily check-in
+ * rewards (claimed rewards arrive as inbox messages). The switches, the campaign and the reward
+ * calendar are the server's own settings, kept here; the game data's sections of the same names
+ * replace them where present. See shared/server-protocol.md 1.3 and 1.4.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	public static class LiveOpsEvents
+	{
+		public const int RUNTIME_REV = 1;
+
+		private static readonly string[] features = { "starterPacks", "chipKingSale", "friendInvites", "oneTimeSales", "chipMastery", "gachaBoxEventButton", "swrveTracking" };
+
+		private static readonly JArray defaultRewardSets = JArray.Parse(
+			"[{'id':'checkin_1','checkInCount':1,'items':[{'type':'Soft','value':'500'}]}," +
+			"{'id':'checkin_3','checkInCount':3,'items':[{'type':'Social','value':'50'}]}," +
+			"{'id':'checkin_7','checkInCount':7,'items':[{'type':'Premium','value':'20'}]}]");
+
+		public static void Register(Dictionary<string, Func<PlayerSave, JObject, JObject>> events)
+		{
+			events["getRuntime"] = GetRuntime;
+			events["registerCampaignInstall"] = (player, request) => { player.Root["installTracker"] = request["tracker"]; return null; };
+			events["refreshCampaigns"] = (player, request) => null;
+			events["getCampaign"] = GetCampaign;
+			events["campaignClaim"] = (player, request) => null;
+			events["a2uCampaignClaim"] = ClaimA2U;
+			events["refreshTargetedNotifications"] = (player, request) => null;
+			events["getDailyRewards"] = GetDailyRewards;
+			events["dailyRewardCheckIn"] = CheckIn;
+			events["dailyRewardClaim"] = Claim;
+		}
+
+		private static JObject GetRuntime(PlayerSave player, JObject request)
+		{
+			JObject switches = new JObject();
+			foreach (string feature in features)
+			{
+				switches[feature] = new JObject { ["enabled"] = true, ["value"] = string.Empty };
+			}
+			return new JObject { ["rev"] = RUNTIME_REV, ["data"] = new JObject { ["features"] = switches } };
+		}
+
+		/// <summary>
+		/// The invite campaign: no reward tiers unless the data defines them.
+		/// </summary>
+		private static JObject GetCampaign(PlayerSave player, JObject request)
+		{
+			JArray completed = player.Root["a2uCompleted"] as JArray ?? new JArray();
+			return new JObject
+			{
+				["campaignId"] = request["campaignId"],
+				["subjectStringId"] = string.Empty,
+				["messageStringId"] = string.Empty,
+				["inviteLink"] = string.Empty,
+				["rewardTiers"] = GameData.Section("Campaign Reward Tiers") ?? new JArray(),
+				["a2u"] = new JObject { ["campaigns"] = new JArray(completed.Select(id => new JObject { ["campaignId"] = id, ["completed"] = true })) }
+			};
+		}
+
+		private static JObject ClaimA2U(PlayerSave player, JObject request)
+		{
+			JArray completed = player.Root["a2uCompleted"] as JArray;
+			if (completed == null)
+			{
+				player.Root["a2uCompleted"] = completed = new JArray();
+			}
+			completed.Add(request["campaignId"]);
+			return null;
+		}
+
+		private static JArray RewardSets()
+		{
+			return GameData.Section("Daily Reward Sets") as JArray ?? defaultRewardSets;
+		}
+
+		private static JObject Rewards(PlayerSave player)
+		{
+			JObject rewards = player.Root["dailyRewards"] as JObject;
+			if (rewards == null)
+			{
+				player.Root["dailyRewards"] = rewards = new JObject { ["month"] = string.Empty, ["checkIns"] = new JArray(), ["rewardIds"] = new JArray() };
+			}
+			return rewards;
+		}
+
+		/// <summary>
+		/// Check-ins count within a calendar month; a new month starts the calendar over.
+		/// </summary>
+		private static JObject ThisMonth(PlayerSave player, long clientTs)
+		{
+			JObject rewards = Rewards(player);
+			string month = DateTimeOffset.FromUnixTimeSeconds(clientTs).ToString("yyyy-MM");
+			if ((string)rewards["month"] != month)
+			{
+				rewards["month"] = month;
+				rewards["checkIns"] = new JArray();
+				rewards["rewardIds"] = new JArray();
+			}
+			return rewards;
+		}
+
+		private static JObject GetDailyRewards(PlayerSave player, JObject request)
+		{
+			JObject rewards = ThisMonth(player, long.Parse(request["clientTs"].ToString()));
+			return new JObject { ["rewardSets"] = RewardSets(), ["checkIns"] = rewards["checkIns"], ["rewardHistory"] = new JObject { ["rewardIds"] = rewards["rewardIds"] } };
+		}
+
+		private static JObject CheckIn(PlayerSave player, JObject request)
+		{
+			long clientTs = long.Parse(request["clientTs"].ToString());
+			JObject rewards = ThisMonth(player, clientTs);
+			DateTime day = DateTimeOffset.FromUnixTimeSeconds(clientTs).UtcDateTime.Date;
+			if (!rewards["checkIns"].Any(ts => DateTimeOffset.FromUnixTimeSeconds((long)ts).UtcDateTime.Date == day))
+			{
+				((JArray)rewards["checkIns"]).Add(clientTs);
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// A reward set is paid once its check-in count is reached, by inbox messages.
+		/// </summary>
+		private static JObject Claim(PlayerSave player, JObject request)
+		{
+			string rewardId = (string)request["rewardId"];
+			JObject rewards = Rewards(player);
+			JToken rewardSet = RewardSets().FirstOrDefault(set => (string)set["id"] == rewardId);
+			bool claimable = rewardSet != null
+				&& rewards["checkIns"].Count() >= (int)rewardSet["checkInCount"]
+				&& !rewards["rewardIds"].Any(id => (string)id == rewardId);
+			if (claimable)
+			{
+				((JArray)rewards["rewardIds"]).Add(rewardId);
+				foreach (JToken item in rewardSet["items"])
+				{
+					SocialEvents.Deliver(player, "genericRewardMessage", "-1", string.Empty, new JObject
+					{
+						["headerStringId"] = "daily_reward_header",
+						["bodyStringId"] = "daily_reward_body",
+						["strRepl"] = new JArray(),
+						["rewardType"] = item["type"],
+						["rewardValue"] = item["value"]
+					});
+				}
+			}
+			return new JObject { ["claimed"] = claimable };
+		}
+	}
+}

@@ -1,0 +1,220 @@
+/*
+ * Part of the game-server stand-in: the event scripts for PvP. A match is another player's
+ * fortress or, mostly, an NPC from the game data defending with its unit; the battle against it is
+ * sent as a mission whose waves hold the defenders' PvP units. The attacker is paid the points of
+ * the client's tally in PvP currency. See shared/server-protocol.md 1.10.
+ */
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace GameServer
+{
+	public static class PvPEvents
+	{
+		public const string NO_MATCH = "104";
+		public const string CANNOT_AFFORD_SKIP = "105";
+
+		private static readonly Random random = new Random();
+
+		public static void Register(Dictionary<string, Func<PlayerSave, JObject, JObject>> events)
+		{
+			events["getPvPMatch"] = GetMatch;
+			events["StartPvPBattle"] = StartBattle;
+			events["EndPvPBattle"] = EndBattle;
+			events["getPvPEventV2"] = (player, request) => null;
+			events["completePvPEvent"] = (player, request) => null;
+		}
+
+		/// <summary>
+		/// A fortress of one wave, in the first environment of the data, holding the units given
+		/// as (unit id, level, inventory id).
+		/// </summary>
+		public static JObject Fortress(IEnumerable<Tuple<string, int, string>> units)
+		{
+			JObject environment = GameData.Rows("Environments").FirstOrDefault();
+			JObject chunk = GameData.Rows("Environment Chunks").FirstOrDefault();
+			return new JObject
+			{
+				["missionid"] = "pvp",
+				["missionnameid"] = string.Empty,
+				["environmentid"] = environment?["environmentid"] ?? string.Empty,
+				["skybox"] = string.Empty,
+				["isValidFortress"] = units.Any().ToString(),
+				["waves"] = new JArray(new JObject
+				{
+					["environmentchunkid"] = chunk?["chunkid"] ?? string.Empty,
+					["wavetypeid"] = string.Empty,
+					["enemyunits"] = new JArray(units.Select(u => new JObject { ["unitid"] = u.Item1, ["unitlevel"] = u.Item2.ToString(), ["inventoryid"] = u.Item3 }))
+				})
+			};
+		}
+
+		public static JObject DefaultFortress()
+		{
+			return Fortress(Enumerable.Empty<Tuple<string, int, string>>());
+		}
+
+		/// <summary>
+		/// The opponents on offer: the other players with a fortress, and the data's NPCs.
+		/// </summary>
+		private static List<JObject> Opponents(PlayerSave player)
+		{
+			List<JObject> opponents = AccountEvents.OtherPlayers(player)
+				.Where(other => other.Root["pvpFortress"] is JObject fortress && (string)fortress["isValidFortress"] == "True")
+				.Select(other => new JObject { ["profile"] = other.Profile(), ["fortress"] = other.Root["pvpFortress"] })
+				.ToList();
+			foreach (JObject npc in GameData.Rows("data_npc", "NPC"))
+			{
+				JObject levelRow = GameData.Rows("Level Data Map").FirstOrDefault(row => GameData.Int(row, "level") == GameData.Int(npc, "level", 1));
+				int unitLevel = GameData.Int(npc, "level", 1);
+				opponents.Add(new JObject
+				{
+					["profile"] = new JObject
+					{
+						["id"] = "npc-" + npc["id"],
+						["name"] = npc["name"],
+						["xp"] = GameData.Int(levelRow, "minxp"),
+						["leaderunitid"] = npc["unitid"],
+						["leaderunitxp"] = GameData.Int(npc, "unitxp"),
+						["tsLastPlayed"] = Server.Now()
+					},
+					["fortress"] = Fortress(new[] { Tuple.Create((string)npc["unitid"], unitLevel, string.Empty) })
+				});
+			}
+			return opponents;
+		}
+
+		/// <summary>
+		/// The enemy unit a player unit fights as in PvP.
+		/// </summary>
+		private static string PvPUnitId(string unitId)
+		{
+			string pvpUnitId = (string)GameData.Row("Player Units", "unituniqueid", unitId)?["pvpunitid"];
+			return string.IsNullOrEmpty(pvpUnitId) ? unitId : pvpUnitId;
+		}
+
+		private static JObject PvPData(JObject fortress)
+		{
+			List<JToken> units = fortress.SelectTokens("waves[*].enemyunits[*]").Where(u => !string.IsNullOrEmpty((string)u["unitid"])).ToList();
+			List<JObject> defs = units.Select(u => GameData.Row("Enemy Units", "unituniqueid", PvPUnitId((string)u["unitid"]))).ToList();
+			Func<string, int> count = group => defs.Count(d => string.Equals((string)d?["affinitygroup"], group, StringComparison.OrdinalIgnoreCase));
+			return new JObject
+			{
+				["fortressScore"] = units.Sum(u => GameData.Int((JObject)u, "unitlevel", 1)),
+				["commanderUnitId"] = units.Count == 0 ? string.Empty : PvPUnitId((string)units[0]["unitid"]),
+				["atk"] = defs.Sum(d => GameData.Int(d, "atk-min")),
+				["def"] = defs.Sum(d => GameData.Int(d, "def-min")),
+				["hp"] = defs.Sum(d => GameData.Int(d, "hp-min")),
+				["waveCount"] = fortress["waves"].Count(),
+				["affinityCounts"] = new JObject { ["rock"] = count("rock"), ["paper"] = count("paper"), ["scissors"] = count("scissors"), ["none"] = units.Count - count("rock") - count("paper") - count("scissors") },
+				["energyAttackCost"] = 1
+			};
+		}
+
+		/// <summary>
+		/// Offers an opponent (a skip first pays the skip price) and remembers it for the battle.
+		/// Errors come back in scriptData.error, where the client reads them.
+		/// </summary>
+		private static JObject GetMatch(PlayerSave player, JObject request)
+		{
+			JObject reply = new JObject();
+			if ((int)request["skipCount"] > 0)
+			{
+				int cost = GameData.Setting("PvPSettings", "skip_opponent_coin_cost", 1000);
+				if (player.Balance("soft") < cost)
+				{
+					return new JObject { ["error"] = CANNOT_AFFORD_SKIP };
+				}
+				player.Spend("soft", cost, CANNOT_AFFORD_SKIP);
+				reply["delta"] = cost;
+			}
+			List<JObject> opponents = Opponents(player);
+			if (opponents.Count == 0)
+			{
+				return new JObject { ["error"] = NO_MATCH };
+			}
+			JObject match = opponents[random.Next(opponents.Count)];
+			JObject profile = (JObject)match["profile"];
+			profile["pvpData"] = PvPData((JObject)match["fortress"]);
+			player.Root["pvpMatch"] = match;
+			reply["result"] = new JObject { ["matchProfile"] = profile };
+			return reply;
+		}
+
+		/// <summary>
+		/// Pays the attack's PvP energy and sends the matched fortress as a mission whose waves hold
+		/// the defenders' PvP units.
+		/// </summary>
+		private static JObject StartBattle(PlayerSave player, JObject request)
+		{
+			JObject match = player.Root["pvpMatch"] as JObject;
+			if (match == null)
+			{
+				throw new ScriptError(NO_MATCH);
+			}
+			float energy = player.Energy("PvP");
+			int cost = (int)match["profile"]["pvpData"]["energyAttackCost"];
+			if (energy < cost)
+			{
+				throw new ScriptError("insufficient-energy");
+			}
+			player.SetEnergy("PvP", energy - cost);
+
+			JObject fortress = (JObject)match["fortress"];
+			JObject mission = new JObject
+			{
+				["missionid"] = "pvp_" + match["profile"]["id"],
+				["missionsetid"] = "pvp",
+				["missionnameid"] = fortress["missionnameid"],
+				["environmentid"] = fortress["environmentid"],
+				["skybox"] = fortress["skybox"],
+				["energycost"] = cost,
+				["waves"] = new JArray(fortress["waves"].Select(wave => new JObject
+				{
+					["environmentchunkid"] = wave["environmentchunkid"],
+					["wavetypeid"] = wave["wavetypeid"],
+					["enemyunits"] = new JArray(wave["enemyunits"].Where(u => !string.IsNullOrEmpty((string)u["unitid"])).Select(u => new JObject
+					{
+						["unitid"] = PvPUnitId((string)u["unitid"]),
+						["unitlevel"] = u["unitlevel"],
+						["dropunitid"] = "none",
+						["dropunitlevel"] = "0"
+					}))
+				}))
+			};
+			return new JObject { ["pvpEnergy"] = player.Blob["lastServerPvPEnergyValue"], ["data"] = mission };
+		}
+
+		/// <summary>
+		/// Credits the client's XP and coins and the PvP points of its tally (waves, enemies, the
+		/// win or taking part) as PvP currency.
+		/// </summary>
+		private static JObject EndBattle(PlayerSave player, JObject request)
+		{
+			JObject results = JObject.Parse((string)request["battleResults"]);
+			bool won = bool.Parse((string)results["wonBattle"]);
+			int xp = int.Parse((string)results["xpEarned"]);
+			int coins = int.Parse((string)results["softCurrencyEarned"]);
+			int points = GameData.Setting("PvPSettings", "pvp_attacker_wave_pts", 15) * int.Parse((string)results["wavesDefeated"])
+				+ GameData.Setting("PvPSettings", "pvp_attacker_enemy_pts", 5) * int.Parse((string)results["enemiesDefeated"])
+				+ GameData.Setting("PvPSettings", "pvp_attacker_participation_pts", 10)
+				+ (won ? GameData.Setting("PvPSettings", "pvp_attacker_win_pts", 200) : 0);
+			player.AddXP(xp);
+			player.Add("soft", coins);
+			player.Add("pvp", points);
+			player.Root["pvpMatch"] = null;
+			return new JObject
+			{
+				["validatedResults"] = new JObject
+				{
+					["totalXP"] = xp,
+					["totalSoftCurrency"] = coins,
+					["totalPvPCurrency"] = points,
+					["energyData"] = player.EnergyData()
+				}
+			};
+		}
+	}
+}
