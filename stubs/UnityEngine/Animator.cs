@@ -1,0 +1,409 @@
+/*
+ * Stand-in for the Unity engine: Animator and the legacy particle system. The animator keeps
+ * its parameters and the state last played on each layer; a played clip counts as ended at
+ * once (normalizedTime 1). StringToHash is the CRC-32 of the name.
+ */
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+	public class RuntimeAnimatorController : Object
+	{
+	}
+
+	public class AnimationClip : Object
+	{
+		public float length
+		{
+			get { return 0f; }
+		}
+	}
+
+	public struct AnimatorStateInfo
+	{
+		internal int stateHash;
+
+		public int shortNameHash
+		{
+			get { return stateHash; }
+		}
+
+		public int fullPathHash
+		{
+			get { return stateHash; }
+		}
+
+		public float normalizedTime
+		{
+			get { return 1f; }
+		}
+
+		public float length
+		{
+			get { return 0f; }
+		}
+
+		public bool loop
+		{
+			get { return false; }
+		}
+
+		public bool IsName(string name)
+		{
+			return Animator.StringToHash(name) == stateHash || Animator.StringToHash("Base Layer." + name) == stateHash;
+		}
+
+		public bool IsTag(string tag)
+		{
+			return false;
+		}
+	}
+
+	public class Animator : Behaviour
+	{
+		[NonSerialized]
+		readonly Dictionary<int, object> parameters = new Dictionary<int, object>();
+		[NonSerialized]
+		readonly Dictionary<int, int> states = new Dictionary<int, int>();
+
+		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+		public float speed { get; set; } = 1f;
+		public bool applyRootMotion { get; set; }
+		public AnimatorUpdateMode updateMode { get; set; }
+		public AnimatorCullingMode cullingMode { get; set; }
+
+		public int layerCount
+		{
+			get { return 1; }
+		}
+
+		public bool isInitialized
+		{
+			get { return true; }
+		}
+
+		static readonly uint[] crcTable = MakeTable();
+
+		static uint[] MakeTable()
+		{
+			uint[] table = new uint[256];
+			for (uint i = 0; i < 256; i++)
+			{
+				uint c = i;
+				for (int k = 0; k < 8; k++)
+				{
+					c = (c & 1) != 0 ? 0xEDB88320u ^ (c >> 1) : c >> 1;
+				}
+				table[i] = c;
+			}
+			return table;
+		}
+
+		public static int StringToHash(string name)
+		{
+			uint crc = 0xFFFFFFFFu;
+			foreach (byte b in System.Text.Encoding.UTF8.GetBytes(name ?? string.Empty))
+			{
+				crc = crcTable[(crc ^ b) & 0xFF] ^ (crc >> 8);
+			}
+			return (int)(crc ^ 0xFFFFFFFFu);
+		}
+
+		public void Play(string stateName)
+		{
+			Play(StringToHash(stateName), -1, float.NegativeInfinity);
+		}
+
+		public void Play(string stateName, int layer)
+		{
+			Play(StringToHash(stateName), layer, float.NegativeInfinity);
+		}
+
+		public void Play(string stateName, int layer, float normalizedTime)
+		{
+			Play(StringToHash(stateName), layer, normalizedTime);
+		}
+
+		public void Play(int stateNameHash)
+		{
+			Play(stateNameHash, -1, float.NegativeInfinity);
+		}
+
+		public void Play(int stateNameHash, int layer)
+		{
+			Play(stateNameHash, layer, float.NegativeInfinity);
+		}
+
+		public void Play(int stateNameHash, int layer, float normalizedTime)
+		{
+			states[Math.Max(0, layer)] = stateNameHash;
+		}
+
+		public void CrossFade(string stateName, float transitionDuration)
+		{
+			Play(stateName);
+		}
+
+		public void CrossFade(string stateName, float transitionDuration, int layer)
+		{
+			Play(stateName, layer);
+		}
+
+		public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
+		{
+			int hash;
+			states.TryGetValue(layerIndex, out hash);
+			return new AnimatorStateInfo { stateHash = hash };
+		}
+
+		public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
+		{
+			return new AnimatorStateInfo();
+		}
+
+		public bool IsInTransition(int layerIndex)
+		{
+			return false;
+		}
+
+		public bool HasState(int layerIndex, int stateID)
+		{
+			return true;
+		}
+
+		public void SetTrigger(string name)
+		{
+			parameters[StringToHash(name)] = true;
+		}
+
+		public void SetTrigger(int id)
+		{
+			parameters[id] = true;
+		}
+
+		public void ResetTrigger(string name)
+		{
+			parameters[StringToHash(name)] = false;
+		}
+
+		public void ResetTrigger(int id)
+		{
+			parameters[id] = false;
+		}
+
+		public void SetBool(string name, bool value)
+		{
+			parameters[StringToHash(name)] = value;
+		}
+
+		public void SetBool(int id, bool value)
+		{
+			parameters[id] = value;
+		}
+
+		public bool GetBool(string name)
+		{
+			return GetBool(StringToHash(name));
+		}
+
+		public bool GetBool(int id)
+		{
+			object v;
+			return parameters.TryGetValue(id, out v) && v is bool && (bool)v;
+		}
+
+		public void SetInteger(string name, int value)
+		{
+			parameters[StringToHash(name)] = value;
+		}
+
+		public void SetInteger(int id, int value)
+		{
+			parameters[id] = value;
+		}
+
+		public int GetInteger(string name)
+		{
+			return GetInteger(StringToHash(name));
+		}
+
+		public int GetInteger(int id)
+		{
+			object v;
+			return parameters.TryGetValue(id, out v) && v is int ? (int)v : 0;
+		}
+
+		public void SetFloat(string name, float value)
+		{
+			parameters[StringToHash(name)] = value;
+		}
+
+		public void SetFloat(int id, float value)
+		{
+			parameters[id] = value;
+		}
+
+		public float GetFloat(string name)
+		{
+			return GetFloat(StringToHash(name));
+		}
+
+		public float GetFloat(int id)
+		{
+			object v;
+			return parameters.TryGetValue(id, out v) && v is float ? (float)v : 0f;
+		}
+
+		public void Update(float deltaTime)
+		{
+		}
+
+		public void StopPlayback()
+		{
+		}
+
+		public void StartPlayback()
+		{
+		}
+
+		public void Rebind()
+		{
+		}
+	}
+
+	public enum AnimatorUpdateMode
+	{
+		Normal = 0,
+		AnimatePhysics = 1,
+		UnscaledTime = 2
+	}
+
+	public enum AnimatorCullingMode
+	{
+		AlwaysAnimate = 0,
+		CullUpdateTransforms = 1,
+		CullCompletely = 2
+	}
+
+	public class ParticleSystem : Component
+	{
+		public struct Particle
+		{
+			public Vector3 position { get; set; }
+			public Vector3 velocity { get; set; }
+			public Color32 color { get; set; }
+			public float size { get; set; }
+			public float lifetime { get; set; }
+			public float startLifetime { get; set; }
+			public float remainingLifetime { get; set; }
+			public float startSize { get; set; }
+			public Color32 startColor { get; set; }
+		}
+
+		[NonSerialized]
+		Particle[] particles = new Particle[0];
+		bool playing;
+
+		public bool playOnAwake { get; set; } = true;
+		public bool loop { get; set; }
+		public float duration { get; set; }
+		public float startLifetime { get; set; } = 1f;
+		public float startSpeed { get; set; } = 1f;
+		public float startSize { get; set; } = 1f;
+		public Color startColor { get; set; } = Color.white;
+		public float playbackSpeed { get; set; } = 1f;
+		public float time { get; set; }
+		public bool enableEmission { get; set; } = true;
+
+		public bool isPlaying
+		{
+			get { return playing && loop; }
+		}
+
+		public bool isStopped
+		{
+			get { return !isPlaying; }
+		}
+
+		public bool isPaused
+		{
+			get { return false; }
+		}
+
+		public int particleCount
+		{
+			get { return particles.Length; }
+		}
+
+		public void Play()
+		{
+			Play(true);
+		}
+
+		public void Play(bool withChildren)
+		{
+			playing = true;
+		}
+
+		public void Stop()
+		{
+			Stop(true);
+		}
+
+		public void Stop(bool withChildren)
+		{
+			playing = false;
+		}
+
+		public void Pause()
+		{
+			playing = false;
+		}
+
+		public void Clear()
+		{
+			particles = new Particle[0];
+		}
+
+		public void Simulate(float t)
+		{
+			time += t;
+		}
+
+		public void Simulate(float t, bool withChildren)
+		{
+			time += t;
+		}
+
+		public void Simulate(float t, bool withChildren, bool restart)
+		{
+			time = restart ? t : time + t;
+		}
+
+		public void Emit(int count)
+		{
+		}
+
+		public bool IsAlive()
+		{
+			return isPlaying;
+		}
+
+		public void SetParticles(Particle[] particles, int size)
+		{
+			this.particles = new Particle[Math.Max(0, Math.Min(size, particles == null ? 0 : particles.Length))];
+			if (particles != null)
+			{
+				Array.Copy(particles, this.particles, this.particles.Length);
+			}
+		}
+
+		public int GetParticles(Particle[] particles)
+		{
+			int n = Math.Min(particles.Length, this.particles.Length);
+			Array.Copy(this.particles, particles, n);
+			return n;
+		}
+	}
+}

@@ -1,0 +1,713 @@
+/*
+ * Stand-in for the Unity engine: the player loop. This is the one public entry the host and the
+ * tests use (Unity itself has no such class):
+ *
+ *   Player.Init(string resourcesRoot, string runFolder)
+ *       Resets the engine (scene, clock, coroutines, invokes, loaded assets, PlayerPrefs cache)
+ *       and points Resources at resourcesRoot (src/Resources) and Application's folders and
+ *       PlayerPrefs at runFolder (made if missing).
+ *   Player.Tick()             runs one frame (see below); the clock advances one step.
+ *   Player.Run(float seconds) runs frames until that much unscaled time has passed or Quitting.
+ *   Player.RunUntil(Func<bool> done, float maxSeconds)  frames until done() or the time is up;
+ *                             returns done().
+ *   Player.Quitting           set by Application.Quit; the host ends its loop on it.
+ *   Player.Pause(bool paused) sends OnApplicationPause / OnApplicationFocus to every script.
+ *   Player.Roots              the scene's root GameObjects (in creation order).
+ *   Player.ActiveObjects()    every active GameObject of the scene, depth first.
+ *   Player.PathOf(GameObject) "Root/Child/Grandchild".
+ *   Player.ResourcesRoot, Player.RunFolder  the two folders Init was given.
+ *
+ * A frame: Start for scripts that have not started, Update, coroutines waiting on a frame,
+ * time, another coroutine or an AsyncOperation, Invoke calls that are due, LateUpdate,
+ * coroutines waiting for the end of the frame, then the Destroy calls that are due; after a
+ * frame in which Application.Quit was called, OnApplicationQuit goes to every script.
+ * Messages (Awake, OnEnable, Start ...) are found by reflection whatever their access, and an
+ * exception thrown by one is logged and the frame goes on, as in Unity.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine
+{
+	public static class Player
+	{
+		static readonly List<GameObject> roots = new List<GameObject>();
+		static readonly List<Coroutine> coroutines = new List<Coroutine>();
+		static readonly List<InvokeEntry> invokes = new List<InvokeEntry>();
+		static readonly List<KeyValuePair<Object, float>> pendingDestroys = new List<KeyValuePair<Object, float>>();
+		static bool quitSent;
+
+		class InvokeEntry
+		{
+			public MonoBehaviour owner;
+			public string method;
+			public float due;
+			public float repeat;
+		}
+
+		public static string ResourcesRoot { get; private set; } = Path.Combine(Directory.GetCurrentDirectory(), "Resources");
+
+		public static string RunFolder { get; private set; } = Path.Combine(Path.GetTempPath(), "unity-standin-run");
+
+		public static bool Quitting { get; internal set; }
+
+		public static void Init(string resourcesRoot, string runFolder)
+		{
+			foreach (GameObject go in roots.ToArray())
+			{
+				go.destroyed = true;
+			}
+			roots.Clear();
+			coroutines.Clear();
+			invokes.Clear();
+			pendingDestroys.Clear();
+			quitSent = false;
+			Quitting = false;
+			ResourcesRoot = Path.GetFullPath(resourcesRoot);
+			RunFolder = Path.GetFullPath(runFolder);
+			Directory.CreateDirectory(RunFolder);
+			Time.Reset();
+			Application.targetFrameRate = -1;
+			PlayerPrefs.Forget();
+			Resources.Forget();
+			EventSystem.current = null;
+		}
+
+		public static IList<GameObject> Roots
+		{
+			get { return roots.AsReadOnly(); }
+		}
+
+		public static IEnumerable<GameObject> ActiveObjects()
+		{
+			foreach (GameObject root in roots.ToArray())
+			{
+				foreach (GameObject go in Walk(root, true))
+				{
+					yield return go;
+				}
+			}
+		}
+
+		static IEnumerable<GameObject> Walk(GameObject go, bool activeOnly)
+		{
+			if (go.destroyed || (activeOnly && !go.activeInHierarchy))
+			{
+				yield break;
+			}
+			yield return go;
+			foreach (Transform child in go.transform.children.ToArray())
+			{
+				foreach (GameObject inner in Walk(child.gameObject, activeOnly))
+				{
+					yield return inner;
+				}
+			}
+		}
+
+		public static string PathOf(GameObject go)
+		{
+			string path = go.name;
+			for (Transform t = go.transform.parent; t != null; t = t.parent)
+			{
+				path = t.name + "/" + path;
+			}
+			return path;
+		}
+
+		public static void Run(float seconds)
+		{
+			float end = Time.unscaledTime + seconds;
+			while (Time.unscaledTime < end - 1e-4f && !Quitting)
+			{
+				Tick();
+			}
+		}
+
+		public static bool RunUntil(Func<bool> done, float maxSeconds)
+		{
+			float end = Time.unscaledTime + maxSeconds;
+			while (!done() && Time.unscaledTime < end && !Quitting)
+			{
+				Tick();
+			}
+			return done();
+		}
+
+		public static void Tick()
+		{
+			Time.Advance();
+			List<MonoBehaviour> behaviours = EnabledBehaviours();
+			foreach (MonoBehaviour b in behaviours)
+			{
+				if (!b.startCalled && b.isActiveAndEnabled)
+				{
+					b.startCalled = true;
+					IEnumerator routine = Messages.Call(b, "Start", null) as IEnumerator;
+					if (routine != null)
+					{
+						StartCoroutine(b, routine);
+					}
+				}
+			}
+			foreach (MonoBehaviour b in behaviours)
+			{
+				if (b.startCalled && b.isActiveAndEnabled)
+				{
+					Messages.Send(b, "Update", null);
+				}
+			}
+			StepCoroutines(false);
+			RunInvokes();
+			foreach (MonoBehaviour b in EnabledBehaviours())
+			{
+				if (b.startCalled && b.isActiveAndEnabled)
+				{
+					Messages.Send(b, "LateUpdate", null);
+				}
+			}
+			StepCoroutines(true);
+			RunDestroys();
+			if (Quitting && !quitSent)
+			{
+				quitSent = true;
+				foreach (MonoBehaviour b in AllBehaviours())
+				{
+					Messages.Send(b, "OnApplicationQuit", null);
+				}
+			}
+		}
+
+		public static void Pause(bool paused)
+		{
+			foreach (MonoBehaviour b in AllBehaviours())
+			{
+				Messages.Send(b, "OnApplicationPause", paused);
+				Messages.Send(b, "OnApplicationFocus", !paused);
+			}
+		}
+
+		static List<MonoBehaviour> EnabledBehaviours()
+		{
+			List<MonoBehaviour> list = new List<MonoBehaviour>();
+			foreach (GameObject go in ActiveObjects())
+			{
+				foreach (Component c in go.components.ToArray())
+				{
+					MonoBehaviour b = c as MonoBehaviour;
+					if (b != null && b.enabled)
+					{
+						list.Add(b);
+					}
+				}
+			}
+			return list;
+		}
+
+		static List<MonoBehaviour> AllBehaviours()
+		{
+			List<MonoBehaviour> list = new List<MonoBehaviour>();
+			foreach (GameObject root in roots.ToArray())
+			{
+				foreach (GameObject go in Walk(root, false))
+				{
+					foreach (Component c in go.components.ToArray())
+					{
+						if (c is MonoBehaviour)
+						{
+							list.Add((MonoBehaviour)c);
+						}
+					}
+				}
+			}
+			return list;
+		}
+
+		internal static IEnumerable<Object> SceneObjectsOfType(Type type)
+		{
+			foreach (GameObject go in ActiveObjects())
+			{
+				if (type.IsInstanceOfType(go))
+				{
+					yield return go;
+				}
+				foreach (Component c in go.components.ToArray())
+				{
+					if (type.IsInstanceOfType(c) && !c.destroyed)
+					{
+						yield return c;
+					}
+				}
+			}
+		}
+
+		internal static GameObject FindInScene(string name)
+		{
+			if (string.IsNullOrEmpty(name))
+			{
+				return null;
+			}
+			if (name.Contains("/"))
+			{
+				string[] parts = name.TrimStart('/').Split('/');
+				foreach (GameObject go in ActiveObjects())
+				{
+					if (go.name == parts[parts.Length - 1] && PathOf(go).EndsWith(name.TrimStart('/'), StringComparison.Ordinal)
+						&& (!name.StartsWith("/") || PathOf(go) == name.Substring(1)))
+					{
+						return go;
+					}
+				}
+				return null;
+			}
+			foreach (GameObject go in ActiveObjects())
+			{
+				if (go.name == name)
+				{
+					return go;
+				}
+			}
+			return null;
+		}
+
+		internal static void AddRoot(GameObject go)
+		{
+			if (!roots.Contains(go))
+			{
+				roots.Add(go);
+			}
+		}
+
+		internal static void RemoveRoot(GameObject go)
+		{
+			roots.Remove(go);
+		}
+
+		internal static int RootIndex(GameObject go)
+		{
+			return roots.IndexOf(go);
+		}
+
+		internal static void ReplaceRoot(GameObject go, int index)
+		{
+			roots.Remove(go);
+			roots.Insert(Math.Max(0, Math.Min(index, roots.Count)), go);
+		}
+
+		// Components
+
+		internal static bool NeedsRectTransform(Type type)
+		{
+			if (typeof(UIBehaviour).IsAssignableFrom(type) || typeof(Canvas).IsAssignableFrom(type) || typeof(CanvasGroup).IsAssignableFrom(type))
+			{
+				return true;
+			}
+			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+			{
+				if (r.m_Type0 == typeof(RectTransform) || r.m_Type1 == typeof(RectTransform) || r.m_Type2 == typeof(RectTransform))
+				{
+					return true;
+				}
+			}
+			return false;
+		}
+
+		internal static bool CanAdd(Type type)
+		{
+			return typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters
+				&& !typeof(Transform).IsAssignableFrom(type);
+		}
+
+		internal static Component AddComponent(GameObject go, Type type, bool lifecycle)
+		{
+			if (go == null || type == null)
+			{
+				return null;
+			}
+			if (typeof(Transform).IsAssignableFrom(type))
+			{
+				if (type == typeof(RectTransform))
+				{
+					return EnsureRectTransform(go);
+				}
+				return go.transform;
+			}
+			if (!CanAdd(type))
+			{
+				Debug.LogError("AddComponent can't add " + type + " to " + go.name);
+				return null;
+			}
+			foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
+			{
+				foreach (Type required in new Type[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+				{
+					if (required != null && go.GetComponents(required).Length == 0 && (CanAdd(required) || required == typeof(RectTransform)))
+					{
+						AddComponent(go, required, lifecycle);
+					}
+				}
+			}
+			if (NeedsRectTransform(type))
+			{
+				EnsureRectTransform(go);
+			}
+			Component component = (Component)Activator.CreateInstance(type, true);
+			component.owner = go;
+			go.components.Add(component);
+			Serialization.InitFields(component);
+			if (go.isPlaceholder)
+			{
+				Placeholders.FillReferences(component);
+			}
+			if (lifecycle && component is MonoBehaviour)
+			{
+				Sync((MonoBehaviour)component, go.activeInHierarchy);
+			}
+			return component;
+		}
+
+		internal static RectTransform EnsureRectTransform(GameObject go)
+		{
+			RectTransform existing = go.transform as RectTransform;
+			if (existing != null)
+			{
+				return existing;
+			}
+			Transform old = go.transform;
+			RectTransform rect = new RectTransform();
+			rect.CopyLocal(old);
+			Transform parent = old.parent;
+			if (parent != null)
+			{
+				int index = parent.children.IndexOf(old);
+				parent.children.RemoveAt(index);
+				rect.AttachInitial(parent, index);
+			}
+			foreach (Transform child in old.children.ToArray())
+			{
+				old.children.Remove(child);
+				child.AttachInitial(rect, -1);
+			}
+			go.SetTransform(rect);
+			old.destroyed = true;
+			return rect;
+		}
+
+		// Lifecycle
+
+		internal static void RefreshActive(GameObject go)
+		{
+			bool active = go.activeInHierarchy;
+			foreach (Component c in go.components.ToArray())
+			{
+				MonoBehaviour b = c as MonoBehaviour;
+				if (b != null && !b.destroyed)
+				{
+					Sync(b, active);
+				}
+			}
+			foreach (Transform child in go.transform.children.ToArray())
+			{
+				RefreshActive(child.gameObject);
+			}
+		}
+
+		internal static void RefreshBehaviour(Behaviour behaviour)
+		{
+			MonoBehaviour b = behaviour as MonoBehaviour;
+			if (b != null && !b.destroyed && b.gameObject != null)
+			{
+				Sync(b, b.gameObject.activeInHierarchy);
+			}
+		}
+
+		static void Sync(MonoBehaviour b, bool active)
+		{
+			if (active && !b.awakeCalled)
+			{
+				b.awakeCalled = true;
+				Messages.Send(b, "Awake", null);
+			}
+			if (active && b.enabled && !b.enableCalled && !b.destroyed)
+			{
+				b.enableCalled = true;
+				Messages.Send(b, "OnEnable", null);
+			}
+			if ((!active || !b.enabled) && b.enableCalled)
+			{
+				b.enableCalled = false;
+				Messages.Send(b, "OnDisable", null);
+			}
+			if (!active)
+			{
+				StopCoroutines(b, null, null, null);
+			}
+		}
+
+		internal static void ParentChanged(Transform t)
+		{
+			foreach (GameObject go in Walk(t.gameObject, false))
+			{
+				foreach (Component c in go.components.ToArray())
+				{
+					if (c is MonoBehaviour && ((MonoBehaviour)c).awakeCalled)
+					{
+						Messages.Send(c, "OnTransformParentChanged", null);
+					}
+				}
+			}
+			RefreshActive(t.gameObject);
+		}
+
+		// Destroy
+
+		internal static void ScheduleDestroy(Object obj, float delay)
+		{
+			pendingDestroys.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
+		}
+
+		static void RunDestroys()
+		{
+			List<KeyValuePair<Object, float>> due = pendingDestroys.FindAll(p => p.Value <= Time.time + 1e-5f);
+			pendingDestroys.RemoveAll(p => p.Value <= Time.time + 1e-5f);
+			foreach (KeyValuePair<Object, float> p in due)
+			{
+				if (!p.Key.destroyed)
+				{
+					DestroyNow(p.Key);
+				}
+			}
+		}
+
+		internal static void DestroyNow(Object obj)
+		{
+			GameObject go = obj as GameObject;
+			if (go != null)
+			{
+				DestroyGameObject(go);
+				return;
+			}
+			Component component = obj as Component;
+			if (component != null)
+			{
+				if (component is Transform)
+				{
+					Debug.LogError("Destroying the transform component is not allowed.");
+					return;
+				}
+				DestroyComponent(component);
+				if (component.owner != null)
+				{
+					component.owner.components.Remove(component);
+				}
+				return;
+			}
+			obj.destroyed = true;
+		}
+
+		static void DestroyComponent(Component component)
+		{
+			MonoBehaviour b = component as MonoBehaviour;
+			if (b != null)
+			{
+				if (b.enableCalled)
+				{
+					b.enableCalled = false;
+					Messages.Send(b, "OnDisable", null);
+				}
+				if (b.awakeCalled)
+				{
+					Messages.Send(b, "OnDestroy", null);
+				}
+				StopCoroutines(b, null, null, null);
+				CancelInvoke(b, null);
+			}
+			component.destroyed = true;
+		}
+
+		static void DestroyGameObject(GameObject go)
+		{
+			List<GameObject> all = new List<GameObject>(Walk(go, false));
+			foreach (GameObject g in all)
+			{
+				foreach (Component c in g.components.ToArray())
+				{
+					MonoBehaviour b = c as MonoBehaviour;
+					if (b != null && b.enableCalled)
+					{
+						b.enableCalled = false;
+						Messages.Send(b, "OnDisable", null);
+					}
+				}
+			}
+			foreach (GameObject g in all)
+			{
+				foreach (Component c in g.components.ToArray())
+				{
+					DestroyComponent(c);
+				}
+			}
+			Transform parent = go.transform.parent;
+			if (parent != null)
+			{
+				parent.children.Remove(go.transform);
+			}
+			roots.Remove(go);
+			foreach (GameObject g in all)
+			{
+				g.destroyed = true;
+			}
+		}
+
+		// Coroutines
+
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine)
+		{
+			return StartCoroutine(owner, routine, null);
+		}
+
+		internal static Coroutine StartCoroutine(MonoBehaviour owner, IEnumerator routine, string methodName)
+		{
+			if (routine == null)
+			{
+				throw new NullReferenceException("routine is null");
+			}
+			if (owner == null || !owner.gameObject.activeInHierarchy)
+			{
+				Debug.LogError("Coroutine couldn't be started because the the game object '" + (owner == null ? "null" : owner.name) + "' is inactive!");
+				return null;
+			}
+			Coroutine co = new Coroutine(owner, routine, methodName);
+			coroutines.Add(co);
+			Step(co);
+			return co;
+		}
+
+		internal static void StopCoroutines(MonoBehaviour owner, IEnumerator routine, Coroutine coroutine, string methodName)
+		{
+			foreach (Coroutine co in coroutines.ToArray())
+			{
+				if (!ReferenceEquals(co.owner, owner))
+				{
+					continue;
+				}
+				if ((routine == null && coroutine == null && methodName == null)
+					|| (routine != null && ReferenceEquals(co.routine, routine))
+					|| (coroutine != null && ReferenceEquals(co, coroutine))
+					|| (methodName != null && co.methodName == methodName))
+				{
+					co.Finish();
+					coroutines.Remove(co);
+				}
+			}
+		}
+
+		static void StepCoroutines(bool endOfFrame)
+		{
+			foreach (Coroutine co in coroutines.ToArray())
+			{
+				if (co.done)
+				{
+					coroutines.Remove(co);
+					continue;
+				}
+				if (co.IsReady(endOfFrame))
+				{
+					Step(co);
+				}
+				if (co.done)
+				{
+					coroutines.Remove(co);
+				}
+			}
+		}
+
+		static void Step(Coroutine co)
+		{
+			while (!co.done)
+			{
+				if (co.owner == null || !co.owner.gameObject.activeInHierarchy)
+				{
+					co.Finish();
+					return;
+				}
+				IEnumerator top = co.stack.Peek();
+				bool more;
+				try
+				{
+					more = top.MoveNext();
+				}
+				catch (Exception e)
+				{
+					Debug.LogException(e);
+					co.Finish();
+					return;
+				}
+				if (!more)
+				{
+					co.stack.Pop();
+					if (co.stack.Count == 0)
+					{
+						co.Finish();
+					}
+					continue;
+				}
+				object current = top.Current;
+				IEnumerator nested = current as IEnumerator;
+				if (nested != null)
+				{
+					co.stack.Push(nested);
+					continue;
+				}
+				co.Wait(current);
+				return;
+			}
+		}
+
+		// Invoke
+
+		internal static void Invoke(MonoBehaviour owner, string method, float delay, float repeat)
+		{
+			invokes.Add(new InvokeEntry { owner = owner, method = method, due = Time.time + delay, repeat = repeat });
+		}
+
+		internal static void CancelInvoke(MonoBehaviour owner, string method)
+		{
+			invokes.RemoveAll(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
+		}
+
+		internal static bool IsInvoking(MonoBehaviour owner, string method)
+		{
+			return invokes.Exists(i => ReferenceEquals(i.owner, owner) && (method == null || i.method == method));
+		}
+
+		static void RunInvokes()
+		{
+			foreach (InvokeEntry entry in invokes.ToArray())
+			{
+				if (!invokes.Contains(entry) || entry.due > Time.time + 1e-5f)
+				{
+					continue;
+				}
+				if (entry.owner.destroyed)
+				{
+					invokes.Remove(entry);
+					continue;
+				}
+				if (entry.repeat > 0f)
+				{
+					entry.due += entry.repeat;
+				}
+				else
+				{
+					invokes.Remove(entry);
+				}
+				Messages.Send(entry.owner, entry.method, null);
+			}
+		}
+	}
+}

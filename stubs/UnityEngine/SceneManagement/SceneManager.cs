@@ -1,0 +1,84 @@
+/*
+ * Stand-in for the Unity engine: UnityEngine.SceneManagement. The game has one scene, which the
+ * host builds; loading a scene again destroys every root object not kept with
+ * DontDestroyOnLoad (the host then builds the scene anew if it wants).
+ */
+namespace UnityEngine.SceneManagement
+{
+	public struct Scene
+	{
+		public string name
+		{
+			get { return "Main"; }
+		}
+
+		public int buildIndex
+		{
+			get { return 0; }
+		}
+
+		public bool isLoaded
+		{
+			get { return true; }
+		}
+
+		public GameObject[] GetRootGameObjects()
+		{
+			return new System.Collections.Generic.List<GameObject>(Player.Roots).ToArray();
+		}
+	}
+
+	public enum LoadSceneMode
+	{
+		Single = 0,
+		Additive = 1
+	}
+
+	public static class SceneManager
+	{
+		public static int sceneCount
+		{
+			get { return 1; }
+		}
+
+		public static Scene GetActiveScene()
+		{
+			return new Scene();
+		}
+
+		public static void LoadScene(int sceneBuildIndex)
+		{
+			Unload();
+		}
+
+		public static void LoadScene(string sceneName)
+		{
+			Unload();
+		}
+
+		public static void LoadScene(string sceneName, LoadSceneMode mode)
+		{
+			if (mode == LoadSceneMode.Single)
+			{
+				Unload();
+			}
+		}
+
+		public static AsyncOperation LoadSceneAsync(string sceneName)
+		{
+			Unload();
+			return new AsyncOperation();
+		}
+
+		static void Unload()
+		{
+			foreach (GameObject root in Player.Roots)
+			{
+				if (!root.dontDestroyOnLoad)
+				{
+					Object.Destroy(root);
+				}
+			}
+		}
+	}
+}

@@ -1,0 +1,72 @@
+/*
+ * Stand-in for the Unity engine: the small value types of text and layout (RectOffset,
+ * TextAnchor, FontStyle, wrap modes).
+ */
+using System;
+
+namespace UnityEngine
+{
+	[Serializable]
+	public class RectOffset
+	{
+		public RectOffset()
+		{
+		}
+
+		public RectOffset(int left, int right, int top, int bottom)
+		{
+			this.left = left;
+			this.right = right;
+			this.top = top;
+			this.bottom = bottom;
+		}
+
+		public int left { get; set; }
+		public int right { get; set; }
+		public int top { get; set; }
+		public int bottom { get; set; }
+
+		public int horizontal
+		{
+			get { return left + right; }
+		}
+
+		public int vertical
+		{
+			get { return top + bottom; }
+		}
+	}
+
+	public enum TextAnchor
+	{
+		UpperLeft = 0,
+		UpperCenter = 1,
+		UpperRight = 2,
+		MiddleLeft = 3,
+		MiddleCenter = 4,
+		MiddleRight = 5,
+		LowerLeft = 6,
+		LowerCenter = 7,
+		LowerRight = 8
+	}
+
+	public enum FontStyle
+	{
+		Normal = 0,
+		Bold = 1,
+		Italic = 2,
+		BoldAndItalic = 3
+	}
+
+	public enum HorizontalWrapMode
+	{
+		Wrap = 0,
+		Overflow = 1
+	}
+
+	public enum VerticalWrapMode
+	{
+		Truncate = 0,
+		Overflow = 1
+	}
+}

@@ -1,0 +1,661 @@
+/*
+ * Stand-in for the Unity engine: the UnityEngine.UI controls (Selectable, Button, Toggle,
+ * ToggleGroup, Slider, Scrollbar, InputField, ScrollRect). They keep their state and raise
+ * their UnityEvents as Unity does when the value changes or when the host's click arrives
+ * through the pointer handlers; nothing is drawn.
+ */
+using System;
+using System.Collections.Generic;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+namespace UnityEngine.UI
+{
+	[Serializable]
+	public struct ColorBlock
+	{
+		public Color normalColor { get; set; }
+		public Color highlightedColor { get; set; }
+		public Color pressedColor { get; set; }
+		public Color disabledColor { get; set; }
+		public float colorMultiplier { get; set; }
+		public float fadeDuration { get; set; }
+
+		public static ColorBlock defaultColorBlock
+		{
+			get
+			{
+				return new ColorBlock
+				{
+					normalColor = Color.white,
+					highlightedColor = new Color(0.96f, 0.96f, 0.96f, 1f),
+					pressedColor = new Color(0.78f, 0.78f, 0.78f, 1f),
+					disabledColor = new Color(0.78f, 0.78f, 0.78f, 0.5f),
+					colorMultiplier = 1f,
+					fadeDuration = 0.1f
+				};
+			}
+		}
+	}
+
+	[Serializable]
+	public struct SpriteState
+	{
+		public Sprite highlightedSprite { get; set; }
+		public Sprite pressedSprite { get; set; }
+		public Sprite disabledSprite { get; set; }
+	}
+
+	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
+	{
+		public enum Transition
+		{
+			None = 0,
+			ColorTint = 1,
+			SpriteSwap = 2,
+			Animation = 3
+		}
+
+		bool interactableValue = true;
+
+		public bool interactable
+		{
+			get { return interactableValue; }
+			set { interactableValue = value; }
+		}
+
+		public Transition transition { get; set; } = Transition.ColorTint;
+		public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
+		public SpriteState spriteState { get; set; }
+		public Graphic targetGraphic { get; set; }
+
+		public Image image
+		{
+			get { return targetGraphic as Image; }
+			set { targetGraphic = value; }
+		}
+
+		public Animator animator
+		{
+			get { return GetComponent<Animator>(); }
+		}
+
+		public virtual bool IsInteractable()
+		{
+			if (!interactableValue)
+			{
+				return false;
+			}
+			for (Transform t = transform; t != null; t = t.parent)
+			{
+				CanvasGroup group = t.gameObject.GetComponentNoAdd<CanvasGroup>();
+				if (group != null && group.enabled)
+				{
+					if (!group.interactable)
+					{
+						return false;
+					}
+					if (group.ignoreParentGroups)
+					{
+						break;
+					}
+				}
+			}
+			return true;
+		}
+
+		protected bool IsPressed()
+		{
+			return false;
+		}
+
+		public virtual void Select()
+		{
+			if (EventSystem.current != null)
+			{
+				EventSystem.current.SetSelectedGameObject(gameObject);
+			}
+		}
+
+		public virtual void OnPointerDown(PointerEventData eventData)
+		{
+		}
+
+		public virtual void OnPointerUp(PointerEventData eventData)
+		{
+		}
+
+		public virtual void OnPointerEnter(PointerEventData eventData)
+		{
+		}
+
+		public virtual void OnPointerExit(PointerEventData eventData)
+		{
+		}
+
+		public virtual void OnSelect(BaseEventData eventData)
+		{
+		}
+
+		public virtual void OnDeselect(BaseEventData eventData)
+		{
+		}
+	}
+
+	public class Button : Selectable, IPointerClickHandler, ISubmitHandler
+	{
+		[Serializable]
+		public class ButtonClickedEvent : UnityEvent
+		{
+		}
+
+		ButtonClickedEvent clicked = new ButtonClickedEvent();
+
+		public ButtonClickedEvent onClick
+		{
+			get { return clicked; }
+			set { clicked = value; }
+		}
+
+		void Press()
+		{
+			if (IsActive() && IsInteractable())
+			{
+				clicked.Invoke();
+			}
+		}
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button == PointerEventData.InputButton.Left)
+			{
+				Press();
+			}
+		}
+
+		public virtual void OnSubmit(BaseEventData eventData)
+		{
+			Press();
+		}
+	}
+
+	public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
+	{
+		public enum ToggleTransition
+		{
+			None = 0,
+			Fade = 1
+		}
+
+		[Serializable]
+		public class ToggleEvent : UnityEvent<bool>
+		{
+		}
+
+		bool on;
+		ToggleGroup toggleGroup;
+
+		public ToggleEvent onValueChanged = new ToggleEvent();
+		public Graphic graphic;
+		public ToggleTransition toggleTransition = ToggleTransition.Fade;
+
+		public ToggleGroup group
+		{
+			get { return toggleGroup; }
+			set
+			{
+				if (toggleGroup != null)
+				{
+					toggleGroup.UnregisterToggle(this);
+				}
+				toggleGroup = value;
+				if (toggleGroup != null)
+				{
+					toggleGroup.RegisterToggle(this);
+					if (on)
+					{
+						toggleGroup.NotifyToggleOn(this);
+					}
+				}
+			}
+		}
+
+		public bool isOn
+		{
+			get { return on; }
+			set { Set(value, true); }
+		}
+
+		internal void Set(bool value, bool sendCallback)
+		{
+			if (on == value)
+			{
+				return;
+			}
+			on = value;
+			if (toggleGroup != null && on && IsActive())
+			{
+				toggleGroup.NotifyToggleOn(this);
+			}
+			if (graphic != null)
+			{
+				graphic.canvasRenderer.SetAlpha(on ? 1f : 0f);
+			}
+			if (sendCallback)
+			{
+				onValueChanged.Invoke(on);
+			}
+		}
+
+		void Flip()
+		{
+			if (!IsActive() || !IsInteractable())
+			{
+				return;
+			}
+			if (on && toggleGroup != null && !toggleGroup.allowSwitchOff)
+			{
+				return;
+			}
+			isOn = !on;
+		}
+
+		public virtual void OnPointerClick(PointerEventData eventData)
+		{
+			if (eventData.button == PointerEventData.InputButton.Left)
+			{
+				Flip();
+			}
+		}
+
+		public virtual void OnSubmit(BaseEventData eventData)
+		{
+			Flip();
+		}
+
+		protected override void OnDestroy()
+		{
+			if (toggleGroup != null)
+			{
+				toggleGroup.UnregisterToggle(this);
+			}
+			base.OnDestroy();
+		}
+	}
+
+	public class ToggleGroup : UIBehaviour
+	{
+		[NonSerialized]
+		readonly List<Toggle> toggles = new List<Toggle>();
+
+		public bool allowSwitchOff { get; set; }
+
+		public void RegisterToggle(Toggle toggle)
+		{
+			if (!toggles.Contains(toggle))
+			{
+				toggles.Add(toggle);
+			}
+		}
+
+		public void UnregisterToggle(Toggle toggle)
+		{
+			toggles.Remove(toggle);
+		}
+
+		public void NotifyToggleOn(Toggle toggle)
+		{
+			foreach (Toggle t in toggles.ToArray())
+			{
+				if (t != toggle)
+				{
+					t.isOn = false;
+				}
+			}
+		}
+
+		public bool AnyTogglesOn()
+		{
+			return toggles.Exists(t => t.isOn);
+		}
+
+		public IEnumerable<Toggle> ActiveToggles()
+		{
+			return toggles.FindAll(t => t.isOn);
+		}
+
+		public void SetAllTogglesOff()
+		{
+			bool old = allowSwitchOff;
+			allowSwitchOff = true;
+			foreach (Toggle t in toggles.ToArray())
+			{
+				t.isOn = false;
+			}
+			allowSwitchOff = old;
+		}
+	}
+
+	public class Slider : Selectable
+	{
+		public enum Direction
+		{
+			LeftToRight = 0,
+			RightToLeft = 1,
+			BottomToTop = 2,
+			TopToBottom = 3
+		}
+
+		[Serializable]
+		public class SliderEvent : UnityEvent<float>
+		{
+		}
+
+		float minimum;
+		float maximum = 1f;
+		float current;
+
+		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
+		public RectTransform fillRect { get; set; }
+		public RectTransform handleRect { get; set; }
+		public Direction direction { get; set; }
+		public bool wholeNumbers { get; set; }
+
+		public float minValue
+		{
+			get { return minimum; }
+			set
+			{
+				minimum = value;
+				Set(current, true);
+			}
+		}
+
+		public float maxValue
+		{
+			get { return maximum; }
+			set
+			{
+				maximum = value;
+				Set(current, true);
+			}
+		}
+
+		public virtual float value
+		{
+			get { return wholeNumbers ? Mathf.Round(current) : current; }
+			set { Set(value, true); }
+		}
+
+		public float normalizedValue
+		{
+			get { return Mathf.Approximately(minimum, maximum) ? 0f : Mathf.InverseLerp(minimum, maximum, value); }
+			set { this.value = Mathf.Lerp(minimum, maximum, value); }
+		}
+
+		protected virtual void Set(float input, bool sendCallback)
+		{
+			float v = Mathf.Clamp(input, Math.Min(minimum, maximum), Math.Max(minimum, maximum));
+			if (wholeNumbers)
+			{
+				v = Mathf.Round(v);
+			}
+			if (current == v)
+			{
+				return;
+			}
+			current = v;
+			if (sendCallback)
+			{
+				onValueChanged.Invoke(v);
+			}
+		}
+	}
+
+	public class Scrollbar : Selectable
+	{
+		[Serializable]
+		public class ScrollEvent : UnityEvent<float>
+		{
+		}
+
+		float current;
+
+		public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
+		public float size { get; set; } = 0.2f;
+		public int numberOfSteps { get; set; }
+		public RectTransform handleRect { get; set; }
+
+		public float value
+		{
+			get { return current; }
+			set
+			{
+				float v = Mathf.Clamp01(value);
+				if (current != v)
+				{
+					current = v;
+					onValueChanged.Invoke(v);
+				}
+			}
+		}
+	}
+
+	public class InputField : Selectable, ISubmitHandler
+	{
+		public enum ContentType
+		{
+			Standard = 0,
+			Autocorrected = 1,
+			IntegerNumber = 2,
+			DecimalNumber = 3,
+			Alphanumeric = 4,
+			Name = 5,
+			EmailAddress = 6,
+			Password = 7,
+			Pin = 8,
+			Custom = 9
+		}
+
+		public enum LineType
+		{
+			SingleLine = 0,
+			MultiLineSubmit = 1,
+			MultiLineNewline = 2
+		}
+
+		[Serializable]
+		public class SubmitEvent : UnityEvent<string>
+		{
+		}
+
+		[Serializable]
+		public class OnChangeEvent : UnityEvent<string>
+		{
+		}
+
+		string content = string.Empty;
+		bool focused;
+
+		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
+		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
+		public OnChangeEvent onValueChange
+		{
+			get { return onValueChanged; }
+			set { onValueChanged = value; }
+		}
+		public int characterLimit { get; set; }
+		public ContentType contentType { get; set; }
+		public LineType lineType { get; set; }
+		public Graphic placeholder { get; set; }
+		public Text textComponent { get; set; }
+		public bool readOnly { get; set; }
+
+		public bool isFocused
+		{
+			get { return focused; }
+		}
+
+		public string text
+		{
+			get { return content; }
+			set
+			{
+				string v = value ?? string.Empty;
+				if (characterLimit > 0 && v.Length > characterLimit)
+				{
+					v = v.Substring(0, characterLimit);
+				}
+				if (v == content)
+				{
+					return;
+				}
+				content = v;
+				if (textComponent != null)
+				{
+					textComponent.text = v;
+				}
+				onValueChanged.Invoke(v);
+			}
+		}
+
+		public void ActivateInputField()
+		{
+			focused = true;
+		}
+
+		public void DeactivateInputField()
+		{
+			if (focused)
+			{
+				focused = false;
+				onEndEdit.Invoke(content);
+			}
+		}
+
+		public virtual void OnSubmit(BaseEventData eventData)
+		{
+			focused = false;
+			onEndEdit.Invoke(content);
+		}
+	}
+
+	public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
+	{
+		public enum MovementType
+		{
+			Unrestricted = 0,
+			Elastic = 1,
+			Clamped = 2
+		}
+
+		[Serializable]
+		public class ScrollRectEvent : UnityEvent<Vector2>
+		{
+		}
+
+		Vector2 position = new Vector2(0f, 1f);
+
+		public RectTransform content { get; set; }
+		public RectTransform viewport { get; set; }
+		public bool horizontal { get; set; } = true;
+		public bool vertical { get; set; } = true;
+		public MovementType movementType { get; set; } = MovementType.Elastic;
+		public float elasticity { get; set; } = 0.1f;
+		public bool inertia { get; set; } = true;
+		public float decelerationRate { get; set; } = 0.135f;
+		public float scrollSensitivity { get; set; } = 1f;
+		public Vector2 velocity { get; set; }
+		public Scrollbar horizontalScrollbar { get; set; }
+		public Scrollbar verticalScrollbar { get; set; }
+		public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
+
+		public Vector2 normalizedPosition
+		{
+			get { return position; }
+			set
+			{
+				Vector2 v = new Vector2(Mathf.Clamp01(value.x), Mathf.Clamp01(value.y));
+				if (v == position)
+				{
+					return;
+				}
+				position = v;
+				onValueChanged.Invoke(position);
+			}
+		}
+
+		public float horizontalNormalizedPosition
+		{
+			get { return position.x; }
+			set { normalizedPosition = new Vector2(value, position.y); }
+		}
+
+		public float verticalNormalizedPosition
+		{
+			get { return position.y; }
+			set { normalizedPosition = new Vector2(position.x, value); }
+		}
+
+		public virtual void StopMovement()
+		{
+			velocity = Vector2.zero;
+		}
+
+		public virtual void OnInitializePotentialDrag(PointerEventData eventData)
+		{
+			velocity = Vector2.zero;
+		}
+
+		public virtual void OnBeginDrag(PointerEventData eventData)
+		{
+		}
+
+		public virtual void OnDrag(PointerEventData eventData)
+		{
+			if (content != null)
+			{
+				Vector2 delta = eventData.delta;
+				SetContentAnchoredPosition(content.anchoredPosition + new Vector2(horizontal ? delta.x : 0f, vertical ? delta.y : 0f));
+			}
+		}
+
+		public virtual void OnEndDrag(PointerEventData eventData)
+		{
+		}
+
+		public virtual void OnScroll(PointerEventData data)
+		{
+			if (content != null)
+			{
+				SetContentAnchoredPosition(content.anchoredPosition - data.scrollDelta * scrollSensitivity);
+			}
+		}
+
+		protected virtual void SetContentAnchoredPosition(Vector2 position)
+		{
+			if (content != null)
+			{
+				content.anchoredPosition = position;
+			}
+		}
+
+		protected virtual void LateUpdate()
+		{
+		}
+
+		public virtual void Rebuild(CanvasUpdate executing)
+		{
+		}
+	}
+
+	public enum CanvasUpdate
+	{
+		Prelayout = 0,
+		Layout = 1,
+		PostLayout = 2,
+		PreRender = 3,
+		LatePreRender = 4,
+		MaxUpdateValue = 5
+	}
+}
