@@ -29,7 +29,15 @@ namespace GameSparks.Core
 		{
 			for (int count = pending.Count; count > 0; count--)
 			{
-				pending.Dequeue()();
+				Action action = pending.Dequeue();
+				try
+				{
+					action();
+				}
+				catch (Exception exception)
+				{
+					Debug.LogException(exception);
+				}
 			}
 		}
 	}

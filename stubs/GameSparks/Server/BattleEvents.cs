@@ -8,6 +8,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
@@ -70,7 +71,7 @@ namespace GameServer
 		private static JObject DesperateBuy(PlayerSave player, JObject request)
 		{
 			player.Spend("premium", GameData.Setting("ProductBuy", "desperate_buy_cost", 0), "insufficient-funds");
-			return new JObject { ["response"] = new JObject { ["result"] = "success" }.ToString() };
+			return new JObject { ["response"] = new JObject { ["result"] = "success" }.ToString(Formatting.None) };
 		}
 
 		private static JObject EndBattle(PlayerSave player, JObject request)
@@ -184,14 +185,19 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Autoplay: pays the mission's autoplay energy, wins at the mission's autoplay odds and
-		/// pays the mission's per-battle XP and coins times the client's bonus multipliers.
+		/// Autoplay: pays the mission's autoplay energy, wins at the mission's least autoplay
+		/// odds plus the player's gain on them (up to the most), and pays the mission's XP and
+		/// coins for each enemy of its waves times the client's bonus multipliers.
 		/// </summary>
 		private static JObject PlayAutoBattle(PlayerSave player, JObject request)
 		{
 			string missionId = (string)request["missionId"];
-			JObject mission = GameData.Row("Missions", "missionid", missionId);
-			int cost = GameData.Int(mission, "autoplayenergycost", GameData.Int(mission, "energycost"));
+			JObject mission = GameData.Mission(missionId);
+			if (mission == null)
+			{
+				throw new ScriptError(new JObject { ["errorCode"] = "404" });
+			}
+			int cost = (int)mission["AutoplayEnergyCost"];
 			float energy = player.Energy(string.Empty);
 			if (energy < cost)
 			{
@@ -199,10 +205,12 @@ namespace GameServer
 			}
 			player.SetEnergy(string.Empty, energy - cost);
 
-			double chance = Math.Min(Percent(mission, "baseautoplaywinpercentage", 50), Percent(mission, "maxautoplaywinpercentage", 100));
+			JObject record = WinRecord(player, missionId, null);
+			double chance = Math.Min((double)mission["autoplayWinPercentageRange"]["Min"] + (double)record["autoplayWinPercentageDelta"], (double)mission["autoplayWinPercentageRange"]["Max"]);
 			bool won = random.NextDouble() < chance;
-			int xp = won ? (int)Math.Round(GameData.Int(mission, "exp-per-ai") * double.Parse((string)request["xpMultiplier"])) : 0;
-			int coins = won ? (int)Math.Round(GameData.Int(mission, "coin-per-ai") * double.Parse((string)request["coinMultiplier"])) : 0;
+			int enemies = mission["WaveSets"].Sum(waveSet => GameData.Wave((string)waveSet.SelectToken("availableWaveDefs[0].BattlefieldWaveDefId"))?["spawnListIds"]?.Count() ?? 0);
+			int xp = won ? (int)Math.Round((int)mission["XpPerEnemy"] * enemies * double.Parse((string)request["xpMultiplier"])) : 0;
+			int coins = won ? (int)Math.Round((int)mission["CoinPerEnemy"] * enemies * double.Parse((string)request["coinMultiplier"])) : 0;
 			player.Add("soft", coins);
 
 			JObject result = player.AddXP(xp);
@@ -215,14 +223,9 @@ namespace GameServer
 			return new JObject { ["result"] = result };
 		}
 
-		private static double Percent(JObject mission, string field, double defaultPercent)
-		{
-			double value;
-			JToken token = mission == null ? null : mission[field];
-			value = token != null && double.TryParse(token.ToString(), out value) ? value : defaultPercent;
-			return value > 1 ? value / 100 : value;
-		}
-
+		/// <summary>
+		/// The player's autoplay record for the mission, its counter (when named) raised by one.
+		/// </summary>
 		private static JObject WinRecord(PlayerSave player, string missionId, string counter)
 		{
 			JArray records = player.List("autobattleData");
@@ -231,7 +234,10 @@ namespace GameServer
 			{
 				records.Add(record = new JObject { ["missionId"] = missionId, ["normalWins"] = 0, ["autoWins"] = 0, ["autoLosses"] = 0, ["autoplayWinPercentageDelta"] = 0 });
 			}
-			record[counter] = (int)record[counter] + 1;
+			if (counter != null)
+			{
+				record[counter] = (int)record[counter] + 1;
+			}
 			return record;
 		}
 

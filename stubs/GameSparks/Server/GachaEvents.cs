@@ -6,14 +6,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace GameServer
 {
 	public static class GachaEvents
 	{
-		public const string FTUE_GACHA_ID = "ftue_default";
-
 		private static readonly Random random = new Random();
 
 		public static void Register(Dictionary<string, Func<PlayerSave, JObject, JObject>> events)
@@ -40,26 +39,26 @@ namespace GameServer
 
 		private static JObject Definition(string gachaId)
 		{
-			return GameData.Row("data_gachadefinitions", "Definitions", "id", gachaId);
+			return GameData.Rows("data_gachadefinitions", "Definitions").FirstOrDefault(definition => (string)definition["id"] == gachaId);
 		}
 
 		/// <summary>
-		/// The units a definition draws from, each with its weight and level range: the rows of
-		/// its weight table, or, with no table in the data, every player unit alike at level 1.
+		/// The units a definition draws from, each with its weight and level range
+		/// ({playerunitid, weight, minlevel, maxlevel}): the rows of its weight table, or, with no
+		/// table in the data, every player unit alike at level 1.
 		/// </summary>
 		private static List<JObject> WeightTable(JObject definition)
 		{
-			string table = (string)definition?["weighttablename"];
-			List<JObject> rows = string.IsNullOrEmpty(table) ? new List<JObject>() : GameData.Rows(table).Where(row => GameData.Int(row, "weight") > 0).ToList();
-			if (rows.Count == 0)
+			JArray table = GameData.DataSet("data_gachadefinitions")?["Weight Tables"]?[(string)definition["weighttablename"] ?? string.Empty] as JArray;
+			if (table != null)
 			{
-				string emptyUnitId = GameData.PlayerSetting("empty_unit_id");
-				rows = GameData.Rows("Player Units")
-					.Where(unit => (string)unit["unituniqueid"] != emptyUnitId)
-					.Select(unit => new JObject { ["unitid"] = unit["unituniqueid"], ["weight"] = 1 })
-					.ToList();
+				return table.OfType<JObject>().Where(row => GameData.Int(row, "weight") > 0).ToList();
 			}
-			return rows;
+			string emptyUnitId = GameData.PlayerSetting("empty_unit_id");
+			return GameData.PlayerUnits()
+				.Where(unit => (string)unit["Id"] != emptyUnitId)
+				.Select(unit => new JObject { ["playerunitid"] = unit["Id"], ["weight"] = 1 })
+				.ToList();
 		}
 
 		private static JObject Draw(List<JObject> table)
@@ -76,14 +75,9 @@ namespace GameServer
 			return table[table.Count - 1];
 		}
 
-		private static string UnitId(JObject row)
-		{
-			return (string)(row["unitid"] ?? row["unitId"] ?? row["itemid"]);
-		}
-
 		private static int Level(JObject row)
 		{
-			int min = GameData.Int(row, "minlevel", GameData.Int(row, "level", 1));
+			int min = GameData.Int(row, "minlevel", 1);
 			return random.Next(min, Math.Max(min, GameData.Int(row, "maxlevel", min)) + 1);
 		}
 
@@ -96,7 +90,7 @@ namespace GameServer
 			string gachaId = (string)data["gachaId"];
 			int rollCount = (int)data["rollCount"];
 			JObject definition = Definition(gachaId);
-			if (definition == null && gachaId != FTUE_GACHA_ID)
+			if (definition == null)
 			{
 				return new JObject { ["error"] = "error_definition_not_found" };
 			}
@@ -105,16 +99,13 @@ namespace GameServer
 			{
 				return new JObject { ["error"] = "error_loot_table_not_found" };
 			}
-			if (definition != null)
+			int cost = rollCount == 1 ? GameData.Int(definition, "costforone") : GameData.Int(definition, "costforten");
+			string wallet = Wallet((string)definition["currencytype"]);
+			if (player.Balance(wallet) < cost)
 			{
-				int cost = rollCount == 1 ? GameData.Int(definition, "costforone") : GameData.Int(definition, "costforten");
-				string wallet = Wallet((string)definition["currencytype"]);
-				if (player.Balance(wallet) < cost)
-				{
-					return new JObject { ["error"] = "error_insufficient_currency" };
-				}
-				player.Spend(wallet, cost, "error_insufficient_currency");
+				return new JObject { ["error"] = "error_insufficient_currency" };
 			}
+			player.Spend(wallet, cost, "error_insufficient_currency");
 
 			JArray unitIds = new JArray();
 			JArray unitLevels = new JArray();
@@ -122,21 +113,22 @@ namespace GameServer
 			{
 				JObject row = Draw(table);
 				int level = Level(row);
-				player.AddUnit(UnitId(row), level);
-				unitIds.Add(UnitId(row));
+				player.AddUnit((string)row["playerunitid"], level);
+				unitIds.Add(row["playerunitid"]);
 				unitLevels.Add(level);
 			}
 			return new JObject { ["playerCurrency"] = player.Root["playerCurrency"], ["unitIds"] = unitIds, ["unitLevels"] = unitLevels };
 		}
 
 		/// <summary>
-		/// The player's box for that gacha: its weight table's rows as items with the counts
-		/// claimed so far, and the price of a reset.
+		/// The player's box for that gacha (its box table: items with quantities, the reset
+		/// price), with the counts claimed so far, in the form GachaBox reads.
 		/// </summary>
 		private static JObject Box(PlayerSave player, string gachaBoxId)
 		{
 			JObject definition = Definition(gachaBoxId);
-			if (definition == null)
+			JObject table = definition == null ? null : GameData.DataSet("data_gachadefinitions")?["Box Tables"]?[(string)definition["weighttablename"]] as JObject;
+			if (table == null)
 			{
 				return null;
 			}
@@ -150,24 +142,24 @@ namespace GameServer
 			{
 				boxes[gachaBoxId] = claimed = new JObject();
 			}
-			JArray items = new JArray(WeightTable(definition).Select(row => new JObject
-			{
-				["itemId"] = UnitId(row),
-				["quantity"] = GameData.Int(row, "quantity", 1),
-				["claimedCount"] = claimed[UnitId(row)] ?? 0,
-				["minLevel"] = GameData.Int(row, "minlevel", GameData.Int(row, "level", 1)),
-				["maxLevel"] = GameData.Int(row, "maxlevel", GameData.Int(row, "minlevel", GameData.Int(row, "level", 1)))
-			}));
 			return new JObject
 			{
 				["ret"] = 0,
 				["id"] = gachaBoxId,
 				["titleId"] = definition["displaynameid"],
-				["imageAssetKey"] = definition["uiprefabassetkey"],
-				["resetCurrency"] = definition["resetcurrencytype"] ?? definition["currencytype"],
-				["resetCost"] = GameData.Int(definition, "resetcost"),
-				["claimedCount"] = claimed.Properties().Sum(p => (int)p.Value),
-				["items"] = items
+				["narrativeId"] = definition["displaydescriptionid"],
+				["imageAssetKey"] = definition["storebackgroundassetkey"],
+				["canReset"] = true,
+				["resetCost"] = table["resetcost"],
+				["resetCurrency"] = table["resetcurrency"],
+				["items"] = new JArray(table["items"].Select(item => new JObject
+				{
+					["itemId"] = item["playerunitid"],
+					["quantity"] = item["quantity"],
+					["claimedCount"] = claimed[(string)item["playerunitid"]] ?? 0,
+					["minLevel"] = item["minlevel"],
+					["maxLevel"] = item["maxlevel"]
+				}))
 			};
 		}
 
@@ -177,56 +169,54 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// Charges the box's price for the next claim (its cost matrix entry) and hands out one
-		/// of the unclaimed items, drawn by what is left of each.
+		/// Charges the box's price for the next claim (its cost matrix entry, or the price of one)
+		/// and hands out one of the items left, drawn by how many of each are left. ret is 0 when
+		/// a unit was drawn, 1 for a box unknown or empty, 2 when the player cannot pay.
 		/// </summary>
 		private static JObject RollGachaBox(PlayerSave player, JObject request)
 		{
 			string gachaBoxId = (string)request["gachaBoxId"];
 			JObject box = Box(player, gachaBoxId);
-			JObject response = new JObject { ["returnCode"] = 0, ["wasRollSuccessful"] = false };
 			List<JObject> left = box == null ? new List<JObject>() : box["items"].OfType<JObject>().Where(item => (int)item["claimedCount"] < (int)item["quantity"]).ToList();
 			if (left.Count == 0)
 			{
-				response["returnCode"] = 1;
-				return new JObject { ["response"] = response };
+				return new JObject { ["response"] = new JObject { ["ret"] = 1 } };
 			}
 			JObject definition = Definition(gachaBoxId);
 			string[] prices = ((string)definition["costmatrix"] ?? string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries);
-			int claimedCount = (int)box["claimedCount"];
-			int cost = prices.Length == 0 ? 0 : int.Parse(prices[Math.Min(claimedCount, prices.Length - 1)].Trim());
-			string currencyType = (string)definition["currencytype"] ?? "Premium";
+			int claimedCount = box["items"].Sum(item => (int)item["claimedCount"]);
+			int cost = prices.Length == 0 ? GameData.Int(definition, "costforone") : int.Parse(prices[Math.Min(claimedCount, prices.Length - 1)].Trim());
+			string currencyType = (string)definition["currencytype"];
 			if (player.Balance(Wallet(currencyType)) < cost)
 			{
-				response["returnCode"] = 2;
-				return new JObject { ["response"] = response };
+				return new JObject { ["response"] = new JObject { ["ret"] = 2 } };
 			}
 			player.Spend(Wallet(currencyType), cost, "2");
 
-			JObject item = Draw(left.Select(i => new JObject { ["unitid"] = i["itemId"], ["weight"] = (int)i["quantity"] - (int)i["claimedCount"], ["minlevel"] = i["minLevel"], ["maxlevel"] = i["maxLevel"] }).ToList());
-			string unitId = UnitId(item);
-			int level = Level(item);
+			JObject drawn = Draw(left.Select(item => new JObject
+			{
+				["playerunitid"] = item["itemId"],
+				["weight"] = (int)item["quantity"] - (int)item["claimedCount"],
+				["minlevel"] = item["minLevel"],
+				["maxlevel"] = item["maxLevel"]
+			}).ToList());
+			string unitId = (string)drawn["playerunitid"];
+			int level = Level(drawn);
 			JObject claimed = (JObject)player.Root["gachaBoxes"][gachaBoxId];
 			claimed[unitId] = (int)(claimed[unitId] ?? 0) + 1;
 			player.AddUnit(unitId, level);
-
-			response["wasRollSuccessful"] = true;
-			response["currencyTypeConsumed"] = currencyType;
-			response["gachaBoxCost"] = cost;
-			response["addedUnitId"] = unitId;
-			response["addedUnitLevel"] = level;
-			return new JObject { ["response"] = response };
+			return new JObject { ["response"] = new JObject { ["ret"] = 0, ["unitId"] = unitId, ["unitLevel"] = level, ["currencyType"] = currencyType, ["cost"] = cost } };
 		}
 
 		/// <summary>
 		/// Empties the claimed counts for the box's reset price; the reply (a JSON text) gives
-		/// the balance after it.
+		/// the balance after it, ret "0" when done.
 		/// </summary>
 		private static JObject ResetGachaBox(PlayerSave player, JObject request)
 		{
 			string gachaBoxId = (string)request["gachaBoxId"];
 			JObject box = Box(player, gachaBoxId);
-			JObject response = new JObject { ["retCode"] = "1" };
+			JObject response = new JObject { ["ret"] = "1" };
 			if (box != null)
 			{
 				string wallet = Wallet((string)box["resetCurrency"]);
@@ -234,10 +224,10 @@ namespace GameServer
 				{
 					player.Spend(wallet, (int)box["resetCost"], "1");
 					player.Root["gachaBoxes"][gachaBoxId] = new JObject();
-					response = new JObject { ["retCode"] = "0", ["newBalance"] = player.Balance(wallet) };
+					response = new JObject { ["ret"] = "0", ["newBalance"] = player.Balance(wallet) };
 				}
 			}
-			return new JObject { ["response"] = response.ToString() };
+			return new JObject { ["response"] = response.ToString(Formatting.None) };
 		}
 	}
 }

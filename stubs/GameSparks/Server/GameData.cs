@@ -1,8 +1,8 @@
 /*
  * Part of the game-server stand-in: the game's definitions as the server reads them, from the
- * data files the client ships in src/Resources (the local bundles' data_* files and
- * Data/PlayerDefaults). A section is found by its name wherever it sits in a data set, also inside
- * JSON kept as text; the sections follow shared/server-protocol.md section 2.
+ * data the client ships in src/Resources (the local bundles' data_* files and
+ * Data/PlayerDefaults): JSON sections of rows, and the unit and mission manifests as their
+ * ScriptableObject assets hold them.
  */
 using System;
 using System.Collections.Generic;
@@ -34,56 +34,12 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The first section of that name in any data set, or null.
+		/// The rows of a section of a JSON data set.
 		/// </summary>
-		public static JToken Section(string sectionName)
-		{
-			return Section(null, sectionName);
-		}
-
-		/// <summary>
-		/// The section of that name in one data set (any, when dataSetName is null), or null.
-		/// </summary>
-		public static JToken Section(string dataSetName, string sectionName)
-		{
-			Load();
-			foreach (JToken set in dataSetName == null ? dataSets.Values : new[] { DataSet(dataSetName) })
-			{
-				if (set == null)
-				{
-					continue;
-				}
-				JToken found = FindSection(set, sectionName);
-				if (found != null)
-				{
-					return found;
-				}
-			}
-			return null;
-		}
-
-		/// <summary>
-		/// The rows of a section, each an object.
-		/// </summary>
-		public static IEnumerable<JObject> Rows(string sectionName)
-		{
-			return Rows(null, sectionName);
-		}
-
 		public static IEnumerable<JObject> Rows(string dataSetName, string sectionName)
 		{
-			JArray rows = Section(dataSetName, sectionName) as JArray;
+			JArray rows = DataSet(dataSetName)?[sectionName] as JArray;
 			return rows == null ? Enumerable.Empty<JObject>() : rows.OfType<JObject>();
-		}
-
-		public static JObject Row(string sectionName, string idField, string id)
-		{
-			return Row(null, sectionName, idField, id);
-		}
-
-		public static JObject Row(string dataSetName, string sectionName, string idField, string id)
-		{
-			return Rows(dataSetName, sectionName).FirstOrDefault(row => string.Equals((string)row[idField], id, StringComparison.OrdinalIgnoreCase));
 		}
 
 		/// <summary>
@@ -107,34 +63,56 @@ namespace GameServer
 		/// </summary>
 		public static JObject LevelRow(int xp)
 		{
-			return Rows("Level Data Map")
+			return Rows("data_playersettings", "Level Data Map")
 				.Where(row => Int(row, "minxp") <= xp)
 				.OrderByDescending(row => Int(row, "minxp"))
 				.FirstOrDefault();
 		}
 
+		public static JObject PlayerUnit(string unitId)
+		{
+			return ManifestArray("data_unitmanifest", "playerUnitDefArray").FirstOrDefault(unit => (string)unit["Id"] == unitId);
+		}
+
+		public static IEnumerable<JObject> PlayerUnits()
+		{
+			return ManifestArray("data_unitmanifest", "playerUnitDefArray");
+		}
+
+		public static JObject EnemyUnit(string unitId)
+		{
+			return ManifestArray("data_unitmanifest", "enemyUnitDefArray").FirstOrDefault(unit => (string)unit["Id"] == unitId);
+		}
+
+		public static JObject Mission(string missionId)
+		{
+			return ManifestMap("data_missionmanifest", "missionMap", missionId);
+		}
+
+		public static JObject Wave(string waveId)
+		{
+			return ManifestMap("data_missionmanifest", "battlefieldWaveMap", waveId);
+		}
+
 		/// <summary>
-		/// The least XP of a player unit at that level: its XP curve's entry for the level.
+		/// The least XP of a player unit at that level: its XP curve's entry for the level, the
+		/// level kept within the unit's level range.
 		/// </summary>
 		public static int UnitXP(string unitId, int level)
 		{
-			JObject unit = Row("Player Units", "unituniqueid", unitId);
-			JObject curves = Section("UnitXPCurves") as JObject;
+			JObject unit = PlayerUnit(unitId);
+			JObject curves = DataSet("data_unitmanifest")?["serializableXPCurveMap"] as JObject;
 			if (unit == null || curves == null)
 			{
 				return 0;
 			}
-			string curveId = ((string)unit["xp-curve"] ?? string.Empty).ToLowerInvariant().Replace(" ", string.Empty);
-			if (!curveId.Contains("curve"))
-			{
-				curveId = "curve" + curveId;
-			}
-			JProperty curve = curves.Properties().FirstOrDefault(p => p.Name.ToLowerInvariant().Replace(" ", string.Empty) == curveId);
-			if (curve == null)
+			int index = curves["CurveKeys"].Select(key => (string)key).ToList().IndexOf((string)unit["XPCurveId"]);
+			if (index < 0)
 			{
 				return 0;
 			}
-			int[] minXP = ((string)curve.Value).Split(',').Select(s => int.Parse(s.Trim())).ToArray();
+			int[] minXP = curves["CurveValues"][index]["IntArray"].Select(xp => (int)xp).ToArray();
+			level = Math.Clamp(level, (int)unit["LevelRange"]["Min"], (int)unit["LevelRange"]["Max"]);
 			return minXP[Math.Clamp(level - 1, 0, minXP.Length - 1)];
 		}
 
@@ -143,6 +121,26 @@ namespace GameServer
 			int value;
 			JToken token = row == null ? null : row[field];
 			return token != null && int.TryParse(token.ToString(), out value) ? value : defaultValue;
+		}
+
+		private static IEnumerable<JObject> ManifestArray(string dataSetName, string field)
+		{
+			JArray array = DataSet(dataSetName)?[field] as JArray;
+			return array == null ? Enumerable.Empty<JObject>() : array.OfType<JObject>();
+		}
+
+		/// <summary>
+		/// A value of a serialized map ({Keys: [...], Values: [...]}) by its key, or null.
+		/// </summary>
+		private static JObject ManifestMap(string dataSetName, string field, string key)
+		{
+			JToken map = DataSet(dataSetName)?[field];
+			if (map == null || key == null)
+			{
+				return null;
+			}
+			int index = map["Keys"].Select(k => (string)k).ToList().IndexOf(key);
+			return index < 0 ? null : map["Values"][index] as JObject;
 		}
 
 		private static void Load()
@@ -157,73 +155,16 @@ namespace GameServer
 			string bundles = Path.Combine(folder, "Local", "android", "Bundles");
 			if (Directory.Exists(bundles))
 			{
-				foreach (string file in Directory.GetFiles(bundles, "data_*", SearchOption.AllDirectories))
+				foreach (string file in Directory.GetFiles(bundles, "data_*.json", SearchOption.AllDirectories))
 				{
-					Add(Path.GetFileName(file).Split('.')[0], file);
+					dataSets[Path.GetFileName(file).Split('.')[0].ToLowerInvariant()] = JToken.Parse(File.ReadAllText(file));
 				}
 			}
-			string defaults = Directory.Exists(Path.Combine(folder, "Data")) ? Directory.GetFiles(Path.Combine(folder, "Data"), "PlayerDefaults.*").FirstOrDefault() : null;
-			if (defaults != null)
+			string defaults = Path.Combine(folder, "Data", "PlayerDefaults.json");
+			if (File.Exists(defaults))
 			{
-				Add("Data/PlayerDefaults", defaults);
+				dataSets["data/playerdefaults"] = JToken.Parse(File.ReadAllText(defaults));
 			}
-		}
-
-		private static void Add(string name, string file)
-		{
-			JToken parsed = Parse(File.ReadAllText(file));
-			if (parsed != null)
-			{
-				dataSets[name.ToLowerInvariant()] = parsed;
-			}
-		}
-
-		private static JToken Parse(string text)
-		{
-			text = text.Trim();
-			if (!text.StartsWith("{") && !text.StartsWith("["))
-			{
-				return null;
-			}
-			try
-			{
-				return JToken.Parse(text);
-			}
-			catch (Exception)
-			{
-				return null;
-			}
-		}
-
-		private static JToken FindSection(JToken token, string sectionName)
-		{
-			if (token is JObject obj)
-			{
-				foreach (JProperty property in obj.Properties())
-				{
-					if (string.Equals(property.Name, sectionName, StringComparison.OrdinalIgnoreCase))
-					{
-						return property.Value.Type == JTokenType.String ? Parse((string)property.Value) ?? property.Value : property.Value;
-					}
-				}
-			}
-			if (token is JContainer container)
-			{
-				foreach (JToken child in container.Children())
-				{
-					JToken value = child is JProperty property ? property.Value : child;
-					if (value.Type == JTokenType.String)
-					{
-						value = Parse((string)value);
-					}
-					JToken found = value == null ? null : FindSection(value, sectionName);
-					if (found != null)
-					{
-						return found;
-					}
-				}
-			}
-			return null;
 		}
 	}
 }

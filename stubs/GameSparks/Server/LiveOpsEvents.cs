@@ -1,9 +1,9 @@
 /*
  * Part of the game-server stand-in: the event scripts for what the backend runs around play: the
  * runtime feature switches, the invite campaign, targeted notifications and the daily check-in
- * rewards (claimed rewards arrive as inbox messages). The switches, the campaign and the reward
- * calendar are the server's own settings, kept here; the game data's sections of the same names
- * replace them where present. See shared/server-protocol.md 1.3 and 1.4.
+ * rewards (claimed rewards arrive as inbox messages). The switches, the campaign (no reward tiers)
+ * and the reward calendar are the server's own settings, kept here. See shared/server-protocol.md
+ * 1.3 and 1.4.
  */
 using System;
 using System.Collections.Generic;
@@ -18,7 +18,7 @@ namespace GameServer
 
 		private static readonly string[] features = { "starterPacks", "chipKingSale", "friendInvites", "oneTimeSales", "chipMastery", "gachaBoxEventButton", "swrveTracking" };
 
-		private static readonly JArray defaultRewardSets = JArray.Parse(
+		private static readonly JArray rewardSets = JArray.Parse(
 			"[{'id':'checkin_1','checkInCount':1,'items':[{'type':'Soft','value':'500'}]}," +
 			"{'id':'checkin_3','checkInCount':3,'items':[{'type':'Social','value':'50'}]}," +
 			"{'id':'checkin_7','checkInCount':7,'items':[{'type':'Premium','value':'20'}]}]");
@@ -47,9 +47,6 @@ namespace GameServer
 			return new JObject { ["rev"] = RUNTIME_REV, ["data"] = new JObject { ["features"] = switches } };
 		}
 
-		/// <summary>
-		/// The invite campaign: no reward tiers unless the data defines them.
-		/// </summary>
 		private static JObject GetCampaign(PlayerSave player, JObject request)
 		{
 			JArray completed = player.Root["a2uCompleted"] as JArray ?? new JArray();
@@ -59,7 +56,7 @@ namespace GameServer
 				["subjectStringId"] = string.Empty,
 				["messageStringId"] = string.Empty,
 				["inviteLink"] = string.Empty,
-				["rewardTiers"] = GameData.Section("Campaign Reward Tiers") ?? new JArray(),
+				["rewardTiers"] = new JArray(),
 				["a2u"] = new JObject { ["campaigns"] = new JArray(completed.Select(id => new JObject { ["campaignId"] = id, ["completed"] = true })) }
 			};
 		}
@@ -73,11 +70,6 @@ namespace GameServer
 			}
 			completed.Add(request["campaignId"]);
 			return null;
-		}
-
-		private static JArray RewardSets()
-		{
-			return GameData.Section("Daily Reward Sets") as JArray ?? defaultRewardSets;
 		}
 
 		private static JObject Rewards(PlayerSave player)
@@ -109,7 +101,7 @@ namespace GameServer
 		private static JObject GetDailyRewards(PlayerSave player, JObject request)
 		{
 			JObject rewards = ThisMonth(player, long.Parse(request["clientTs"].ToString()));
-			return new JObject { ["rewardSets"] = RewardSets(), ["checkIns"] = rewards["checkIns"], ["rewardHistory"] = new JObject { ["rewardIds"] = rewards["rewardIds"] } };
+			return new JObject { ["rewardSets"] = rewardSets, ["checkIns"] = rewards["checkIns"], ["rewardHistory"] = new JObject { ["rewardIds"] = rewards["rewardIds"] } };
 		}
 
 		private static JObject CheckIn(PlayerSave player, JObject request)
@@ -131,7 +123,7 @@ namespace GameServer
 		{
 			string rewardId = (string)request["rewardId"];
 			JObject rewards = Rewards(player);
-			JToken rewardSet = RewardSets().FirstOrDefault(set => (string)set["id"] == rewardId);
+			JToken rewardSet = rewardSets.FirstOrDefault(set => (string)set["id"] == rewardId);
 			bool claimable = rewardSet != null
 				&& rewards["checkIns"].Count() >= (int)rewardSet["checkInCount"]
 				&& !rewards["rewardIds"].Any(id => (string)id == rewardId);

@@ -33,21 +33,21 @@ namespace GameServer
 		/// </summary>
 		public static JObject Fortress(IEnumerable<Tuple<string, int, string>> units)
 		{
-			JObject environment = GameData.Rows("Environments").FirstOrDefault();
-			JObject chunk = GameData.Rows("Environment Chunks").FirstOrDefault();
+			JObject mission = GameData.Mission("1") ?? new JObject();
+			JToken chunk = mission.SelectToken("WaveSets[0].availableWaveDefs[0].EnvironmentChunkId");
 			return new JObject
 			{
 				["missionid"] = "pvp",
 				["missionnameid"] = string.Empty,
-				["environmentid"] = environment?["environmentid"] ?? string.Empty,
-				["skybox"] = string.Empty,
+				["environmentid"] = mission["EnvironmentId"] ?? string.Empty,
+				["skybox"] = mission["SkyboxAsset"] ?? string.Empty,
 				["isValidFortress"] = units.Any().ToString(),
-				["waves"] = new JArray(new JObject
+				["waves"] = new JArray(units.Select(u => new JObject
 				{
-					["environmentchunkid"] = chunk?["chunkid"] ?? string.Empty,
-					["wavetypeid"] = string.Empty,
-					["enemyunits"] = new JArray(units.Select(u => new JObject { ["unitid"] = u.Item1, ["unitlevel"] = u.Item2.ToString(), ["inventoryid"] = u.Item3 }))
-				})
+					["environmentchunkid"] = chunk ?? string.Empty,
+					["wavetypeid"] = "normal",
+					["enemyunits"] = new JArray(new JObject { ["unitid"] = u.Item1, ["unitlevel"] = u.Item2.ToString(), ["inventoryid"] = u.Item3 })
+				}))
 			};
 		}
 
@@ -67,8 +67,9 @@ namespace GameServer
 				.ToList();
 			foreach (JObject npc in GameData.Rows("data_npc", "NPC"))
 			{
-				JObject levelRow = GameData.Rows("Level Data Map").FirstOrDefault(row => GameData.Int(row, "level") == GameData.Int(npc, "level", 1));
+				JObject levelRow = GameData.Rows("data_playersettings", "Level Data Map").FirstOrDefault(row => GameData.Int(row, "level") == GameData.Int(npc, "level", 1));
 				int unitLevel = GameData.Int(npc, "level", 1);
+				int waveCount = GameData.Int(npc["pvpData"] as JObject, "waveCount", 1);
 				opponents.Add(new JObject
 				{
 					["profile"] = new JObject
@@ -80,7 +81,8 @@ namespace GameServer
 						["leaderunitxp"] = GameData.Int(npc, "unitxp"),
 						["tsLastPlayed"] = Server.Now()
 					},
-					["fortress"] = Fortress(new[] { Tuple.Create((string)npc["unitid"], unitLevel, string.Empty) })
+					["pvpData"] = npc["pvpData"],
+					["fortress"] = Fortress(Enumerable.Repeat(Tuple.Create((string)npc["unitid"], unitLevel, string.Empty), waveCount))
 				});
 			}
 			return opponents;
@@ -91,22 +93,22 @@ namespace GameServer
 		/// </summary>
 		private static string PvPUnitId(string unitId)
 		{
-			string pvpUnitId = (string)GameData.Row("Player Units", "unituniqueid", unitId)?["pvpunitid"];
+			string pvpUnitId = (string)GameData.PlayerUnit(unitId)?["PvPUnitId"];
 			return string.IsNullOrEmpty(pvpUnitId) ? unitId : pvpUnitId;
 		}
 
 		private static JObject PvPData(JObject fortress)
 		{
 			List<JToken> units = fortress.SelectTokens("waves[*].enemyunits[*]").Where(u => !string.IsNullOrEmpty((string)u["unitid"])).ToList();
-			List<JObject> defs = units.Select(u => GameData.Row("Enemy Units", "unituniqueid", PvPUnitId((string)u["unitid"]))).ToList();
-			Func<string, int> count = group => defs.Count(d => string.Equals((string)d?["affinitygroup"], group, StringComparison.OrdinalIgnoreCase));
+			List<JObject> defs = units.Select(u => GameData.EnemyUnit(PvPUnitId((string)u["unitid"]))).Where(d => d != null).ToList();
+			Func<string, int> count = group => defs.Count(d => string.Equals((string)d["AffinityGroup"], group, StringComparison.OrdinalIgnoreCase));
 			return new JObject
 			{
 				["fortressScore"] = units.Sum(u => GameData.Int((JObject)u, "unitlevel", 1)),
 				["commanderUnitId"] = units.Count == 0 ? string.Empty : PvPUnitId((string)units[0]["unitid"]),
-				["atk"] = defs.Sum(d => GameData.Int(d, "atk-min")),
-				["def"] = defs.Sum(d => GameData.Int(d, "def-min")),
-				["hp"] = defs.Sum(d => GameData.Int(d, "hp-min")),
+				["atk"] = defs.Sum(d => (int)(float)d["AttackRange"]["Min"]),
+				["def"] = defs.Sum(d => (int)(float)d["DefenseRange"]["Min"]),
+				["hp"] = defs.Sum(d => (int)(float)d["HPRange"]["Min"]),
 				["waveCount"] = fortress["waves"].Count(),
 				["affinityCounts"] = new JObject { ["rock"] = count("rock"), ["paper"] = count("paper"), ["scissors"] = count("scissors"), ["none"] = units.Count - count("rock") - count("paper") - count("scissors") },
 				["energyAttackCost"] = 1
@@ -137,7 +139,7 @@ namespace GameServer
 			}
 			JObject match = opponents[random.Next(opponents.Count)];
 			JObject profile = (JObject)match["profile"];
-			profile["pvpData"] = PvPData((JObject)match["fortress"]);
+			profile["pvpData"] = match["pvpData"] as JObject ?? PvPData((JObject)match["fortress"]);
 			player.Root["pvpMatch"] = match;
 			reply["result"] = new JObject { ["matchProfile"] = profile };
 			return reply;

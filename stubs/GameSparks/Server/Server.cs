@@ -81,6 +81,13 @@ namespace GameServer
 			{
 				reply["error"] = error.Errors;
 			}
+			catch (Exception exception)
+			{
+				// A script that fails answers as GameSparks does: an error the client cannot
+				// handle, which it retries.
+				Debug.LogError("Game server: " + request["eventKey"] + " failed: " + exception);
+				reply["error"] = new JObject { ["script"] = exception.Message };
+			}
 			return reply;
 		}
 

@@ -67,7 +67,7 @@ namespace GameServer
 			{
 				throw new ScriptError("130");
 			}
-			int cost = unitIds.Distinct().Sum(id => GameData.Int(GameData.Row("Player Units", "unituniqueid", (string)player.Unit(id)["unitId"]), "cost"));
+			int cost = unitIds.Distinct().Sum(id => GameData.Int(GameData.PlayerUnit((string)player.Unit(id)["unitId"]), "Cost"));
 			if (cost > (int)player.Blob["deckCostLimit"])
 			{
 				throw new ScriptError("160");
@@ -118,15 +118,15 @@ namespace GameServer
 			{
 				throw new ScriptError("370");
 			}
-			JObject target = GameData.Row("Player Units", "unituniqueid", (string)GameData.Row("Player Units", "unituniqueid", (string)unit["unitId"])?["promotiontargetunitid"]);
+			JObject target = GameData.PlayerUnit((string)GameData.PlayerUnit((string)unit["unitId"])?["PromotionTargetUnitID"]);
 			if (target == null)
 			{
 				throw new ScriptError("380");
 			}
 			player.Spend("soft", (int)data["promotionCost"], "310");
 			materialIds.ForEach(id => player.Units.Remove(id));
-			string newUnitId = (string)target["unituniqueid"];
-			int newUnitLevel = GameData.Int(target, "lvl-start", 1);
+			string newUnitId = (string)target["Id"];
+			int newUnitLevel = (int)target["LevelRange"]["Min"];
 			unit["unitId"] = newUnitId;
 			unit["xp"] = GameData.UnitXP(newUnitId, newUnitLevel);
 			JObject history = (JObject)player.Blob["inventory"]["UnitHistoryVO"]["UnitHistory"];
