@@ -4,7 +4,9 @@
  * no file, its clones and the children made on it) makes a missing child when Transform.Find
  * asks for one and adds a component when GetComponent<T>() finds none; a component added to
  * it gets each serialized reference field (a GameObject or Component type, left null) filled
- * with a placeholder child named after the field. Arrays and lists stay empty.
+ * with a placeholder child named after the field (of the stand-in's own components, only a
+ * scroll rect's content and viewport and an input field's text are such fields). Arrays and
+ * lists stay empty.
  */
 using System;
 using System.Collections.Generic;
@@ -45,7 +47,7 @@ namespace UnityEngine
 			{
 				foreach (FieldInfo f in Serialization.Fields(type))
 				{
-					if (f.DeclaringType.Assembly == typeof(Object).Assembly || !Serialization.IsSerialized(f))
+					if (!Serialization.IsSerialized(f) || (f.DeclaringType.Assembly == typeof(Object).Assembly && f.GetCustomAttribute(typeof(SerializeField)) == null))
 					{
 						continue;
 					}

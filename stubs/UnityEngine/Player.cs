@@ -57,9 +57,16 @@ namespace UnityEngine
 
 		public static void Init(string resourcesRoot, string runFolder)
 		{
-			foreach (GameObject go in roots.ToArray())
+			foreach (GameObject root in roots.ToArray())
 			{
-				go.destroyed = true;
+				foreach (GameObject go in Walk(root, false))
+				{
+					foreach (Component c in go.components)
+					{
+						c.destroyed = true;
+					}
+					go.destroyed = true;
+				}
 			}
 			roots.Clear();
 			coroutines.Clear();
@@ -84,28 +91,31 @@ namespace UnityEngine
 
 		public static IEnumerable<GameObject> ActiveObjects()
 		{
+			List<GameObject> list = new List<GameObject>();
 			foreach (GameObject root in roots.ToArray())
 			{
-				foreach (GameObject go in Walk(root, true))
-				{
-					yield return go;
-				}
+				Collect(root, true, list);
 			}
+			return list;
 		}
 
-		static IEnumerable<GameObject> Walk(GameObject go, bool activeOnly)
+		static List<GameObject> Walk(GameObject go, bool activeOnly)
 		{
-			if (go.destroyed || (activeOnly && !go.activeInHierarchy))
+			List<GameObject> list = new List<GameObject>();
+			Collect(go, activeOnly, list);
+			return list;
+		}
+
+		static void Collect(GameObject go, bool activeOnly, List<GameObject> into)
+		{
+			if (go.destroyed || (activeOnly && !go.activeSelf))
 			{
-				yield break;
+				return;
 			}
-			yield return go;
-			foreach (Transform child in go.transform.children.ToArray())
+			into.Add(go);
+			foreach (Transform child in go.transform.children)
 			{
-				foreach (GameObject inner in Walk(child.gameObject, activeOnly))
-				{
-					yield return inner;
-				}
+				Collect(child.gameObject, activeOnly, into);
 			}
 		}
 
@@ -442,7 +452,7 @@ namespace UnityEngine
 				b.enableCalled = false;
 				Messages.Send(b, "OnDisable", null);
 			}
-			if (!active)
+			if (!active && coroutines.Count > 0)
 			{
 				StopCoroutines(b, null, null, null);
 			}

@@ -10,7 +10,8 @@
  *                 AssetBundle.CreateFromMemory(Immediate) opens (see AssetBundle).
  * Nothing found: a GameObject (or untyped) load gives a blank placeholder prefab (see
  * Placeholders), a Component type that prefab's component; a sprite, texture, audio clip,
- * material, font or other asset type a blank one; a TextAsset or ScriptableObject null.
+ * material, font or other asset type (an outside library's ScriptableObject too) a blank one;
+ * a TextAsset or one of the game's ScriptableObjects null.
  * The same path gives the same asset until Init or UnloadUnusedAssets.
  */
 using System;
@@ -159,7 +160,8 @@ namespace UnityEngine
 				}
 				return cached;
 			}
-			if (type == typeof(TextAsset) || typeof(ScriptableObject).IsAssignableFrom(type) || !placeholderWhenMissing)
+			bool gameData = typeof(ScriptableObject).IsAssignableFrom(type) && type.Assembly != typeof(Object).Assembly;
+			if (type == typeof(TextAsset) || gameData || !placeholderWhenMissing)
 			{
 				return null;
 			}

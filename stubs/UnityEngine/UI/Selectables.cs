@@ -273,13 +273,22 @@ namespace UnityEngine.UI
 			Flip();
 		}
 
-		protected override void OnDestroy()
+		protected override void OnEnable()
+		{
+			base.OnEnable();
+			if (toggleGroup != null)
+			{
+				toggleGroup.RegisterToggle(this);
+			}
+		}
+
+		protected override void OnDisable()
 		{
 			if (toggleGroup != null)
 			{
 				toggleGroup.UnregisterToggle(this);
 			}
-			base.OnDestroy();
+			base.OnDisable();
 		}
 	}
 
@@ -487,8 +496,16 @@ namespace UnityEngine.UI
 		public int characterLimit { get; set; }
 		public ContentType contentType { get; set; }
 		public LineType lineType { get; set; }
+		[SerializeField]
+		Text m_TextComponent;
+
 		public Graphic placeholder { get; set; }
-		public Text textComponent { get; set; }
+
+		public Text textComponent
+		{
+			get { return m_TextComponent; }
+			set { m_TextComponent = value; }
+		}
 		public bool readOnly { get; set; }
 
 		public bool isFocused
@@ -555,9 +572,22 @@ namespace UnityEngine.UI
 		}
 
 		Vector2 position = new Vector2(0f, 1f);
+		[SerializeField]
+		RectTransform m_Content;
+		[SerializeField]
+		RectTransform m_Viewport;
 
-		public RectTransform content { get; set; }
-		public RectTransform viewport { get; set; }
+		public RectTransform content
+		{
+			get { return m_Content; }
+			set { m_Content = value; }
+		}
+
+		public RectTransform viewport
+		{
+			get { return m_Viewport; }
+			set { m_Viewport = value; }
+		}
 		public bool horizontal { get; set; } = true;
 		public bool vertical { get; set; } = true;
 		public MovementType movementType { get; set; } = MovementType.Elastic;
