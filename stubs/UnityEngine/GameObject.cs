@@ -354,7 +354,8 @@ namespace UnityEngine
 			{
 				if (c is MonoBehaviour)
 				{
-					received |= Messages.Send(c, methodName, value);
+					object result;
+					received |= Messages.Deliver(c, methodName, value, out result);
 				}
 			}
 			if (!received && options == SendMessageOptions.RequireReceiver)
@@ -382,7 +383,8 @@ namespace UnityEngine
 		{
 			foreach (MonoBehaviour b in GetComponentsInChildren<MonoBehaviour>())
 			{
-				Messages.Send(b, methodName, parameter);
+				object result;
+				Messages.Deliver(b, methodName, parameter, out result);
 			}
 		}
 

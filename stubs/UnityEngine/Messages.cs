@@ -15,9 +15,9 @@ namespace UnityEngine
 
 		const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
-		static MethodInfo Find(Type type, string name)
+		static MethodInfo Find(Type type, string name, int minParameters, int maxParameters)
 		{
-			string key = type.AssemblyQualifiedName + ":" + name;
+			string key = type.AssemblyQualifiedName + ":" + name + ":" + minParameters + maxParameters;
 			MethodInfo found;
 			if (cache.TryGetValue(key, out found))
 			{
@@ -27,9 +27,10 @@ namespace UnityEngine
 			{
 				foreach (MethodInfo m in t.GetMethods(Flags))
 				{
-					if (m.Name == name && m.GetParameters().Length <= 1 && !m.ContainsGenericParameters)
+					int count = m.GetParameters().Length;
+					if (m.Name == name && count >= minParameters && count <= maxParameters && !m.ContainsGenericParameters)
 					{
-						if (found == null || m.GetParameters().Length == 0)
+						if (found == null || count == 0)
 						{
 							found = m;
 						}
@@ -44,9 +45,13 @@ namespace UnityEngine
 			return found;
 		}
 
+		/// <summary>
+		/// A message with no argument (Awake, Update, an Invoke target ...) calls only a method
+		/// without parameters; with an argument (OnApplicationPause) only one with a parameter.
+		/// </summary>
 		public static bool Send(object target, string name, object argument)
 		{
-			MethodInfo method = Find(target.GetType(), name);
+			MethodInfo method = argument == null ? Find(target.GetType(), name, 0, 0) : Find(target.GetType(), name, 1, 1);
 			if (method == null)
 			{
 				return false;
@@ -55,10 +60,24 @@ namespace UnityEngine
 			return true;
 		}
 
-		public static object Call(object target, string name, object argument)
+		/// <summary>
+		/// SendMessage and StartCoroutine(name, value): a method with or without the parameter;
+		/// false when there is none.
+		/// </summary>
+		public static bool Deliver(object target, string name, object argument, out object result)
 		{
-			MethodInfo method = Find(target.GetType(), name);
-			return method == null ? null : Invoke(target, method, argument);
+			MethodInfo method = Find(target.GetType(), name, 0, 1);
+			result = method == null ? null : Invoke(target, method, argument);
+			return method != null;
+		}
+
+		/// <summary>
+		/// Start, which may be a coroutine: its result.
+		/// </summary>
+		public static object Call(object target, string name)
+		{
+			MethodInfo method = Find(target.GetType(), name, 0, 0);
+			return method == null ? null : Invoke(target, method, null);
 		}
 
 		static object Invoke(object target, MethodInfo method, object argument)

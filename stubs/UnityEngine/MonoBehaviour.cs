@@ -30,7 +30,9 @@ namespace UnityEngine
 
 		public Coroutine StartCoroutine(string methodName, object value)
 		{
-			IEnumerator routine = Messages.Call(this, methodName, value) as IEnumerator;
+			object result;
+			Messages.Deliver(this, methodName, value, out result);
+			IEnumerator routine = result as IEnumerator;
 			if (routine == null)
 			{
 				Debug.LogError("Coroutine '" + methodName + "' couldn't be started!");

@@ -157,7 +157,7 @@ namespace UnityEngine
 				if (!b.startCalled && b.isActiveAndEnabled)
 				{
 					b.startCalled = true;
-					IEnumerator routine = Messages.Call(b, "Start", null) as IEnumerator;
+					IEnumerator routine = Messages.Call(b, "Start") as IEnumerator;
 					if (routine != null)
 					{
 						StartCoroutine(b, routine);
