@@ -1,0 +1,65 @@
+/*
+ * Stand-in for Prime31 Play Game Services' GPGManager: the events through which the plugin
+ * answers sign-in, achievement, score and data requests (PlayGameServices raises them).
+ */
+using System;
+using System.Collections.Generic;
+
+namespace Prime31
+{
+	public static class GPGManager
+	{
+		public static event Action<string> authenticationSucceededEvent;
+		public static event Action<string> authenticationFailedEvent;
+		public static event Action<string> reloadDataForKeySucceededEvent;
+		public static event Action<string> reloadDataForKeyFailedEvent;
+		public static event Action<string> revealAchievementSucceededEvent;
+		public static event Action<string, string> revealAchievementFailedEvent;
+		public static event Action<string, bool> incrementAchievementSucceededEvent;
+		public static event Action<string, string> incrementAchievementFailedEvent;
+		public static event Action<string, bool> unlockAchievementSucceededEvent;
+		public static event Action<string, string> unlockAchievementFailedEvent;
+		public static event Action<string, Dictionary<string, object>> submitScoreSucceededEvent;
+		public static event Action<string, string> submitScoreFailedEvent;
+
+		internal static void OnAuthenticationFailed(string error)
+		{
+			if (authenticationFailedEvent != null)
+			{
+				authenticationFailedEvent(error);
+			}
+		}
+
+		internal static void OnRevealAchievementFailed(string achievementId, string error)
+		{
+			if (revealAchievementFailedEvent != null)
+			{
+				revealAchievementFailedEvent(achievementId, error);
+			}
+		}
+
+		internal static void OnIncrementAchievementFailed(string achievementId, string error)
+		{
+			if (incrementAchievementFailedEvent != null)
+			{
+				incrementAchievementFailedEvent(achievementId, error);
+			}
+		}
+
+		internal static void OnUnlockAchievementFailed(string achievementId, string error)
+		{
+			if (unlockAchievementFailedEvent != null)
+			{
+				unlockAchievementFailedEvent(achievementId, error);
+			}
+		}
+
+		internal static void OnSubmitScoreFailed(string leaderboardId, string error)
+		{
+			if (submitScoreFailedEvent != null)
+			{
+				submitScoreFailedEvent(leaderboardId, error);
+			}
+		}
+	}
+}

@@ -1,0 +1,12 @@
+/*
+ * Stand-in for TextMeshPro's font asset (TextMeshProFont); fonts draw nothing here, so it holds
+ * nothing.
+ */
+using UnityEngine;
+
+namespace TMPro
+{
+	public class TextMeshProFont : ScriptableObject
+	{
+	}
+}
