@@ -11,7 +11,6 @@
 using System;
 using System.Collections;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using UnityEngine;
 
 public class iTween : MonoBehaviour
@@ -374,7 +373,7 @@ public class iTween : MonoBehaviour
 		{
 			Color a = (Color)from;
 			Color b = (Color)to;
-			return new Vector4(b.r - a.r, b.g - a.g, b.b - a.b, b.a - a.a).magnitude;
+			return Mathf.Sqrt((b.r - a.r) * (b.r - a.r) + (b.g - a.g) * (b.g - a.g) + (b.b - a.b) * (b.b - a.b) + (b.a - a.a) * (b.a - a.a));
 		}
 		return Mathf.Abs(Convert.ToSingle(to) - Convert.ToSingle(from));
 	}
@@ -451,7 +450,8 @@ public class iTween : MonoBehaviour
 			}
 			catch (TargetInvocationException e)
 			{
-				ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+				// As with SendMessage, a failing receiver is logged and the tween goes on.
+				Debug.LogException(e.InnerException);
 			}
 		}
 	}
