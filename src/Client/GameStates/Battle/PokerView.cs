@@ -12,7 +12,6 @@
 using Core;
 using Poker.Client.Audio;
 using Poker.Client.Card;
-using Poker.Client.Card.Actions;
 using Poker.Client.FX;
 using Poker.Client.Test;
 using Poker.Shared.DataModel;
@@ -1344,7 +1343,7 @@ namespace Poker.Client.GameStates.Battle
         /// </summary>
         /// <param name="cardModel"></param>
         /// <param name="createnew"></param>
-        public CardView GetCardView(CardModel cardModel, bool createNew)
+        public CardView GetCardView(CardModel cardModel, bool createNew = false)
         {
             // A missing model returns null unless createNew is true. In that case a view is built
             // at the deck anchor and stored.
