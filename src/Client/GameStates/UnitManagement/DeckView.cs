@@ -11,7 +11,6 @@ using GameSparks;
 using Poker.Client.GameStates.Battle;
 using Poker.Client.GameStates.Overlay;
 using Poker.Client.GameStates.UnitManagement;
-using Poker.Client.GameStates.Wallet;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
 using System;
@@ -135,7 +134,7 @@ namespace Poker.Client.GameStates.UnitManagement
             cardContainers.Clear();
         }
 
-		public void UpdateEditingState(bool animate)
+		public void UpdateEditingState(bool animate = false)
 		{
 			foreach(var container in cardContainers.Values)
 			{
@@ -165,7 +164,7 @@ namespace Poker.Client.GameStates.UnitManagement
 		/// A slot takes touches only when enabled is true and its face value is in activeSlots. A
 		/// null list disables touch on every slot.
 		/// </summary>
-		public void EnableCardTouch(bool enabled, List<FaceValues> activeSlots)
+		public void EnableCardTouch(bool enabled, List<FaceValues> activeSlots = null)
 		{
 			foreach(var container in cardContainers.Values)
 			{
