@@ -16,7 +16,8 @@ namespace GameSparks.Core
 
 		public static void Post(Action action)
 		{
-			if (instance == null)
+			// A new scene (the engine starting over) takes the old object with it.
+			if (instance == null || instance.gameObject == null)
 			{
 				GameObject go = new GameObject("GameSparks");
 				DontDestroyOnLoad(go);
