@@ -15,17 +15,11 @@ using Core;
 using Poker.Client.API;
 using Poker.Shared.DataModel;
 using UnityEngine;
-using Core.Faults;
 using Core.JSON;
-using Core.Store.Receipt;
 using Poker.Client.DailyRewards;
-using Poker.Client.LocationBasedOffers.CheckIn;
-using Poker.Client.Settings;
 using Poker.Shared.Managers;
-using Poker.Client.Notifications;
 using GameSparks.Core;
 using GameSparks.Api.Responses;
-using Poker.Client.Scene;
 
 namespace Poker.Client.API
 {

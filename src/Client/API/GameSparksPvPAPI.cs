@@ -6,7 +6,6 @@ namespace Poker.Client.API
     using Poker.Shared;
     using Poker.Shared.DataModel;
     using Poker.Shared.Managers;
-    using Poker.Shared.Utils;
 
     using global::GameSparks.Api.Requests;
 

@@ -4,7 +4,6 @@ namespace Poker.Client.API
     using Core;
     using Poker.Client.Managers;
     using Poker.Shared.DataModel;
-    using Poker.Shared.Utils;
     using global::GameSparks.Api.Requests;
     using global::GameSparks.Api.Responses;
 

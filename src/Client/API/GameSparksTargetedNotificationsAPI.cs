@@ -5,8 +5,6 @@ namespace Poker.Client.API
     using Core;
     using Poker.Client.GameSparks;    
     using Poker.Shared.DataModel;
-    using Poker.Shared.Utils;
-    using Poker.Shared.VO;
 
     using global::GameSparks.Api.Requests;
     using global::GameSparks.Api.Responses;

@@ -2,7 +2,6 @@
 
 using System;
 using Core;
-using Poker.Shared.Collections;
 using Poker.Shared.Managers;
 using Poker.Shared.DataModel;
 using GameSparks.Api.Requests;

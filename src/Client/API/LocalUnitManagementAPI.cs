@@ -8,7 +8,6 @@
  */
 using UnityEngine;
 
-using Poker.Shared.Collections;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
 
