@@ -1,8 +1,10 @@
 /*
  * Part of the game-server stand-in: the event scripts for PvP. A match is another player's
- * fortress or, mostly, an NPC from the game data defending with its unit; the battle against it is
- * sent as a mission whose waves hold the defenders' PvP units. The attacker is paid the points of
- * the client's tally in PvP currency. See shared/server-protocol.md 1.10.
+ * fortress or an NPC from the game data defending with its unit; the battle against it is sent as
+ * a mission whose waves hold the defenders' PvP units. The attacker is paid the points of the
+ * client's tally in PvP currency and scores them in the week's PvP event; a defending player hears
+ * of the attack in the inbox. When a week ends, its ranking is shown completed once and its
+ * reward, by rank, sent to the inbox. See shared/server-protocol.md 1.10.
  */
 using System;
 using System.Collections.Generic;
@@ -23,8 +25,8 @@ namespace GameServer
 			events["getPvPMatch"] = GetMatch;
 			events["StartPvPBattle"] = StartBattle;
 			events["EndPvPBattle"] = EndBattle;
-			events["getPvPEventV2"] = (player, request) => null;
-			events["completePvPEvent"] = (player, request) => null;
+			events["getPvPEventV2"] = GetEvent;
+			events["completePvPEvent"] = CompleteEvent;
 		}
 
 		/// <summary>
@@ -206,6 +208,20 @@ namespace GameServer
 			player.AddXP(xp);
 			player.Add("soft", coins);
 			player.Add("pvp", points);
+			Score(player, points);
+
+			JObject match = player.Root["pvpMatch"] as JObject;
+			PlayerSave defender = match == null ? null : AccountEvents.OtherPlayers(player).FirstOrDefault(other => other.Id == (string)match["profile"]["id"]);
+			if (defender != null)
+			{
+				JObject reward = new JObject { ["eventPoints"] = points, ["attackerProfile"] = player.Profile() };
+				if (!won)
+				{
+					reward["amount"] = GameData.Setting("PvPSettings", "pvp_attacker_participation_pts", 10);
+				}
+				SocialEvents.Deliver(defender, "pvpDefenseReward", player.Id, player.Name, new JObject { ["reward"] = reward });
+				defender.Save();
+			}
 			player.Root["pvpMatch"] = null;
 			return new JObject
 			{
@@ -217,6 +233,100 @@ namespace GameServer
 					["energyData"] = player.EnergyData()
 				}
 			};
+		}
+	
+		/// <summary>
+		/// The PvP event of this week (Monday to Monday, UTC): its id and when it ends.
+		/// </summary>
+		private static Tuple<string, long> ThisWeek()
+		{
+			DateTime today = DateTime.UtcNow.Date;
+			DateTime monday = today.AddDays(-(((int)today.DayOfWeek + 6) % 7));
+			return Tuple.Create("pvp_" + monday.ToString("yyyyMMdd"), new DateTimeOffset(monday.AddDays(7)).ToUnixTimeSeconds());
+		}
+
+		/// <summary>
+		/// The player's entry in the week's event, a new one when the week has changed; the last
+		/// week's entry is kept until its reward is sent.
+		/// </summary>
+		private static JObject Entry(PlayerSave player)
+		{
+			Tuple<string, long> week = ThisWeek();
+			JObject entry = player.Root["pvpEvent"] as JObject;
+			if (entry == null || (string)entry["id"] != week.Item1)
+			{
+				if (entry != null && (int)entry["score"] > 0)
+				{
+					player.Root["pvpEventEnded"] = entry;
+				}
+				player.Root["pvpEvent"] = entry = new JObject { ["id"] = week.Item1, ["expiration"] = week.Item2, ["score"] = 0 };
+			}
+			return entry;
+		}
+
+		private static void Score(PlayerSave player, int points)
+		{
+			JObject entry = Entry(player);
+			entry["score"] = (int)entry["score"] + points;
+		}
+
+		/// <summary>
+		/// The event as PvPEvent reads it: the players who scored in it, ranked by score.
+		/// </summary>
+		private static JObject Ranking(PlayerSave player, JObject entry, bool completed)
+		{
+			string eventId = (string)entry["id"];
+			List<Tuple<PlayerSave, int>> scores = new List<Tuple<PlayerSave, int>> { Tuple.Create(player, (int)entry["score"]) };
+			foreach (PlayerSave other in AccountEvents.OtherPlayers(player))
+			{
+				JObject theirs = new[] { other.Root["pvpEvent"], other.Root["pvpEventEnded"] }.OfType<JObject>().FirstOrDefault(e => (string)e["id"] == eventId);
+				if (theirs != null)
+				{
+					scores.Add(Tuple.Create(other, (int)theirs["score"]));
+				}
+			}
+			scores = scores.OrderByDescending(score => score.Item2).ToList();
+			return new JObject
+			{
+				["id"] = eventId,
+				["expiration"] = entry["expiration"],
+				["completed"] = completed,
+				["users"] = new JArray(scores.Select((score, index) => new JObject { ["id"] = score.Item1.Id, ["name"] = score.Item1.Name, ["score"] = score.Item2, ["rank"] = index + 1 }))
+			};
+		}
+
+		/// <summary>
+		/// An ended event whose reward is not yet sent comes first, completed; otherwise this
+		/// week's.
+		/// </summary>
+		private static JObject GetEvent(PlayerSave player, JObject request)
+		{
+			JObject current = Entry(player);
+			JObject ended = player.Root["pvpEventEnded"] as JObject;
+			return new JObject { ["data"] = ended != null ? Ranking(player, ended, true) : Ranking(player, current, false) };
+		}
+
+		/// <summary>
+		/// Sends the ended event's reward, if any, to the inbox: PvP currency by rank, the points
+		/// of a win for the player and each player ranked below.
+		/// </summary>
+		private static JObject CompleteEvent(PlayerSave player, JObject request)
+		{
+			JObject ended = player.Root["pvpEventEnded"] as JObject;
+			if (ended == null)
+			{
+				return null;
+			}
+			JObject ranking = Ranking(player, ended, true);
+			int rank = (int)ranking["users"].First(user => (string)user["id"] == player.Id)["rank"];
+			int amount = GameData.Setting("PvPSettings", "pvp_attacker_win_pts", 200) * (ranking["users"].Count() - rank + 1);
+			SocialEvents.Deliver(player, "pvpEventReward", "-1", string.Empty, new JObject
+			{
+				["rewardAmount"] = amount,
+				["reward"] = new JObject { ["rank"] = rank, ["items"] = new JArray(new JObject { ["type"] = "PVPC", ["count"] = amount }) }
+			});
+			player.Root["pvpEventEnded"] = null;
+			return null;
 		}
 	}
 }
