@@ -1,6 +1,6 @@
 /*
  * World-space helpers for RectTransforms: the rectangle a RectTransform covers in world space,
- * and drawing its four corners as debug lines.
+ * and marking its four corners with gizmo spheres of a given radius.
  */
 using UnityEngine;
 
@@ -21,14 +21,15 @@ namespace Core
 			return new Rect(xMin, yMin, xMax - xMin, yMax - yMin);
 		}
 
-		public static void DrawCorners(this RectTransform rectTransform, Color color, float duration = 0f)
+		public static void DrawCorners(this RectTransform rectTransform, Color color, float radius = 1f)
 		{
 			Vector3[] corners = new Vector3[4];
 			rectTransform.GetWorldCorners(corners);
+			Gizmos.color = color;
 
-			for (int i = 0; i < 4; i++)
+			foreach (Vector3 corner in corners)
 			{
-				Debug.DrawLine(corners[i], corners[(i + 1) % 4], color, duration);
+				Gizmos.DrawSphere(corner, radius);
 			}
 		}
 	}
