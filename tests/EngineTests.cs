@@ -1,0 +1,83 @@
+/*
+ * The game's Unity-dependent rules run on the engine stand-in: a UnityTimer counts its
+ * interval on the frame clock and fires its repeat count plus one times, a paused timer keeps
+ * its elapsed time, and ResourceManager's asynchronous load calls back a frame later with the
+ * file's text and answers later calls from its cache.
+ */
+using System.IO;
+using Core;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class EngineTests
+{
+	static string NewRun()
+	{
+		string run = Path.Combine(Path.GetTempPath(), "engine-tests-" + System.Guid.NewGuid().ToString("N"));
+		Directory.CreateDirectory(Path.Combine(run, "Resources"));
+		Player.Init(Path.Combine(run, "Resources"), run);
+		return run;
+	}
+
+	[Fact]
+	public void TimerFiresItsRepeatCountPlusOneTimesThenStops()
+	{
+		NewRun();
+		UnityTimer timer = new GameObject("Timer").AddComponent<UnityTimer>();
+		timer.Interval = 0.5f;
+		timer.RepeatCount = 2;
+		int fired = 0;
+		timer.TimerElapsed += () => fired++;
+
+		Player.Run(0.4f);
+		Assert.Equal(0, fired);
+		Player.Run(5f);
+
+		Assert.Equal(3, fired);
+		Assert.False(timer.Active);
+	}
+
+	[Fact]
+	public void PausedTimerKeepsTheTimeAlreadyCounted()
+	{
+		NewRun();
+		UnityTimer timer = new GameObject("Timer").AddComponent<UnityTimer>();
+		timer.Interval = 1f;
+		timer.RepeatCount = 0;
+		int fired = 0;
+		timer.TimerElapsed += () => fired++;
+
+		Player.Run(0.6f);
+		timer.Pause();
+		Player.Run(3f);
+		Assert.Equal(0, fired);
+
+		timer.Unpause();
+		Player.Run(0.3f);
+		Assert.Equal(0, fired);
+		Player.Run(0.3f);
+		Assert.Equal(1, fired);
+	}
+
+	[Fact]
+	public void AsyncResourceLoadCallsBackNextFrameAndThenFromCache()
+	{
+		string run = NewRun();
+		string path = "Data/Async" + System.Guid.NewGuid().ToString("N");
+		Directory.CreateDirectory(Path.Combine(run, "Resources", "Data"));
+		File.WriteAllText(Path.Combine(run, "Resources", path + ".txt"), "loaded text");
+
+		string received = null;
+		ResourceManager<TextAsset>.LoadAndGetAsync(path, asset => received = asset.text);
+		Assert.Null(received);
+		Player.Tick();
+		Player.Tick();
+		Assert.Equal("loaded text", received);
+
+		File.Delete(Path.Combine(run, "Resources", path + ".txt"));
+		string cached = null;
+		ResourceManager<TextAsset>.LoadAndGetAsync(path, asset => cached = asset.text);
+		Assert.Equal("loaded text", cached);
+	}
+}
