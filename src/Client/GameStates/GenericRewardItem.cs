@@ -9,12 +9,12 @@
 using Core;
 using Poker.Client.API;
 using Poker.Shared.DataModel;
-using Poker.Shared.JSON;
 using Poker.Shared.Managers;
 using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Poker.Client.GameStates.Social;
 
 namespace Poker.Client.GameStates {
 
