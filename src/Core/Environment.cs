@@ -2,7 +2,7 @@
  * The build's environment settings, read once from the Resources text asset "Environment" (a JSON
  * object): which backend environment the client talks to, whether assets come from the local
  * bundles shipped in Resources or from the CDN, the client version, the local storage folder, the
- * CDN root of each environment, and the GCM sender id. The
+ * CDN root of each environment, the GCM sender id and the Adjust key of each environment. The
  * device's identifiers are read from the device when first asked for.
  */
 using System;
@@ -25,6 +25,21 @@ namespace Core
 			Dev
 		}
 
+		/// <summary>
+		/// The Adjust app key and Adjust environment used for one of our environments.
+		/// </summary>
+		public class AdjustSetting
+		{
+			public readonly string AppKey;
+			public readonly com.adjust.sdk.AdjustEnvironment Environment;
+
+			public AdjustSetting(string appKey, com.adjust.sdk.AdjustEnvironment environment)
+			{
+				AppKey = appKey;
+				Environment = environment;
+			}
+		}
+
 		private static Environment instance;
 		private static string googleAdvertisingId;
 
@@ -34,6 +49,7 @@ namespace Core
 		private string localStoragePath;
 		private string gcmSenderId = string.Empty;
 		private Dictionary<Environments, string> cdnRoots = new Dictionary<Environments, string>();
+		private Dictionary<Environments, AdjustSetting> adjustAppKeys = new Dictionary<Environments, AdjustSetting>();
 
 		private Environment()
 		{
@@ -64,6 +80,14 @@ namespace Core
 			{
 				string name = environment.ToString();
 				cdnRoots[environment] = JSONUtils.String(settings, "cdnRoots/" + name, string.Empty);
+
+				JSONObject adjust = JSONUtils.Json(settings, "adjust/" + name);
+
+				if (adjust != null)
+				{
+					adjustAppKeys[environment] = new AdjustSetting(JSONUtils.String(adjust, "appKey", string.Empty),
+						JSONUtils.Enum(adjust, "environment", com.adjust.sdk.AdjustEnvironment.Sandbox));
+				}
 			}
 		}
 
@@ -128,6 +152,14 @@ namespace Core
 			get
 			{
 				return Instance.cdnRoots[Instance.currentEnvironment];
+			}
+		}
+
+		public static Dictionary<Environments, AdjustSetting> AdjustAppKeys
+		{
+			get
+			{
+				return Instance.adjustAppKeys;
 			}
 		}
 
