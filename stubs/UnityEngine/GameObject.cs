@@ -179,9 +179,9 @@ namespace UnityEngine
 		public Component GetComponent(Type type)
 		{
 			Component found = Find(type);
-			if (found == null && isPlaceholder && Player.CanAdd(type))
+			if (found == null && isPlaceholder && Player.CanAdd(Placeholders.Concrete(type)))
 			{
-				found = AddComponent(type);
+				found = AddComponent(Placeholders.Concrete(type));
 			}
 			return found;
 		}
@@ -261,7 +261,7 @@ namespace UnityEngine
 		{
 			List<T> found = new List<T>();
 			Collect(found, true, includeInactive);
-			if (found.Count == 0 && isPlaceholder && Player.CanAdd(typeof(T)))
+			if (found.Count == 0 && isPlaceholder && Player.CanAdd(Placeholders.Concrete(typeof(T))))
 			{
 				return GetComponent<T>();
 			}

@@ -19,6 +19,31 @@ namespace UnityEngine
 		const int MaxDepth = 8;
 		static readonly List<Type> filling = new List<Type>();
 
+		/// <summary>
+		/// The component a placeholder adds for a type: the type itself, or for the engine's
+		/// abstract UI and physics bases a plain kind of them (an Image for a Graphic ...).
+		/// </summary>
+		public static Type Concrete(Type type)
+		{
+			if (type == typeof(UI.Graphic) || type == typeof(UI.MaskableGraphic))
+			{
+				return typeof(UI.Image);
+			}
+			if (type == typeof(UI.LayoutGroup) || type == typeof(UI.HorizontalOrVerticalLayoutGroup))
+			{
+				return typeof(UI.VerticalLayoutGroup);
+			}
+			if (type == typeof(EventSystems.BaseRaycaster))
+			{
+				return typeof(UI.GraphicRaycaster);
+			}
+			if (type == typeof(UI.BaseMeshEffect))
+			{
+				return typeof(UI.Shadow);
+			}
+			return type;
+		}
+
 		public static GameObject MakePrefab(string name)
 		{
 			GameObject go = new GameObject(name, true, true);
@@ -61,7 +86,7 @@ namespace UnityEngine
 					{
 						continue;
 					}
-					if (!isGameObject && !typeof(Transform).IsAssignableFrom(ft) && (!Player.CanAdd(ft) || filling.Contains(ft)))
+					if (!isGameObject && !typeof(Transform).IsAssignableFrom(ft) && (!Player.CanAdd(Concrete(ft)) || filling.Contains(ft)))
 					{
 						continue;
 					}

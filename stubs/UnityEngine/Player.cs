@@ -12,6 +12,8 @@
  *                             returns done().
  *   Player.Quitting           set by Application.Quit; the host ends its loop on it.
  *   Player.Pause(bool paused) sends OnApplicationPause / OnApplicationFocus to every script.
+ *   Player.Click(GameObject) a tap: pointer down, up and click to the object's enabled
+ *                             handlers (Button.onClick, Toggle ...); false if none or inactive.
  *   Player.Roots              the scene's root GameObjects (in creation order).
  *   Player.ActiveObjects()    every active GameObject of the scene, depth first.
  *   Player.PathOf(GameObject) "Root/Child/Grandchild".
@@ -190,6 +192,32 @@ namespace UnityEngine
 					Messages.Send(b, "OnApplicationQuit", null);
 				}
 			}
+		}
+
+		/// <summary>
+		/// A tap on target as the event system delivers it: pointer down, pointer up and click to
+		/// the target's enabled handlers (a Button's onClick, a Toggle ...). False when the object
+		/// is inactive or has no pointer handler.
+		/// </summary>
+		public static bool Click(GameObject target)
+		{
+			if (target == null || !target.activeInHierarchy)
+			{
+				return false;
+			}
+			PointerEventData data = new PointerEventData(EventSystem.current)
+			{
+				button = PointerEventData.InputButton.Left,
+				pointerPress = target,
+				rawPointerPress = target,
+				clickCount = 1,
+				clickTime = Time.unscaledTime,
+				eligibleForClick = true
+			};
+			bool handled = ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
+			handled |= ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
+			handled |= ExecuteEvents.Execute(target, data, ExecuteEvents.pointerClickHandler);
+			return handled;
 		}
 
 		public static void Pause(bool paused)
