@@ -9,6 +9,7 @@ using System;
 using System.Collections.Generic;
 using Amazon;
 using Amazon.CognitoIdentity;
+using Amazon.MobileAnalyticsManager.Event;
 using UnityEngine;
 
 namespace Poker.Client.Analytics.AWS
