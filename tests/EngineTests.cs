@@ -2,7 +2,8 @@
  * The game's Unity-dependent rules run on the engine stand-in: a UnityTimer counts its
  * interval on the frame clock and fires its repeat count plus one times, a paused timer keeps
  * its elapsed time, and ResourceManager's asynchronous load calls back a frame later with the
- * file's text and answers later calls from its cache.
+ * file's text and answers later calls from its cache, and a RectTransformTweener moves and
+ * resizes its element to the target over frames and calls back once.
  */
 using System.IO;
 using Core;
@@ -79,5 +80,25 @@ public class EngineTests
 		string cached = null;
 		ResourceManager<TextAsset>.LoadAndGetAsync(path, asset => cached = asset.text);
 		Assert.Equal("loaded text", cached);
+	}
+
+	[Fact]
+	public void RectTweenerReachesTargetAndCallsBackOnce()
+	{
+		NewRun();
+		GameObject panel = new GameObject("Panel");
+		RectTransformTweener tweener = panel.AddComponent<RectTransformTweener>();
+		((RectTransform)panel.transform).sizeDelta = new Vector2(100f, 50f);
+		int completed = 0;
+
+		tweener.TweenTo(new Vector3(300f, 120f, 0f), false, 0, 0f, 1f, false, 0f, iTween.EaseType.linear, 200, 80, t => completed++);
+		Player.Run(0.5f);
+		Assert.Equal(0, completed);
+		Assert.InRange(panel.transform.position.x, 1f, 299f);
+		Player.Run(1f);
+
+		Assert.Equal(1, completed);
+		Assert.Equal(new Vector3(300f, 120f, 0f), panel.transform.position);
+		Assert.Equal(new Vector2(200f, 80f), tweener.RectTransform.sizeDelta);
 	}
 }

@@ -11,13 +11,13 @@ namespace UnityEngine
 {
 	internal static class Messages
 	{
-		static readonly Dictionary<string, MethodInfo> cache = new Dictionary<string, MethodInfo>();
+		static readonly Dictionary<(Type, string, int, int), MethodInfo> cache = new Dictionary<(Type, string, int, int), MethodInfo>();
 
 		const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
 
 		static MethodInfo Find(Type type, string name, int minParameters, int maxParameters)
 		{
-			string key = type.AssemblyQualifiedName + ":" + name + ":" + minParameters + maxParameters;
+			(Type, string, int, int) key = (type, name, minParameters, maxParameters);
 			MethodInfo found;
 			if (cache.TryGetValue(key, out found))
 			{
