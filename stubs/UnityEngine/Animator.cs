@@ -2,6 +2,15 @@
  * Stand-in for the Unity engine: Animator and the legacy particle system. The animator keeps
  * its parameters and the state last played on each layer; a played clip counts as ended at
  * once (normalizedTime 1). StringToHash is the CRC-32 of the name.
+ * Animation events: an animator's controller lists its states, each with the events its clip
+ * sends and the state that follows it. A state entered by Play, or by SetTrigger naming its
+ * trigger, sends its events to the animator's GameObject (as SendMessage) in the next frame's
+ * animation step (after Update), then the following state is entered. An animator with no
+ * controller set loads Resources "Animators/<its GameObject's name without (Clone)>"; a
+ * `.asset.json` there reads, for example:
+ *   {"$type": "UnityEngine.RuntimeAnimatorController", "states": [
+ *     {"name": "Enter", "trigger": "Off_Enter", "events": [{"function": "DispatchEvent",
+ *      "stringParameter": "entered"}], "next": "Idle"}, {"name": "Idle"}]}
  */
 using System;
 using System.Collections.Generic;
@@ -10,6 +19,53 @@ namespace UnityEngine
 {
 	public class RuntimeAnimatorController : Object
 	{
+		[Serializable]
+		public class AnimationEventData
+		{
+			public string function;
+			public string stringParameter;
+		}
+
+		[Serializable]
+		public class StateData
+		{
+			public string name;
+			public string trigger;
+			public AnimationEventData[] events;
+			public string next;
+		}
+
+		public StateData[] states;
+
+		internal StateData Find(int hash)
+		{
+			if (states != null)
+			{
+				foreach (StateData s in states)
+				{
+					if (s != null && Animator.StringToHash(s.name) == hash)
+					{
+						return s;
+					}
+				}
+			}
+			return null;
+		}
+
+		internal StateData FindTrigger(int hash)
+		{
+			if (states != null)
+			{
+				foreach (StateData s in states)
+				{
+					if (s != null && !string.IsNullOrEmpty(s.trigger) && Animator.StringToHash(s.trigger) == hash)
+					{
+						return s;
+					}
+				}
+			}
+			return null;
+		}
 	}
 
 	public class AnimationClip : Object
@@ -67,7 +123,98 @@ namespace UnityEngine
 		[NonSerialized]
 		readonly Dictionary<int, int> states = new Dictionary<int, int>();
 
-		public RuntimeAnimatorController runtimeAnimatorController { get; set; }
+		[NonSerialized]
+		readonly List<int> entered = new List<int>();
+		[NonSerialized]
+		bool controllerLooked;
+		[NonSerialized]
+		static readonly List<Animator> stepping = new List<Animator>();
+		RuntimeAnimatorController controller;
+
+		public RuntimeAnimatorController runtimeAnimatorController
+		{
+			get { return controller; }
+			set { controller = value; }
+		}
+
+		RuntimeAnimatorController Controller
+		{
+			get
+			{
+				if (controller == null && !controllerLooked)
+				{
+					controllerLooked = true;
+					string name = gameObject.name;
+					while (name.EndsWith("(Clone)", StringComparison.Ordinal))
+					{
+						name = name.Substring(0, name.Length - "(Clone)".Length);
+					}
+					controller = Resources.Load("Animators/" + name, typeof(RuntimeAnimatorController)) as RuntimeAnimatorController;
+				}
+				return controller;
+			}
+		}
+
+		void Enter(int stateHash)
+		{
+			states[0] = stateHash;
+			RuntimeAnimatorController c = Controller;
+			if (c != null && c.Find(stateHash) != null)
+			{
+				entered.Add(stateHash);
+				if (!stepping.Contains(this))
+				{
+					stepping.Add(this);
+				}
+			}
+		}
+
+		/// <summary>
+		/// The animation step of a frame: each enabled animator sends the events of the states
+		/// entered before it, then enters their following states (sent in the next step).
+		/// </summary>
+		internal static void Step()
+		{
+			foreach (Animator a in stepping.ToArray())
+			{
+				if (a == null)
+				{
+					stepping.Remove(a);
+					continue;
+				}
+				if (!a.isActiveAndEnabled)
+				{
+					continue;
+				}
+				int[] due = a.entered.ToArray();
+				a.entered.Clear();
+				stepping.Remove(a);
+				foreach (int hash in due)
+				{
+					RuntimeAnimatorController.StateData state = a.Controller.Find(hash);
+					if (state.events != null)
+					{
+						foreach (RuntimeAnimatorController.AnimationEventData e in state.events)
+						{
+							if (a == null || e == null || string.IsNullOrEmpty(e.function))
+							{
+								continue;
+							}
+							a.gameObject.SendMessage(e.function, e.stringParameter, SendMessageOptions.DontRequireReceiver);
+						}
+					}
+					if (a != null && !string.IsNullOrEmpty(state.next) && a.states[0] == hash)
+					{
+						a.Enter(StringToHash(state.next));
+					}
+				}
+			}
+		}
+
+		internal static void Forget()
+		{
+			stepping.Clear();
+		}
 		public float speed { get; set; } = 1f;
 		public bool applyRootMotion { get; set; }
 		public AnimatorUpdateMode updateMode { get; set; }
@@ -137,7 +284,12 @@ namespace UnityEngine
 
 		public void Play(int stateNameHash, int layer, float normalizedTime)
 		{
-			states[Math.Max(0, layer)] = stateNameHash;
+			if (layer > 0)
+			{
+				states[layer] = stateNameHash;
+				return;
+			}
+			Enter(stateNameHash);
 		}
 
 		public void CrossFade(string stateName, float transitionDuration)
@@ -174,12 +326,19 @@ namespace UnityEngine
 
 		public void SetTrigger(string name)
 		{
-			parameters[StringToHash(name)] = true;
+			SetTrigger(StringToHash(name));
 		}
 
 		public void SetTrigger(int id)
 		{
 			parameters[id] = true;
+			RuntimeAnimatorController c = Controller;
+			RuntimeAnimatorController.StateData state = c == null ? null : c.FindTrigger(id);
+			if (state != null)
+			{
+				parameters[id] = false;
+				Enter(StringToHash(state.name));
+			}
 		}
 
 		public void ResetTrigger(string name)

@@ -20,7 +20,8 @@
  *   Player.ResourcesRoot, Player.RunFolder  the two folders Init was given.
  *
  * A frame: Start for scripts that have not started, Update, coroutines waiting on a frame,
- * time, another coroutine or an AsyncOperation, Invoke calls that are due, LateUpdate,
+ * time, another coroutine or an AsyncOperation, Invoke calls that are due, the animators'
+ * events (see Animator), LateUpdate,
  * coroutines waiting for the end of the frame, then the Destroy calls that are due; after a
  * frame in which Application.Quit was called, OnApplicationQuit goes to every script.
  * Messages (Awake, OnEnable, Start ...) are found by reflection whatever their access, and an
@@ -83,6 +84,7 @@ namespace UnityEngine
 			Application.targetFrameRate = -1;
 			PlayerPrefs.Forget();
 			Resources.Forget();
+			Animator.Forget();
 			EventSystem.current = null;
 		}
 
@@ -175,6 +177,7 @@ namespace UnityEngine
 			}
 			StepCoroutines(false);
 			RunInvokes();
+			Animator.Step();
 			foreach (MonoBehaviour b in EnabledBehaviours())
 			{
 				if (b.startCalled && b.isActiveAndEnabled)

@@ -1,9 +1,10 @@
 /*
  * Stand-in for the Unity engine: UnityEngine.Resources over the folder Player.Init was given
  * (src/Resources). Resources.Load("A/B") looks in A/ for B with one of these forms:
- *   B.asset.json  a ScriptableObject: "$type" names its class (else the type asked for), the
- *                 other keys fill its serialized fields by name (as JsonUtility), then
- *                 OnAfterDeserialize, Awake and OnEnable are called;
+ *   B.asset.json  a ScriptableObject (or another data asset, such as an animator controller):
+ *                 "$type" names its class (else the type asked for), the other keys fill its
+ *                 serialized fields by name (as JsonUtility), then OnAfterDeserialize, Awake
+ *                 and OnEnable are called;
  *   B.json, B.txt, B.csv, B.bytes, B.xml  a TextAsset (a ScriptableObject type asked of a
  *                 .json file is filled from it as above);
  *   B/ (a folder) a TextAsset whose bytes stand for the asset bundle in that folder, which
@@ -121,7 +122,7 @@ namespace UnityEngine
 			if (file != null)
 			{
 				bool soFile = file.EndsWith(".asset.json", StringComparison.OrdinalIgnoreCase);
-				bool wantsSo = typeof(ScriptableObject).IsAssignableFrom(type);
+				bool wantsSo = typeof(ScriptableObject).IsAssignableFrom(type) || typeof(RuntimeAnimatorController).IsAssignableFrom(type);
 				if (soFile || (wantsSo && file.EndsWith(".json", StringComparison.OrdinalIgnoreCase)))
 				{
 					if (type != typeof(TextAsset))
@@ -219,18 +220,21 @@ namespace UnityEngine
 				type = FindType((string)typeName) ?? wanted;
 				json.Remove("$type");
 			}
-			if (type == null || !typeof(ScriptableObject).IsAssignableFrom(type) || type.IsAbstract)
+			if (type == null || !typeof(Object).IsAssignableFrom(type) || typeof(Component).IsAssignableFrom(type) || type == typeof(GameObject) || type.IsAbstract)
 			{
-				Debug.LogError("No ScriptableObject type for " + file);
+				Debug.LogError("No asset type for " + file);
 				return null;
 			}
-			ScriptableObject so = (ScriptableObject)Activator.CreateInstance(type, true);
-			so.name = name;
-			Serialization.InitFields(so);
-			JsonFields.Fill(so, json);
-			Messages.Send(so, "Awake", null);
-			Messages.Send(so, "OnEnable", null);
-			return so;
+			Object asset = (Object)Activator.CreateInstance(type, true);
+			asset.name = name;
+			Serialization.InitFields(asset);
+			JsonFields.Fill(asset, json);
+			if (asset is ScriptableObject)
+			{
+				Messages.Send(asset, "Awake", null);
+				Messages.Send(asset, "OnEnable", null);
+			}
+			return asset;
 		}
 
 		internal static Type FindType(string name)
