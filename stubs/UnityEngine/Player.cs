@@ -12,13 +12,16 @@
  *                             returns done().
  *   Player.Quitting           set by Application.Quit; the host ends its loop on it.
  *   Player.Pause(bool paused) sends OnApplicationPause / OnApplicationFocus to every script.
+ *   Player.Click(GameObject) a tap: pointer down, up and click to the object's enabled
+ *                             handlers (Button.onClick, Toggle ...); false if none or inactive.
  *   Player.Roots              the scene's root GameObjects (in creation order).
  *   Player.ActiveObjects()    every active GameObject of the scene, depth first.
  *   Player.PathOf(GameObject) "Root/Child/Grandchild".
  *   Player.ResourcesRoot, Player.RunFolder  the two folders Init was given.
  *
  * A frame: Start for scripts that have not started, Update, coroutines waiting on a frame,
- * time, another coroutine or an AsyncOperation, Invoke calls that are due, LateUpdate,
+ * time, another coroutine or an AsyncOperation, Invoke calls that are due, the animators'
+ * events (see Animator), LateUpdate,
  * coroutines waiting for the end of the frame, then the Destroy calls that are due; after a
  * frame in which Application.Quit was called, OnApplicationQuit goes to every script.
  * Messages (Awake, OnEnable, Start ...) are found by reflection whatever their access, and an
@@ -81,6 +84,7 @@ namespace UnityEngine
 			Application.targetFrameRate = -1;
 			PlayerPrefs.Forget();
 			Resources.Forget();
+			Animator.Forget();
 			EventSystem.current = null;
 		}
 
@@ -173,6 +177,7 @@ namespace UnityEngine
 			}
 			StepCoroutines(false);
 			RunInvokes();
+			Animator.Step();
 			foreach (MonoBehaviour b in EnabledBehaviours())
 			{
 				if (b.startCalled && b.isActiveAndEnabled)
@@ -190,6 +195,32 @@ namespace UnityEngine
 					Messages.Send(b, "OnApplicationQuit", null);
 				}
 			}
+		}
+
+		/// <summary>
+		/// A tap on target as the event system delivers it: pointer down, pointer up and click to
+		/// the target's enabled handlers (a Button's onClick, a Toggle ...). False when the object
+		/// is inactive or has no pointer handler.
+		/// </summary>
+		public static bool Click(GameObject target)
+		{
+			if (target == null || !target.activeInHierarchy)
+			{
+				return false;
+			}
+			PointerEventData data = new PointerEventData(EventSystem.current)
+			{
+				button = PointerEventData.InputButton.Left,
+				pointerPress = target,
+				rawPointerPress = target,
+				clickCount = 1,
+				clickTime = Time.unscaledTime,
+				eligibleForClick = true
+			};
+			bool handled = ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
+			handled |= ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
+			handled |= ExecuteEvents.Execute(target, data, ExecuteEvents.pointerClickHandler);
+			return handled;
 		}
 
 		public static void Pause(bool paused)
