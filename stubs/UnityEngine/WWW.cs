@@ -48,6 +48,11 @@ namespace UnityEngine
 				failure = "Cannot connect to destination host";
 				return;
 			}
+			int query = path.IndexOf('?');
+			if (query >= 0)
+			{
+				path = path.Substring(0, query);
+			}
 			localPath = path;
 			if (File.Exists(path))
 			{
