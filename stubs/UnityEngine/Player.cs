@@ -360,7 +360,7 @@ namespace UnityEngine
 		internal static bool CanAdd(Type type)
 		{
 			return typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters
-				&& !typeof(Transform).IsAssignableFrom(type);
+				&& !typeof(Transform).IsAssignableFrom(type) && type != typeof(Component) && type != typeof(Behaviour) && type != typeof(MonoBehaviour);
 		}
 
 		internal static Component AddComponent(GameObject go, Type type, bool lifecycle)
