@@ -1,7 +1,8 @@
 /*
  * Stand-in for the Unity engine: filling an object's serialized fields from JSON by field
  * name, the way JsonUtility.FromJsonOverwrite does (used for `.asset.json` ScriptableObjects).
- * Object references are not read; enums take their number or their name.
+ * Object references are not read; enums take their number or their name. A value that does
+ * not fit its field is logged and left out.
  */
 using System;
 using System.Collections;
@@ -23,9 +24,16 @@ namespace UnityEngine
 					continue;
 				}
 				object value;
-				if (Read(token, f.FieldType, f.GetValue(target), out value))
+				try
 				{
-					f.SetValue(target, value);
+					if (Read(token, f.FieldType, f.GetValue(target), out value))
+					{
+						f.SetValue(target, value);
+					}
+				}
+				catch (Exception e)
+				{
+					Debug.LogError("Can't read " + target.GetType().Name + "." + f.Name + " from " + token.Path + ": " + e.Message);
 				}
 			}
 			ISerializationCallbackReceiver receiver = target as ISerializationCallbackReceiver;
