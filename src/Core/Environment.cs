@@ -67,14 +67,16 @@ namespace Core
 			latestClientVersion = JSONUtils.String(settings, "clientVersion", latestClientVersion);
 			gcmSenderId = JSONUtils.String(settings, "gcmSenderId", gcmSenderId);
 
-			// The storage folder is relative to the persistent data folder and always ends with a
-			// separator, so file names can be appended to it.
+			// The storage folder is relative to the persistent data folder, is made if missing and
+			// always ends with a separator, so file names can be appended to it.
 			localStoragePath = Application.persistentDataPath + "/" + JSONUtils.String(settings, "localStoragePath", string.Empty);
 
 			if (!localStoragePath.EndsWith("/"))
 			{
 				localStoragePath += "/";
 			}
+
+			System.IO.Directory.CreateDirectory(localStoragePath);
 
 			foreach (Environments environment in Enum.GetValues(typeof(Environments)))
 			{
