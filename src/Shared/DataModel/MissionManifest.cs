@@ -8,7 +8,6 @@
  */
 using System;
 using System.Collections.Generic;
-using ArcGames.BattleEnv;
 using Core;
 using UnityEngine;
 using Utils;
