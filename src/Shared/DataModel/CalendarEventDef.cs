@@ -9,8 +9,6 @@ using System.Collections.Generic;
 
 using Poker.Shared.Managers;
 
-using JSONBool = Core.JSON.JSONBool;
-using JSONString = Core.JSON.JSONString;
 using JSONSerializer = Core.JSON.JSONSerializer;
 using Logger = Core.Logger;
 using SerializeJSON = Core.JSON.SerializeJSON;
