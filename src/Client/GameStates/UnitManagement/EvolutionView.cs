@@ -8,7 +8,7 @@
  * CompleteEvent report the outcome, and the public BeginEvoSequence starts the animated sequence.
  */
 using Core;
-using Core.SpriteManager;
+using static Core.SpriteManager;
 using Poker.Client.Audio;
 using Poker.Client.FTUE;
 using Poker.Client.GameStates.Overlay;
