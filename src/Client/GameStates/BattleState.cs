@@ -850,7 +850,7 @@ namespace Poker.Client.GameStates
             // runs over the helper's returned values.
             List<FaceValues> enumList = new List<FaceValues>();
             enumList.Add(FaceValues.Joker);
-            FaceValues[] faceValues = Core.EnumUtils.GetValues<FaceValues>(enumList);
+            List<FaceValues> faceValues = Core.EnumUtils.GetValues<FaceValues>(enumList);
             
             foreach (FaceValues faceValue in faceValues)
             {
