@@ -351,7 +351,7 @@ namespace Poker.Client.UI
                 }
                 else
                 {
-                    UnitDef unitDef = UnitManager.GetPlayerUnitDef(lootItemDropDefArray[i].ItemDropId);
+                    PlayerUnitDef unitDef = UnitManager.GetPlayerUnitDef(lootItemDropDefArray[i].ItemDropId);
 
                     // A drop id that is not a player unit also renders as an empty slot.
                     if (unitDef == null)

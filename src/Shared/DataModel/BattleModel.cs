@@ -11,7 +11,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using Core;
 using Poker.Client.API;
-using Poker.Shared.Utils;
 using Poker.Shared.Managers;
 using Random = UnityEngine.Random;
 

@@ -11,10 +11,8 @@ using System.Collections.Generic;
 using Core;
 using Poker.Client;
 using Poker.Client.API;
-using Poker.Client.API.BattleAPI;
-using Poker.Client.API.Data;
+using BattleResult = Poker.Client.API.BattleAPI.BattleResult;
 using Poker.Shared.Managers;
-using Poker.Shared.Utils;
 using UnityEngine;
 
 namespace Poker.Shared.DataModel
@@ -63,7 +61,7 @@ namespace Poker.Shared.DataModel
         /// <summary>
         /// Init must run before AddDroppedUnit, since the dropped-unit list is only created here.
         /// </summary>
-        public void Init(MissionSetDef missionSetDef, MissionDef missionDef, bool isPvP)
+        public void Init(MissionSetDef missionSetDef, MissionDef missionDef, bool isPvP = false)
         {
             this.MissionSetDef = missionSetDef;
             this.MissionDef = missionDef;

@@ -10,10 +10,8 @@ using UnityEngine;
 using System;
 using System.Text;
 using Core;
-using Core.XMLUtils;
 
 using Poker.Shared.Managers;
-using Poker.Data;
 using Poker.Client.GameStates.Battle;
 
 namespace Poker.Shared.DataModel

@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using Core;
 using Poker.Shared.Managers;
-using Core.XMLUtils;
 
 namespace Poker.Shared.DataModel
 {

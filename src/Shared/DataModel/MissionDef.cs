@@ -10,7 +10,6 @@
 using System;
 using System.Collections.Generic;
 using System.Xml.Serialization;
-using ArcGames.BattleEnv;
 using UnityEngine;
 using Core;
 using Poker.Shared;

@@ -8,10 +8,8 @@
  */
 using System;
 using System.Collections.Generic;
-using ArcGames.BattleEnv;
 using Core;
 using UnityEngine;
-using Utils;
 
 namespace Poker.Shared.DataModel
 {

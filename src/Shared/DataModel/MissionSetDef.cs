@@ -10,7 +10,6 @@ using System.Collections.Generic;
 using Core;
 using UnityEngine;
 using Poker.Shared;
-using Utils;
 using Poker.Shared.Managers;
 
 namespace Poker.Shared.DataModel
@@ -54,6 +53,7 @@ namespace Poker.Shared.DataModel
 			Normal,
 			SpecialOps,
 			SpecialEvent,
+			Daily, Campaign,
 		}
 		
 		public MissionSetDef(JSONObject srcJson)

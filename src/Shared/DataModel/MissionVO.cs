@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using UnityEngine;
 using Core;
-using ArcGames.BattleEnv;
 using Poker.Shared;
 using Poker.Shared.Managers;
 

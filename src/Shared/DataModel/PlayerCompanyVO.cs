@@ -6,7 +6,6 @@
  * values, casts each to a deck slot and asks the deck for that slot's unit.
  */
 using Core.JSON;
-using Core.Utilities;
 
 namespace Poker.Shared.DataModel
 {

@@ -1662,7 +1662,7 @@ namespace Poker.Shared.DataModel
 		/// </summary>
 		public void GrantPurchasedBundle(Bundle bundle)
 		{
-			foreach(global::Bundle.BundleItem bi in bundle.BundleItems)
+			foreach(Bundle.BundleItem bi in bundle.BundleItems)
 			{
 				GrantPurchasedBundleItem(bi);
 			}
@@ -1672,7 +1672,7 @@ namespace Poker.Shared.DataModel
 		/// Only PremiumCurrency and InitialChipDelta item types grant anything, through AddCurrency
 		/// so analytics are sent; every other type is ignored without a log.
 		/// </summary>
-		private void GrantPurchasedBundleItem(global::Bundle.BundleItem bundleItem)
+		private void GrantPurchasedBundleItem(Bundle.BundleItem bundleItem)
 		{
 			switch(bundleItem.Item.Type)
 			{
@@ -1693,7 +1693,7 @@ namespace Poker.Shared.DataModel
 		/// Hands the save to StorageAPI along with the critical flag; this method does not
 		/// serialize anything itself.
 		/// </summary>
-		public void Save( Action<JSONObject> successCallback, bool critical ){
+		public void Save( Action<JSONObject> successCallback, bool critical = true ){
 			StorageAPI.Instance.SaveUserData(successCallback, critical);
 		}
 
@@ -2390,7 +2390,7 @@ namespace Poker.Shared.DataModel
 		{
 			get
 			{
-				List<global::Bundle> starterBundles = ItemManager.FindBundles("starter");
+				List<Bundle> starterBundles = ItemManager.FindBundles("starter");
 				
 				if (starterBundles.Count == 0)
 				{
@@ -2688,7 +2688,7 @@ namespace Poker.Shared.DataModel
                 currencyAmt = PlayerModel.Instance.GetCurrencyAmtByType(currencyType);
                 // Box gachas also depend on how many items were already claimed, so they use their
                 // own counting call.
-                if (activeGachas[i].GachaType != Gacha.GachaType.Box)
+                if (activeGachas[i].GachaType != GachaDef.GachaTypes.Box)
                 {
                     availableCount = GachaDefinitionManager.GetAvailableGachaCountById(activeGachas[i].Id, currencyAmt);
                 }

@@ -13,10 +13,8 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using Core;
-using Core.XMLUtils;
 
 using Poker.Shared.Managers;
-using Poker.Data;
 
 namespace Poker.Shared.DataModel
 {

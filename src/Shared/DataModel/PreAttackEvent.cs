@@ -7,7 +7,7 @@ namespace Poker.Shared.DataModel
 {
     public class PreAttackEvent : SkillEvent
     {
-        public PreAttackEvent() : base()
+        public PreAttackEvent() : base(null)
         {
         }
     }

@@ -13,7 +13,6 @@ using Core;
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Poker.Shared.DataDef;
 using Poker.Client.GameStates.Battle;
 using Poker.Client.FX;
 
@@ -743,8 +742,8 @@ namespace Poker.Shared.DataModel
                     }
                     return false;
                 case SkillEffectCriteriaDef.CriteriaTypes.Affinity:
-                    Poker.Shared.DataDef.AffinityGroups affinityGroup;
-                    if (!EnumUtils.StringToEnum<Poker.Shared.DataDef.AffinityGroups>(criteriaEntryDef.Criteria, AffinityGroups.None, out affinityGroup))
+                    AffinityGroups affinityGroup;
+                    if (!EnumUtils.StringToEnum<AffinityGroups>(criteriaEntryDef.Criteria, AffinityGroups.None, out affinityGroup))
                     {
                         return false;
                     }
@@ -1067,8 +1066,8 @@ namespace Poker.Shared.DataModel
                     }
                     return false;
                 case SkillEffectCriteriaDef.CriteriaTypes.Affinity:
-                    Poker.Shared.DataDef.AffinityGroups affinityGroup;
-                    if (!EnumUtils.StringToEnum<Poker.Shared.DataDef.AffinityGroups>(criteriaEntryDef.Criteria, AffinityGroups.None, out affinityGroup))
+                    AffinityGroups affinityGroup;
+                    if (!EnumUtils.StringToEnum<AffinityGroups>(criteriaEntryDef.Criteria, AffinityGroups.None, out affinityGroup))
                     {
                         return false;
                     }

@@ -5,7 +5,6 @@
 using System;
 using Core;
 using UnityEngine;
-using Utils;
 
 namespace Poker.Shared.DataModel
 {

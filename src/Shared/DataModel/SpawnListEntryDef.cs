@@ -7,7 +7,6 @@
 using System;
 using Core;
 using UnityEngine;
-using Utils;
 
 namespace Poker.Shared.DataModel
 {

@@ -5,8 +5,6 @@
  */
 using UnityEngine;
 using Core;
-using Poker.Client.Mediators;
-using Core.Net;
 using GameSparks.Api.Requests;
 using System;
 using Poker.Shared.Managers;

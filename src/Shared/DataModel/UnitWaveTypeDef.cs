@@ -6,7 +6,6 @@
 using System;
 using Core;
 using UnityEngine;
-using Utils;
 
 namespace Poker.Shared.DataModel
 {

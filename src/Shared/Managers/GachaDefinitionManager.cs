@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using Poker.Shared.DataModel;
 using Core;
-using Poker.Shared.Utils;
 
 namespace Poker.Shared.Managers
 {

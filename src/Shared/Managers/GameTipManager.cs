@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using Poker.Shared.DataModel;
 using Core;
-using Core.Analytics;
 
 namespace Poker.Shared.Managers
 {

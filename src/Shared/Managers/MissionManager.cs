@@ -13,7 +13,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Core;
 using Poker.Shared.DataModel;
-using Poker.Shared.Enums;
 
 namespace Poker.Shared.Managers
 {

@@ -125,9 +125,9 @@ namespace Poker.Shared.Managers
 			//check if we are still authorized to send notifications, did the user turn them off since last time we checked
 
 			//get the current in-game notification settings
-			if (index == NotificationSettingsAPI.NotificationStates.NOTIFICATIONS_VALID)//the index indicates what type of push notification we can send
+			if (index == NotificationSettingsAPI.NotificationStates.Accepted)//the index indicates what type of push notification we can send
 			{
-				// Any state other than NOTIFICATIONS_VALID schedules nothing and leaves the
+				// Any state other than Accepted schedules nothing and leaves the
 				// earlier cancel in force; the player's own local-notification switch is checked
 				// next.
 				if ( !PlayerNotificationSettings.Instance.LocalNotifsActive)
