@@ -38,7 +38,7 @@ namespace Poker.Shared.DataModel
 					break;
 				case AlliedCommander.SortTypes.LAST_BATTLE_ATTACKED_BY:
 					// The commander who last fought beside the player comes first.
-					Sort((a, b) => b.LastUsedTimestamp.CompareTo(a.LastUsedTimestamp));
+					Sort((a, b) => b.LastUsedDateTime.CompareTo(a.LastUsedDateTime));
 					break;
 			}
 		}

@@ -17,6 +17,8 @@ namespace Poker.Shared.DataModel
     [System.Serializable]
     public class FTUEEvent : ISerializationCallbackReceiver, IJSONInitializable
     {
+        public const string FTUE_FIRST_VISIT_UPGRADE = "FTUE_FIRST_VISIT_UPGRADE";
+
         [System.Serializable]
         public enum Actions
         {

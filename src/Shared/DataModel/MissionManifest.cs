@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using Core;
 using UnityEngine;
+using Poker.Shared.Managers;
 
 namespace Poker.Shared.DataModel
 {

@@ -12,6 +12,11 @@ namespace Poker.Shared.DataModel
   public sealed class PlayerCompanyVO
   {
     /// <summary>
+    /// How many units can be scrapped into one upgrade: the upgrade screen's scrap slots.
+    /// </summary>
+    public const int MAX_NUM_UPGRADE_SLOTS = 5;
+
+    /// <summary>
     /// Created eagerly so Deck and the stat properties have an object to read on a newly
     /// constructed instance.
     /// </summary>

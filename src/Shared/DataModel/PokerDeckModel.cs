@@ -239,7 +239,7 @@ namespace Poker.Shared.DataModel
 			{
 				var testHandModels = new CardModel.List();
 
-				for(int i = 0; i < testHand.Hand.Count; i++)
+				for(int i = 0; i < testHand.Hand.Length; i++)
 				{
 					int indexOf;
 					if(testHand.Hand[i].FaceValue == FaceValues.Joker)

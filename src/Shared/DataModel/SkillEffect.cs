@@ -306,6 +306,22 @@ namespace Poker.Shared.DataModel
         }
 
         /// <summary>
+        /// Whether this instance is listed as activated.
+        /// </summary>
+        protected bool IsActivated()
+        {
+            return IsActivated(this);
+        }
+
+        /// <summary>
+        /// What the effect acts on; the player and enemy effect bases say which.
+        /// </summary>
+        public virtual TargetType Target
+        {
+            get { return TargetType.None; }
+        }
+
+        /// <summary>
         /// Removes this instance from its Id's list. It logs a warning when the registry is
         /// missing, the Id has no list, or the instance was not in the list. A list left empty
         /// stays in the dictionary under its Id.
@@ -362,7 +378,7 @@ namespace Poker.Shared.DataModel
         /// with a warning when the controller or definition is missing or has no asset path, and
         /// null with an error when the controller returns no action.
         /// </summary>
-        protected Poker.Client.FX.FXAction PlayFx(FXActionController fxActionController, int visualFxIndex, Transform transform, PropertyList data, bool targetIsChild, bool destroyOnComplete)
+        protected Poker.Client.FX.FXAction PlayFx(FXActionController fxActionController, int visualFxIndex, Transform transform, PropertyList data = null, bool targetIsChild = false, bool destroyOnComplete = false)
         {
             SkillEffectVisualFxDef visualFxDef = skillEffectDef.GetVisualFxDef(visualFxIndex);
             if (fxActionController == null || visualFxDef == null || string.IsNullOrEmpty(visualFxDef.AssetPath))
@@ -541,7 +557,7 @@ namespace Poker.Shared.DataModel
             {
                 SkillEffectCriteriaDef criteria = this.Def.TriggerCriteriaDefs[i];
 
-                for (int j = 0; j < criteria.SkillEffectCriteriaEntryDefs.Count; j++)
+                for (int j = 0; j < criteria.SkillEffectCriteriaEntryDefs.Length; j++)
                 {
                     SkillEffectCriteriaDef.SkillEffectCriteriaEntryDef entry = criteria.SkillEffectCriteriaEntryDefs[j];
 
@@ -589,7 +605,7 @@ namespace Poker.Shared.DataModel
                 {
                     SkillEffectCriteriaDef criteria = criteriaList[i];
 
-                    for (int j = 0; j < criteria.SkillEffectCriteriaEntryDefs.Count; j++)
+                    for (int j = 0; j < criteria.SkillEffectCriteriaEntryDefs.Length; j++)
                     {
                         SkillEffectCriteriaDef.SkillEffectCriteriaEntryDef entry = criteria.SkillEffectCriteriaEntryDefs[j];
                         CardModel.List entryList = GetCardsThatMeetCriteriaEntry(entry, usedMap);
@@ -825,7 +841,7 @@ namespace Poker.Shared.DataModel
                 {
                     SkillEffectCriteriaDef criteria = criteriaList[i];
 
-                    for (int j = 0; j < criteria.SkillEffectCriteriaEntryDefs.Count; j++)
+                    for (int j = 0; j < criteria.SkillEffectCriteriaEntryDefs.Length; j++)
                     {
                         SkillEffectCriteriaDef.SkillEffectCriteriaEntryDef entry = criteria.SkillEffectCriteriaEntryDefs[j];
                         List<EnemyUnitModel> entryList = GetEnemyUnitsThatMeetCriteriaEntry(entry, usedMap);

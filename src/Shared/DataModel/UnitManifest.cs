@@ -424,7 +424,7 @@ namespace Poker.Shared.DataModel
       /// only the entries above, Get("rareunit", 5, 3, 0) returns 0 and Get("rareunit", 5, 2, 0)
       /// returns 20.
       /// </summary>
-      public int Get(string curveId, int level, int tier, int defaultValue)
+      public int Get(string curveId, int level, int tier, int defaultValue = 0)
       {
         if (!this.ContainsKey(curveId) || !this[curveId].ContainsKey(level) || !this[curveId][level].ContainsKey(tier))
         {

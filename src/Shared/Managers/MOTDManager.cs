@@ -196,7 +196,7 @@ namespace Poker.Shared.Managers
 			}
 				
 			// Check max views
-			if (motd.MaxViewCount > 0 && ActionTracker.GetTimesCompleted (motd.ID) > motd.MaxViewCount)
+			if (motd.MaxViewCount > 0 && LocalActionTracker.ActionTracker.GetTimesCompleted (motd.ID) > motd.MaxViewCount)
 			{
 				return false;
 			}
@@ -211,7 +211,7 @@ namespace Poker.Shared.Managers
 					return true;
 				}
 
-				int timeSinceLastViewed = ActionTracker.GetTimeSinceLastCompleted (motd.ID, ServerTimestampManager.Now);
+				int timeSinceLastViewed = LocalActionTracker.ActionTracker.GetTimeSinceLastCompleted (motd.ID, ServerTimestampManager.Now);
 				// For example, with a CooldownTime of 3600 and 600 since the last view, 600 <
 				// 3600, so the entry is rejected until 3600 have passed.
 				if (timeSinceLastViewed < motd.CooldownTime)
@@ -276,14 +276,14 @@ namespace Poker.Shared.Managers
 
 			if (compareResult == 0)
 			{
-				int timeSinceLastViewed1 = ActionTracker.GetTimeSinceLastCompleted (m1.ID, ServerTimestampManager.Now);
-				int timeSinceLastViewed2 = ActionTracker.GetTimeSinceLastCompleted (m2.ID, ServerTimestampManager.Now);
+				int timeSinceLastViewed1 = LocalActionTracker.ActionTracker.GetTimeSinceLastCompleted (m1.ID, ServerTimestampManager.Now);
+				int timeSinceLastViewed2 = LocalActionTracker.ActionTracker.GetTimeSinceLastCompleted (m2.ID, ServerTimestampManager.Now);
 				int timeSinceCompareResult = timeSinceLastViewed1.CompareTo(timeSinceLastViewed2);
 
 				if (timeSinceCompareResult == 0)
 				{
-					int timesCompleted1 = ActionTracker.GetTimesCompleted (m1.ID);
-					int timesCompleted2 = ActionTracker.GetTimesCompleted (m2.ID);
+					int timesCompleted1 = LocalActionTracker.ActionTracker.GetTimesCompleted (m1.ID);
+					int timesCompleted2 = LocalActionTracker.ActionTracker.GetTimesCompleted (m2.ID);
 					int timesCompletedCompareResult = timesCompleted1.CompareTo(timesCompleted2);
 
 					return timesCompletedCompareResult;
@@ -304,7 +304,7 @@ namespace Poker.Shared.Managers
 			// If Cooldown is at the bottom, and we've seen it on cooldown, we should push it to the end.
 			if (m.SortType == MOTDEntryDef.SortType_CooldownAtBottom)
 			{
-				int timeSinceLastViewed1 = ActionTracker.GetTimeSinceLastCompleted (m.ID, ServerTimestampManager.Now);
+				int timeSinceLastViewed1 = LocalActionTracker.ActionTracker.GetTimeSinceLastCompleted (m.ID, ServerTimestampManager.Now);
 				if (timeSinceLastViewed1 < m.CooldownTime)
 				{
 					return true;
@@ -320,8 +320,8 @@ namespace Poker.Shared.Managers
 		// Larger I should be at bottom of list.
 		private static int CompareCooldownAtBottomMOTD(MOTDEntryDef m1, MOTDEntryDef m2)
 		{
-			int timeSinceLastViewed1 = ActionTracker.GetTimeSinceLastCompleted (m1.ID, ServerTimestampManager.Now);
-			int timeSinceLastViewed2 = ActionTracker.GetTimeSinceLastCompleted (m2.ID, ServerTimestampManager.Now);
+			int timeSinceLastViewed1 = LocalActionTracker.ActionTracker.GetTimeSinceLastCompleted (m1.ID, ServerTimestampManager.Now);
+			int timeSinceLastViewed2 = LocalActionTracker.ActionTracker.GetTimeSinceLastCompleted (m2.ID, ServerTimestampManager.Now);
 			// For example, cooldown 100 with 30 since the last view leaves 70, and cooldown 50
 			// with 40 since leaves 10, so the second one sorts ahead of the first.
 			int remainingCooldownTime1 = m1.CooldownTime - timeSinceLastViewed1;

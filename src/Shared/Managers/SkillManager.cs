@@ -700,7 +700,7 @@ namespace Poker.Shared.Managers
         /// model's UseCounter is zero or the model is already active. The log line is written
         /// before those checks, so it does not prove the skill was activated.
         /// </summary>
-        public static void ActivateSkill(SkillModel skillModel, PropertyList parameters)
+        public static void ActivateSkill(SkillModel skillModel, PropertyList parameters = null)
         {
 			Core.Logger.Log(LOG_CATEGORY, "Activating " + skillModel.Def.Id);
 
