@@ -10,7 +10,7 @@ using System;
 using System.Collections.Generic;
 using Core;
 using UnityEngine;
-using Utils;
+using Poker.Shared.Managers;
 
 namespace Poker.Shared.DataModel
 {
