@@ -13,7 +13,6 @@ using Core;
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using Poker.Shared.DataDef;
 using Poker.Client.GameStates.Battle;
 using Poker.Client.FX;
 
@@ -307,6 +306,22 @@ namespace Poker.Shared.DataModel
         }
 
         /// <summary>
+        /// Whether this instance is listed as activated.
+        /// </summary>
+        protected bool IsActivated()
+        {
+            return IsActivated(this);
+        }
+
+        /// <summary>
+        /// What the effect acts on; the player and enemy effect bases say which.
+        /// </summary>
+        public virtual TargetType Target
+        {
+            get { return TargetType.None; }
+        }
+
+        /// <summary>
         /// Removes this instance from its Id's list. It logs a warning when the registry is
         /// missing, the Id has no list, or the instance was not in the list. A list left empty
         /// stays in the dictionary under its Id.
@@ -363,7 +378,7 @@ namespace Poker.Shared.DataModel
         /// with a warning when the controller or definition is missing or has no asset path, and
         /// null with an error when the controller returns no action.
         /// </summary>
-        protected Poker.Client.FX.FXAction PlayFx(FXActionController fxActionController, int visualFxIndex, Transform transform, PropertyList data, bool targetIsChild, bool destroyOnComplete)
+        protected Poker.Client.FX.FXAction PlayFx(FXActionController fxActionController, int visualFxIndex, Transform transform, PropertyList data = null, bool targetIsChild = false, bool destroyOnComplete = false)
         {
             SkillEffectVisualFxDef visualFxDef = skillEffectDef.GetVisualFxDef(visualFxIndex);
             if (fxActionController == null || visualFxDef == null || string.IsNullOrEmpty(visualFxDef.AssetPath))
@@ -542,7 +557,7 @@ namespace Poker.Shared.DataModel
             {
                 SkillEffectCriteriaDef criteria = this.Def.TriggerCriteriaDefs[i];
 
-                for (int j = 0; j < criteria.SkillEffectCriteriaEntryDefs.Count; j++)
+                for (int j = 0; j < criteria.SkillEffectCriteriaEntryDefs.Length; j++)
                 {
                     SkillEffectCriteriaDef.SkillEffectCriteriaEntryDef entry = criteria.SkillEffectCriteriaEntryDefs[j];
 
@@ -590,7 +605,7 @@ namespace Poker.Shared.DataModel
                 {
                     SkillEffectCriteriaDef criteria = criteriaList[i];
 
-                    for (int j = 0; j < criteria.SkillEffectCriteriaEntryDefs.Count; j++)
+                    for (int j = 0; j < criteria.SkillEffectCriteriaEntryDefs.Length; j++)
                     {
                         SkillEffectCriteriaDef.SkillEffectCriteriaEntryDef entry = criteria.SkillEffectCriteriaEntryDefs[j];
                         CardModel.List entryList = GetCardsThatMeetCriteriaEntry(entry, usedMap);
@@ -743,8 +758,8 @@ namespace Poker.Shared.DataModel
                     }
                     return false;
                 case SkillEffectCriteriaDef.CriteriaTypes.Affinity:
-                    Poker.Shared.DataDef.AffinityGroups affinityGroup;
-                    if (!EnumUtils.StringToEnum<Poker.Shared.DataDef.AffinityGroups>(criteriaEntryDef.Criteria, AffinityGroups.None, out affinityGroup))
+                    AffinityGroups affinityGroup;
+                    if (!EnumUtils.StringToEnum<AffinityGroups>(criteriaEntryDef.Criteria, AffinityGroups.None, out affinityGroup))
                     {
                         return false;
                     }
@@ -826,7 +841,7 @@ namespace Poker.Shared.DataModel
                 {
                     SkillEffectCriteriaDef criteria = criteriaList[i];
 
-                    for (int j = 0; j < criteria.SkillEffectCriteriaEntryDefs.Count; j++)
+                    for (int j = 0; j < criteria.SkillEffectCriteriaEntryDefs.Length; j++)
                     {
                         SkillEffectCriteriaDef.SkillEffectCriteriaEntryDef entry = criteria.SkillEffectCriteriaEntryDefs[j];
                         List<EnemyUnitModel> entryList = GetEnemyUnitsThatMeetCriteriaEntry(entry, usedMap);
@@ -1067,8 +1082,8 @@ namespace Poker.Shared.DataModel
                     }
                     return false;
                 case SkillEffectCriteriaDef.CriteriaTypes.Affinity:
-                    Poker.Shared.DataDef.AffinityGroups affinityGroup;
-                    if (!EnumUtils.StringToEnum<Poker.Shared.DataDef.AffinityGroups>(criteriaEntryDef.Criteria, AffinityGroups.None, out affinityGroup))
+                    AffinityGroups affinityGroup;
+                    if (!EnumUtils.StringToEnum<AffinityGroups>(criteriaEntryDef.Criteria, AffinityGroups.None, out affinityGroup))
                     {
                         return false;
                     }
