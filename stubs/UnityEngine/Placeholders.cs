@@ -5,8 +5,10 @@
  * asks for one and adds a component when GetComponent<T>() finds none; a component added to
  * it gets each serialized reference field (a GameObject or Component type, left null) filled
  * with a placeholder child named after the field (of the stand-in's own components, only a
- * scroll rect's content and viewport and an input field's text are such fields). Arrays and
- * lists stay empty.
+ * scroll rect's content and viewport and an input field's text are such fields). A field of
+ * one of the game's own component types takes that component from the object or its parents
+ * when one is there (a widget's reference to the screen that holds it). Arrays and lists stay
+ * empty.
  */
 using System;
 using System.Collections.Generic;
@@ -16,8 +18,13 @@ namespace UnityEngine
 {
 	internal static class Placeholders
 	{
-		const int MaxDepth = 8;
-		static readonly List<Type> filling = new List<Type>();
+		const int MaxDepth = 6;
+		const int Budget = 2000;
+		static readonly Queue<KeyValuePair<Component, int>> queue = new Queue<KeyValuePair<Component, int>>();
+		static readonly List<MonoBehaviour> deferred = new List<MonoBehaviour>();
+		static bool running;
+		static int currentDepth;
+		static int budget;
 
 		/// <summary>
 		/// The component a placeholder adds for a type: the type itself, or for the engine's
@@ -60,42 +67,116 @@ namespace UnityEngine
 			return go.transform;
 		}
 
+		/// <summary>
+		/// Fills a new component's reference fields, and those of the components this adds in
+		/// turn, breadth first (at most MaxDepth levels and Budget objects from one component).
+		/// The scripts added on the way get Awake and OnEnable once all are filled, the deepest
+		/// first, the component that started it last (by its caller).
+		/// </summary>
 		public static void FillReferences(Component component)
 		{
-			Type type = component.GetType();
-			if (filling.Count >= MaxDepth || filling.Contains(type) || component.transform == null)
+			queue.Enqueue(new KeyValuePair<Component, int>(component, running ? currentDepth + 1 : 0));
+			if (running)
 			{
 				return;
 			}
-			filling.Add(type);
+			running = true;
+			budget = Budget;
 			try
 			{
-				foreach (FieldInfo f in Serialization.Fields(type))
+				while (queue.Count > 0)
 				{
-					if (!Serialization.IsSerialized(f) || (f.DeclaringType.Assembly == typeof(Object).Assembly && f.GetCustomAttribute(typeof(SerializeField)) == null))
+					KeyValuePair<Component, int> next = queue.Dequeue();
+					currentDepth = next.Value;
+					if (next.Value < MaxDepth && budget > 0 && next.Key != null && next.Key.transform != null)
+					{
+						FillOne(next.Key);
+					}
+				}
+			}
+			finally
+			{
+				queue.Clear();
+				running = false;
+			}
+			MonoBehaviour[] added = deferred.ToArray();
+			deferred.Clear();
+			for (int i = added.Length - 1; i >= 0; i--)
+			{
+				if (added[i] != null)
+				{
+					Player.RefreshBehaviour(added[i]);
+				}
+			}
+		}
+
+		/// <summary>
+		/// True while references are being filled: the scripts added meanwhile wait for Defer.
+		/// </summary>
+		public static bool Filling
+		{
+			get { return running; }
+		}
+
+		public static void Defer(MonoBehaviour behaviour)
+		{
+			deferred.Add(behaviour);
+		}
+
+		static Component FindInAncestors(Transform from, Type type)
+		{
+			for (Transform t = from; t != null; t = t.parent)
+			{
+				foreach (Component c in t.gameObject.components)
+				{
+					if (type.IsInstanceOfType(c) && !c.destroyed)
+					{
+						return c;
+					}
+				}
+			}
+			return null;
+		}
+
+		static void FillOne(Component component)
+		{
+			foreach (FieldInfo f in Serialization.Fields(component.GetType()))
+			{
+				bool engineField = f.DeclaringType.Assembly == typeof(Object).Assembly;
+				if (!Serialization.IsSerialized(f) || (engineField && f.GetCustomAttribute(typeof(SerializeField)) == null))
+				{
+					continue;
+				}
+				Type ft = f.FieldType;
+				bool isGameObject = ft == typeof(GameObject);
+				if (!isGameObject && !typeof(Component).IsAssignableFrom(ft))
+				{
+					continue;
+				}
+				if (f.GetValue(component) as Object != null)
+				{
+					continue;
+				}
+				object value = null;
+				if (!isGameObject && ft.Assembly != typeof(Object).Assembly)
+				{
+					value = FindInAncestors(component.transform, ft);
+				}
+				if (value == null)
+				{
+					if (!isGameObject && !typeof(Transform).IsAssignableFrom(ft) && !Player.CanAdd(Concrete(ft)))
 					{
 						continue;
 					}
-					Type ft = f.FieldType;
-					bool isGameObject = ft == typeof(GameObject);
-					if (!isGameObject && !typeof(Component).IsAssignableFrom(ft))
+					if (budget-- <= 0)
 					{
-						continue;
-					}
-					if (f.GetValue(component) as Object != null)
-					{
-						continue;
-					}
-					if (!isGameObject && !typeof(Transform).IsAssignableFrom(ft) && (!Player.CanAdd(Concrete(ft)) || filling.Contains(ft)))
-					{
-						continue;
+						return;
 					}
 					Transform child = component.transform.Find(f.Name);
 					if (child == null)
 					{
 						continue;
 					}
-					object value;
 					if (isGameObject)
 					{
 						value = child.gameObject;
@@ -108,15 +189,11 @@ namespace UnityEngine
 					{
 						value = child.gameObject.GetComponent(ft);
 					}
-					if (value != null && ft.IsInstanceOfType(value))
-					{
-						f.SetValue(component, value);
-					}
 				}
-			}
-			finally
-			{
-				filling.Remove(type);
+				if (value != null && ft.IsInstanceOfType(value))
+				{
+					f.SetValue(component, value);
+				}
 			}
 		}
 	}

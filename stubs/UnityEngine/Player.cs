@@ -406,7 +406,14 @@ namespace UnityEngine
 			}
 			if (lifecycle && component is MonoBehaviour)
 			{
-				Sync((MonoBehaviour)component, go.activeInHierarchy);
+				if (Placeholders.Filling)
+				{
+					Placeholders.Defer((MonoBehaviour)component);
+				}
+				else
+				{
+					Sync((MonoBehaviour)component, go.activeInHierarchy);
+				}
 			}
 			return component;
 		}
