@@ -2,8 +2,9 @@
  * A JSON value tree: null, number, string, bool, object or array. Parsing a text builds the tree;
  * ToString prints it back as compact JSON. An object keeps its field names in keys and its values
  * in list, index for index, so field order is kept. A bare word that is not a number, true, false
- * or null reads as a string holding that word. A JSONObject converts to bool as "exists", so a
- * missing field (null) reads as false.
+ * or null reads as a string holding that word, a text that is not JSON as a whole reads as one
+ * string, and a comma before a closing bracket is allowed. A JSONObject converts to bool as
+ * "exists", so a missing field (null) reads as false.
  */
 using System;
 using System.Collections.Generic;
@@ -152,6 +153,14 @@ public class JSONObject
 			while (true)
 			{
 				SkipWhitespace(text, ref pos);
+
+				// A comma before the closing brace is allowed, as hand-written JSON often has one.
+				if (pos < text.Length && text[pos] == '}')
+				{
+					pos++;
+					return obj;
+				}
+
 				string key = ParseString(text, ref pos);
 				SkipWhitespace(text, ref pos);
 				Expect(text, ref pos, ':');
@@ -185,6 +194,14 @@ public class JSONObject
 
 			while (true)
 			{
+				SkipWhitespace(text, ref pos);
+
+				if (pos < text.Length && text[pos] == ']')
+				{
+					pos++;
+					return arr;
+				}
+
 				arr.list.Add(Parse(text, ref pos));
 				SkipWhitespace(text, ref pos);
 
