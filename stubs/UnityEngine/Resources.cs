@@ -13,7 +13,8 @@
  * Placeholders), a Component type that prefab's component; a sprite, texture, audio clip,
  * material, font or other asset type (an outside library's ScriptableObject too) a blank one;
  * a TextAsset or one of the game's ScriptableObjects null.
- * The same path gives the same asset until Init or UnloadUnusedAssets.
+ * Names are matched without case when no file has the exact name. The same path gives the
+ * same asset until Init.
  */
 using System;
 using System.Collections.Generic;
@@ -112,7 +113,7 @@ namespace UnityEngine
 		internal static Object LoadFrom(string root, string path, Type type, bool placeholderWhenMissing)
 		{
 			path = (path ?? string.Empty).Replace('\\', '/').Trim('/');
-			string basePath = Path.Combine(root, path);
+			string basePath = Resolve(root, path);
 			string name = Path.GetFileName(path);
 			bool wantsPrefab = type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
 			string key = root + "|" + path + "|";
@@ -181,6 +182,38 @@ namespace UnityEngine
 				cache[key + type.FullName] = cached;
 			}
 			return cached;
+		}
+
+		/// <summary>
+		/// The path under root, its folders and the asset's name matched without case when no
+		/// entry has the exact name (Unity's asset paths ignore case).
+		/// </summary>
+		static string Resolve(string root, string path)
+		{
+			string current = root;
+			string[] parts = path.Split('/');
+			for (int i = 0; i < parts.Length; i++)
+			{
+				string next = Path.Combine(current, parts[i]);
+				bool last = i == parts.Length - 1;
+				if (!Directory.Exists(current) || Directory.Exists(next) || (last && FindFile(next) != null))
+				{
+					current = next;
+					continue;
+				}
+				string match = null;
+				foreach (string entry in Directory.GetFileSystemEntries(current))
+				{
+					string entryName = last && File.Exists(entry) ? AssetName(entry) : Path.GetFileName(entry);
+					if (string.Equals(entryName, parts[i], StringComparison.OrdinalIgnoreCase))
+					{
+						match = Path.Combine(current, entryName);
+						break;
+					}
+				}
+				current = match ?? next;
+			}
+			return current;
 		}
 
 		static string FindFile(string basePath)
