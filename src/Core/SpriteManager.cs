@@ -1,7 +1,7 @@
 /*
  * Shares sprites loaded through AssetManager by asset key. GetSprite hands out a proxy for the key,
  * one proxy per key however many ask, and counts the holders; the callback runs once the sprite is
- * there, at once when it already is. FreeSprite gives a hold back; a sprite nobody holds stays
+ * there, at once when it already is. A texture asset is made into a sprite. FreeSprite gives a hold back; a sprite nobody holds stays
  * loaded until PruneUnused unloads it, which the game does on each state exit.
  */
 using System;
@@ -76,10 +76,23 @@ namespace Core
 				loadedListeners -= listener;
 			}
 
-			internal void OnLoaded(Sprite sprite)
+			/// <summary>
+			/// Takes the loaded asset: a sprite as it is, a texture as a sprite over the whole of
+			/// it; an asset that is neither leaves the sprite empty (blank). No asset at all means
+			/// the load failed.
+			/// </summary>
+			internal void OnLoaded(UnityEngine.Object asset)
 			{
-				Sprite = sprite;
-				State = sprite != null ? States.Loaded : States.Failed;
+				Sprite = asset as Sprite;
+
+				Texture2D texture = asset as Texture2D;
+
+				if (Sprite == null && texture != null)
+				{
+					Sprite = Sprite.Create(texture, new Rect(0f, 0f, texture.width, texture.height), new Vector2(0.5f, 0.5f));
+				}
+
+				State = asset != null ? States.Loaded : States.Failed;
 
 				if (State != States.Loaded)
 				{
@@ -122,7 +135,7 @@ namespace Core
 		{
 			AssetManager.AssetLoadProxy loadProxy = AssetManager.PreloadAssets(new List<string>() { proxy.AssetKey }, (loaded) =>
 			{
-				proxy.OnLoaded(AssetManager.GetObject(proxy.AssetKey) as Sprite);
+				proxy.OnLoaded(AssetManager.GetObject(proxy.AssetKey));
 			}, false);
 
 			if (loadProxy == null)
