@@ -3,10 +3,12 @@
  * interval on the frame clock and fires its repeat count plus one times, a paused timer keeps
  * its elapsed time, and ResourceManager's asynchronous load calls back a frame later with the
  * file's text and answers later calls from its cache, and a RectTransformTweener moves and
- * resizes its element to the target over frames and calls back once.
+ * resizes its element to the target over frames and calls back once; the UI container
+ * publishes itself on its first frame with its camera switched off and the dev canvas gone.
  */
 using System.IO;
 using Core;
+using Poker.Client.UI;
 using UnityEngine;
 using Xunit;
 
@@ -100,5 +102,21 @@ public class EngineTests
 		Assert.Equal(1, completed);
 		Assert.Equal(new Vector3(300f, 120f, 0f), panel.transform.position);
 		Assert.Equal(new Vector2(200f, 80f), tweener.RectTransform.sizeDelta);
+	}
+
+	[Fact]
+	public void UIContainerStartsWithCameraOffAndDevCanvasGone()
+	{
+		NewRun();
+		GameObject container = new GameObject("UIContainer", typeof(UIContainer));
+		GameObject camera = new GameObject("UICamera", typeof(Camera));
+		camera.transform.SetParent(container.transform);
+		GameObject devCanvas = new GameObject("Dev Canvas");
+
+		Player.Tick();
+		Assert.Same(container.GetComponent<UIContainer>(), UIContainer.Instance);
+		Assert.Same(camera.GetComponent<Camera>(), UIContainer.Instance.UICamera);
+		Assert.False(camera.activeSelf);
+		Assert.True(devCanvas == null);
 	}
 }
