@@ -9,7 +9,6 @@
 using System;
 using System.Collections.Generic;
 using Core;
-using Core.Analytics;
 using UnityEngine;
 
 namespace Poker.Client.Analytics
@@ -30,7 +29,7 @@ namespace Poker.Client.Analytics
             SwrveComponent.Instance.Config.PushNotificationEnabled = true;
             // The Adjust app key and Adjust environment come from looking up the current
             // environment in AdjustAppKeys, so each environment needs its own entry there.
-            Poker.Client.Core.Environment.AdjustSetting adjustSetting = Poker.Client.Core.Environment.AdjustAppKeys[Poker.Client.Core.Environment.Instance.CurrentEnvironment];
+            Core.Environment.AdjustSetting adjustSetting = Core.Environment.AdjustAppKeys[Core.Environment.Instance.CurrentEnvironment];
             com.adjust.sdk.AdjustConfig adjustConfig = new com.adjust.sdk.AdjustConfig( adjustSetting.AppKey, adjustSetting.Environment );
             adjustConfig.setLogLevel( com.adjust.sdk.AdjustLogLevel.Info );
             // The callback is set on the config before Adjust.start reads that config, so the

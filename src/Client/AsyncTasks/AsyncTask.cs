@@ -2,8 +2,6 @@
  * Base for startup tasks. A subclass does its work in DoTask and calls Complete when done, which
  * raises Completed with the task itself. With no subscribers, Complete does nothing.
  */
-using JacksonDunstan.Coroutines;
-using Swrve.TimeSDK;
 
 namespace Poker.Client.AsyncTasks
 {

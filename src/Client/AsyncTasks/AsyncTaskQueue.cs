@@ -2,8 +2,6 @@
  * Declares a queue type for AsyncTask instances and a nested Item type holding a readonly task
  * reference.
  */
-using JacksonDunstan.Coroutines;
-using Swrve.TimeSDK;
 
 namespace Poker.Client.AsyncTasks
 {

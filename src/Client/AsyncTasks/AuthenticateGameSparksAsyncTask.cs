@@ -6,14 +6,10 @@
 using Core;
 using GameSparks.Api.Requests;
 using GameSparks.Core;
-using GameSparks.RT;
-using JacksonDunstan.Coroutines;
 using Poker.Client.API;
-using Poker.Client.Core;
 using Poker.Client.GameSparks;
 using Poker.Client.Platform;
 using Poker.Shared.DataModel;
-using Swrve.TimeSDK;
 
 namespace Poker.Client.AsyncTasks
 {

@@ -7,10 +7,8 @@ using Core;
 using GameSparks.Api.Requests;
 using Newtonsoft.Json.Linq;
 using Poker.Client.API;
-using Poker.Client.Core;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
-using Swrve.TimeSDK;
 using UnityEngine;
 using Object = System.Object;
 

@@ -1,13 +1,10 @@
 using System;
 using Core;
 using GameSparks.Api.Requests;
-using JacksonDunstan.Coroutines;
 using Poker.Client.API;
-using Poker.Client.Core;
 using Poker.Client.Managers;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
-using Swrve.TimeSDK;
 using UnityEngine;
 
 namespace Poker.Client.AsyncTasks

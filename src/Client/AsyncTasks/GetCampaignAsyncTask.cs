@@ -8,10 +8,8 @@ using GameSparks.Api.Requests;
 using Newtonsoft.Json.Linq;
 using Poker.Client.API;
 using Poker.Client.Campaigns;
-using Poker.Client.Core;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
-using Swrve.TimeSDK;
 using UnityEngine;
 using Object = System.Object;
 

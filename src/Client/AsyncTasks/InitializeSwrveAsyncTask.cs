@@ -2,9 +2,7 @@
  * Starts the Swrve component when the swrveTracking runtime feature is enabled. Init is skipped if
  * Swrve already reports itself initialized.
  */
-using JacksonDunstan.Coroutines;
 using Poker.Client.Platform;
-using Swrve.TimeSDK;
 
 namespace Poker.Client.AsyncTasks
 {
@@ -25,6 +23,7 @@ namespace Poker.Client.AsyncTasks
 					SwrveComponent.Instance.Init();
 				}
 			}
+			Complete();
 		}
 	}
 }

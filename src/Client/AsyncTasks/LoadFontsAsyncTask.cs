@@ -3,12 +3,9 @@
  * after the update reports back.
  */
 using Core;
-using JacksonDunstan.Coroutines;
 using Poker.Client.API;
-using Poker.Client.Core;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
-using Swrve.TimeSDK;
 
 namespace Poker.Client.AsyncTasks
 {

@@ -6,10 +6,8 @@ using Core;
 using GameSparks.Api.Requests;
 using Newtonsoft.Json.Linq;
 using Poker.Client.API;
-using Poker.Client.Core;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
-using Swrve.TimeSDK;
 using UnityEngine;
 using Object = System.Object;
 

@@ -7,12 +7,8 @@
  */
 using System.Collections.Generic;
 using Core;
-using Core.Analytics;
-using Core.Network;
-using JacksonDunstan.Coroutines;
 using Poker.Client.Analytics;
 using Poker.Client.API;
-using Poker.Client.Core;
 using Poker.Client.GameStates.Battle;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;

@@ -9,24 +9,15 @@
  */
 using System.Collections.Generic;
 using Core;
-using Core.Analytics;
-using Core.Network;
-using JacksonDunstan.Coroutines;
 using Poker.Client.Analytics;
 using Poker.Client.API;
-using Poker.Client.API.OnlineEvents;
-using Poker.Client.Core;
-using Poker.Client.Dungeon;
 using Poker.Client.GameStates.Battle;
 using Poker.Client.Managers;
-using Poker.Client.Navigation;
-using Poker.Client.Player;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
 using UnityEngine;
 using Object = UnityEngine.Object;
 using Random = UnityEngine.Random;
-using Vevo;
 
 namespace Poker.Client.AsyncTasks
 {
@@ -216,7 +207,7 @@ namespace Poker.Client.AsyncTasks
 			Poker.Shared.DataModel.GameSettings.DeserializeData(asset);
             // UISettingsManager.Init takes no asset. It runs right after GameSettings is filled,
             // in the same frame.
-            Poker.Client.Core.UI.UISettingsManager.Init();
+            Poker.Client.UI.UISettingsManager.Init();
 
 			Logger.Log(LOG_CATEGORY, "Loaded DATA_GAMESETTINGS");
 

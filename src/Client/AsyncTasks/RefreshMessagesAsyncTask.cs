@@ -3,16 +3,12 @@
  * bool result, so a failed refresh still lets startup continue.
  */
 using Core;
-using GameSparks.Api.Messages;
 using GameSparks.Api.Requests;
 using Newtonsoft.Json.Linq;
 using Poker.Client.API;
 using Poker.Client.Audio;
-using Poker.Client.Core;
 using Poker.Client.Managers;
-using Poker.Client.Player;
 using Poker.Shared.Managers;
-using Swrve.TimeSDK;
 using UnityEngine;
 
 namespace Poker.Client.AsyncTasks

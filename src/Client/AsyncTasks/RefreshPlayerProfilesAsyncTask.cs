@@ -6,11 +6,8 @@ using Core;
 using GameSparks.Api.Requests;
 using Newtonsoft.Json.Linq;
 using Poker.Client.API;
-using Poker.Client.Dungeon;
-using Poker.Client.Player;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
-using Swrve.TimeSDK;
 using UnityEngine;
 using Object = System.Object;
 

@@ -6,10 +6,8 @@
 using Core;
 using GameSparks.Api.Requests;
 using Poker.Client.API;
-using Poker.Client.Core;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
-using Swrve.TimeSDK;
 using UnityEngine;
 using Object = System.Object;
 

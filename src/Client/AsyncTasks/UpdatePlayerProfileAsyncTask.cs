@@ -4,15 +4,11 @@
  */
 using Core;
 using GameSparks.Api.Requests;
-using JacksonDunstan.Coroutines;
 using Newtonsoft.Json.Linq;
 using Poker.Client.API;
-using Poker.Client.Core;
 using Poker.Client.GameSparks;
-using Poker.Client.Player;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
-using Swrve.TimeSDK;
 using UnityEngine;
 using Object = System.Object;
 

@@ -5,13 +5,7 @@
  */
 using Core;
 using GameSparks.Api.Requests;
-using GameSparks.RT;
-using JacksonDunstan.Coroutines;
 using Poker.Client.API;
-using Poker.Client.Animation;
-using Poker.Client.Core;
-using Poker.Client.GameStates.Battle.CharactersDataModel;
-using Swrve.TimeSDK;
 using UnityEngine;
 using Object = System.Object;
 

@@ -6,13 +6,7 @@
 using System.Collections.Generic;
 using Core;
 using GameSparks.Api.Requests;
-using GameSparks.RT;
-using JacksonDunstan.Coroutines;
 using Poker.Client.API;
-using Poker.Client.Animation;
-using Poker.Client.Core;
-using Poker.Client.GameStates.Battle.CharactersDataModel;
-using Swrve.TimeSDK;
 using UnityEngine;
 using Object = System.Object;
 

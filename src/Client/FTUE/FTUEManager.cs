@@ -282,7 +282,7 @@ namespace Poker.Client.FTUE
 			}
 			
 			//write to cloud storage
-			StorageAPI.Instance.SaveFTUEData(data);
+			StorageAPI.Instance.SaveFTUEData(data, null, null);
 		}
 		
 		/// <summary>

@@ -19,7 +19,6 @@ using Poker.Client.GameStates.Battle;
 using Poker.Client.GameStates.Overlay;
 using Poker.Client.Analytics;
 using Poker.Shared.DataModel;
-using Poker.Shared.Util;
 using Poker.Client.UI;
 using TMPro;
 

@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using Core;
 using Poker.Client.UI;
-using Poker.Shared.Config;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
 using TMPro;

@@ -8,7 +8,6 @@
 using System;
 using Core;
 using Poker.Client.API;
-using Poker.Client.Common;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;

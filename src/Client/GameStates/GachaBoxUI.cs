@@ -11,8 +11,6 @@ using GameSparks.Core;
 using UnityEngine;
 using System.Collections.Generic;
 using Core;
-using GameSparks.Api;
-using GameSparks.Api.Messages;
 using GameSparks.Api.Requests;
 using GameSparks.Api.Responses;
 using System;

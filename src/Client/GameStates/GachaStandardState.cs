@@ -16,6 +16,7 @@ using Poker.Client.FTUE;
 using Poker.Client.UI;
 using Poker.Client.UI.FTUE;
 using Poker.Shared.DataModel;
+using DataModel = Poker.Shared.DataModel;
 using Poker.Shared.Managers;
 
 namespace Poker.Client.GameStates

@@ -4,9 +4,9 @@
  * TextLayout.
  */
 using Core;
-using Poker.Client.Targets;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
+using DataModel = Poker.Shared.DataModel;
 using TMPro;
 
 namespace Poker.Client.GameStates

@@ -18,7 +18,6 @@ using Poker.Client.UI;
 using Poker.Client.UI.FTUE;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
-using Poker.Shared.Server;
 using TMPro;
 
 namespace Poker.Client.GameStates

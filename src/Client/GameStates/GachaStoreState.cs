@@ -14,7 +14,6 @@ using System;
 using Poker.Client.Analytics;
 using Poker.Client.Audio;
 using Poker.Client.GameStates.Overlay;
-using Poker.Shared.Server;
 
 namespace Poker.Client.GameStates
 {

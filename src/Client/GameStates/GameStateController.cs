@@ -13,8 +13,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using gs;
-using gs.api;
-using gs.api.analytics;
 using Poker.Shared.DataModel;
 using Poker.Client.UI;
 using Poker.Client.GameStates.Shared.UnitInfo;

@@ -9,7 +9,6 @@
 using Core;
 using Poker.Client.API;
 using Poker.Shared.DataModel;
-using Poker.Shared.JSON;
 using Poker.Shared.Managers;
 using TMPro;
 using UnityEngine;

@@ -10,7 +10,6 @@ namespace Poker.Client.GameStates
 {
     using Core;
     using Poker.Client.GameStates.Overlay;
-    using Poker.Client.GameStates.Story;
     using Poker.Client.UI;
     using System;
     using System.Collections;

@@ -4,12 +4,9 @@
  * owns the escape listener and pops itself.
  */
 using Core;
-using Poker.Client.GameStates.Bank.IAP;
 using Poker.Client.GameStates.Overlay;
-using Poker.Client.GameStates.Story;
 using Poker.Client.UI;
 using Poker.Shared;
-using Poker.Shared.Config;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
 using TMPro;

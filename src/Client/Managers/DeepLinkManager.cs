@@ -11,8 +11,6 @@ using Poker.Client.AsyncTasks;
 using Poker.Client.GameStates;
 using Poker.Client.GameStates.Battle;
 using Poker.Client.GameStates.Overlay;
-using Poker.Client.GameStates.PvP;
-using Poker.Client.GameStates.ShareScreenshot;
 using Poker.Client.GameStates.Social;
 using Poker.Client.GameStates.Store;
 using Poker.Client.UI;
@@ -21,7 +19,6 @@ using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
 using System;
 using System.Collections.Generic;
-using Core.Analytics;
 
 namespace Poker.Client.Managers
 {

@@ -8,7 +8,6 @@
  * runs the AsyncTaskManager queue.
  */
 using Core;
-using Core.Analytics;
 using Poker.Client.API;
 using Poker.Client.AsyncTasks;
 using Poker.Client.GameStates;

@@ -6,7 +6,6 @@
  * completeCallback is the only state kept between stages.
  */
 using Core;
-using Core.Analytics;
 using Poker.Client.API;
 using Poker.Client.AsyncTasks;
 using Poker.Client.Audio;

@@ -3,7 +3,6 @@
  * player model.
  */
 using Core;
-using Core.Analytics;
 using System;
 using UnityEngine;
 using Poker.Shared.DataModel;

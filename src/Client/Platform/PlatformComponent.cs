@@ -9,7 +9,6 @@ namespace Poker.Client.Platform
 {
     using UnityEngine;
     using System;
-    using Game.Platform;
 
     public class PlatformComponent : MonoBehaviour
     {

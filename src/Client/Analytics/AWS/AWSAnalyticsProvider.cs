@@ -9,7 +9,6 @@ using System;
 using System.Collections.Generic;
 using Amazon;
 using Amazon.CognitoIdentity;
-using Amazon.MobileAnalyticsManager.Event;
 using UnityEngine;
 
 namespace Poker.Client.Analytics.AWS

@@ -6,20 +6,15 @@
  * added on enter and removed on exit, on back, and while a removal request is pending.
  */
 using Core;
-using DigitalOpus.MB.Core;
 using GameSparks.Api.Requests;
 using GameSparks.Core;
-using IFacebook;
 using Poker.Client.API;
 using Poker.Client.Audio;
 using Poker.Client.GameStates.Battle;
 using Poker.Client.GameStates.Overlay;
 using Poker.Client.UI;
-using Poker.Platform;
 using Poker.Shared;
-using Poker.Shared.API;
 using Poker.Shared.DataModel;
-using Poker.Shared.Logging;
 using Poker.Shared.Managers;
 using System.Collections;
 using UnityEngine;

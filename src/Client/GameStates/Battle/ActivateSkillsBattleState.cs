@@ -19,8 +19,6 @@ using Poker.Shared.Managers;
 
 using Poker.Client.GameStates.Overlay;
 using Poker.Client.FX;
-using Poker.Client.FX.FXGraph;
-using Poker.Client.Payment;
 
 
 namespace Poker.Client.GameStates.Battle
@@ -73,7 +71,7 @@ namespace Poker.Client.GameStates.Battle
         /// </summary>
         private Queue<SkillModel> skillsToActivate = new Queue<SkillModel>();
 
-        public ActivateSkillsBattleState(BattleController targetObject, Hashtable stateData) : base(targetObject, stateData)
+        public ActivateSkillsBattleState(BattleController targetObject, Hashtable stateData = null) : base(targetObject, stateData)
         {
         }
 

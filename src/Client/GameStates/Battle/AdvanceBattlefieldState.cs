@@ -13,7 +13,6 @@ using System.Collections;
 using Core;
 using Poker.Client.Audio;
 using Poker.Client.FX;
-using Poker.Client.FX.FXGraph;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
 namespace Poker.Client.GameStates.Battle
@@ -60,7 +59,7 @@ namespace Poker.Client.GameStates.Battle
         /// </summary>
         private UnitWaveTypeDef unitWaveTypeDef;
 
-        public AdvanceBattlefieldState(BattleController targetObject, Hashtable stateData) : base(targetObject, stateData)
+        public AdvanceBattlefieldState(BattleController targetObject, Hashtable stateData = null) : base(targetObject, stateData)
         {
         }
 

@@ -11,7 +11,7 @@ namespace Poker.Client.GameStates.Battle
 {
     public class BetState : BaseBattleState
     {
-        public BetState (BattleController targetObject, Hashtable stateData) : base(targetObject, stateData)
+        public BetState (BattleController targetObject, Hashtable stateData = null) : base(targetObject, stateData)
         {
         }
 

@@ -14,7 +14,6 @@ using Poker.Client.Audio;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
 using Core;
-using RadicalLibrary;
 
 namespace Poker.Client.GameStates.Battle
 {

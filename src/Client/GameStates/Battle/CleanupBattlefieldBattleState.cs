@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using Poker.Client.FX;
 using Core;
 using Poker.Shared.DataModel;
-using Poker.Client.Loot;
 using Poker.Shared.Managers;
 using Poker.Client.Audio;
 
@@ -27,7 +26,7 @@ namespace Poker.Client.GameStates.Battle
         private int enemiesKilled = 0;
         private bool skipDiscard;
 
-		public CleanupBattlefieldBattleState(BattleController targetObject, Hashtable stateData) : base(targetObject, stateData)
+		public CleanupBattlefieldBattleState(BattleController targetObject, Hashtable stateData = null) : base(targetObject, stateData)
 		{ }
 		
 		public override void OnEnter(string lastStateName, Hashtable lastStateData, Core.StateMachine<BattleController> stateMachine)

@@ -8,8 +8,6 @@ using System.Collections;
 using Core;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
-using Poker.Client.Loot;
-using Poker.Client.PlayerAction;
 using Poker.Client.GameStates.Overlay;
 
 
@@ -17,7 +15,7 @@ namespace Poker.Client.GameStates.Battle
 {
 	public class CollectLootBattleState : BaseBattleState
 	{
-		public CollectLootBattleState(BattleController targetObject, Hashtable stateData) : base(targetObject, stateData)
+		public CollectLootBattleState(BattleController targetObject, Hashtable stateData = null) : base(targetObject, stateData)
 		{ }
 		
 		public override void OnEnter(string lastStateName, Hashtable lastStateData, Core.StateMachine<BattleController> stateMachine)

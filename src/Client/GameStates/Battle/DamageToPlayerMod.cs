@@ -7,7 +7,6 @@
 using System;
 using Poker.Shared.DataModel;
 using Core;
-using DG.Tweening;
 using UnityEngine;
 using Poker.Shared.Managers;
 

@@ -43,7 +43,7 @@ namespace Poker.Client.GameStates.Battle
         int origBossZOrder;
         Transform origBossParent;
 
-        public DeployEnemyUnitsState(BattleController targetObject, Hashtable stateData) : base(targetObject, stateData)
+        public DeployEnemyUnitsState(BattleController targetObject, Hashtable stateData = null) : base(targetObject, stateData)
 		{}
 		
 		public override void OnEnter(string lastStateName, Hashtable lastStateData, Core.StateMachine<BattleController> stateMachine)

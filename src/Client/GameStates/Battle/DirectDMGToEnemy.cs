@@ -11,7 +11,6 @@ using System;
 using Poker.Shared.DataModel;
 using System.Collections.Generic;
 using Core;
-using DG.Tweening;
 using UnityEngine;
 using Poker.Client.FX;
 using Poker.Shared.Managers;

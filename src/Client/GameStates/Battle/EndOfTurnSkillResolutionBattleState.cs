@@ -13,7 +13,7 @@ namespace Poker.Client.GameStates.Battle
 {
 	public class EndOfTurnSkillResolutionBattleState : BaseBattleState
 	{
-		public EndOfTurnSkillResolutionBattleState(BattleController targetObject, Hashtable stateData) : base(targetObject, stateData)
+		public EndOfTurnSkillResolutionBattleState(BattleController targetObject, Hashtable stateData = null) : base(targetObject, stateData)
 		{ }
 		
 		public override void OnEnter(string lastStateName, Hashtable lastStateData, Core.StateMachine<BattleController> stateMachine)

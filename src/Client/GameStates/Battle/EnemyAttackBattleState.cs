@@ -30,7 +30,7 @@ namespace Poker.Client.GameStates.Battle
         /// </summary>
         int attacksRemaining = 0;
         
-        public EnemyAttackBattleState(BattleController targetObject, Hashtable stateData) : base(targetObject, stateData)
+        public EnemyAttackBattleState(BattleController targetObject, Hashtable stateData = null) : base(targetObject, stateData)
 		{ }
 		
 		public override void OnEnter(string lastStateName, Hashtable lastStateData, Core.StateMachine<BattleController> stateMachine)

@@ -9,10 +9,8 @@
  */
 using UnityEngine;
 using Core;
-using Poker.Client.Utils;
 using Poker.Shared.DataModel;
 using Poker.Client.FX;
-using Core.Analytics;
 
 namespace Poker.Client.GameStates.Battle
 {

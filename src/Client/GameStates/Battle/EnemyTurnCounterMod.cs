@@ -8,10 +8,8 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Core;
-using Poker.Client.Utils;
 using Poker.Shared.DataModel;
 using Poker.Client.FX;
-using Core.Analytics;
 
 namespace Poker.Client.GameStates.Battle
 {

@@ -8,7 +8,6 @@
 using Core;
 using GameSparks.Core;
 using Poker.Client.FTUE;
-using Poker.Client.GameStates.Battle.Enemies;
 using Poker.Client.GameStates.Overlay;
 using Poker.Client.UI;
 using Poker.Client.UI.FTUE;
@@ -20,7 +19,7 @@ namespace Poker.Client.GameStates.Battle
 {
     public class FTUEIntroBattleState : BaseBattleState
     {
-        public FTUEIntroBattleState (BattleController targetObject, Hashtable stateData) : base (targetObject, stateData)
+        public FTUEIntroBattleState (BattleController targetObject, Hashtable stateData = null) : base (targetObject, stateData)
         {
         }
 

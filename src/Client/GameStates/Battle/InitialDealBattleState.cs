@@ -21,7 +21,7 @@ namespace Poker.Client.GameStates.Battle
     public class InitialDealBattleState : BaseBattleState
     {
 
-        public InitialDealBattleState (BattleController targetObject, Hashtable stateData) : base (targetObject, stateData)
+        public InitialDealBattleState (BattleController targetObject, Hashtable stateData = null) : base (targetObject, stateData)
         {
         }
 

@@ -4,8 +4,6 @@
  * effect to end.
  */
 using Core;
-using Poker.Client.GameStates.Battle.Achievements;
-using Poker.Client.GameStates.Battle.Skills;
 using Poker.Client.FX;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
@@ -16,7 +14,7 @@ namespace Poker.Client.GameStates.Battle
 {
     public class MissionIntroBattleState : BaseBattleState
     {
-        public MissionIntroBattleState (BattleController targetObject, Hashtable stateData) : base (targetObject, stateData)
+        public MissionIntroBattleState (BattleController targetObject, Hashtable stateData = null) : base (targetObject, stateData)
         {
         }
 

@@ -26,7 +26,7 @@ namespace Poker.Client.GameStates.Battle
         private CardModel.List currentAttackCards;
 
 
-        public PlayerAttackBattleState (BattleController targetObject, Hashtable stateData) : base (targetObject, stateData)
+        public PlayerAttackBattleState (BattleController targetObject, Hashtable stateData = null) : base (targetObject, stateData)
         {
         }
 

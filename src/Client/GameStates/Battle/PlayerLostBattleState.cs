@@ -8,7 +8,6 @@ using System;
 using System.Collections;
 using Core;
 using Poker.Client.GameStates.Overlay;
-using Poker.Client.GameStates.Battle.Achievements;
 using Poker.Client.Audio;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
@@ -19,7 +18,7 @@ namespace Poker.Client.GameStates.Battle
 {
     public class PlayerLostBattleState : BaseBattleState
     {
-        public PlayerLostBattleState(BattleController targetObject, Hashtable stateData) : base(targetObject, stateData)
+        public PlayerLostBattleState(BattleController targetObject, Hashtable stateData = null) : base(targetObject, stateData)
         {
         }
 

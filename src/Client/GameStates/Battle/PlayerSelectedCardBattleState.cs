@@ -5,19 +5,9 @@
 using UnityEngine;
 using System.Collections;
 using Core;
-using Core.Math;
-using Core.Display;
 using Poker.Shared.DataModel;
-using Poker.Client.Service.Remote.MethodParams;
-using Poker.Client.Service.Remote.MethodResults;
-using Poker.Client.ClientSettings;
-using Poker.Client.Settings;
 using Poker.Client.Analytics;
 using Poker.Shared;
-using Poker.Client.View;
-using Poker.Shared.Settings;
-using Poker.Shared.Model.Richpresence;
-using Poker.Client.Util;
 using Poker.Shared.Managers;
 
 // Lets update the hand now by sorting the cards
@@ -26,7 +16,7 @@ namespace Poker.Client.GameStates.Battle
 {
     public class PlayerSelectedCardBattleState : BaseBattleState
     {
-        public PlayerSelectedCardBattleState( BattleController targetObject, Hashtable stateData ) : base( targetObject, stateData ) { }
+        public PlayerSelectedCardBattleState( BattleController targetObject, Hashtable stateData = null ) : base( targetObject, stateData ) { }
 
         public override void OnEnter( string lastStateName, Hashtable lastStateData, StateMachine<BattleController> stateMachine )
         {

@@ -7,7 +7,6 @@
 using UnityEngine;
 using System.Collections;
 using Core;
-using Poker.Client.Settings;
 using Poker.Client.Analytics;
 using Poker.Shared.Managers;
 using Poker.Shared.DataModel;
@@ -18,7 +17,7 @@ namespace Poker.Client.GameStates.Battle
 {
     public class PlayerWonBattleState : BaseBattleState
     {
-        public PlayerWonBattleState( BattleController targetObject, Hashtable stateData ) : base( targetObject, stateData ) { }
+        public PlayerWonBattleState( BattleController targetObject, Hashtable stateData = null ) : base( targetObject, stateData ) { }
 
         public override void OnEnter( string lastStateName, Hashtable lastStateData, StateMachine<BattleController> stateMachine )
         {

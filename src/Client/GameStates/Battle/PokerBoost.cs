@@ -5,7 +5,6 @@
 using Poker.Shared.DataModel;
 using UnityEngine;
 using Core;
-using Poker.Client.GUI;
 using Poker.Shared.Managers;
 using Poker.Client.FX;
 

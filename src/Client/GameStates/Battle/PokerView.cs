@@ -12,7 +12,6 @@
 using Core;
 using Poker.Client.Audio;
 using Poker.Client.Card;
-using Poker.Client.Card.Actions;
 using Poker.Client.FX;
 using Poker.Client.Test;
 using Poker.Shared.DataModel;

@@ -9,13 +9,7 @@
 using UnityEngine;
 using System.Collections;
 using Core;
-using Core.Display;
-using Core.Display.Layout;
 using System.Collections.Generic;
-using Poker.Client.Settings;
-using Poker.Client.Service.Remote.MethodParams;
-using Poker.Client.Service.Remote.MethodResults;
-using Poker.Shared.Settings;
 using Poker.Client.Analytics;
 using Poker.Shared;
 using Poker.Shared.DataModel;
@@ -35,7 +29,7 @@ namespace Poker.Client.GameStates.Battle
         /// </summary>
         private Queue<SkillModel> processQueue = new Queue<SkillModel>();
 
-        public ResolveEnemySkills( SkillDef.TriggerLocations triggerLocation, BattleController targetObject, Hashtable stateData ) : base( targetObject, stateData )
+        public ResolveEnemySkills( SkillDef.TriggerLocations triggerLocation, BattleController targetObject, Hashtable stateData = null ) : base( targetObject, stateData )
         {
             this.triggerLocation = triggerLocation;
         }

@@ -11,15 +11,9 @@
 using UnityEngine;
 using System.Collections;
 using Core;
-using Core.Display;
 using Poker.Client.Analytics;
 using Poker.Client.FX;
-using Poker.Client.View;
-using Poker.Client.Service.Remote.MethodParams;
-using Poker.Shared.Settings;
-using Poker.Client.Settings;
 using Poker.Shared;
-using Poker.Shared.Messages;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
 
@@ -43,7 +37,7 @@ namespace Poker.Client.GameStates.Battle
         private int totalChipsToCollect;
         private int totalChipsEarned;
 
-        public ResolvePokerHandStrengthBattleState( BattleController targetObject, Hashtable stateData ) : base( targetObject, stateData ) { }
+        public ResolvePokerHandStrengthBattleState( BattleController targetObject, Hashtable stateData = null ) : base( targetObject, stateData ) { }
 
         public override void OnEnter( string lastStateName, Hashtable lastStateData, StateMachine<BattleController> stateMachine )
         {

@@ -11,13 +11,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Core;
-using Core.Display;
-using Core.Display.Layout;
 using Poker.Client.FX;
-using Poker.Client.View;
-using Poker.Client.GameStates.BattleMap;
-using Poker.Client.Service.Remote.MethodParams;
-using Poker.Client.Service.Remote.MethodResults;
 using Poker.Shared;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
@@ -61,7 +55,7 @@ namespace Poker.Client.GameStates.Battle
         /// </summary>
         private int activatedSkillAmt;
 
-        public ResolveProgressiveSkillsBattleState( SkillDef.TriggerLocations triggerLocation, BattleController targetObject, Hashtable stateData ) : base ( targetObject, stateData )
+        public ResolveProgressiveSkillsBattleState( SkillDef.TriggerLocations triggerLocation, BattleController targetObject, Hashtable stateData = null ) : base ( targetObject, stateData )
         {
             this.triggerLocation = triggerLocation;
         }

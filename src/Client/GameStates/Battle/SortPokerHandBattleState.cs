@@ -8,16 +8,9 @@
 using UnityEngine;
 using System.Collections;
 using Core;
-using Core.Display;
-using Core.Display.BitmapFont;
-using Poker.Client.Service.Remote.MethodParams;
-using Poker.Client.Service.Remote.MethodResults;
 using Poker.Shared;
 using Poker.Shared.DataModel;
 using Poker.Client.Analytics;
-using Poker.Client.ClientSettings;
-using Poker.Client.View;
-using Poker.Client.Settings;
 using Poker.Shared.Managers;
 
 // Lets determine the results of the Poker Hand right away!
@@ -28,7 +21,7 @@ namespace Poker.Client.GameStates.Battle
     {
         public const string LOG_CATEGORY = "Resolve Poker Hand Battle State";
 
-        public SortPokerHandBattleState( BattleController targetObject, Hashtable stateData ) : base( targetObject, stateData ) { }
+        public SortPokerHandBattleState( BattleController targetObject, Hashtable stateData = null ) : base( targetObject, stateData ) { }
 
         public override void OnEnter( string lastStateName, Hashtable lastStateData, StateMachine<BattleController> stateMachine )
         {

@@ -20,16 +20,14 @@ using Core;
 
 using Poker.Client.UI;
 
-using Poker.Client.OnlineDataController;
-using Poker.Shared.JsonData;
 using Poker.Shared.DataModel;
-using Poker.Shared.DataModel.LiveOps;
 using Poker.Shared.Managers;
 
 using Poker.Client.FTUE;
 using Poker.Client.UI.FTUE;
 
 namespace Poker.Client.GameStates.Gacha {
+	using Shared = Poker.Shared;
 	public class GachaSelectorItem : MonoBehaviour {
 		/// <summary>
 		/// Listeners receive the card's type and the number of pulls, 1 or 10.

@@ -14,8 +14,6 @@ using UnityEngine.UI;
 using Core;
 using SpriteProxy = Core.SpriteManager.SpriteProxy;
 
-using Poker.Client.OnlineDataController;
-using Poker.Shared.JsonData;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
 
@@ -25,16 +23,13 @@ using GameSparks.Core;
 
 using System;
 
-using Poker.Client.UI.SlotMachine.API;
 
-using GameSparks.Api.Messages;
 
-using Poker.Shared.Server;
 
-using Poker.Client.StateStack;
 using Poker.Client.UI;
 
 namespace Poker.Client.GameStates.Gacha {
+	using Shared = Poker.Shared;
 	public class GachaSelectorItemUnitTeaser : MonoBehaviour {
 		/// <summary>
 		/// Invoked from OnSpriteLoaded once the loaded-sprite count reaches its threshold.

@@ -6,13 +6,11 @@ using Poker.Shared.DataModel;
 using Poker.Client.Managers;
 using Poker.Client.API;
 using Poker.Client.FTUE;
-using Poker.Client.Managers.Resources;
 using Poker.Client.Analytics;
 using Poker.Client.UI;
 using Poker.Client.GameStates.Overlay;
 using Poker.Client.GameStates.Social;
 using Poker.Client.GameStates.Store;
-using Poker.Client.GameStates.Missions;
 using Core;
 using PlayerModel = Poker.Shared.DataModel.PlayerModel;
 #if UNITY_IOS
@@ -23,7 +21,7 @@ namespace Poker.Client.GameStates.Landing
 {
 	public class LandingState : GameState<LandingUI> 
 	{
-		public LandingState (GameStateController targetObject, Hashtable stateData) : base (targetObject, stateData) {}
+		public LandingState (GameStateController targetObject, Hashtable stateData = null) : base (targetObject, stateData) {}
 		static bool motdShownThisSession = false;//this controls if we show a MOTD at all
 
 		bool motdPopupQueued;
@@ -257,7 +255,7 @@ namespace Poker.Client.GameStates.Landing
 		{
 			ESCKeyHandler.RemoveListener(OnESCKeyTapped);
 
-			TargetObject.ShowMissionSelect();
+			TargetObject.ShowMissionSelect((string)null);
 			GameEventTracker.RecordGameEventImmediate("gameplay.landingui.mission", "player level", PlayerModel.Instance.Level.ToString());
 		}
 		

@@ -21,8 +21,6 @@ using Poker.Client.UI.FTUE;
 using Poker.Shared.Managers;
 using TMPro;
 using Poker.Client.Campaigns;
-using Poker.Client.FTUE.InformUI;
-using Poker.Shared.FTUE;
 using UnityEngine.UI;
 
 namespace Poker.Client.GameStates.Landing

@@ -6,9 +6,8 @@
 using UnityEngine;
 using Poker.Shared;
 using Poker.Shared.DataModel;
-using Poker.Shared.DataModel.PvPEvent;
+using static Poker.Shared.DataModel.PvPEvent;
 using Core;
-using ELLELIA;
 using TMPro;
 using UnityEngine.UI;
 

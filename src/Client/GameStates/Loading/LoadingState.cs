@@ -8,11 +8,9 @@
  * audio preloading, the forced connection check and data-refresh handling while this state is
  * active.
  */
-using ELLELIA;
 using Poker.Shared.DataModel;
 using System.Collections;
 using Poker.Client.GameStates.Landing;
-using Poker.Client.GameStates.LobbySelect;
 using Poker.Client.GameStates.Banned;
 using UnityEngine;
 using Poker.Client.FTUE;

@@ -4,7 +4,6 @@
  */
 using UnityEngine;
 using Core;
-using ELLELIA;
 using TMPro;
 
 namespace Poker.Client.GameStates.Loading

@@ -8,10 +8,8 @@
  */
 using System;
 using Core;
-using ELLELIA;
 using Poker.Shared;
 using Poker.Shared.DataModel;
-using Poker.Shared.Entities.SessionModifier;
 using Poker.Shared.Managers;
 using Poker.Client.Analytics;
 using TMPro;

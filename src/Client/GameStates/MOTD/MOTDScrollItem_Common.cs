@@ -7,10 +7,8 @@
  */
 using System;
 using Core;
-using ELLELIA;
 using Poker.Shared;
 using Poker.Shared.DataModel;
-using Poker.Shared.Entities.SessionModifier;
 using Poker.Shared.Managers;
 using TMPro;
 using UnityEngine;

@@ -11,7 +11,6 @@ using System;
 using System.Collections.Generic;
 using TMPro;
 using Core;
-using ELLELIA;
 using Poker.Shared;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;

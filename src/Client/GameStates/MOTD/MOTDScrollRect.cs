@@ -5,7 +5,6 @@
  * this counting off.
  */
 using Core;
-using ELLELIA;
 using UnityEngine;
 
 namespace Poker.Client.GameStates.MOTD

@@ -8,18 +8,11 @@
  */
 using System;
 using Core;
-using ELLELIA;
 using Poker.Client.Analytics;
 using Poker.Client.Audio;
 using Poker.Client.GameStates.DataRefresh;
-using Poker.Client.GameStates.MissionGame;
-using Poker.Client.GameStates.MissionPreGame;
-using Poker.Client.GameStates.Prestige;
-using Poker.Client.GameStates.Confirmation;
 using Poker.Shared;
 using Poker.Shared.DataModel;
-using Poker.Shared.Diagnostics;
-using Poker.Shared.Entities.StateRules;
 using Poker.Shared.Managers;
 using TMPro;
 using UnityEngine;

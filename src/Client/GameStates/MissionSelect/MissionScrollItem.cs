@@ -15,10 +15,8 @@ using Poker.Client.FTUE;
 using Poker.Client.UI;
 using Poker.Client.UI.FTUE;
 using Poker.Shared;
-using Poker.Shared.Data;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
-using Poker.Shared.Data.Localization;
 using Core;
 using TMPro;
 

@@ -13,18 +13,14 @@ using UnityEngine.Events;
 
 using Poker.Client.Audio;
 using Poker.Client.FTUE;
-using Poker.Client.Modes;
 using Poker.Client.UI;
 using Poker.Client.UI.FTUE;
-using Poker.Client.UI.Popups;
 
 using Poker.Shared;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
-using Poker.Shared.Data.Localization;
 
 using Core;
-using Core.Serialization;
 
 namespace Poker.Client.GameStates.MissionSelect
 {

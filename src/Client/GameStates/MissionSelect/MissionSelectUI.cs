@@ -21,7 +21,6 @@ using Poker.Client.GameStates.Store;
 using Poker.Shared.Managers;
 using Poker.Client.GameStates.Overlay;
 using Poker.Client.FTUE;
-using Poker.Client.GameStates.Missions;
 
 namespace Poker.Client.GameStates.MissionSelect
 {

@@ -11,7 +11,6 @@ using Poker.Client.Managers;
 using Poker.Client.UI;
 using Poker.Shared;
 using Poker.Shared.DataModel;
-using Poker.Shared.Hashtables;
 using Poker.Shared.Managers;
 using TMPro;
 using UnityEngine;

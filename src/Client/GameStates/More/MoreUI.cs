@@ -10,7 +10,6 @@ using Poker.Client.Analytics;
 using Poker.Client.GameStates.More;
 using Poker.Shared.DataModel;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Core;
 using System.Collections.Generic;

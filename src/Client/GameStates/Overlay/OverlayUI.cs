@@ -284,7 +284,7 @@ namespace Poker.Client.GameStates.Overlay
 		/// customParams entry "text" is logged as an error and dropped, and the text argument is
 		/// used. A null onBtnClick is still stored under its key.
 		/// </summary>
-		public void ShowSimpleNotif1BtnPopup(string text, string btnText, BasePopupState.PopupStateCallbackDelegate onBtnClick, Hashtable customParams = null)
+		public void ShowSimpleNotif1BtnPopup(string text, string btnText, BasePopupState.PopupStateCallbackDelegate onBtnClick = null, Hashtable customParams = null)
 		{
 			Hashtable defaultTable = new Hashtable();
 			defaultTable.Add( "text", text );
@@ -743,7 +743,7 @@ namespace Poker.Client.GameStates.Overlay
 		/// from fighting over the highlight. An immediate move copies the button's full anchored
 		/// position, while the animated move tweens only x over 0.15 s.
 		/// </summary>
-		public void UpdateButtonStateHighlight(ButtonStates buttonState, bool immediate)
+		public void UpdateButtonStateHighlight(ButtonStates buttonState, bool immediate = false)
 		{
 			if(!buttonStateToButtonRectTransformMap.ContainsKey(buttonState)) return;
 

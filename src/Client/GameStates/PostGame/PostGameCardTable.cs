@@ -18,7 +18,6 @@ using Core;
 using Poker.Shared.DataModel;
 using System.Linq;
 using Poker.Shared.Managers;
-using Poker.Shared.Networking;
 
 namespace Poker.Client.GameStates.PostGame
 {

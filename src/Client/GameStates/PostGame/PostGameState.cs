@@ -17,7 +17,6 @@ using Poker.Client.API;
 using Poker.Client.Audio;
 using Poker.Client.GameStates.FTUENarrative;
 using Poker.Client.GameStates.Overlay;
-using Poker.Client.GameStates.PreGame;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;

@@ -30,7 +30,7 @@ namespace Poker.Client.GameStates.PvPPregame
 		/// </summary>
 		/// <param name="targetObject">Target object.</param>
 		/// <param name="stateData">State data.</param>
-		public PvPPregameState(GameStateController targetObject, Hashtable stateData) : base(targetObject, stateData)
+		public PvPPregameState(GameStateController targetObject, Hashtable stateData = null) : base(targetObject, stateData)
 		{
         }
         /*===========================END CONSTRUCTOR-REGION========================*/

@@ -8,7 +8,6 @@ using System.Collections;
 using Core;
 using UnityEngine;
 using Poker.Shared.DataModel;
-using Poker.Shared.Services;
 using Poker.Client.Analytics;
 using Poker.Client.API;
 using Poker.Client.AsyncTasks;
@@ -22,7 +21,7 @@ namespace Poker.Client.GameStates.Social
 {
 	public class SocialState : GameState<SocialUI>
 	{
-		public SocialState(GameStateController targetObject, Hashtable stateData) : base(targetObject, stateData) { }
+		public SocialState(GameStateController targetObject, Hashtable stateData = null) : base(targetObject, stateData) { }
 		
 		public override void OnInitialize(string lastStateName, Hashtable lastStateData, StateMachine<GameStateController> stateMachine)
 		{

@@ -14,13 +14,11 @@ using Core;
 using Poker.Client.Analytics;
 using Poker.Client.Managers;
 using Poker.Client.API;
-using Poker.Client.Networking;
 using Poker.Client.Messages;
 using Poker.Client.UI;
 using Poker.Client.GameStates.Overlay;
 using Poker.Shared.Managers;
 using Poker.Shared.DataModel;
-using Poker.Shared.Services;
 
 namespace Poker.Client.GameStates.Social
 {

@@ -16,7 +16,7 @@ namespace Poker.Client.GameStates.Store
 		/// CONSTRUCTOR
 		//////////////////////////////	
 
-		public StoreState(GameStateController targetObject, Hashtable stateData) : base(targetObject, stateData) 
+		public StoreState(GameStateController targetObject, Hashtable stateData = null) : base(targetObject, stateData) 
 		{			
 		}
 

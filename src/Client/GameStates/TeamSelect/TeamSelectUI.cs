@@ -13,7 +13,6 @@ using UnityEngine;
 using UnityEngine.UI;
 using TMPro;
 using Core;
-using Poker.Client.GameStates.Building;
 using Poker.Client.GameStates.Overlay;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;

@@ -18,14 +18,12 @@ namespace Poker.Client.GameStates.UnitManagement
     using System;
     using Core;
     using TMPro;
-    using Shared.DataModel;
+    using Poker.Shared.DataModel;
     using Client.Audio;
     using Client.FTUE;
     using Client.GameStates.Overlay;
     using Client.UI;
-    using Client.MonsterDetail;
-    using Client.Effects;
-    using Shared.Managers;
+    using Poker.Shared.Managers;
 
     public class AllUnitsView : BaseUnitManagementView
     {

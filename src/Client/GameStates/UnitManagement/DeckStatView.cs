@@ -9,7 +9,6 @@ using Core;
 using GameSparks;
 using Poker.Client.GameStates.Battle;
 using Poker.Client.GameStates.UnitManagement;
-using Poker.Client.GameStates.Wallet;
 using Poker.Shared.DataModel;
 using TMPro;
 using UnityEngine;

@@ -11,7 +11,6 @@ using GameSparks;
 using Poker.Client.GameStates.Battle;
 using Poker.Client.GameStates.Overlay;
 using Poker.Client.GameStates.UnitManagement;
-using Poker.Client.GameStates.Wallet;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
 using System;

@@ -7,8 +7,6 @@
  * follows sort changes. ShowComparison and HideComparison show chevrons for how another unit would
  * change the sorted stat.
  */
-using Poker.Client.GameStates.UnitAffinity;
-using Poker.Client.GameStates.UnitManagement.UnitCollection;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
 using System;

@@ -11,11 +11,8 @@ using Poker.Client.GameStates.Landing;
 using Poker.Client.GameStates.Overlay;
 using Poker.Client.GameStates.PostGame;
 using Poker.Client.GameStates.Shared.UnitInfo;
-using SimpleProgressBars;
 using UnityEngine;
-using UnityEngine.SceneManagement;
 using Poker.Client.UI;
-using Poker.Client.GameStates.PvELoss;
 using Poker.Shared.DataModel;
 
 namespace Poker.Client.GameStates.UnitManagement
@@ -24,7 +21,7 @@ namespace Poker.Client.GameStates.UnitManagement
     {
         public const string STATE_NAME = "EditFortressState";
 
-        public EditFortressState(UnitManagementUI targetObject, Hashtable stateData) : base(targetObject, stateData)
+        public EditFortressState(UnitManagementUI targetObject, Hashtable stateData = null) : base(targetObject, stateData)
         {
             stateName = STATE_NAME;
             TargetObject.UnitManagementModel.PlayerCompanyEditVO.SortData.AvailableUnitStatType = UnitSortData.UnitStatTypes.PvP;

@@ -7,7 +7,6 @@
 using UnityEngine;
 using Poker.Shared.DataModel;
 using TMPro;
-using Poker.Client.Shared;
 using Core;
 
 namespace Poker.Client.GameStates.UnitManagement

@@ -21,7 +21,6 @@ using TMPro;
 using static Poker.Client.UI.QuickViewPopup;
 using Poker.Shared;
 using Poker.Shared.DataModel;
-using Poker.Shared.Utils;
 using Poker.Shared.Managers;
 
 namespace Poker.Client.GameStates.UnitManagement

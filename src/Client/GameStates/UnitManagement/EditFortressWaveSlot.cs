@@ -11,7 +11,7 @@ using UnityEngine.UI;
 using Core;
 using Core.SpriteManager;
 using Poker.Shared.DataModel;
-using Poker.Shared.DataModel.FortressDef;
+using static Poker.Shared.DataModel.FortressDef;
 using Poker.Shared.Managers;
 using UnityEngine.EventSystems;
 using System;

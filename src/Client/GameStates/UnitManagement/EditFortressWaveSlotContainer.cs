@@ -8,7 +8,7 @@ using System.Collections.Generic;
 using UnityEngine;
 using Core;
 using Poker.Shared.DataModel;
-using Poker.Shared.DataModel.FortressDef;
+using static Poker.Shared.DataModel.FortressDef;
 using Poker.Shared.Managers;
 using Poker.Client.UI;
 

@@ -8,7 +8,7 @@
  */
 using UnityEngine;
 using Core;
-using Poker.Shared.DataModel.FortressDef;
+using static Poker.Shared.DataModel.FortressDef;
 using TMPro;
 
 namespace Poker.Client.GameStates.UnitManagement

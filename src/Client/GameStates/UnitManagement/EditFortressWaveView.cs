@@ -13,7 +13,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
-using Poker.Shared.DataModel.FortressDef;
+using static Poker.Shared.DataModel.FortressDef;
 using Core;
 using UnityEngine;
 

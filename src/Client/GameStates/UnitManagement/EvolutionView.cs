@@ -13,7 +13,6 @@ using Poker.Client.Audio;
 using Poker.Client.FTUE;
 using Poker.Client.GameStates.Overlay;
 using Poker.Client.UI;
-using Poker.Client.UI.Popup;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
 using System;

@@ -16,7 +16,7 @@ namespace Poker.Client.GameStates.UnitManagement
         /// </summary>
         public const string STATE_NAME = "ViewAllUnitsState";
 
-        public SelectorState(UnitManagementUI targetObject, Hashtable stateData) : base(targetObject, stateData)
+        public SelectorState(UnitManagementUI targetObject, Hashtable stateData = null) : base(targetObject, stateData)
         {
         }
 

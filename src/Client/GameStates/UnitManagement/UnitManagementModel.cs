@@ -3,7 +3,6 @@
  * it. A static picker returns the localized text for one of five sweetener ids chosen at random.
  */
 using UnityEngine;
-using Poker.Shared.Constants;
 using Poker.Shared.DataModel;
 
 namespace Poker.Client.GameStates.UnitManagement

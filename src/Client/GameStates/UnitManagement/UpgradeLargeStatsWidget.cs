@@ -9,7 +9,6 @@
  */
 using System.Collections;
 using Core;
-using Poker.Client.Help;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;

@@ -12,7 +12,6 @@ using TMPro;
 using Poker.Client.UI;
 using Poker.Shared;
 using Core;
-using Core.Config;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
 using Poker.Client.DataModel;

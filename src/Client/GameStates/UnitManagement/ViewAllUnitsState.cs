@@ -16,7 +16,7 @@ namespace Poker.Client.GameStates.UnitManagement
     {
         public const string STATE_NAME = "ViewAllUnitsState";
 
-        public ViewAllUnitsState(UnitManagementUI targetObject, Hashtable stateData) : base(targetObject, stateData)
+        public ViewAllUnitsState(UnitManagementUI targetObject, Hashtable stateData = null) : base(targetObject, stateData)
         {
             stateName = STATE_NAME;
         }
