@@ -54,6 +54,7 @@ namespace Poker.Shared.DataModel
 			Normal,
 			SpecialOps,
 			SpecialEvent,
+			Daily, Campaign,
 		}
 		
 		public MissionSetDef(JSONObject srcJson)

@@ -302,7 +302,7 @@ namespace Poker.Client.GameStates.Battle
 		/// card rather than the FXAction; a null callback passes null through, and the started
 		/// action is returned.
 		/// </summary>
-		public FXAction PlayFXAction(string fxActionPath, PropertyList data, bool targetIsChild, bool destroyOnComplete, TweenCompleteDelegate completeCallback)
+		public FXAction PlayFXAction(string fxActionPath, PropertyList data = null, bool targetIsChild = false, bool destroyOnComplete = true, TweenCompleteDelegate completeCallback = null)
 		{
 			FXAction.CompleteDelegate callback = null;
 
@@ -323,7 +323,7 @@ namespace Poker.Client.GameStates.Battle
 		/// Same callback wrapping as PlayFXAction, but the controller starts the action after delay
 		/// seconds and nothing is returned.
 		/// </summary>
-		public void PlayFXActionDelayed(string fxActionPath, PropertyList data, bool targetIsChild, bool destroyOnComplete, TweenCompleteDelegate completeCallback, float delay)
+		public void PlayFXActionDelayed(string fxActionPath, PropertyList data, bool targetIsChild, bool destroyOnComplete, TweenCompleteDelegate completeCallback, float delay = 0)
 		{
 			FXAction.CompleteDelegate callback = null;
 
@@ -722,7 +722,7 @@ namespace Poker.Client.GameStates.Battle
 		/// <param name="useTimeAsSpeed">If this is true, the time parameter is used as speed instead of the amount of time it should take to complete. In that case
 		/// time value of 1 tells the tween to move at a speed of 1 unit per 1 second.</param> 
 		/// <param name="updateRotationBasedOnVelocity">If true will update the card rotation based on selection velocity.</param>
-		public void TweenToTransform(Transform destination, iTween.EaseType translationEase, iTween.EaseType scaleEase, iTween.EaseType rotationEase, TweenCompleteDelegate callback, float time, float delay, bool useTimeAsSpeed, bool updateRotationBasedOnVelocity)
+		public void TweenToTransform(Transform destination, iTween.EaseType translationEase, iTween.EaseType scaleEase, iTween.EaseType rotationEase, TweenCompleteDelegate callback, float time, float delay = 0, bool useTimeAsSpeed = false, bool updateRotationBasedOnVelocity = false)
 		{
 			// Passes the world position, local scale and world euler angles of the destination.
 			this.TweenTo(destination.position, translationEase, destination.localScale, scaleEase, destination.rotation.eulerAngles, rotationEase, callback, time, delay, useTimeAsSpeed, updateRotationBasedOnVelocity);
@@ -935,7 +935,7 @@ namespace Poker.Client.GameStates.Battle
 		/// <param name="callback">The callback that triggers when the scale has completed.</param>
 		/// <param name="time">Amount of time that dictates the speed of the tween; specified as the time it should take to complete the tween in seconds.</param>
 		/// <param name="delay">Amount of time to wait before tweening in seconds. </param>
-		public void ScaleTo(Vector3 destinationScale, iTween.EaseType easeType, TweenCompleteDelegate callback, float time, float delay)
+		public void ScaleTo(Vector3 destinationScale, iTween.EaseType easeType, TweenCompleteDelegate callback, float time, float delay = 0)
 		{
 			// Only the scale is tweened; velocity tilt and any running tweens are left as they
 			// are.

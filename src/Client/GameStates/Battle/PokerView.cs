@@ -1343,7 +1343,7 @@ namespace Poker.Client.GameStates.Battle
         /// </summary>
         /// <param name="cardModel"></param>
         /// <param name="createnew"></param>
-        public CardView GetCardView(CardModel cardModel, bool createNew)
+        public CardView GetCardView(CardModel cardModel, bool createNew = false)
         {
             // A missing model returns null unless createNew is true. In that case a view is built
             // at the deck anchor and stored.

@@ -268,7 +268,7 @@ namespace Poker.Client.GameStates.Overlay
 			Application.Quit();
 		}
 
-		public void ShowErrorPopup( string text, string errorCode, string btnText, BasePopupState.PopupStateCallbackDelegate onBtnClick )
+		public void ShowErrorPopup( string text, string errorCode, string btnText, BasePopupState.PopupStateCallbackDelegate onBtnClick = null )
 		{
 			PopupStateMachine.PushState(new ErrorPopupState(this, new Hashtable()
 			{
@@ -339,7 +339,7 @@ namespace Poker.Client.GameStates.Overlay
 			PopupStateMachine.PushState(new SimpleNotif2BtnPopupState(this, defaultTable));
 		}
 
-		public void ShowFTUEPopup( FTUEEvent ftueEvent, BasePopupState.PopupStateCallbackDelegate onBtn1Click, BasePopupState.PopupStateCallbackDelegate onBtn2Click, BasePopupState.PopupStateCallbackDelegate onBackBtnClick )
+		public void ShowFTUEPopup( FTUEEvent ftueEvent, BasePopupState.PopupStateCallbackDelegate onBtn1Click = null, BasePopupState.PopupStateCallbackDelegate onBtn2Click = null, BasePopupState.PopupStateCallbackDelegate onBackBtnClick = null )
 		{
 			// The back-button callback is stored under "onBackButtonClick", not under its
 			// parameter name.

@@ -490,7 +490,7 @@ namespace Poker.Client.GameStates.PostGame
 			cardTable.ChangeState( PostGameCardTable.AnimationStates.Exit );
 			missionResultsWidget.ChangeState( MissionResultsWidget.AnimationStates.Exit );
 			missionRewardsWidget.ChangeState( MissionRewardsWidget.AnimationStates.Exit );
-			GameStateController.Instance.ShowUnitInfo( playerUnitVO, Shared.UnitInfo.UnitInfo.TransitionTypes.NewUnitReveal, false, true, true );
+			GameStateController.Instance.ShowUnitInfo( playerUnitVO, Shared.UnitInfo.UnitInfo.TransitionTypes.NewUnitReveal, false, true, true, Shared.UnitInfo.UnitInfoStatsWidget.Tabs.Battle, true );
 		}
 
 		//-------------------------------------------------------------

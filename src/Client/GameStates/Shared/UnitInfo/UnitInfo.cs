@@ -162,7 +162,7 @@ namespace Poker.Client.GameStates.Shared.UnitInfo
             /// </summary>
             Zoom,
             Fade,
-            NewUnitReveal
+            NewUnitReveal, UnitObtained, Manual
         }
 
         // Animators
