@@ -14,6 +14,8 @@ namespace Poker.Client.Analytics
     public class AnalyticsEventDef
     {
         public const String LOG_CATEGORY = "Analytics Event Def";
+        public enum Categories { Unknown }
+        public enum Tiers { Unknown }
 
         public readonly String Id;
         public readonly Categories Category;

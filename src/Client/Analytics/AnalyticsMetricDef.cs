@@ -10,6 +10,7 @@ namespace Poker.Client.Analytics
 {
     public class AnalyticsMetricDef
     {
+        public enum DataTypes { Unknown }
         public readonly String Id;
         public readonly DataTypes DataType;
         public readonly String Data;
