@@ -134,7 +134,7 @@ namespace Poker.Shared.DataModel
         }
 
         #region Sorting
-        public enum SortTypes { ATK, DEF, HP, RCV, UnitLevel, PlayerLevel, Active, LAST_BATTLE_ATTACKED_BY }
+        public enum SortTypes { ATK, DEF, HP, RCV, UnitLevel, PlayerLevel, Active }
 
         /// <summary>
         /// Comparers return -1 when the first commander has the higher value, so List.Sort puts the

@@ -22,7 +22,7 @@ namespace Poker.Shared.DataModel
 			Special,
 			Premium,
 			Social,
-			PvP, Invalid, Perma
+			PvP
 		}
 
 		private const string LOG_CATEGORY = "Gacha Def";

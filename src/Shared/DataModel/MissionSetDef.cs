@@ -54,7 +54,6 @@ namespace Poker.Shared.DataModel
 			Normal,
 			SpecialOps,
 			SpecialEvent,
-			Daily, Campaign,
 		}
 		
 		public MissionSetDef(JSONObject srcJson)
