@@ -12,6 +12,7 @@ using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Poker.Client.GameStates.Overlay;
 using Poker.Client.UI;
+using Poker.Client.GameStates.Social;
 
 namespace Poker.Client.GameStates {
 	public class AllyInviteItem : InboxItem {

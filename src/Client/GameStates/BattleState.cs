@@ -700,9 +700,9 @@ namespace Poker.Client.GameStates
             MissionDef missionDef = MissionManager.FindMissionDef(battleController.BattleInfo.MissionId);
             if (missionDef != null)
             {
-                bool rockEnabled = missionDef.ActiveAffinityGroups.IndexOf(AffinityGroups.Rock) > -1;
-                bool paperEnabled = missionDef.ActiveAffinityGroups.IndexOf(AffinityGroups.Paper) > -1;
-                bool scissorsEnabled = missionDef.ActiveAffinityGroups.IndexOf(AffinityGroups.Scissors) > -1;
+                bool rockEnabled = Radical.IndexOf(missionDef.ActiveAffinityGroups, AffinityGroups.Rock) > -1;
+                bool paperEnabled = Radical.IndexOf(missionDef.ActiveAffinityGroups, AffinityGroups.Paper) > -1;
+                bool scissorsEnabled = Radical.IndexOf(missionDef.ActiveAffinityGroups, AffinityGroups.Scissors) > -1;
 
                 int numActiveAffinities = 0;
 

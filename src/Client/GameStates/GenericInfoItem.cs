@@ -11,6 +11,7 @@ using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Poker.Shared.DataModel;
+using Poker.Client.GameStates.Social;
 
 namespace Poker.Client.GameStates {
 

@@ -14,6 +14,7 @@ using TMPro;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
+using Poker.Client.GameStates.Social;
 
 namespace Poker.Client.GameStates {
 

@@ -17,6 +17,7 @@ using System;
 using Poker.Client.Audio;
 using Poker.Client.GameStates.Overlay;
 using Poker.Client.Messages;
+using Poker.Client.GameStates.Social;
 
 namespace Poker.Client.GameStates {
 

@@ -95,9 +95,9 @@ namespace Poker.Client.GameStates.MissionSelect
 
 			// Each colour toggle is shown only when its group is in ActiveAffinityGroups: Rock
 			// turns on Red, Scissors Green, Paper Blue.
-			cachedTransform.FindChild("Content/Layout/Red").gameObject.SetActive(missionDef.ActiveAffinityGroups.IndexOf(AffinityGroups.Rock) != -1);
-			cachedTransform.FindChild("Content/Layout/Green").gameObject.SetActive(missionDef.ActiveAffinityGroups.IndexOf(AffinityGroups.Scissors) != -1);
-			cachedTransform.FindChild("Content/Layout/Blue").gameObject.SetActive(missionDef.ActiveAffinityGroups.IndexOf(AffinityGroups.Paper) != -1);
+			cachedTransform.FindChild("Content/Layout/Red").gameObject.SetActive(Radical.IndexOf(missionDef.ActiveAffinityGroups, AffinityGroups.Rock) != -1);
+			cachedTransform.FindChild("Content/Layout/Green").gameObject.SetActive(Radical.IndexOf(missionDef.ActiveAffinityGroups, AffinityGroups.Scissors) != -1);
+			cachedTransform.FindChild("Content/Layout/Blue").gameObject.SetActive(Radical.IndexOf(missionDef.ActiveAffinityGroups, AffinityGroups.Paper) != -1);
 
 			ChipMasteryDef chipMasteryDef = MissionManager.GetChipMasteryDef(missionDef.Id);
 			int chipMasterChipCount = PlayerModel.Instance.GetChipMasterChipCount(missionDef.Id);
