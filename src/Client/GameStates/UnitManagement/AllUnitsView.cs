@@ -435,7 +435,7 @@ namespace Poker.Client.GameStates.UnitManagement
 
                             if(container != null)
                             {
-                                container.Card.InitUnitSprite();
+                                container.Card.InitUnitSprite(false);
                             }
                         }
                     }

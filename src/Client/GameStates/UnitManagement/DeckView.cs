@@ -134,7 +134,7 @@ namespace Poker.Client.GameStates.UnitManagement
             cardContainers.Clear();
         }
 
-		public void UpdateEditingState(bool animate)
+		public void UpdateEditingState(bool animate = false)
 		{
 			foreach(var container in cardContainers.Values)
 			{
@@ -164,7 +164,7 @@ namespace Poker.Client.GameStates.UnitManagement
 		/// A slot takes touches only when enabled is true and its face value is in activeSlots. A
 		/// null list disables touch on every slot.
 		/// </summary>
-		public void EnableCardTouch(bool enabled, List<FaceValues> activeSlots)
+		public void EnableCardTouch(bool enabled, List<FaceValues> activeSlots = null)
 		{
 			foreach(var container in cardContainers.Values)
 			{

@@ -97,7 +97,7 @@ namespace Poker.Client.GameStates.UnitManagement
 			// The index picks from currentUnits, which UpdateUnits fills from GetSwapUnits, so it
 			// must be within that list's range.
 			inventoryCardContainer.Initialize(playerCompanyEditVO, currentUnits[index], dragManager, delayCardSpriteLoading);
-			inventoryCardContainer.ShowCard();
+			inventoryCardContainer.ShowCard(true);
 		}
 
 		public void EnableCardTouch(bool enabled)

@@ -250,7 +250,7 @@ namespace Poker.Client.GameStates.UnitManagement
 										// Shrinking set each card to delay its sprite load, so
 										// sprites are initialized here once the new cards have
 										// grown.
-										cardContainer.Card.InitUnitSprite();
+										cardContainer.Card.InitUnitSprite(false);
 									}
 								}
 							}
