@@ -850,7 +850,7 @@ namespace Poker.Client.GameStates
             // runs over the helper's returned values.
             List<FaceValues> enumList = new List<FaceValues>();
             enumList.Add(FaceValues.Joker);
-            FaceValues[] faceValues = Core.EnumUtils.GetValues<FaceValues>(enumList);
+            List<FaceValues> faceValues = Core.EnumUtils.GetValues<FaceValues>(enumList);
             
             foreach (FaceValues faceValue in faceValues)
             {
@@ -999,7 +999,7 @@ namespace Poker.Client.GameStates
             else
             {
                 // For PvE, send the player back to landing.
-                StateMachine.ChangeState(new LandingState (TargetObject, null));
+                TargetObject.StateMachine.ChangeState(new LandingState (TargetObject, null));
                 // PvE quits change straight to the landing state without an end-battle call; the
                 // lose stinger plays after the state change.
                 AudioManager.PlayAudio("ID_LOSE_STINGER", 0.0f);
@@ -1022,7 +1022,7 @@ namespace Poker.Client.GameStates
         public void InstantLoss()
         {
             // Does nothing once the landing state is current, since the battle is already over.
-            var currentState = StateMachine.CurrentState;
+            var currentState = TargetObject.StateMachine.CurrentState;
             if (currentState is LandingState)
             {
                 return;
@@ -1036,7 +1036,7 @@ namespace Poker.Client.GameStates
         public void InstantWin()
         {
             // Same landing-state guard as InstantLoss.
-            var currentState = StateMachine.CurrentState;
+            var currentState = TargetObject.StateMachine.CurrentState;
             if (currentState is LandingState)
             {
                 return;
@@ -1075,7 +1075,7 @@ namespace Poker.Client.GameStates
 
         private void OnClickShowDebugPanel()
         {
-            var currentState = StateMachine.CurrentState;
+            var currentState = TargetObject.StateMachine.CurrentState;
             if (currentState is LandingState)
             {
                 return;

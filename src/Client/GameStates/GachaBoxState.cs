@@ -136,16 +136,16 @@ namespace Poker.Client.GameStates
 			if (!PlayerModel.Instance.ValidateCurrency (gachaDef.CurrencyType, gachaDef.GetCostByIndex (gachaBox.ClaimedCount))) {
 				switch (gachaDef.CurrencyType) {
 				case PlayerModel.CurrencyTypes.Premium:
-					TargetObject.Overlay.PopupStateMachine.PushState (new InsufficientFundsPopupState (TargetObject.Overlay));
+					TargetObject.Overlay.PopupStateMachine.PushState (new InsufficientFundsPopupState (TargetObject.Overlay, null));
 					break;
 				case PlayerModel.CurrencyTypes.PvP:
-					TargetObject.Overlay.PopupStateMachine.PushState (new InsufficientPvPFundsPopupState (TargetObject.Overlay));
+					TargetObject.Overlay.PopupStateMachine.PushState (new InsufficientPvPFundsPopupState (TargetObject.Overlay, null));
 					break;
 				case PlayerModel.CurrencyTypes.Social:
-					TargetObject.Overlay.PopupStateMachine.PushState (new InsufficientSocialFundsPopupState (TargetObject.Overlay));
+					TargetObject.Overlay.PopupStateMachine.PushState (new InsufficientSocialFundsPopupState (TargetObject.Overlay, null));
 					break;
 				case PlayerModel.CurrencyTypes.Soft:
-					TargetObject.Overlay.PopupStateMachine.PushState (new InsufficientSoftFundsPopupState (TargetObject.Overlay));
+					TargetObject.Overlay.PopupStateMachine.PushState (new InsufficientSoftFundsPopupState (TargetObject.Overlay, null));
 					break;
 				}
 			} else {
@@ -171,19 +171,19 @@ namespace Poker.Client.GameStates
 			if (!PlayerModel.Instance.ValidateCurrency (gachaBox.ResetCurrency, gachaBox.ResetCost)) {
 				switch (gachaBox.ResetCurrency) {
 				case PlayerModel.CurrencyTypes.Soft:
-					TargetObject.Overlay.PopupStateMachine.PushState (new InsufficientSoftFundsPopupState (TargetObject.Overlay));
+					TargetObject.Overlay.PopupStateMachine.PushState (new InsufficientSoftFundsPopupState (TargetObject.Overlay, null));
 					break;
 
 				case PlayerModel.CurrencyTypes.Premium:
-					TargetObject.Overlay.PopupStateMachine.PushState (new InsufficientFundsPopupState (TargetObject.Overlay));
+					TargetObject.Overlay.PopupStateMachine.PushState (new InsufficientFundsPopupState (TargetObject.Overlay, null));
 					break;
 
 				case PlayerModel.CurrencyTypes.PvP:
-					TargetObject.Overlay.PopupStateMachine.PushState (new InsufficientPvPFundsPopupState (TargetObject.Overlay));
+					TargetObject.Overlay.PopupStateMachine.PushState (new InsufficientPvPFundsPopupState (TargetObject.Overlay, null));
 					break;
 				
 				case PlayerModel.CurrencyTypes.Social:
-					TargetObject.Overlay.PopupStateMachine.PushState (new InsufficientSocialFundsPopupState (TargetObject.Overlay));
+					TargetObject.Overlay.PopupStateMachine.PushState (new InsufficientSocialFundsPopupState (TargetObject.Overlay, null));
 					break;
 				}
 			} else {

@@ -597,6 +597,11 @@ namespace Poker.Client.GameStates
 			GameStateController.Instance.ShowRecruit();
 		}
 		
+		private void OnShowQuickViewPopup(PlayerUnitVO playerUnitVO)
+		{
+            OnShowQuickViewPopup(playerUnitVO, true);
+		}
+
 		/// <summary>
 		/// Builds the unit list from every card that has a unit, then finds the requested unit in
 		/// it; a null, absent or empty case opens nothing. A restore entry is pushed unless this is

@@ -163,15 +163,15 @@ namespace Poker.Client.GameStates
                 {
                     case PlayerModel.CurrencyTypes.Premium:
                         TargetObject.Overlay.PopupStateMachine.PushState(
-                            new InsufficientFundsPopupState(TargetObject.Overlay));
+                            new InsufficientFundsPopupState(TargetObject.Overlay, null));
                         break;
                     case PlayerModel.CurrencyTypes.PvP:
                         TargetObject.Overlay.PopupStateMachine.PushState(
-                            new InsufficientPvPFundsPopupState(TargetObject.Overlay));
+                            new InsufficientPvPFundsPopupState(TargetObject.Overlay, null));
                         break;
                     case PlayerModel.CurrencyTypes.Social:
                         TargetObject.Overlay.PopupStateMachine.PushState(
-                            new InsufficientSocialFundsPopupState(TargetObject.Overlay));
+                            new InsufficientSocialFundsPopupState(TargetObject.Overlay, null));
                         break;
                 }
             }

@@ -551,7 +551,7 @@ namespace Poker.Client.GameStates
 				switch(result)
 				{
 					case "insufficient-energy":
-						Overlay.PopupStateMachine.PushState(new InsufficientEnergyPopupState(PlayerModel.EnergyTypes.PvE, Overlay));
+						Overlay.PopupStateMachine.PushState(new InsufficientEnergyPopupState(PlayerModel.EnergyTypes.PvE, Overlay, null));
 						break;
 					default:
 						// Any other failure code is shown to the player inside the localized
@@ -634,7 +634,7 @@ namespace Poker.Client.GameStates
 			
 			if(energyCost > PlayerModel.Instance.MaxEnergy)
 			{
-				this.Overlay.PopupStateMachine.PushState(new InsufficientMaxEnergyPopupState(this.Overlay));
+				this.Overlay.PopupStateMachine.PushState(new InsufficientMaxEnergyPopupState(this.Overlay, null));
 				return false;
 			}
 			return true;
@@ -661,7 +661,7 @@ namespace Poker.Client.GameStates
 			
 			if(energyCost > PlayerModel.Instance.IntEnergy)
 			{
-				this.Overlay.PopupStateMachine.PushState(new InsufficientEnergyPopupState(PlayerModel.EnergyTypes.PvE, Overlay));
+				this.Overlay.PopupStateMachine.PushState(new InsufficientEnergyPopupState(PlayerModel.EnergyTypes.PvE, Overlay, null));
 				return false;
 			}
 			return true;
@@ -768,7 +768,7 @@ namespace Poker.Client.GameStates
 				switch(response)
 				{
 					case "insufficient-energy":
-						this.Overlay.PopupStateMachine.PushState(new InsufficientEnergyPopupState(PlayerModel.EnergyTypes.PvE, Overlay));
+						this.Overlay.PopupStateMachine.PushState(new InsufficientEnergyPopupState(PlayerModel.EnergyTypes.PvE, Overlay, null));
 						break;
 					case "GLOBAL_AUTH":
 						// Silently fail out - The player failed global auth, and should be handled by the global error handler

@@ -39,7 +39,7 @@ namespace Poker.Client.GameStates
             string iconPath = string.Empty;
             bool showText = false;
 
-            cachedTransform = transform;
+            cachedTransform = this.transform;
 
             // disable icons
             cachedTransform.FindChild("Icons/PremiumCurrencyIcon").gameObject.SetActive(false);

@@ -184,7 +184,7 @@ namespace Poker.Client.Managers
                 case Categories.FeedbackOptionDialog:
                     // Unlike FeedbackEmail, this opens the confirmation popup on the overlay
                     // instead of composing mail directly.
-                    OverlayUI.Instance.PopupStateMachine.PushState( new EmailUsConfimationPopupState( OverlayUI.Instance ) );
+                    OverlayUI.Instance.PopupStateMachine.PushState( new EmailUsConfimationPopupState( OverlayUI.Instance, null ) );
                     break;
             }
         }

@@ -10,7 +10,6 @@
 using UnityEngine;
 using System.Collections;
 using Core;
-using Core.StateMachine;
 using Poker.Client.GameStates.Test;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;

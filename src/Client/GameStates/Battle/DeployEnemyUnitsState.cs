@@ -120,7 +120,7 @@ namespace Poker.Client.GameStates.Battle
                 FTUEEvent ftueEvent = FTUEManager.FindEvent("TARGETING_DIALOG");
 
                 const float DELAY_FOR_MULTIPLE_UNITS = 0.5f;
-                DelayedCallController.DelayCall(DELAY_FOR_MULTIPLE_UNITS, delegate
+                DelayedCallController.DelayCall(DELAY_FOR_MULTIPLE_UNITS, delegate()
                 {
                     OverlayUI.Instance.ShowFTUEPopup(ftueEvent, OnFinish, OnFinish, OnFinish);
                 });
@@ -134,7 +134,7 @@ namespace Poker.Client.GameStates.Battle
                 FTUEEvent ftueEvent = FTUEManager.FindEvent("SHOW_AFFINITY_DIALOG");
 
                 const float DELAY_FOR_AFFINITY = 1.0f;
-                DelayedCallController.DelayCall(DELAY_FOR_AFFINITY, delegate
+                DelayedCallController.DelayCall(DELAY_FOR_AFFINITY, delegate()
                 {
                     OverlayUI.Instance.ShowFTUEPopup(ftueEvent, OnFinish, OnFinish, OnFinish);
                 });
@@ -147,7 +147,7 @@ namespace Poker.Client.GameStates.Battle
 
                 FTUEEvent ftueEvent = FTUEManager.FindEvent("SHOW_ARMOR_DIALOG");
 
-                DelayedCallController.DelayCall(1, delegate
+                DelayedCallController.DelayCall(1, delegate()
                 {
                     OverlayUI.Instance.ShowFTUEPopup(ftueEvent, OnFinish, OnFinish, OnFinish);
                 });

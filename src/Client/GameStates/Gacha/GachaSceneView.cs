@@ -94,7 +94,7 @@ namespace Poker.Client.GameStates.Gacha
 		{
 			DelayedCallController.DelayCall(
 				delay,
-				delegate{
+				delegate(){
 					dropship.Enter(enterCompleteCallback);
 				}
 			);

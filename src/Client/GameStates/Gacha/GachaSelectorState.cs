@@ -194,16 +194,16 @@ namespace Poker.Client.GameStates.Gacha
 				switch(gachaDef.CurrencyType)
 				{
 					case PlayerModel.CurrencyTypes.Premium:
-						TargetObject.Overlay.PopupStateMachine.PushState(new UI.InsufficientFundsPopupState(TargetObject.Overlay));
+						TargetObject.Overlay.PopupStateMachine.PushState(new UI.InsufficientFundsPopupState(TargetObject.Overlay, null));
 						break;
 					case PlayerModel.CurrencyTypes.PvP:
-						TargetObject.Overlay.PopupStateMachine.PushState(new UI.InsufficientPvPFundsPopupState(TargetObject.Overlay));
+						TargetObject.Overlay.PopupStateMachine.PushState(new UI.InsufficientPvPFundsPopupState(TargetObject.Overlay, null));
 						break;
 					case PlayerModel.CurrencyTypes.Soft:
-						TargetObject.Overlay.PopupStateMachine.PushState(new UI.InsufficientSoftFundsPopupState(TargetObject.Overlay));
+						TargetObject.Overlay.PopupStateMachine.PushState(new UI.InsufficientSoftFundsPopupState(TargetObject.Overlay, null));
 						break;
                     case PlayerModel.CurrencyTypes.Social:
-                        TargetObject.Overlay.PopupStateMachine.PushState(new UI.InsufficientSocialFundsPopupState(TargetObject.Overlay));
+                        TargetObject.Overlay.PopupStateMachine.PushState(new UI.InsufficientSocialFundsPopupState(TargetObject.Overlay, null));
                         break;
                 }
 			}

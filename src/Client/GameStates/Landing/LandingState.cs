@@ -248,7 +248,7 @@ namespace Poker.Client.GameStates.Landing
 		{
 			ESCKeyHandler.RemoveListener(OnESCKeyTapped);
 
-			TargetObject.Overlay.PopupStateMachine.PushState(new Poker.Client.UI.GooglePlayPlatformPopupState(TargetObject.Overlay, OnNavigatorContinue));
+			TargetObject.Overlay.PopupStateMachine.PushState(new Poker.Client.UI.GooglePlayPlatformPopupState(TargetObject.Overlay, OnNavigatorContinue, null));
 		}
 		
 		public void OnMissionsClicked()

@@ -8,6 +8,7 @@
  * audio preloading, the forced connection check and data-refresh handling while this state is
  * active.
  */
+using Core;
 using Poker.Shared.DataModel;
 using System.Collections;
 using Poker.Client.GameStates.Landing;
@@ -31,7 +32,7 @@ namespace Poker.Client.GameStates.Loading
 
         #endregion
 
-        public LoadingState(GameStateController targetObject, Hashtable stateData) : base(targetObject, stateData)
+        public LoadingState(GameStateController targetObject, Hashtable stateData = null) : base(targetObject, stateData)
         {
         }
 

@@ -11,7 +11,7 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using Core;
-using Core.SpriteManager;
+using static Core.SpriteManager;
 using UnityEngine.UI;
 using System;
 using Poker.Client.UI;

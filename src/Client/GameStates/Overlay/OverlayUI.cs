@@ -399,7 +399,7 @@ namespace Poker.Client.GameStates.Overlay
 		public void ShowRewardPopup( string title, string body, string extra, RewardPopup.RewardTypes rewardType )
 		{
 			// Unlike the other Show methods, which call PushState, this one calls ChangeState.
-			PopupStateMachine.ChangeState( new RewardPopupState( title, body, extra, rewardType, this ) );
+			PopupStateMachine.ChangeState( new RewardPopupState( title, body, extra, rewardType, this, null ) );
 		}
 		
 		public Popup CreatePopup(string uniqueID)

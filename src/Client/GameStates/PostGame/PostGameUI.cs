@@ -570,6 +570,11 @@ namespace Poker.Client.GameStates.PostGame
         #region Private Methods
 
         //------------------------------------------------------------------------
+        private void OnShowUnitInfo( PlayerUnitVO playerUnitVO )
+        {
+            OnShowUnitInfo( playerUnitVO, true );
+        }
+
         private void OnShowUnitInfo( PlayerUnitVO playerUnitVO, bool pushRestoreState = true )
         {
             // Remembered so later popup callbacks and OnQuickViewUnitChanged can track which unit

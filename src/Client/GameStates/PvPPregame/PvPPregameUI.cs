@@ -584,7 +584,7 @@ namespace Poker.Client.GameStates.PvPPregame
         {
             if(PlayerModel.Instance.PvPEnergy < opponentProfile.PvPData.EnergyAttackCost)
             {
-                OverlayUI.Instance.PopupStateMachine.PushState(new InsufficientEnergyPopupState(PlayerModel.EnergyTypes.PvP, OverlayUI.Instance));
+                OverlayUI.Instance.PopupStateMachine.PushState(new InsufficientEnergyPopupState(PlayerModel.EnergyTypes.PvP, OverlayUI.Instance, null));
                 return;
             }
 

@@ -713,7 +713,7 @@ namespace Poker.Client.GameStates.UnitManagement
 
         public void OnClickAddMoreCapacity()
         {
-            OverlayUI.Instance.PopupStateMachine.PushState(new ExpandArsenalPopupState(OverlayUI.Instance));
+            OverlayUI.Instance.PopupStateMachine.PushState(new ExpandArsenalPopupState(OverlayUI.Instance, null));
         }
 
         /// <summary>

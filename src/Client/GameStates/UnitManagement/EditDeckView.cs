@@ -1112,6 +1112,11 @@ namespace Poker.Client.GameStates.UnitManagement
    }
   }
 
+  private void OnShowQuickViewPopup(QuickViewPopup.UnitLocations whereFound, PlayerUnitVO playerUnitVO)
+  {
+   OnShowQuickViewPopup(whereFound, playerUnitVO, true);
+  }
+
   private void OnShowQuickViewPopup(QuickViewPopup.UnitLocations whereFound, PlayerUnitVO playerUnitVO, bool pushRestoreState = true)
   {
    quickViewUnitLocation = whereFound;

@@ -927,6 +927,11 @@ namespace Poker.Client.GameStates.UnitManagement
         #endregion
 
         #region Quick View Popup
+        void OnShowQuickViewPopup(UnitLocations whereFound, PlayerUnitVO playerUnitVO)
+        {
+            OnShowQuickViewPopup(whereFound, playerUnitVO, true);
+        }
+
         /// <summary>
         /// Opens the quick view for the units of the location the card came from. It returns
         /// without showing anything when the list is empty, the unit is null, or the unit isn't in

@@ -9,7 +9,7 @@
 using UnityEngine;
 using UnityEngine.UI;
 using Core;
-using Core.SpriteManager;
+using static Core.SpriteManager;
 using Poker.Shared.DataModel;
 using static Poker.Shared.DataModel.FortressDef;
 using Poker.Shared.Managers;

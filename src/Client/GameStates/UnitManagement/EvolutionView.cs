@@ -8,7 +8,7 @@
  * CompleteEvent report the outcome, and the public BeginEvoSequence starts the animated sequence.
  */
 using Core;
-using Core.SpriteManager;
+using static Core.SpriteManager;
 using Poker.Client.Audio;
 using Poker.Client.FTUE;
 using Poker.Client.GameStates.Overlay;
@@ -649,7 +649,7 @@ namespace Poker.Client.GameStates.UnitManagement {
             data.Add("hideCTAButtons", true);
             data.Add("popupClosedCallback", new Action<PlayerUnitVO>(OnQuickViewPopupClosed));
             data.Add("unitChangedCallback", new Action<PlayerUnitVO, int>(OnQuickViewUnitChanged));
-            popupStateMachine.PushState(new QuickViewPopupState(overlayUI, data: data));
+            popupStateMachine.PushState(new QuickViewPopupState(overlayUI, stateData: data));
         }
 
         /// <summary>

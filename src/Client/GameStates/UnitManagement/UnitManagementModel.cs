@@ -3,6 +3,7 @@
  * it. A static picker returns the localized text for one of five sweetener ids chosen at random.
  */
 using UnityEngine;
+using Core;
 using Poker.Shared.DataModel;
 
 namespace Poker.Client.GameStates.UnitManagement

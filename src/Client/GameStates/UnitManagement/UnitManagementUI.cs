@@ -431,7 +431,7 @@ namespace Poker.Client.GameStates.UnitManagement
         {
             // Opens the capacity expansion popup on the overlay popup stack, leaving the current
             // screen state unchanged.
-            OverlayUI.Instance.PopupStateMachine.PushState(new ExpandArsenalPopupState(OverlayUI.Instance));
+            OverlayUI.Instance.PopupStateMachine.PushState(new ExpandArsenalPopupState(OverlayUI.Instance, null));
         }
         //view all
 

@@ -14,7 +14,6 @@ using Poker.Shared;
 using Core;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
-using Poker.Client.DataModel;
 
 namespace Poker.Client.GameStates.UnitManagement
 {

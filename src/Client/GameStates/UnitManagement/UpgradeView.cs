@@ -23,7 +23,7 @@ using Poker.Client.Audio;
 using Poker.Client.Upgrade;
 using Poker.Client.GameStates.Overlay;
 using Core;
-using Core.SpriteManager;
+using static Core.SpriteManager;
 using Poker.Client.FTUE;
 using UnityEngine.EventSystems;
 using TMPro;
@@ -1134,6 +1134,11 @@ namespace Poker.Client.GameStates.UnitManagement
 					container.ShowQuickViewEvent -= OnShowQuickViewPopup;
 				}
 			}
+		}
+
+		private void OnShowQuickViewPopup(QuickViewPopup.UnitLocations whereFound, PlayerUnitVO playerUnitVO)
+		{
+			OnShowQuickViewPopup(whereFound, playerUnitVO, true);
 		}
 
 		/// <summary>
