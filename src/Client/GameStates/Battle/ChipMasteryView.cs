@@ -205,7 +205,7 @@ namespace Poker.Client.GameStates.Battle
                 // The chip is parented under this view before its transform is reset, so the size,
                 // pivot and start position that follow apply within this canvas.
                 tweener.RectTransform.SetParent(transform);
-                tweener.gameObject.ResetTransform();
+                GameObjectUtils.ResetTransform(tweener.gameObject);
                 tweener.RectTransform.sizeDelta = iconSize;
                 tweener.RectTransform.pivot = iconPivot;
                 tweener.RectTransform.position = boostChipsIcon.position;

@@ -87,7 +87,7 @@ namespace Poker.Client.GameStates.PostGame
 				var postGameCardContainerGameObject = ObjectManager.Instantiate( "UI/PostGame/UICardContainer/CardContainer" );
 				var cardContainer = postGameCardContainerGameObject.GetComponent<PostGameUICardContainer >();
 				postGameCardContainerGameObject.transform.SetParent( cardScrollerContentRectTransform );
-				postGameCardContainerGameObject.ResetTransform();
+				GameObjectUtils.ResetTransform(postGameCardContainerGameObject);
 
 				// cardContainers and playerUnitVOList are filled in the same order, one entry per
 				// card.
