@@ -179,9 +179,9 @@ namespace UnityEngine
 		public Component GetComponent(Type type)
 		{
 			Component found = Find(type);
-			if (found == null && isPlaceholder && Player.CanAdd(type))
+			if (found == null && isPlaceholder && Player.CanAdd(Placeholders.Concrete(type)))
 			{
-				found = AddComponent(type);
+				found = AddComponent(Placeholders.Concrete(type));
 			}
 			return found;
 		}
@@ -261,7 +261,7 @@ namespace UnityEngine
 		{
 			List<T> found = new List<T>();
 			Collect(found, true, includeInactive);
-			if (found.Count == 0 && isPlaceholder && Player.CanAdd(typeof(T)))
+			if (found.Count == 0 && isPlaceholder && Player.CanAdd(Placeholders.Concrete(typeof(T))))
 			{
 				return GetComponent<T>();
 			}
@@ -354,7 +354,8 @@ namespace UnityEngine
 			{
 				if (c is MonoBehaviour)
 				{
-					received |= Messages.Send(c, methodName, value);
+					object result;
+					received |= Messages.Deliver(c, methodName, value, out result);
 				}
 			}
 			if (!received && options == SendMessageOptions.RequireReceiver)
@@ -382,7 +383,8 @@ namespace UnityEngine
 		{
 			foreach (MonoBehaviour b in GetComponentsInChildren<MonoBehaviour>())
 			{
-				Messages.Send(b, methodName, parameter);
+				object result;
+				Messages.Deliver(b, methodName, parameter, out result);
 			}
 		}
 
