@@ -1136,6 +1136,11 @@ namespace Poker.Client.GameStates.UnitManagement
 			}
 		}
 
+		private void OnShowQuickViewPopup(QuickViewPopup.UnitLocations whereFound, PlayerUnitVO playerUnitVO)
+		{
+			OnShowQuickViewPopup(whereFound, playerUnitVO, true);
+		}
+
 		/// <summary>
 		/// pushRestoreState is false only when an existing restore entry is being reopened. The
 		/// call returns without effect if the unit is not in the current location's list. While the
