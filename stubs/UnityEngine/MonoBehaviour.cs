@@ -43,16 +43,28 @@ namespace UnityEngine
 
 		public void StopCoroutine(IEnumerator routine)
 		{
+			if (routine == null)
+			{
+				return;
+			}
 			Player.StopCoroutines(this, routine, null, null);
 		}
 
 		public void StopCoroutine(Coroutine routine)
 		{
+			if (routine == null)
+			{
+				return;
+			}
 			Player.StopCoroutines(this, null, routine, null);
 		}
 
 		public void StopCoroutine(string methodName)
 		{
+			if (methodName == null)
+			{
+				return;
+			}
 			Player.StopCoroutines(this, null, null, methodName);
 		}
 

@@ -695,6 +695,10 @@ namespace UnityEngine
 					co.Finish();
 					return;
 				}
+				if (co.done)
+				{
+					return;
+				}
 				if (!more)
 				{
 					co.stack.Pop();
