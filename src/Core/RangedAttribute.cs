@@ -1,6 +1,7 @@
 /*
- * A named numeric range read from data, such as a unit's attack at its lowest and highest level.
- * Lerp gives the value at a fraction of the way from Min to Max, RandomValue a value picked
+ * A named numeric range read from data, such as a unit's attack at its lowest and highest level;
+ * the ends may be given as the data's text, where an end that is not a number reads as 0. Lerp
+ * gives the value at a fraction of the way from Min to Max, RandomValue a value picked
  * evenly within the range, and Contains whether a value lies in it, both ends included.
  */
 namespace Core
@@ -16,6 +17,16 @@ namespace Core
 			Name = name;
 			Min = min;
 			Max = max;
+		}
+
+		public RangedAttribute(string name, string min, string max) : this(name, Parse(min), Parse(max))
+		{
+		}
+
+		private static float Parse(string text)
+		{
+			float value;
+			return float.TryParse(text, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out value) ? value : 0f;
 		}
 
 		public float Lerp(float t)
