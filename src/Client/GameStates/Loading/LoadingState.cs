@@ -32,7 +32,7 @@ namespace Poker.Client.GameStates.Loading
 
         #endregion
 
-        public LoadingState(GameStateController targetObject, Hashtable stateData) : base(targetObject, stateData)
+        public LoadingState(GameStateController targetObject, Hashtable stateData = null) : base(targetObject, stateData)
         {
         }
 

@@ -649,7 +649,7 @@ namespace Poker.Client.GameStates.UnitManagement {
             data.Add("hideCTAButtons", true);
             data.Add("popupClosedCallback", new Action<PlayerUnitVO>(OnQuickViewPopupClosed));
             data.Add("unitChangedCallback", new Action<PlayerUnitVO, int>(OnQuickViewUnitChanged));
-            popupStateMachine.PushState(new QuickViewPopupState(overlayUI, data: data));
+            popupStateMachine.PushState(new QuickViewPopupState(overlayUI, stateData: data));
         }
 
         /// <summary>
