@@ -3,8 +3,9 @@
  * GameObject) is cloned with its whole hierarchy: every component is made anew and its
  * serialized fields copied (Unity's rules: see Serialization; the stand-in's own components
  * copy all their state), with references to objects inside the clone pointing at the clone's
- * objects. Runtime UnityEvent listeners are not copied. The clone is named "<name>(Clone)",
- * then gets Awake/OnEnable like any new active object.
+ * objects. A UnityEvent keeps its persistent listeners (targets remapped), not the run-time
+ * ones. The clone is named "<name>(Clone)", then gets Awake/OnEnable like any new active
+ * object.
  */
 using System;
 using System.Collections;
@@ -149,9 +150,15 @@ namespace UnityEngine
 			{
 				return value;
 			}
-			if (value is UnityEventBase)
+			UnityEventBase unityEvent = value as UnityEventBase;
+			if (unityEvent != null)
 			{
-				return Activator.CreateInstance(t, true);
+				UnityEventBase fresh = (UnityEventBase)Activator.CreateInstance(t, true);
+				foreach (KeyValuePair<Object, string> call in unityEvent.persistent)
+				{
+					fresh.AddPersistent((Object)Copy(call.Key, map, depth + 1), call.Value);
+				}
+				return fresh;
 			}
 			Array array = value as Array;
 			if (array != null)

@@ -9,6 +9,7 @@
  *                 .json file is filled from it as above);
  *   B/ (a folder) a TextAsset whose bytes stand for the asset bundle in that folder, which
  *                 AssetBundle.CreateFromMemory(Immediate) opens (see AssetBundle).
+ *   B.prefab.json the prefab, built as a placeholder from that description (see PrefabData);
  * Nothing found: a GameObject (or untyped) load gives a blank placeholder prefab (see
  * Placeholders), a Component type that prefab's component; a sprite, texture, audio clip,
  * material, font or other asset type (an outside library's ScriptableObject too) a blank one;
@@ -102,9 +103,12 @@ namespace UnityEngine
 		internal static string AssetName(string file)
 		{
 			string name = Path.GetFileName(file);
-			if (name.EndsWith(".asset.json", StringComparison.OrdinalIgnoreCase))
+			foreach (string ext in new string[] { ".asset.json", PrefabData.Extension })
 			{
-				return name.Substring(0, name.Length - ".asset.json".Length);
+				if (name.EndsWith(ext, StringComparison.OrdinalIgnoreCase))
+				{
+					return name.Substring(0, name.Length - ext.Length);
+				}
 			}
 			int dot = name.LastIndexOf('.');
 			return dot > 0 ? name.Substring(0, dot) : name;
@@ -171,7 +175,7 @@ namespace UnityEngine
 			{
 				if (!cache.TryGetValue(key + "prefab", out cached))
 				{
-					cached = Placeholders.MakePrefab(name);
+					cached = File.Exists(basePath + PrefabData.Extension) ? PrefabData.Build(name, basePath + PrefabData.Extension) : Placeholders.MakePrefab(name);
 					cache[key + "prefab"] = cached;
 				}
 				return type == typeof(Object) || type == typeof(GameObject) ? cached : ((GameObject)cached).GetComponent(type);

@@ -1,10 +1,15 @@
 /*
- * Stand-in for the Unity engine: UnityEngine.Events, the UI's events. A UnityEvent keeps the
- * listeners added at run time and calls them in order on Invoke (persistent listeners set in
- * the editor do not exist here).
+ * Stand-in for the Unity engine: UnityEngine.Events, the UI's events. A UnityEvent keeps its
+ * persistent listeners (a target object and a method name, which a prefab's data sets: see
+ * Resources) and the listeners added at run time; Invoke calls the persistent ones, then the
+ * others, in order. A persistent method that takes one parameter gets the event's argument.
+ * Instantiate copies the persistent listeners (their targets inside the clone remapped), not
+ * the run-time ones.
  */
 using System;
 using System.Collections.Generic;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
 
 namespace UnityEngine.Events
 {
@@ -30,6 +35,61 @@ namespace UnityEngine.Events
 	{
 		[NonSerialized]
 		internal readonly List<Delegate> listeners = new List<Delegate>();
+		internal readonly List<KeyValuePair<Object, string>> persistent = new List<KeyValuePair<Object, string>>();
+
+		internal void AddPersistent(Object target, string methodName)
+		{
+			persistent.Add(new KeyValuePair<Object, string>(target, methodName));
+		}
+
+		internal void InvokePersistent(object[] args)
+		{
+			foreach (KeyValuePair<Object, string> call in persistent.ToArray())
+			{
+				if (call.Key == null)
+				{
+					continue;
+				}
+				MethodInfo method = FindMethod(call.Key.GetType(), call.Value, args.Length);
+				if (method == null)
+				{
+					continue;
+				}
+				try
+				{
+					method.Invoke(call.Key, method.GetParameters().Length == 0 ? null : args);
+				}
+				catch (TargetInvocationException e)
+				{
+					ExceptionDispatchInfo.Capture(e.InnerException ?? e).Throw();
+				}
+			}
+		}
+
+		internal static MethodInfo FindMethod(Type type, string name, int argumentCount)
+		{
+			MethodInfo none = null;
+			for (Type t = type; t != null; t = t.BaseType)
+			{
+				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+				{
+					if (m.Name != name || m.ContainsGenericParameters)
+					{
+						continue;
+					}
+					int count = m.GetParameters().Length;
+					if (count == argumentCount && argumentCount > 0)
+					{
+						return m;
+					}
+					if (count == 0 && none == null)
+					{
+						none = m;
+					}
+				}
+			}
+			return none;
+		}
 
 		internal void Add(Delegate listener)
 		{
@@ -60,12 +120,17 @@ namespace UnityEngine.Events
 
 		public int GetPersistentEventCount()
 		{
-			return 0;
+			return persistent.Count;
 		}
 
 		public string GetPersistentMethodName(int index)
 		{
-			return string.Empty;
+			return persistent[index].Value;
+		}
+
+		public Object GetPersistentTarget(int index)
+		{
+			return persistent[index].Key;
 		}
 
 		public void SetPersistentListenerState(int index, UnityEventCallState state)
@@ -93,6 +158,7 @@ namespace UnityEngine.Events
 
 		public void Invoke()
 		{
+			InvokePersistent(new object[0]);
 			foreach (Delegate d in Snapshot())
 			{
 				((UnityAction)d)();
@@ -115,6 +181,7 @@ namespace UnityEngine.Events
 
 		public void Invoke(T0 arg0)
 		{
+			InvokePersistent(new object[] { arg0 });
 			foreach (Delegate d in Snapshot())
 			{
 				((UnityAction<T0>)d)(arg0);
@@ -137,6 +204,7 @@ namespace UnityEngine.Events
 
 		public void Invoke(T0 arg0, T1 arg1)
 		{
+			InvokePersistent(new object[] { arg0, arg1 });
 			foreach (Delegate d in Snapshot())
 			{
 				((UnityAction<T0, T1>)d)(arg0, arg1);
@@ -159,6 +227,7 @@ namespace UnityEngine.Events
 
 		public void Invoke(T0 arg0, T1 arg1, T2 arg2)
 		{
+			InvokePersistent(new object[] { arg0, arg1, arg2 });
 			foreach (Delegate d in Snapshot())
 			{
 				((UnityAction<T0, T1, T2>)d)(arg0, arg1, arg2);

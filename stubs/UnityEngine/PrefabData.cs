@@ -1,0 +1,173 @@
+/*
+ * Stand-in for the Unity engine: a prefab described in data. The prefabs themselves are not
+ * here (see Placeholders); where the game's code relies on what a prefab holds beyond its
+ * fields (the components on its root, the handlers its buttons call), a `<path>.prefab.json`
+ * beside where the prefab would be says so, and Resources builds the placeholder prefab from
+ * it. A node names its components and children; its events list the methods they call:
+ *   {"components": ["Poker.Client.GameStates.Landing.LandingUI"],
+ *    "children": [
+ *      {"name": "missionsButton", "components": ["Button"], "onClick": ["OnMissionsClicked"]},
+ *      {"name": "Panel/soundToggle", "components": ["Toggle"],
+ *       "onValueChanged": ["MoreUI.OnSoundToggled"]},
+ *      {"name": "Panel/Title", "components": ["Text"], "text": "Settings", "active": false}]}
+ * A child's name may be a path. A component is named by its full or short type name. An event
+ * (onClick, onValueChanged, onEndEdit or any UnityEvent field or property of a component on
+ * that object) gets a persistent listener per entry: "Method" calls the nearest component, on
+ * the object or above it, that has such a method; "Type.Method" the nearest of that type. The
+ * built prefab is still a placeholder: what it does not describe is made when asked for.
+ */
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using Newtonsoft.Json.Linq;
+using UnityEngine.Events;
+
+namespace UnityEngine
+{
+	internal static class PrefabData
+	{
+		public const string Extension = ".prefab.json";
+
+		public static GameObject Build(string name, string file)
+		{
+			GameObject root = Placeholders.MakePrefab(name);
+			JObject json = JObject.Parse(File.ReadAllText(file));
+			BuildNode(root, json);
+			ResolveEvents(root, json);
+			return root;
+		}
+
+		static void BuildNode(GameObject go, JObject node)
+		{
+			JArray children = node["children"] as JArray;
+			if (children != null)
+			{
+				foreach (JObject child in children)
+				{
+					Transform t = go.transform.Find((string)child["name"] ?? "Child");
+					if (t != null)
+					{
+						BuildNode(t.gameObject, child);
+					}
+				}
+			}
+			JArray components = node["components"] as JArray;
+			if (components != null)
+			{
+				foreach (JToken typeName in components)
+				{
+					Type type = Resources.FindType((string)typeName);
+					if (type == null || !typeof(Component).IsAssignableFrom(type))
+					{
+						Debug.LogError("Prefab data: no component type " + typeName);
+						continue;
+					}
+					if (go.GetComponents(type).Length == 0)
+					{
+						go.AddComponent(type);
+					}
+				}
+			}
+			JToken text = node["text"];
+			if (text != null)
+			{
+				foreach (Component c in go.components)
+				{
+					PropertyInfo p = c.GetType().GetProperty("text", typeof(string));
+					if (p != null && p.CanWrite)
+					{
+						p.SetValue(c, (string)text);
+					}
+				}
+			}
+			JToken active = node["active"];
+			if (active != null && active.Type == JTokenType.Boolean)
+			{
+				go.SetActive((bool)active);
+			}
+		}
+
+		static void ResolveEvents(GameObject go, JObject node)
+		{
+			foreach (JProperty p in node.Properties())
+			{
+				JArray calls = p.Value as JArray;
+				if (calls == null || p.Name == "children" || p.Name == "components")
+				{
+					continue;
+				}
+				UnityEventBase unityEvent = FindEvent(go, p.Name);
+				if (unityEvent == null)
+				{
+					Debug.LogError("Prefab data: no event " + p.Name + " on " + Player.PathOf(go));
+					continue;
+				}
+				foreach (JToken call in calls)
+				{
+					string spec = (string)call;
+					int dot = spec.LastIndexOf('.');
+					string method = dot < 0 ? spec : spec.Substring(dot + 1);
+					Component target = FindTarget(go, dot < 0 ? null : spec.Substring(0, dot), method);
+					if (target == null)
+					{
+						Debug.LogError("Prefab data: no target for " + spec + " on " + Player.PathOf(go));
+						continue;
+					}
+					unityEvent.AddPersistent(target, method);
+				}
+			}
+			JArray children = node["children"] as JArray;
+			if (children != null)
+			{
+				foreach (JObject child in children)
+				{
+					Transform t = go.transform.Find((string)child["name"] ?? "Child");
+					if (t != null)
+					{
+						ResolveEvents(t.gameObject, child);
+					}
+				}
+			}
+		}
+
+		static UnityEventBase FindEvent(GameObject go, string name)
+		{
+			const BindingFlags Flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic;
+			foreach (Component c in go.components)
+			{
+				for (Type t = c.GetType(); t != null; t = t.BaseType)
+				{
+					FieldInfo f = t.GetField(name, Flags | BindingFlags.DeclaredOnly);
+					if (f != null && typeof(UnityEventBase).IsAssignableFrom(f.FieldType))
+					{
+						return f.GetValue(c) as UnityEventBase;
+					}
+					PropertyInfo p = t.GetProperty(name, Flags | BindingFlags.DeclaredOnly);
+					if (p != null && p.CanRead && typeof(UnityEventBase).IsAssignableFrom(p.PropertyType))
+					{
+						return p.GetValue(c) as UnityEventBase;
+					}
+				}
+			}
+			return null;
+		}
+
+		static Component FindTarget(GameObject go, string typeName, string method)
+		{
+			for (Transform t = go.transform; t != null; t = t.parent)
+			{
+				foreach (Component c in t.gameObject.components)
+				{
+					Type type = c.GetType();
+					bool typeMatches = typeName == null || type.Name == typeName || type.FullName == typeName;
+					if (typeMatches && UnityEventBase.FindMethod(type, method, 1) != null)
+					{
+						return c;
+					}
+				}
+			}
+			return null;
+		}
+	}
+}
