@@ -10,9 +10,6 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using TMPro;
 using Core;
-using Core.Managers;
-using Core.Prefs;
-using Core.LocalEventAlertSystem;
 
 using Poker.Shared.UI;
 using Poker.Shared.DataModel;

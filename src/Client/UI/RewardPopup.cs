@@ -9,9 +9,6 @@ using System;
 using Core;
 using TMPro;
 using System.Collections.Generic;
-using Core.Prefs;
-using Core.LocalEventAlertSystem;
-using Core.Managers;
 
 using GameSparks.Api;
 using Poker.Shared.UI;
