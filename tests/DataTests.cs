@@ -93,4 +93,27 @@ public class DataTests
 		FontManager.UpdateFonts(() => fontsLoaded = true);
 		Assert.True(fontsLoaded);
 	}
+
+	[Fact]
+	public void CalendarPromotionsDropsTipsAndLeaderboardsLoad()
+	{
+		CalendarEntryManager.Init(Data("data_calendar"));
+		Assert.True(CalendarEntryManager.IsActive("grp_always"));
+		DateTime weekendEnd;
+		Assert.True(CalendarEntryManager.TryGetEndDateTime("grp_weekend", out weekendEnd));
+
+		FieldPromotionManager.Init(Data("data_fieldpromotiondata"));
+		Assert.Contains("unit_rock_t1", FieldPromotionManager.GetFieldPromotionDef("unit_rock_t2").MaterialList);
+		Assert.True(FieldPromotionManager.IsPromotionMaterial("unit_scissors_t1"));
+
+		ItemDropManager.Init(Data("data_itemdrops"));
+		Assert.NotEmpty(ItemDropManager.FindItemDropDefs_ByLocationId("1", ItemDropDef.LocationTypeEnum.Mission));
+
+		Localization.LoadCSV(Data("data_localization"), false);
+		GameTipManager.Init(Data("data_gametips"));
+		Assert.DoesNotContain("game_tip", GameTipManager.GetNextRandomTip());
+
+		LeaderboardManager.Init(Data("data_leaderboards"));
+		Assert.NotNull(LeaderboardManager.GetLeaderboardDef("leaderboard_pvp_wins"));
+	}
 }
