@@ -62,9 +62,19 @@ namespace Core
 				while (itemPrefab != null && cachedItems.Count < windowSize)
 				{
 					GameObject go = ObjectManager.Instantiate(itemPrefab);
+					IFRGOptimizedScrollRectItem item = FindItem(go);
+
+					// A prefab without an item component cannot serve as a view.
+					if (item == null)
+					{
+						Logger.LogError("DALVEROOptimizedScrollRect - item prefab " + itemPrefab.name + " has no IFRGOptimizedScrollRectItem");
+						Destroy(go);
+						break;
+					}
+
 					go.transform.SetParent(content, false);
 					createdItems.Add(go);
-					cachedItems.Add(FindItem(go));
+					cachedItems.Add(item);
 				}
 			}
 
