@@ -19,6 +19,10 @@
  *   Player.PathOf(GameObject) "Root/Child/Grandchild".
  *   Player.ResourcesRoot, Player.RunFolder  the two folders Init was given.
  *
+ * Objects made from placeholder prefabs (see Placeholders) add a component when
+ * GetComponent<T>() or GetComponentInChildren<T>() finds none: to look without adding, use
+ * GetComponents<T>() (plural), which never adds.
+ *
  * A frame: Start for scripts that have not started, Update, coroutines waiting on a frame,
  * time, another coroutine or an AsyncOperation, Invoke calls that are due, the animators'
  * events (see Animator), LateUpdate,
