@@ -27,7 +27,7 @@ namespace UnityEngine
 
 		public bool isActiveAndEnabled
 		{
-			get { return enabledFlag && owner != null && owner.activeInHierarchy; }
+			get { return enabledFlag && !destroyed && owner != null && owner.activeInHierarchy; }
 		}
 	}
 }
