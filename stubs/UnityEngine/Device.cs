@@ -1,6 +1,8 @@
 /*
  * Stand-in for the Unity engine: Screen, SystemInfo, Input and Touch answering plainly for
- * a phone held upright with no touch down (the host's clicks go to the UI directly).
+ * a phone held upright with no touch down (the host's clicks go to the UI directly); the
+ * device id is made once and kept in the run folder. Also Profiler (the managed heap size),
+ * UnityException and ISerializationCallbackReceiver.
  */
 using System;
 
