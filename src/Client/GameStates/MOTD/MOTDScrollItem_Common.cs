@@ -193,7 +193,7 @@ namespace Poker.Client.GameStates.MOTD
                 return;
             }
 
-            text.text = Localization.Get(motdEntryDef.MOTDData["textstringid3"].str, timeRemaining: timeRemaining);
+            text.text = Localization.Get(motdEntryDef.MOTDData["textstringid3"].str, null, timeRemaining);
         }
 
 		#endregion

@@ -347,7 +347,7 @@ namespace Poker.Client.GameStates.MOTD
 		}
 		private void OnUpdateCurrentCountdown(object key, TimeSpan timeRemaining)
 		{
-			txtFldTimer.text = Localization.Get(motdEntryDef.MOTDData["textstringid3"].str, timeRemaining: timeRemaining);
+			txtFldTimer.text = Localization.Get(motdEntryDef.MOTDData["textstringid3"].str, null, timeRemaining);
 		}
 
 		/// <summary>
