@@ -180,12 +180,12 @@ namespace Poker.Client.GameStates
 		{
 			if (timeRemaining <= TimeSpan.Zero)
 			{
-				countdownLabel.text = "<#FF0000>" +  Localization.Get("ends_in_countdown_timer_days", timeRemaining: timeRemaining);
+				countdownLabel.text = "<#FF0000>" +  Localization.Get("ends_in_countdown_timer_days", null, timeRemaining);
 				
 				return;
 			}
 			
-			countdownLabel.text = Localization.Get("ends_in_countdown_timer_days", timeRemaining: timeRemaining);
+			countdownLabel.text = Localization.Get("ends_in_countdown_timer_days", null, timeRemaining);
 				
 		}
 		
