@@ -11,6 +11,7 @@ using Poker.Client.AsyncTasks;
 using Poker.Client.Audio;
 using Poker.Client.GameSparks;
 using Poker.Client.GameStates;
+using Poker.Client.GameStates.Battle;
 using Poker.Client.GameStates.Overlay;
 using Poker.Client.GameStates.Social;
 using Poker.Client.UI;
