@@ -141,19 +141,19 @@ namespace Poker.Client.FX
 		}
 
 		/// <summary>
-		/// Recycles the effect, which gives back a wrapped target and drops its listeners. It goes
-		/// back to its pool when recycle is true and the pool takes it; otherwise it is destroyed.
+		/// With recycle the effect gives back a wrapped target, drops its listeners and returns to
+		/// its pool; without, or when no pool takes it, it is destroyed.
 		/// </summary>
 		public void DestroyFXAction(FXAction fxAction, bool recycle)
 		{
 			fxActions.Remove(fxAction);
 			playingFXActions.Remove(fxAction);
 
-			bool pooled = fxAction.Recycle();
-			if (!recycle || !pooled)
+			if (recycle && fxAction.Recycle())
 			{
-				UnityEngine.Object.Destroy(fxAction.gameObject);
+				return;
 			}
+			UnityEngine.Object.Destroy(fxAction.gameObject);
 		}
 
 		public void ClearAll()
