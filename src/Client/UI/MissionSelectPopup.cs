@@ -235,9 +235,9 @@ namespace Poker.Client.UI
                     TextMeshProUGUI text = GameObjectUtils.FindChildComponent<TextMeshProUGUI>(cachedTransform, "Content/AutoActive/Meter/Text");
                     text.text = Localization.Get(
                         "percentage",
-                        new StringList(
+                        new StringList {
                             accumulatedChipMasteryChips.ToString(),
-                            chipMasteryDef.ChipsRequired.ToString()));
+                            chipMasteryDef.ChipsRequired.ToString() });
 
                     cachedTransform.Find("Content/AutoActive/Meter/ChipstackIcon").gameObject.SetActive(!useBlackChips);
                     cachedTransform.Find("Content/AutoActive/Meter/ChipstackIcon_Black").gameObject.SetActive(useBlackChips);
@@ -284,9 +284,9 @@ namespace Poker.Client.UI
                     TextMeshProUGUI text = GameObjectUtils.FindChildComponent<TextMeshProUGUI>(cachedTransform, "Content/AutoInactive/Meter/Text");
                     text.text = Localization.Get(
                         "percentage",
-                        new StringList(
+                        new StringList {
                             accumulatedChipMasteryChips.ToString(),
-                            chipMasteryDef.ChipsRequired.ToString()));
+                            chipMasteryDef.ChipsRequired.ToString() });
 
                     cachedTransform.Find("Content/AutoInactive/Meter/ChipstackIcon").gameObject.SetActive(!useBlackChips);
                     cachedTransform.Find("Content/AutoInactive/Meter/ChipstackIcon_Black").gameObject.SetActive(useBlackChips);

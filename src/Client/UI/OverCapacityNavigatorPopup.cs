@@ -24,9 +24,9 @@ namespace Poker.Client.UI
             int amountOverCapacity = inventoryItemCount - currentInventoryCapacity;
             GameObjectUtils.FindChildComponent<TextMeshProUGUI>(transform, "Content/Capacity/Value").text = Localization.Get(
                 "percentage",
-                new StringList(
+                new StringList {
                     inventoryItemCount.ToString(),
-                    currentInventoryCapacity.ToString()));
+                    currentInventoryCapacity.ToString() });
 
             if (amountOverCapacity == 1)
             {

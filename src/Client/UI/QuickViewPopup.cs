@@ -591,12 +591,12 @@ namespace Poker.Client.UI
 		}
 
 		/// <summary>
-		/// Both directions wrap: in a four-unit list, index 3 goes to 0 on OFFSCREEN_LEFT, and
+		/// Both directions wrap: in a four-unit list, index 3 goes to 0 on LEFT, and
 		/// index 0 goes to 3 the other way.
 		/// </summary>
 		void OnSwipedOffscreen(QuickViewPopupSwipeHandler.SWIPE_DIRECTION swipeDirection)
 		{
-			if(swipeDirection == QuickViewPopupSwipeHandler.SWIPE_DIRECTION.OFFSCREEN_LEFT)
+			if(swipeDirection == QuickViewPopupSwipeHandler.SWIPE_DIRECTION.LEFT)
 			{
 				// increment
 				currentUnitVOIndex = (currentUnitVOIndex + 1) % playerUnitVOs.Count;

@@ -162,9 +162,9 @@ namespace Poker.Client.UI
 			}
 			else
 			{
-				// Example: showBattleTab true opens the Battle tab; false opens the Attributes
+				// Example: showBattleTab true opens the Battle tab; false opens the Fortress
 				// tab.
-				UnitInfoStatsWidget.Tabs tab = showBattleTab ? UnitInfoStatsWidget.Tabs.Battle : UnitInfoStatsWidget.Tabs.Attributes;
+				UnitInfoStatsWidget.Tabs tab = showBattleTab ? UnitInfoStatsWidget.Tabs.Battle : UnitInfoStatsWidget.Tabs.Fortress;
 				if (restoreHUDStateOnHideUnitInfo)
 				{
 					// Saved here so that OnUnitInfoHidden can restore the same navigation and HUD

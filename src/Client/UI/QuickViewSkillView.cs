@@ -93,7 +93,7 @@ namespace Poker.Client.UI
 			// For a player unit, the card and ace entries follow the collapsed flag and the
 			// fortress entry is always hidden. The card entry shows the progressive skill only
 			// when its id is non-empty and resolves to a definition.
-			if (currentStatType == QuickViewCardInfo.StatTypes.PLAYER_UNIT)
+			if (currentStatType == QuickViewCardInfo.StatTypes.BATTLE)
 			{
 				cardSkillItem.gameObject.SetActive(!hideSkills);
 				aceSkillItem.gameObject.SetActive(!hideSkills);
@@ -174,7 +174,7 @@ namespace Poker.Client.UI
 
 		private void ShowSkills(bool show)
 		{
-			if (currentStatType == QuickViewCardInfo.StatTypes.PLAYER_UNIT)
+			if (currentStatType == QuickViewCardInfo.StatTypes.BATTLE)
 			{
 				cardSkillItem.gameObject.SetActive(show);		
 				aceSkillItem.gameObject.SetActive(show);

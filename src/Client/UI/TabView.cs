@@ -1,7 +1,8 @@
 /*
  * A row of tab buttons of which one is active. Tabs lists the buttons in order; clicking one makes
- * it the active tab, which is shown by leaving it the only tab that cannot be pressed. Enable
- * locks or unlocks the whole row without changing which tab is active.
+ * it the active tab, which is shown by leaving it the only tab that cannot be pressed, and
+ * CurrentTabIndex tells its place in Tabs. Enable locks or unlocks the whole row without changing
+ * which tab is active.
  */
 using System.Collections.Generic;
 using UnityEngine;
@@ -23,6 +24,14 @@ namespace Poker.Client.UI
 				Button clickedTab = tab;
 				tab.onClick.AddListener(() => SetActiveTab(clickedTab));
 			}
+		}
+
+		/// <summary>
+		/// -1 until a tab has been made active.
+		/// </summary>
+		public int CurrentTabIndex
+		{
+			get { return Tabs.IndexOf(activeTab); }
 		}
 
 		protected virtual void SetActiveTab(Button newActiveTab)

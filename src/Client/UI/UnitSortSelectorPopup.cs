@@ -324,13 +324,13 @@ namespace Poker.Client.UI {
 		/// </summary>
 		public UnitSortData.SortTypes ActiveSortType {
 			get {
-				if(sortData.ActiveUnitStatType == UnitSortData.UnitStatTypes.Normal) {
+				if(sortData.ActiveUnitStatType == UnitSortData.UnitStatTypes.PvE) {
 					return sortData.SortType;
 				} else {
 					return sortData.PvPSortType;
 				}
 			} set {
-				if(sortData.ActiveUnitStatType == UnitSortData.UnitStatTypes.Normal) {
+				if(sortData.ActiveUnitStatType == UnitSortData.UnitStatTypes.PvE) {
 					sortData.SortType = value;
 				} else {
 					sortData.PvPSortType = value;
@@ -344,7 +344,7 @@ namespace Poker.Client.UI {
 			// index becomes PvP.
 			var desiredUnitSatType = 
 				((UnitSortData.UnitStatTypes)viewGroup.CurrentTabIndex == UnitSortData.UnitStatTypes.PvP)? 
-					UnitSortData.UnitStatTypes.Normal : 
+					UnitSortData.UnitStatTypes.PvE : 
 					UnitSortData.UnitStatTypes.PvP;
 
 			// A locked PvP view shows the unlock level read from the "pvp_requirement" entry and

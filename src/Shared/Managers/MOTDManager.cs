@@ -191,7 +191,7 @@ namespace Poker.Shared.Managers
 		{
 			// PriorityOnly entries skip both the view-count and cooldown checks and are always
 			// valid here.
-			if (motd.SortType == MOTDSortType.PriorityOnly)
+			if (motd.SortType == MOTDEntryDef.SortType_PriorityOnly)
 			{
 				return true;
 			}
@@ -203,7 +203,7 @@ namespace Poker.Shared.Managers
 			}
 
 			// Check cooldown
-			if (motd.CooldownTime > 0 && motd.SortType != MOTDSortType.CooldownAtBottom)
+			if (motd.CooldownTime > 0 && motd.SortType != MOTDEntryDef.SortType_CooldownAtBottom)
 			{
 				// Ignoring the cooldown returns valid at once, after the view-count check has
 				// already been applied.
@@ -303,7 +303,7 @@ namespace Poker.Shared.Managers
 		private static bool ShouldPushCooldownMOTDToBottom(MOTDEntryDef m)
 		{
 			// If Cooldown is at the bottom, and we've seen it on cooldown, we should push it to the end.
-			if (m.SortType == MOTDSortType.CooldownAtBottom)
+			if (m.SortType == MOTDEntryDef.SortType_CooldownAtBottom)
 			{
 				int timeSinceLastViewed1 = ActionTracker.GetTimeSinceLastCompleted (m.ID, ServerTimestampManager.Now);
 				if (timeSinceLastViewed1 < m.CooldownTime)

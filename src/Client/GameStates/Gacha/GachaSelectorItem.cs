@@ -10,7 +10,6 @@
 using UnityEngine;
 using UnityEngine.UI;
 
-using UModalCore = Poker.Client.UI.UIModal;
 
 using TMPro;
 
