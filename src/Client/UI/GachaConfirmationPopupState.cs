@@ -22,12 +22,6 @@ using GameSparks.Core;
 
 using Poker.Client.FTUE;
 using Poker.Client.GameStates.Battle;
-using Poker.Client.GameStates.Battle.MultiplayerBattle;
-using Poker.Client.GameStates.CustomGame;
-using Poker.Client.GameStates.MissionStart;
-using Poker.Client.GameStates.SpecOps;
-using Poker.Client.GameStates.SpecialEvent;
-using Poker.Client.UI.Popups;
 using Poker.Client.GameStates.UnitManagement;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;

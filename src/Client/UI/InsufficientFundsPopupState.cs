@@ -11,7 +11,6 @@ using Core;
 using Poker;
 using Poker.Client;
 using Poker.Client.GameStates.Overlay;
-using Poker.Client.GameStates.Payments;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;

@@ -15,7 +15,6 @@ using Poker;
 using Poker.Client;
 using Poker.Client.GameStates.Overlay;
 using Poker.Client.UI;
-using Poker.Client.UI.Popups;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
 

@@ -10,13 +10,8 @@ using UnityEngine.Events;
 using UnityEngine.UI;
 using TMPro;
 using Core;
-using Core.Managers;
-using Core.Prefs;
-using Core.LocalEventAlertSystem;
 
-using Poker.Shared.UI;
 using Poker.Shared.DataModel;
-using Poker.Client.SFX;
 using Poker.Shared.Managers;
 using Poker.Client.UI.FTUE;
 

@@ -9,16 +9,10 @@ using System;
 using Core;
 using TMPro;
 using System.Collections.Generic;
-using Core.Prefs;
-using Core.LocalEventAlertSystem;
-using Core.Managers;
 
-using GameSparks.Api;
-using Poker.Shared.UI;
 using Poker.Shared.Managers;
 using Poker.Shared.DataModel;
 using Poker.Client.UI.FTUE;
-using Poker.Client.SFX;
 
 namespace Poker.Client.UI
 {

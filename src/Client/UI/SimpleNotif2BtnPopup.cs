@@ -9,7 +9,6 @@ using UnityEngine.Events;
 using Core;
 using System;
 using Poker.Shared.DataModel;
-using Poker.Shared.UI;
 using Poker.Client.UI.FTUE;
 
 namespace Poker.Client.UI

@@ -4,7 +4,6 @@
  */
 using System;
 using Core;
-using Poker.Shared.UI;
 using UnityEngine;
 using UnityEngine.UI;
 

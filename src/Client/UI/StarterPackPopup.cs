@@ -6,7 +6,6 @@
 using UnityEngine;
 using System;
 using Poker.Shared.DataModel;
-using Poker.Shared.UI;
 using Core;
 
 namespace Poker.Client.UI
