@@ -1,6 +1,6 @@
 /*
  * Lets a prefab bring its baked lightmap: on Awake the Lightmap texture is registered with
- * LightmapManager, and every renderer under the prefab is pointed at the index it gets.
+ * LightmapManager, which adds it to the scene's lightmaps the first time it is seen.
  */
 using UnityEngine;
 
@@ -12,15 +12,9 @@ namespace Core
 
 		private void Awake()
 		{
-			if (Lightmap == null)
+			if (Lightmap != null)
 			{
-				return;
-			}
-
-			int lightmapIndex = LightmapManager.GetLightmapIndex(Lightmap);
-			foreach (Renderer meshRenderer in GetComponentsInChildren<Renderer>())
-			{
-				meshRenderer.lightmapIndex = lightmapIndex;
+				LightmapManager.GetLightmapIndex(Lightmap);
 			}
 		}
 	}

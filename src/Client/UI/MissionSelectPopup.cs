@@ -140,7 +140,7 @@ namespace Poker.Client.UI
             // The localized waves_count string receives the wave count as its single argument.
             waveText.text = Localization.Get(
                 "waves_count",
-                new StringList(missionDef.WaveCount.ToString()));
+                new StringList { missionDef.WaveCount.ToString() });
 
             // Primary Types
             cachedTransform.Find("Content/MissionInfo/Content/Layout/Red").gameObject.SetActive(
@@ -248,7 +248,7 @@ namespace Poker.Client.UI
                 int autoPlayEasePercentage = Mathf.RoundToInt(100 * missionDef.GetAutoplayWinPercentage(PlayerAutoplayTracker.GetWinPercentageDelta(missionDef.Id)));
                 GameObjectUtils.FindChildComponent<TextMeshProUGUI>(cachedTransform, "Content/AutoActive/RaidSuccessRate/Value").text = Localization.Get(
                     "value_percent",
-                    new StringList(autoPlayEasePercentage.ToString()));
+                    new StringList { autoPlayEasePercentage.ToString() });
 
                 // Before the first win, only the first-battle button (EnergyCost) and the locked
                 // raid button show. After it, the replay button (ReplayEnergyCost), the live raid

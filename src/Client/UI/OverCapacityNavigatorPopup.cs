@@ -37,7 +37,7 @@ namespace Poker.Client.UI
             {
                 GameObjectUtils.FindChildComponent<TextMeshProUGUI>(transform, "Content/Text").text = Localization.Get(
                     "over_cap_by_n",
-                    new StringList(amountOverCapacity.ToString()));
+                    new StringList { amountOverCapacity.ToString() });
             }
         }
     }

@@ -236,8 +236,8 @@ namespace Poker.Client.UI
         }
 
         /// <summary>
-        /// Returns false when there is no unit or company. Otherwise a face value of 7 yields the
-        /// resource path Card/FaceValues/Value_7, and the method returns true.
+        /// Returns false when there is no unit or company. Otherwise a face value of Seven yields the
+        /// resource path Card/FaceValues/Value_Seven, and the method returns true.
         /// </summary>
         private bool GetUnitDeckImageString()
         {
@@ -246,7 +246,7 @@ namespace Poker.Client.UI
                 return false;
             }
 
-            int deckValue = deckValueCompanyVO.GetUnitFaceValue(playerUnitVO);
+            FaceValues deckValue = deckValueCompanyVO.GetUnitFaceValue(playerUnitVO);
             string deckValueString = deckValue.ToString();
             faceValueImageString = "Card/FaceValues/Value_" + deckValueString;
             

@@ -402,7 +402,7 @@ namespace Poker.Client.GameStates.UnitManagement
 		{
 		    GameStateController.Instance.InitUnitInfo();
 
-            UnitInfoUI unitInfo = GameStateController.Instance.UnitInfo;
+            var unitInfo = GameStateController.Instance.UnitInfo;
 
             unitInfo.CompleteEvent += this.OnClickedBackFromPushedState;
 			unitInfo.UpgradeEvent += this.OnShowUpgradeView;
@@ -416,7 +416,7 @@ namespace Poker.Client.GameStates.UnitManagement
 		{
 		    // Unsubscribes from the controller's unit info, then asks the controller to destroy
 		    // it. Does nothing when no unit info exists.
-		    UnitInfoUI unitInfo = GameStateController.Instance.UnitInfo;
+		    var unitInfo = GameStateController.Instance.UnitInfo;
 		    if (unitInfo != null)
 			{
                 unitInfo.CompleteEvent -= this.OnClickedBackFromPushedState;
