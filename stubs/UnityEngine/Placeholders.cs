@@ -4,7 +4,9 @@
  * no file, its clones and the children made on it) makes a missing child when Transform.Find
  * asks for one and adds a component when GetComponent<T>() finds none; a component added to
  * it gets each serialized reference field (a GameObject or Component type, left null) filled
- * with a placeholder child named after the field. Arrays and lists stay empty.
+ * with a placeholder child named after the field (of the stand-in's own components, only a
+ * scroll rect's content and viewport and an input field's text are such fields). Arrays and
+ * lists stay empty.
  */
 using System;
 using System.Collections.Generic;
@@ -16,6 +18,31 @@ namespace UnityEngine
 	{
 		const int MaxDepth = 8;
 		static readonly List<Type> filling = new List<Type>();
+
+		/// <summary>
+		/// The component a placeholder adds for a type: the type itself, or for the engine's
+		/// abstract UI and physics bases a plain kind of them (an Image for a Graphic ...).
+		/// </summary>
+		public static Type Concrete(Type type)
+		{
+			if (type == typeof(UI.Graphic) || type == typeof(UI.MaskableGraphic))
+			{
+				return typeof(UI.Image);
+			}
+			if (type == typeof(UI.LayoutGroup) || type == typeof(UI.HorizontalOrVerticalLayoutGroup))
+			{
+				return typeof(UI.VerticalLayoutGroup);
+			}
+			if (type == typeof(EventSystems.BaseRaycaster))
+			{
+				return typeof(UI.GraphicRaycaster);
+			}
+			if (type == typeof(UI.BaseMeshEffect))
+			{
+				return typeof(UI.Shadow);
+			}
+			return type;
+		}
 
 		public static GameObject MakePrefab(string name)
 		{
@@ -45,7 +72,7 @@ namespace UnityEngine
 			{
 				foreach (FieldInfo f in Serialization.Fields(type))
 				{
-					if (f.DeclaringType.Assembly == typeof(Object).Assembly || !Serialization.IsSerialized(f))
+					if (!Serialization.IsSerialized(f) || (f.DeclaringType.Assembly == typeof(Object).Assembly && f.GetCustomAttribute(typeof(SerializeField)) == null))
 					{
 						continue;
 					}
@@ -59,7 +86,7 @@ namespace UnityEngine
 					{
 						continue;
 					}
-					if (!isGameObject && !typeof(Transform).IsAssignableFrom(ft) && (!Player.CanAdd(ft) || filling.Contains(ft)))
+					if (!isGameObject && !typeof(Transform).IsAssignableFrom(ft) && (!Player.CanAdd(Concrete(ft)) || filling.Contains(ft)))
 					{
 						continue;
 					}
