@@ -8,6 +8,7 @@
  * but only when the popup is active and no loading panel is up.
  */
 using System.Collections;
+using Core;
 using Poker.Client.GameStates.Overlay;
 using Poker.Client.UI;
 using Poker.Shared.Managers;
