@@ -373,7 +373,7 @@ namespace Poker.Client.GameStates.MissionSelect
 			    // Passes n - i as the item's number. With three sets in reversed order [C, B, A],
 			    // C gets 3, B gets 2 and A gets 1. Because n counts calendar-skipped sets too,
 			    // numbering stays fixed when some sets are hidden.
-			    item.Init(m, n - i, OnMissionSetSelected, OnMissionSelected, OnRemoveMissionSet);
+			    item.Init(m, n - i, OnMissionSetSelected, missionDef => OnMissionSelected(missionDef), OnRemoveMissionSet);
 
 				item.transform.SetParent(scrollContentRectTransform, false);
 
