@@ -360,7 +360,7 @@ namespace UnityEngine
 		internal static bool CanAdd(Type type)
 		{
 			return typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters
-				&& !typeof(Transform).IsAssignableFrom(type);
+				&& !typeof(Transform).IsAssignableFrom(type) && type != typeof(Component) && type != typeof(Behaviour) && type != typeof(MonoBehaviour);
 		}
 
 		internal static Component AddComponent(GameObject go, Type type, bool lifecycle)
@@ -406,7 +406,14 @@ namespace UnityEngine
 			}
 			if (lifecycle && component is MonoBehaviour)
 			{
-				Sync((MonoBehaviour)component, go.activeInHierarchy);
+				if (Placeholders.Filling)
+				{
+					Placeholders.Defer((MonoBehaviour)component);
+				}
+				else
+				{
+					Sync((MonoBehaviour)component, go.activeInHierarchy);
+				}
 			}
 			return component;
 		}
@@ -686,6 +693,10 @@ namespace UnityEngine
 				{
 					Debug.LogException(e);
 					co.Finish();
+					return;
+				}
+				if (co.done)
+				{
 					return;
 				}
 				if (!more)

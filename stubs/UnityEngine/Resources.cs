@@ -9,11 +9,13 @@
  *                 .json file is filled from it as above);
  *   B/ (a folder) a TextAsset whose bytes stand for the asset bundle in that folder, which
  *                 AssetBundle.CreateFromMemory(Immediate) opens (see AssetBundle).
+ *   B.prefab.json the prefab, built as a placeholder from that description (see PrefabData);
  * Nothing found: a GameObject (or untyped) load gives a blank placeholder prefab (see
  * Placeholders), a Component type that prefab's component; a sprite, texture, audio clip,
  * material, font or other asset type (an outside library's ScriptableObject too) a blank one;
  * a TextAsset or one of the game's ScriptableObjects null.
- * The same path gives the same asset until Init or UnloadUnusedAssets.
+ * Names are matched without case when no file has the exact name. The same path gives the
+ * same asset until Init.
  */
 using System;
 using System.Collections.Generic;
@@ -101,9 +103,12 @@ namespace UnityEngine
 		internal static string AssetName(string file)
 		{
 			string name = Path.GetFileName(file);
-			if (name.EndsWith(".asset.json", StringComparison.OrdinalIgnoreCase))
+			foreach (string ext in new string[] { ".asset.json", PrefabData.Extension })
 			{
-				return name.Substring(0, name.Length - ".asset.json".Length);
+				if (name.EndsWith(ext, StringComparison.OrdinalIgnoreCase))
+				{
+					return name.Substring(0, name.Length - ext.Length);
+				}
 			}
 			int dot = name.LastIndexOf('.');
 			return dot > 0 ? name.Substring(0, dot) : name;
@@ -112,7 +117,7 @@ namespace UnityEngine
 		internal static Object LoadFrom(string root, string path, Type type, bool placeholderWhenMissing)
 		{
 			path = (path ?? string.Empty).Replace('\\', '/').Trim('/');
-			string basePath = Path.Combine(root, path);
+			string basePath = Resolve(root, path);
 			string name = Path.GetFileName(path);
 			bool wantsPrefab = type == typeof(Object) || type == typeof(GameObject) || typeof(Component).IsAssignableFrom(type);
 			string key = root + "|" + path + "|";
@@ -170,7 +175,7 @@ namespace UnityEngine
 			{
 				if (!cache.TryGetValue(key + "prefab", out cached))
 				{
-					cached = Placeholders.MakePrefab(name);
+					cached = File.Exists(basePath + PrefabData.Extension) ? PrefabData.Build(name, basePath + PrefabData.Extension) : Placeholders.MakePrefab(name);
 					cache[key + "prefab"] = cached;
 				}
 				return type == typeof(Object) || type == typeof(GameObject) ? cached : ((GameObject)cached).GetComponent(type);
@@ -181,6 +186,38 @@ namespace UnityEngine
 				cache[key + type.FullName] = cached;
 			}
 			return cached;
+		}
+
+		/// <summary>
+		/// The path under root, its folders and the asset's name matched without case when no
+		/// entry has the exact name (Unity's asset paths ignore case).
+		/// </summary>
+		static string Resolve(string root, string path)
+		{
+			string current = root;
+			string[] parts = path.Split('/');
+			for (int i = 0; i < parts.Length; i++)
+			{
+				string next = Path.Combine(current, parts[i]);
+				bool last = i == parts.Length - 1;
+				if (!Directory.Exists(current) || Directory.Exists(next) || (last && FindFile(next) != null))
+				{
+					current = next;
+					continue;
+				}
+				string match = null;
+				foreach (string entry in Directory.GetFileSystemEntries(current))
+				{
+					string entryName = last && File.Exists(entry) ? AssetName(entry) : Path.GetFileName(entry);
+					if (string.Equals(entryName, parts[i], StringComparison.OrdinalIgnoreCase))
+					{
+						match = Path.Combine(current, entryName);
+						break;
+					}
+				}
+				current = match ?? next;
+			}
+			return current;
 		}
 
 		static string FindFile(string basePath)

@@ -6,12 +6,16 @@
  * values, casts each to a deck slot and asks the deck for that slot's unit.
  */
 using Core.JSON;
-using Core.Utilities;
 
 namespace Poker.Shared.DataModel
 {
   public sealed class PlayerCompanyVO
   {
+    /// <summary>
+    /// How many units can be scrapped into one upgrade: the upgrade screen's scrap slots.
+    /// </summary>
+    public const int MAX_NUM_UPGRADE_SLOTS = 5;
+
     /// <summary>
     /// Created eagerly so Deck and the stat properties have an object to read on a newly
     /// constructed instance.
