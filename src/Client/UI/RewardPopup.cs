@@ -10,12 +10,9 @@ using Core;
 using TMPro;
 using System.Collections.Generic;
 
-using GameSparks.Api;
-using Poker.Shared.UI;
 using Poker.Shared.Managers;
 using Poker.Shared.DataModel;
 using Poker.Client.UI.FTUE;
-using Poker.Client.SFX;
 
 namespace Poker.Client.UI
 {
