@@ -23,7 +23,8 @@
  * GetComponent<T>() or GetComponentInChildren<T>() finds none: to look without adding, use
  * GetComponents<T>() (plural), which never adds.
  *
- * A frame: Start for scripts that have not started, Update, coroutines waiting on a frame,
+ * A frame: Start for scripts that have not started, FixedUpdate once for each fixedDeltaTime
+ * step the clock has passed, Update, coroutines waiting on a frame,
  * time, another coroutine or an AsyncOperation, Invoke calls that are due, the animators'
  * events (see Animator), LateUpdate,
  * coroutines waiting for the end of the frame, then the Destroy calls that are due; after a
@@ -169,6 +170,17 @@ namespace UnityEngine
 					if (routine != null)
 					{
 						StartCoroutine(b, routine);
+					}
+				}
+			}
+			while (Time.fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f && Time.fixedDeltaTime > 0f)
+			{
+				Time.fixedTime += Time.fixedDeltaTime;
+				foreach (MonoBehaviour b in behaviours)
+				{
+					if (b.startCalled && b.isActiveAndEnabled)
+					{
+						Messages.Send(b, "FixedUpdate", null);
 					}
 				}
 			}

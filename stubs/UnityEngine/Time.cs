@@ -1,7 +1,8 @@
 /*
  * Stand-in for the Unity engine: UnityEngine.Time on Player's fixed frame clock. Each frame
  * advances the clock by one step (1 / Application.targetFrameRate, 30 frames a second when
- * unset), scaled by timeScale for the scaled values.
+ * unset), scaled by timeScale for the scaled values. fixedTime follows in steps of
+ * fixedDeltaTime, one FixedUpdate per step (see Player).
  */
 namespace UnityEngine
 {
@@ -16,7 +17,7 @@ namespace UnityEngine
 		public static float deltaTime { get; internal set; }
 		public static float unscaledDeltaTime { get; internal set; }
 		public static float smoothDeltaTime { get { return deltaTime; } }
-		public static float fixedTime { get { return time; } }
+		public static float fixedTime { get; internal set; }
 		public static float fixedDeltaTime { get; set; } = 0.02f;
 		public static float maximumDeltaTime { get; set; } = 0.3333333f;
 		public static float timeScale { get; set; } = 1f;
@@ -36,6 +37,7 @@ namespace UnityEngine
 		internal static void Reset()
 		{
 			time = 0f;
+			fixedTime = 0f;
 			unscaledTime = 0f;
 			realtimeSinceStartup = 0f;
 			deltaTime = 0f;
