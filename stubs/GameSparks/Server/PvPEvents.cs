@@ -17,6 +17,7 @@ namespace GameServer
 	{
 		public const string NO_MATCH = "104";
 		public const string CANNOT_AFFORD_SKIP = "105";
+		public const int MAX_WAVE_WIDTH = 4;
 
 		private static readonly Random random = new Random();
 
@@ -30,32 +31,45 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A fortress of one wave, in the first environment of the data, holding the units given
-		/// as (unit id, level, inventory id).
+		/// A fortress laid out like the first mission: a wave for each of its wave sets, on the
+		/// set's ground, each with MAX_WAVE_WIDTH slots; the units given (unit id, level,
+		/// inventory id) fill the first slot of the waves in turn.
 		/// </summary>
-		public static JObject Fortress(IEnumerable<Tuple<string, int, string>> units)
+		public static JObject Fortress(IList<Tuple<string, int, string>> units)
 		{
-			JObject mission = GameData.Mission("1") ?? new JObject();
-			JToken chunk = mission.SelectToken("WaveSets[0].availableWaveDefs[0].EnvironmentChunkId");
+			JObject mission = GameData.Mission("1") ?? new JObject { ["WaveSets"] = new JArray(new JObject()) };
+			JArray waves = new JArray();
+			foreach (JToken waveSet in mission["WaveSets"])
+			{
+				JToken waveDef = waveSet.SelectToken("availableWaveDefs[0]");
+				waves.Add(new JObject
+				{
+					["environmentchunkid"] = waveDef?["EnvironmentChunkId"] ?? string.Empty,
+					["wavetypeid"] = GameData.Wave((string)waveDef?["BattlefieldWaveDefId"])?["TypeID"] ?? string.Empty,
+					["enemyunits"] = new JArray(Enumerable.Range(0, MAX_WAVE_WIDTH).Select(slot => new JObject { ["unitid"] = null, ["unitlevel"] = null, ["inventoryid"] = null }))
+				});
+			}
+			for (int i = 0; i < units.Count; i++)
+			{
+				JToken slot = waves[i % waves.Count]["enemyunits"][i / waves.Count];
+				slot["unitid"] = units[i].Item1;
+				slot["unitlevel"] = units[i].Item2.ToString();
+				slot["inventoryid"] = units[i].Item3;
+			}
 			return new JObject
 			{
 				["missionid"] = "pvp",
 				["missionnameid"] = string.Empty,
 				["environmentid"] = mission["EnvironmentId"] ?? string.Empty,
 				["skybox"] = mission["SkyboxAsset"] ?? string.Empty,
-				["isValidFortress"] = units.Any().ToString(),
-				["waves"] = new JArray(units.Select(u => new JObject
-				{
-					["environmentchunkid"] = chunk ?? string.Empty,
-					["wavetypeid"] = "normal",
-					["enemyunits"] = new JArray(new JObject { ["unitid"] = u.Item1, ["unitlevel"] = u.Item2.ToString(), ["inventoryid"] = u.Item3 })
-				}))
+				["isValidFortress"] = (units.Count > 0).ToString(),
+				["waves"] = waves
 			};
 		}
 
 		public static JObject DefaultFortress()
 		{
-			return Fortress(Enumerable.Empty<Tuple<string, int, string>>());
+			return Fortress(new List<Tuple<string, int, string>>());
 		}
 
 		/// <summary>
@@ -84,7 +98,7 @@ namespace GameServer
 						["tsLastPlayed"] = Server.Now()
 					},
 					["pvpData"] = npc["pvpData"],
-					["fortress"] = Fortress(Enumerable.Repeat(Tuple.Create((string)npc["unitid"], unitLevel, string.Empty), waveCount))
+					["fortress"] = Fortress(Enumerable.Repeat(Tuple.Create((string)npc["unitid"], unitLevel, string.Empty), waveCount).ToList())
 				});
 			}
 			return opponents;
@@ -149,7 +163,7 @@ namespace GameServer
 
 		/// <summary>
 		/// Pays the attack's PvP energy and sends the matched fortress as a mission whose waves hold
-		/// the defenders' PvP units.
+		/// the defenders' PvP units, paying per enemy as the first mission does.
 		/// </summary>
 		private static JObject StartBattle(PlayerSave player, JObject request)
 		{
@@ -175,6 +189,8 @@ namespace GameServer
 				["environmentid"] = fortress["environmentid"],
 				["skybox"] = fortress["skybox"],
 				["energycost"] = cost,
+				["exp-per-ai"] = GameData.Mission("1")?["XpPerEnemy"] ?? 0,
+				["coin-per-ai"] = GameData.Mission("1")?["CoinPerEnemy"] ?? 0,
 				["waves"] = new JArray(fortress["waves"].Select(wave => new JObject
 				{
 					["environmentchunkid"] = wave["environmentchunkid"],
