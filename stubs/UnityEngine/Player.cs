@@ -465,13 +465,12 @@ namespace UnityEngine
 
 		internal static void RefreshActive(GameObject go)
 		{
-			bool active = go.activeInHierarchy;
 			foreach (Component c in go.components.ToArray())
 			{
 				MonoBehaviour b = c as MonoBehaviour;
 				if (b != null && !b.destroyed)
 				{
-					Sync(b, active);
+					Sync(b, go.activeInHierarchy);
 				}
 			}
 			foreach (Transform child in go.transform.children.ToArray())
