@@ -494,6 +494,7 @@ namespace UnityEngine
 			{
 				b.awakeCalled = true;
 				Messages.Send(b, "Awake", null);
+				active = b.gameObject != null && b.gameObject.activeInHierarchy;
 			}
 			if (active && b.enabled && !b.enableCalled && !b.destroyed)
 			{
