@@ -465,13 +465,12 @@ namespace UnityEngine
 
 		internal static void RefreshActive(GameObject go)
 		{
-			bool active = go.activeInHierarchy;
 			foreach (Component c in go.components.ToArray())
 			{
 				MonoBehaviour b = c as MonoBehaviour;
 				if (b != null && !b.destroyed)
 				{
-					Sync(b, active);
+					Sync(b, go.activeInHierarchy);
 				}
 			}
 			foreach (Transform child in go.transform.children.ToArray())
@@ -495,6 +494,7 @@ namespace UnityEngine
 			{
 				b.awakeCalled = true;
 				Messages.Send(b, "Awake", null);
+				active = b.gameObject != null && b.gameObject.activeInHierarchy;
 			}
 			if (active && b.enabled && !b.enableCalled && !b.destroyed)
 			{
