@@ -10,6 +10,7 @@
  * separate selections. The static string helpers turn a sort type into localized values and
  * labels.
  */
+using Core;
 using System;
 using System.Collections.Generic;
 using System.Linq;

@@ -5,6 +5,7 @@
  * starts from localized text and can be changed through Name. GetUnitsInDeck walks the face
  * values, casts each to a deck slot and asks the deck for that slot's unit.
  */
+using Core;
 using Core.JSON;
 
 namespace Poker.Shared.DataModel

@@ -8,6 +8,7 @@
  * testing every definition for each, and leaving it set to the best result found.
  */
 using Poker.Shared.DataModel;
+using Core;
 using System;
 using System.Collections.Generic;
 
