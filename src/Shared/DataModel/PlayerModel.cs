@@ -2352,6 +2352,15 @@ namespace Poker.Shared.DataModel
             PvE, PvP,
         }
 
+        /// <summary>
+        /// What a currency was spent on; a member's name is the purchase context SpendCurrency
+        /// reports to analytics.
+        /// </summary>
+        public enum AnalyticsPurchaseContexts
+        {
+            PremiumGachaSingle, PremiumGachaTen, PvPGachaSingle, PvPGachaTen, SocialGachaSingle, SocialGachaTen, InventoryExpansion,
+        }
+
         #region Attribute Counting Keys
 
         /// <summary>

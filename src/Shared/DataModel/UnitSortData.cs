@@ -51,7 +51,8 @@ namespace Poker.Shared.DataModel
         {
             PvE,
             PvP,
-            Both
+            Both,
+            Normal = PvE
         }
 
         /// <summary>
