@@ -244,7 +244,7 @@ namespace Poker.Shared.Managers
         {
             // Placeholder that every named case replaces; an unlisted enum value returns 0 before
             // the placeholder is used.
-            RangedAttribute totalRange = new RangedAttribute();
+            RangedAttribute totalRange = new RangedAttribute(string.Empty, 0f, 0f);
             switch (statType)
             {
                 case PrimaryStat.ATK:
