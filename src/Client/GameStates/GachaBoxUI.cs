@@ -180,12 +180,12 @@ namespace Poker.Client.GameStates
 		{
 			if (timeRemaining <= TimeSpan.Zero)
 			{
-				countdownLabel.text = "<#FF0000>" +  Localization.Get("ends_in_countdown_timer_days", timeRemaining: timeRemaining);
+				countdownLabel.text = "<#FF0000>" +  Localization.Get("ends_in_countdown_timer_days", null, timeRemaining);
 				
 				return;
 			}
 			
-			countdownLabel.text = Localization.Get("ends_in_countdown_timer_days", timeRemaining: timeRemaining);
+			countdownLabel.text = Localization.Get("ends_in_countdown_timer_days", null, timeRemaining);
 				
 		}
 		
@@ -597,6 +597,11 @@ namespace Poker.Client.GameStates
 			GameStateController.Instance.ShowRecruit();
 		}
 		
+		private void OnShowQuickViewPopup(PlayerUnitVO playerUnitVO)
+		{
+            OnShowQuickViewPopup(playerUnitVO, true);
+		}
+
 		/// <summary>
 		/// Builds the unit list from every card that has a unit, then finds the requested unit in
 		/// it; a null, absent or empty case opens nothing. A restore entry is pushed unless this is

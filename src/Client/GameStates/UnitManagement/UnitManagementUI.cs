@@ -402,7 +402,7 @@ namespace Poker.Client.GameStates.UnitManagement
 		{
 		    GameStateController.Instance.InitUnitInfo();
 
-            UnitInfoUI unitInfo = GameStateController.Instance.UnitInfo;
+            var unitInfo = GameStateController.Instance.UnitInfo;
 
             unitInfo.CompleteEvent += this.OnClickedBackFromPushedState;
 			unitInfo.UpgradeEvent += this.OnShowUpgradeView;
@@ -416,7 +416,7 @@ namespace Poker.Client.GameStates.UnitManagement
 		{
 		    // Unsubscribes from the controller's unit info, then asks the controller to destroy
 		    // it. Does nothing when no unit info exists.
-		    UnitInfoUI unitInfo = GameStateController.Instance.UnitInfo;
+		    var unitInfo = GameStateController.Instance.UnitInfo;
 		    if (unitInfo != null)
 			{
                 unitInfo.CompleteEvent -= this.OnClickedBackFromPushedState;
@@ -431,7 +431,7 @@ namespace Poker.Client.GameStates.UnitManagement
         {
             // Opens the capacity expansion popup on the overlay popup stack, leaving the current
             // screen state unchanged.
-            OverlayUI.Instance.PopupStateMachine.PushState(new ExpandArsenalPopupState(OverlayUI.Instance));
+            OverlayUI.Instance.PopupStateMachine.PushState(new ExpandArsenalPopupState(OverlayUI.Instance, null));
         }
         //view all
 
