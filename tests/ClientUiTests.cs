@@ -95,12 +95,17 @@ public class ClientUiTests
 	/// </summary>
 	static AlliedCommanderList TestAllies()
 	{
+		new GameObject("InternetReachabilityVerifier").AddComponent<InternetReachabilityVerifier>();
+		bool manifestLoaded = false;
+		AssetManager.Init(string.Empty, ok => manifestLoaded = ok);
+		Assert.True(Player.RunUntil(() => manifestLoaded, 5f));
+		SkillManager.Init(Resources.Load("Local/android/Bundles/data/data_skillmanifest"));
 		UnitManager.Init(Resources.Load("Local/android/Bundles/data/data_unitmanifest"));
 		JSONObject data = new JSONObject(Resources.Load<TextAsset>("Data/TestAlliedCommanders").text)["data"];
 		AlliedCommanderList allies = new AlliedCommanderList();
 		foreach (JSONObject profileJson in data["profiles"].list)
 		{
-			allies.Add(new AlliedCommander(0, new PlayerProfile(profileJson, true)));
+			allies.Add(new AlliedCommander(0, new PlayerProfile(profileJson)));
 		}
 		return allies;
 	}

@@ -6,6 +6,7 @@
  */
 namespace Core
 {
+	[System.Serializable]
 	public class RangedAttribute
 	{
 		public string Name;

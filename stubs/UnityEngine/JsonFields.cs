@@ -5,6 +5,7 @@
  * not fit its field is logged and left out.
  */
 using System;
+using System.Runtime.CompilerServices;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
@@ -95,7 +96,8 @@ namespace UnityEngine
 			{
 				return false;
 			}
-			object target = existing ?? Activator.CreateInstance(type, true);
+			// Like Unity's reader, a class with no parameterless constructor is made without one.
+			object target = existing ?? (type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type));
 			Fill(target, obj);
 			value = target;
 			return true;

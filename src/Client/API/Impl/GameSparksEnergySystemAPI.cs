@@ -7,6 +7,7 @@
  * subtracting or adding amounts itself.
  */
 using System;
+using Core;
 using GameSparks.Api.Requests;
 using GameSparks.Api.Responses;
 using Poker.Client.API;
