@@ -531,6 +531,12 @@ namespace UnityEngine
 
 		internal static void ScheduleDestroy(Object obj, float delay)
 		{
+			GameObject go = obj is Component ? ((Component)obj).gameObject : obj as GameObject;
+			if (go != null && go.isAsset)
+			{
+				Debug.LogError("Destroying assets is not permitted to avoid data loss: " + obj.name);
+				return;
+			}
 			pendingDestroys.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
 		}
 
