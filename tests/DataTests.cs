@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using Core;
+using Poker.Client.FTUE;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
 using UnityEngine;
@@ -52,6 +53,17 @@ public class DataTests
 		return asset;
 	}
 
+	static JSONObject Json(string key)
+	{
+		return new JSONObject(((TextAsset)Data(key)).text);
+	}
+
+	static void LoadUnitsAndMissions()
+	{
+		UnitManager.Init(Data("data_unitmanifest"));
+		MissionManager.Init(Data("data_missionmanifest"));
+	}
+
 	[Fact]
 	public void LocalManifestResolvesEveryDataKeyToItsBundledAsset()
 	{
@@ -69,6 +81,10 @@ public class DataTests
 			Assert.Equal("data", AssetManager.GetBundleId(key));
 			Assert.True(AssetManager.GetObject(key.ToUpper()) != null, key + " did not load from its bundle");
 		}
+
+		Assert.IsType<UnitManifest>(AssetManager.GetObject("data_unitmanifest"));
+		Assert.IsType<MissionManifest>(AssetManager.GetObject("data_missionmanifest"));
+		Assert.IsType<FTUEManifest>(AssetManager.GetObject("data_ftue"));
 
 		AssetManager.UnloadAssets(proxy.LoadHandle);
 	}
@@ -115,5 +131,210 @@ public class DataTests
 
 		LeaderboardManager.Init(Data("data_leaderboards"));
 		Assert.NotNull(LeaderboardManager.GetLeaderboardDef("leaderboard_pvp_wins"));
+	}
+
+	[Fact]
+	public void PokerRulesRankAFullHouseAboveTheTripleAndPairInIt()
+	{
+		PokerManager.DeserializeData(Data("data_pokerrules"));
+
+		CardModel.List hand = new CardModel.List
+		{
+			new CardModel(Suits.Clubs, FaceValues.Eight, null),
+			new CardModel(Suits.Hearts, FaceValues.Eight, null),
+			new CardModel(Suits.Spades, FaceValues.Eight, null),
+			new CardModel(Suits.Clubs, FaceValues.Four, null),
+			new CardModel(Suits.Diamonds, FaceValues.Four, null)
+		};
+
+		HandResultModel result = PokerManager.GetHandResults(hand);
+
+		Assert.Equal("full_house", result.HandDef.Name);
+		Assert.Equal(5, result.CardsInvolved.Count);
+	}
+
+	[Fact]
+	public void EveryMissionHasANumericIdAndWavesOfKnownEnemies()
+	{
+		LoadUnitsAndMissions();
+
+		Assert.NotEmpty(MissionManager.GetMissionSets(MissionSetDef.MissionSetTypes.Normal));
+		Assert.NotEmpty(MissionManager.GetMissionSets(MissionSetDef.MissionSetTypes.SpecialOps));
+
+		foreach (MissionDef mission in MissionManager.VO.MissionMap.Values)
+		{
+			int.Parse(mission.Id);
+			Assert.NotNull(mission.MissionSetDef);
+			Assert.NotNull(MissionManager.FindEnvironmentDef(mission.EnvironmentId));
+			Assert.NotNull(UnitManager.GetEnemyUnitDef(mission.BossEnemyUnitId));
+
+			List<MissionDef.WaveDef> waves = mission.GenerateWaves();
+			Assert.Equal(mission.WaveCount, waves.Count);
+			foreach (MissionDef.WaveDef wave in waves)
+			{
+				Assert.NotNull(wave.EnvironmentChunk);
+				Assert.NotNull(MissionManager.GetUnitWaveTypeDef(wave.Wave.TypeID));
+				Assert.NotEmpty(wave.Wave.SpawnLists);
+				foreach (string spawnListId in wave.Wave.SpawnLists)
+				{
+					foreach (SpawnListEntryDef entry in MissionManager.GetSpawnListDef(spawnListId).SpawnListEntries)
+					{
+						Assert.NotNull(UnitManager.GetEnemyUnitDef(entry.UnitID));
+						Assert.True(string.IsNullOrEmpty(entry.LootListID) || MissionManager.GetLootListDef(entry.LootListID) != null, entry.LootListID);
+					}
+				}
+			}
+		}
+	}
+
+	[Fact]
+	public void ManifestsMatchWhatTheGameBuildsFromTheirSourceTables()
+	{
+		UnitManager.InitForValidation(Data("data_units"), Data("data_unitcurves"));
+		Dictionary<string, PlayerUnitDef> built = new Dictionary<string, PlayerUnitDef>();
+		foreach (PlayerUnitDef unit in UnitManager.GetPlayerUnitDefs())
+		{
+			built.Add(unit.Id, unit);
+		}
+		MissionManager.InitForValidation(Data("data_missions"));
+		MissionManager.MissionManagerVO builtMissions = MissionManager.VO;
+
+		LoadUnitsAndMissions();
+
+		Assert.Equal(built.Count, UnitManager.GetPlayerUnitDefs().Count);
+		foreach (PlayerUnitDef unit in UnitManager.GetPlayerUnitDefs())
+		{
+			PlayerUnitDef source = built[unit.Id];
+			Assert.Equal(source.AttackRange.Max, unit.AttackRange.Max);
+			Assert.Equal(source.XPRange.Max, unit.XPRange.Max);
+			Assert.Equal(source.AffinityGroup, unit.AffinityGroup);
+			Assert.Equal(source.PromotionTargetUnitID, unit.PromotionTargetUnitID);
+			Assert.Equal(UnitManager.GetSellPrice(source.SellCurveId, 5, source.Tier), UnitManager.GetSellPrice(unit.SellCurveId, 5, unit.Tier));
+		}
+		Assert.Equal(builtMissions.MissionMap.Keys, MissionManager.VO.MissionMap.Keys);
+		foreach (MissionDef mission in MissionManager.VO.MissionMap.Values)
+		{
+			Assert.Equal(builtMissions.MissionMap[mission.Id].BossEnemyUnitId, mission.BossEnemyUnitId);
+			Assert.Equal(builtMissions.MissionMap[mission.Id].WaveCount, mission.WaveCount);
+		}
+	}
+
+	[Fact]
+	public void UnitsNamedByTheOtherDataSetsAreInTheUnitManifest()
+	{
+		LoadUnitsAndMissions();
+		PlayerSettingsManager.Init(Data("data_playersettings"));
+		SkillManager.Init(Data("data_skillmanifest"));
+		FieldPromotionManager.Init(Data("data_fieldpromotiondata"));
+		string emptyUnitId = PlayerSettingsManager.GetSetting("empty_unit_id");
+
+		List<string> unitIds = new List<string> { emptyUnitId };
+		foreach (JSONObject entry in Json("data_npc")["NPC"].list)
+		{
+			unitIds.Add(entry["unitid"].str);
+		}
+		foreach (JSONObject table in Json("data_gachadefinitions")["Weight Tables"].list)
+		{
+			foreach (JSONObject entry in table.list)
+			{
+				unitIds.Add(entry["playerunitid"].str);
+			}
+		}
+		JSONObject defaults = new JSONObject(Resources.Load<TextAsset>("Data/PlayerDefaults").text);
+		foreach (string company in defaults.keys)
+		{
+			if (company != "Defaults")
+			{
+				foreach (JSONObject entry in defaults[company].list)
+				{
+					unitIds.Add(entry["unitid"].str);
+				}
+			}
+		}
+		foreach (string unitId in unitIds)
+		{
+			Assert.True(UnitManager.GetPlayerUnitDef(unitId) != null, unitId);
+		}
+
+		bool promotes = false;
+		foreach (PlayerUnitDef unit in UnitManager.GetPlayerUnitDefs())
+		{
+			Assert.True(unit.Id == emptyUnitId || UnitManager.GetEnemyUnitDef(unit.PvPUnitId) != null, unit.Id);
+			foreach (string skillId in unit.PassiveSkillIds)
+			{
+				Assert.True(SkillManager.FindSkillDef(skillId) != null, skillId);
+			}
+			if (unit.ProgressiveSkillItem != null)
+			{
+				Assert.True(unit.GetAceSkill() != null, unit.ProgressiveSkillItem.SkillId);
+			}
+			if (!string.IsNullOrEmpty(unit.PromotionTargetUnitID))
+			{
+				promotes = true;
+				Assert.NotNull(UnitManager.GetPlayerUnitDef(unit.PromotionTargetUnitID));
+				Assert.NotNull(FieldPromotionManager.GetFieldPromotionDef(unit.PromotionTargetUnitID));
+			}
+		}
+		Assert.True(promotes);
+		foreach (EnemyUnitDef enemy in UnitManager.GetEnemyUnitDefs().Values)
+		{
+			Assert.True(string.IsNullOrEmpty(enemy.Skill) || SkillManager.FindSkillDef(enemy.Skill) != null, enemy.Skill);
+		}
+	}
+
+	[Fact]
+	public void NewPlayerFromPlayerDefaultsHasAnAceWithinTheDeckCostLimit()
+	{
+		LoadUnitsAndMissions();
+		PlayerSettingsManager.Init(Data("data_playersettings"));
+		GameSettings.DeserializeData(Data("data_gamesettings"));
+
+		PlayerModel.Instance = new PlayerModel();
+		PlayerModel.Instance.Initialize(new PlayerDefaultsDef(new JSONObject(Resources.Load<TextAsset>("Data/PlayerDefaults").text)));
+
+		PlayerCompanyVO company = PlayerModel.Instance.ActiveCompanyVO;
+		Assert.NotNull(company.GetUnit(FaceValues.Ace));
+		Assert.True(company.Cost <= PlayerModel.Instance.DeckCostLimit);
+		Assert.True(PlayerModel.Instance.MaxEnergy > 0);
+		int.Parse(PlayerModel.Instance.GetNextAvailableMissionDef().Id);
+	}
+
+	[Fact]
+	public void TutorialStoreRecruitAndLiveDataLoadThroughTheirManagers()
+	{
+		FTUEManager.Init(Data("data_ftue"));
+		Assert.True(FTUEManager.CheckEvent("FTUE_SHOW_INTRODUCTION"));
+		Assert.False(FTUEManager.CheckEvent("FTUE_FIRST_BATTLE_INTRO"));
+		Assert.Equal("Recruit", FTUEManager.FindEvent("FTUE_ENTER_RECRUIT").GetActionDataString("active_nav", string.Empty));
+		Assert.NotNull(FTUEManager.FindHelpMenuDef(FTUEHelpMenuDef.Locations.Battle));
+
+		ItemManager.Init(Data("data_items"));
+		Assert.NotEmpty(ItemManager.FindBundle("store_bundle_starter_pack").BundleItems);
+		Assert.NotEmpty(ItemManager.FindBundles("starter"));
+
+		GachaDefinitionManager.Init(Data("data_gachadefinitions"));
+		Assert.NotNull(GachaDefinitionManager.GetGachaDef("ftue_default"));
+		Assert.Equal(GachaDef.GachaTypes.Box, GachaDefinitionManager.GetGachaDef("gacha_box_event").GachaType);
+
+		CalendarEntryManager.Init(Data("data_calendar"));
+		CalendarEventManager.Init(Data("data_calendarevents"));
+		Assert.NotNull(CalendarEventManager.GetActiveGachaEvent("gacha_box_event"));
+
+		PlayerRequirementManager.Init(Data("data_playerrequirements"));
+		Assert.Equal("5", PlayerRequirementManager.GetRequirementValue("pvp_requirement"));
+
+		BoostManager.Init(Data("data_boosts"));
+		Assert.Equal(4, BoostManager.AvailableBoostDefs.Count);
+
+		AchievementManager.Init(Data("data_achievements"));
+		Assert.Equal(AchievementDef.AchievementTypes.MissionComplete, AchievementManager.GetAchievementDef("complete_mission_set_1").AchievementType);
+
+		MOTDManager.Init(Data("data_motd"));
+		Assert.NotNull(MOTDManager.GetEntryDef("motd_welcome"));
+		NotificationManager.Init(Data("data_notifications"));
+		Assert.Equal(3, NotificationManager.Notifications.Count);
+
+		Poker.Client.Audio.AudioManager.Init(Data("data_audio"));
+		Assert.NotNull(Poker.Client.Audio.AudioManager.FindAudioDef("ID_MENU_MUSIC"));
 	}
 }
