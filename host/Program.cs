@@ -1,10 +1,266 @@
 /*
- * The start: does Unity's part for the game's one scene (its own issue fills it in).
+ * The start: does Unity's part for the game's one scene and no more. It points the engine
+ * stand-in at src/Resources and at a run folder, creates the scene's root objects with the
+ * project's own components (as the scene holds them), wires GameStateController.StateMachine (set
+ * only by the scene in Unity), and runs frames. Touch input comes as typed lines on standard input:
+ *   click NAME        the active button, toggle or pointer handler whose path ends with NAME
+ *   type NAME TEXT    sets the text of the input field whose path ends with NAME
+ *   wait SECONDS      runs frames for that much game time
+ *   show              prints the active objects' paths with their texts; [click] marks what can be clicked
+ *   quit              ends
+ * It ends at quit, at Application.Quit, or when standard input ends.
+ * Options: --run DIR (persistent data, caches, PlayerPrefs; default ./run), --resources DIR
+ * (default: src/Resources of this checkout).
  */
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Threading;
+using Core;
+using Poker.Client.Analytics;
+using Poker.Client.GameStates;
+using Poker.Client.UI;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
 public static class Program
 {
+	const float SETTLE_SECONDS = 0.5f;
+
 	public static int Main(string[] args)
 	{
+		string runFolder = Path.Combine(Directory.GetCurrentDirectory(), "run");
+		string resources = null;
+		for (int i = 0; i + 1 < args.Length; i++)
+		{
+			if (args[i] == "--run") runFolder = args[++i];
+			else if (args[i] == "--resources") resources = args[++i];
+		}
+		Player.Init(resources ?? FindResources(), runFolder);
+		BuildScene();
+
+		BlockingCollection<string> input = new BlockingCollection<string>();
+		Thread reader = new Thread(() =>
+		{
+			string line;
+			while ((line = Console.In.ReadLine()) != null)
+			{
+				input.Add(line);
+			}
+			input.CompleteAdding();
+		});
+		reader.IsBackground = true;
+		reader.Start();
+
+		while (!Player.Quitting)
+		{
+			string line;
+			if (input.TryTake(out line))
+			{
+				if (!Execute(line.Trim()))
+				{
+					break;
+				}
+			}
+			else if (input.IsCompleted)
+			{
+				break;
+			}
+			else
+			{
+				Player.Tick();
+				Thread.Sleep(Math.Max(1, (int)(Time.unscaledDeltaTime * 1000)));
+			}
+		}
 		return 0;
+	}
+
+	static string FindResources()
+	{
+		foreach (string start in new string[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
+		{
+			for (DirectoryInfo dir = new DirectoryInfo(start); dir != null; dir = dir.Parent)
+			{
+				string candidate = Path.Combine(dir.FullName, "src", "Resources");
+				if (Directory.Exists(candidate))
+				{
+					return candidate;
+				}
+			}
+		}
+		return Path.Combine(Directory.GetCurrentDirectory(), "src", "Resources");
+	}
+
+	/// <summary>
+	/// The scene's root objects. Awake runs as each is made; Start on the first frame.
+	/// </summary>
+	static void BuildScene()
+	{
+		new GameObject("LoggerConfig", typeof(LoggerConfig));
+		new GameObject("MonoBehaviourProxy", typeof(MonoBehaviourProxy));
+		new GameObject("Download", typeof(Download));
+		new GameObject("InternetReachabilityVerifier", typeof(InternetReachabilityVerifier));
+		new GameObject("SwrveComponent", typeof(SwrveComponent));
+		new GameObject("HelpShiftGO", typeof(HelpShiftGO));
+		new GameObject("Analytics", typeof(Analytics));
+		GameObject container = new GameObject("UIContainer", typeof(UIContainer));
+		new GameObject("UICamera", typeof(Camera)).transform.SetParent(container.transform);
+		GameObject game = new GameObject("GameStateController", typeof(GameStateController));
+		game.GetComponent<GameStateController>().StateMachine = game.AddComponent<GameStateMachine>();
+	}
+
+	static bool Execute(string line)
+	{
+		string[] parts = line.Split(new char[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
+		if (parts.Length == 0)
+		{
+			return true;
+		}
+		switch (parts[0])
+		{
+			case "quit":
+				return false;
+			case "wait":
+				float seconds;
+				Player.Run(parts.Length > 1 && float.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds) ? seconds : 1f);
+				break;
+			case "show":
+				Show();
+				break;
+			case "click":
+				if (parts.Length > 1)
+				{
+					Click(line.Substring(line.IndexOf(' ') + 1).Trim());
+				}
+				break;
+			case "type":
+				if (parts.Length > 1)
+				{
+					Type(parts[1], parts.Length > 2 ? parts[2] : "");
+				}
+				break;
+			default:
+				Console.WriteLine("? commands: click NAME, type NAME TEXT, wait SECONDS, show, quit");
+				break;
+		}
+		return true;
+	}
+
+	static bool Clickable(GameObject go)
+	{
+		foreach (Component c in go.GetComponents<Component>())
+		{
+			Selectable selectable = c as Selectable;
+			if (selectable != null && (!selectable.interactable || !selectable.enabled))
+			{
+				continue;
+			}
+			if (c is IPointerClickHandler || c is IPointerDownHandler || c is IPointerUpHandler)
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	static GameObject Find(string name, Func<GameObject, bool> accept)
+	{
+		GameObject found = null;
+		foreach (GameObject go in Player.ActiveObjects())
+		{
+			string path = Player.PathOf(go);
+			if ((path == name || path.EndsWith("/" + name)) && go.activeInHierarchy && accept(go))
+			{
+				found = go;
+			}
+		}
+		if (found == null)
+		{
+			Console.WriteLine("no active " + name);
+		}
+		return found;
+	}
+
+	static void Click(string name)
+	{
+		GameObject go = Find(name, Clickable);
+		if (go == null)
+		{
+			return;
+		}
+		PointerEventData data = new PointerEventData(EventSystem.current);
+		data.position = new Vector2(Screen.width / 2f, Screen.height / 2f);
+		foreach (IPointerDownHandler h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(data);
+		foreach (IPointerUpHandler h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(data);
+		foreach (IPointerClickHandler h in go.GetComponents<IPointerClickHandler>()) h.OnPointerClick(data);
+		Player.Run(SETTLE_SECONDS);
+	}
+
+	static void Type(string name, string text)
+	{
+		GameObject go = Find(name, g => g.GetComponent<InputField>() != null || TextProperty(g) != null);
+		if (go == null)
+		{
+			return;
+		}
+		InputField field = go.GetComponent<InputField>();
+		if (field != null)
+		{
+			field.text = text;
+			field.onEndEdit.Invoke(text);
+		}
+		else
+		{
+			Component c;
+			TextProperty(go, out c).SetValue(c, text);
+		}
+		Player.Run(SETTLE_SECONDS);
+	}
+
+	static PropertyInfo TextProperty(GameObject go)
+	{
+		Component c;
+		return TextProperty(go, out c);
+	}
+
+	/// <summary>
+	/// The text of a component that shows one (UI Text, TextMeshPro, input fields): its public
+	/// string property "text".
+	/// </summary>
+	static PropertyInfo TextProperty(GameObject go, out Component owner)
+	{
+		foreach (Component c in go.GetComponents<Component>())
+		{
+			PropertyInfo p = c == null ? null : c.GetType().GetProperty("text", BindingFlags.Public | BindingFlags.Instance);
+			if (p != null && p.PropertyType == typeof(string) && p.CanRead)
+			{
+				owner = c;
+				return p;
+			}
+		}
+		owner = null;
+		return null;
+	}
+
+	static void Show()
+	{
+		foreach (GameObject go in Player.ActiveObjects())
+		{
+			if (!go.activeInHierarchy)
+			{
+				continue;
+			}
+			Component owner;
+			PropertyInfo p = TextProperty(go, out owner);
+			string text = p == null ? null : p.GetValue(owner) as string;
+			bool clickable = Clickable(go);
+			if (clickable || !string.IsNullOrEmpty(text))
+			{
+				Console.WriteLine(Player.PathOf(go) + (clickable ? " [click]" : "") + (string.IsNullOrEmpty(text) ? "" : " \"" + text.Replace("\n", " ") + "\""));
+			}
+		}
 	}
 }
