@@ -191,11 +191,7 @@ public static class Program
 		{
 			return;
 		}
-		PointerEventData data = new PointerEventData(EventSystem.current);
-		data.position = new Vector2(Screen.width / 2f, Screen.height / 2f);
-		foreach (IPointerDownHandler h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(data);
-		foreach (IPointerUpHandler h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(data);
-		foreach (IPointerClickHandler h in go.GetComponents<IPointerClickHandler>()) h.OnPointerClick(data);
+		Player.Click(go);
 		Player.Run(SETTLE_SECONDS);
 	}
 
