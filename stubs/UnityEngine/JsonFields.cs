@@ -1,9 +1,11 @@
 /*
  * Stand-in for the Unity engine: filling an object's serialized fields from JSON by field
  * name, the way JsonUtility.FromJsonOverwrite does (used for `.asset.json` ScriptableObjects).
- * Object references are not read; enums take their number or their name.
+ * Object references are not read; enums take their number or their name. A value that does
+ * not fit its field is logged and left out.
  */
 using System;
+using System.Runtime.CompilerServices;
 using System.Collections;
 using System.Collections.Generic;
 using System.Reflection;
@@ -23,9 +25,16 @@ namespace UnityEngine
 					continue;
 				}
 				object value;
-				if (Read(token, f.FieldType, f.GetValue(target), out value))
+				try
 				{
-					f.SetValue(target, value);
+					if (Read(token, f.FieldType, f.GetValue(target), out value))
+					{
+						f.SetValue(target, value);
+					}
+				}
+				catch (Exception e)
+				{
+					Debug.LogError("Can't read " + target.GetType().Name + "." + f.Name + " from " + token.Path + ": " + e.Message);
 				}
 			}
 			ISerializationCallbackReceiver receiver = target as ISerializationCallbackReceiver;
@@ -87,7 +96,8 @@ namespace UnityEngine
 			{
 				return false;
 			}
-			object target = existing ?? Activator.CreateInstance(type, true);
+			// Like Unity's reader, a class with no parameterless constructor is made without one.
+			object target = existing ?? (type.IsValueType || type.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null ? Activator.CreateInstance(type, true) : RuntimeHelpers.GetUninitializedObject(type));
 			Fill(target, obj);
 			value = target;
 			return true;

@@ -19,7 +19,12 @@
  *   Player.PathOf(GameObject) "Root/Child/Grandchild".
  *   Player.ResourcesRoot, Player.RunFolder  the two folders Init was given.
  *
- * A frame: Start for scripts that have not started, Update, coroutines waiting on a frame,
+ * Objects made from placeholder prefabs (see Placeholders) add a component when
+ * GetComponent<T>() or GetComponentInChildren<T>() finds none: to look without adding, use
+ * GetComponents<T>() (plural), which never adds.
+ *
+ * A frame: Start for scripts that have not started, FixedUpdate once for each fixedDeltaTime
+ * step the clock has passed, Update, coroutines waiting on a frame,
  * time, another coroutine or an AsyncOperation, Invoke calls that are due, the animators'
  * events (see Animator), LateUpdate,
  * coroutines waiting for the end of the frame, then the Destroy calls that are due; after a
@@ -165,6 +170,17 @@ namespace UnityEngine
 					if (routine != null)
 					{
 						StartCoroutine(b, routine);
+					}
+				}
+			}
+			while (Time.fixedTime + Time.fixedDeltaTime <= Time.time + 1e-5f && Time.fixedDeltaTime > 0f)
+			{
+				Time.fixedTime += Time.fixedDeltaTime;
+				foreach (MonoBehaviour b in behaviours)
+				{
+					if (b.startCalled && b.isActiveAndEnabled)
+					{
+						Messages.Send(b, "FixedUpdate", null);
 					}
 				}
 			}
@@ -360,7 +376,7 @@ namespace UnityEngine
 		internal static bool CanAdd(Type type)
 		{
 			return typeof(Component).IsAssignableFrom(type) && !type.IsAbstract && !type.ContainsGenericParameters
-				&& !typeof(Transform).IsAssignableFrom(type);
+				&& !typeof(Transform).IsAssignableFrom(type) && type != typeof(Component) && type != typeof(Behaviour) && type != typeof(MonoBehaviour);
 		}
 
 		internal static Component AddComponent(GameObject go, Type type, bool lifecycle)
@@ -406,7 +422,14 @@ namespace UnityEngine
 			}
 			if (lifecycle && component is MonoBehaviour)
 			{
-				Sync((MonoBehaviour)component, go.activeInHierarchy);
+				if (Placeholders.Filling)
+				{
+					Placeholders.Defer((MonoBehaviour)component);
+				}
+				else
+				{
+					Sync((MonoBehaviour)component, go.activeInHierarchy);
+				}
 			}
 			return component;
 		}
@@ -442,13 +465,12 @@ namespace UnityEngine
 
 		internal static void RefreshActive(GameObject go)
 		{
-			bool active = go.activeInHierarchy;
 			foreach (Component c in go.components.ToArray())
 			{
 				MonoBehaviour b = c as MonoBehaviour;
 				if (b != null && !b.destroyed)
 				{
-					Sync(b, active);
+					Sync(b, go.activeInHierarchy);
 				}
 			}
 			foreach (Transform child in go.transform.children.ToArray())
@@ -472,6 +494,7 @@ namespace UnityEngine
 			{
 				b.awakeCalled = true;
 				Messages.Send(b, "Awake", null);
+				active = b.gameObject != null && b.gameObject.activeInHierarchy;
 			}
 			if (active && b.enabled && !b.enableCalled && !b.destroyed)
 			{
@@ -508,6 +531,12 @@ namespace UnityEngine
 
 		internal static void ScheduleDestroy(Object obj, float delay)
 		{
+			GameObject go = obj is Component ? ((Component)obj).gameObject : obj as GameObject;
+			if (go != null && go.isAsset)
+			{
+				Debug.LogError("Destroying assets is not permitted to avoid data loss: " + obj.name);
+				return;
+			}
 			pendingDestroys.Add(new KeyValuePair<Object, float>(obj, Time.time + delay));
 		}
 
@@ -686,6 +715,10 @@ namespace UnityEngine
 				{
 					Debug.LogException(e);
 					co.Finish();
+					return;
+				}
+				if (co.done)
+				{
 					return;
 				}
 				if (!more)

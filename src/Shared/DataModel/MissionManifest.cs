@@ -8,10 +8,9 @@
  */
 using System;
 using System.Collections.Generic;
-using ArcGames.BattleEnv;
 using Core;
 using UnityEngine;
-using Utils;
+using Poker.Shared.Managers;
 
 namespace Poker.Shared.DataModel
 {
