@@ -106,7 +106,7 @@ public static class Program
 		new GameObject("SwrveComponent", typeof(SwrveComponent));
 		new GameObject("HelpShiftGO", typeof(HelpShiftGO));
 		new GameObject("Analytics", typeof(Analytics));
-		GameObject container = new GameObject("UIContainer", typeof(UIContainer));
+		GameObject container = new GameObject("UI Container", typeof(UIContainer));
 		new GameObject("UICamera", typeof(Camera)).transform.SetParent(container.transform);
 		GameObject game = new GameObject("GameStateController", typeof(GameStateController));
 		game.GetComponent<GameStateController>().StateMachine = game.AddComponent<GameStateMachine>();
