@@ -46,5 +46,10 @@ namespace Poker.Shared.DataModel
 			AchievementType = EnumUtils.StringToEnum<AchievementTypes>(JSONUtils.String(srcJson, "achievementtype", string.Empty), AchievementTypes.Generic);
 			AchievementData = JSONUtils.String(srcJson, "achievementdata", string.Empty);
 		}
+
+		public override string ToString()
+		{
+			return "[AchievementDef] " + Id + " (" + AchievementType + " " + AchievementData + ", android " + AndroidId + ")";
+		}
 	}
 }
