@@ -13,39 +13,32 @@ namespace Amazon.MobileAnalyticsManager
 	{
 		private static readonly Dictionary<string, AmazonMobileAnalyticsManager> instances = new Dictionary<string, AmazonMobileAnalyticsManager>();
 
-		private readonly string appId;
-
-		private AmazonMobileAnalyticsManager(string appId)
-		{
-			this.appId = appId;
-		}
-
 		public static AmazonMobileAnalyticsManager GetOrCreateInstance(CognitoAWSCredentials credentials, RegionEndpoint region, string appId)
 		{
 			string key = appId ?? string.Empty;
 			AmazonMobileAnalyticsManager manager;
 			if (!instances.TryGetValue(key, out manager))
 			{
-				manager = new AmazonMobileAnalyticsManager(appId);
+				manager = new AmazonMobileAnalyticsManager();
 				instances.Add(key, manager);
-				Debug.Log("[AWS Mobile Analytics] session started for app " + appId + " in " + region + " (pool " + credentials.IdentityPoolId + ")");
+				Debug.Log("[AWS Mobile Analytics] session started for app '" + appId + "' in " + region + " (pool " + credentials.IdentityPoolId + ")");
 			}
 			return manager;
 		}
 
 		public void RecordEvent(AmazonMobileAnalyticsEvent analyticsEvent)
 		{
-			Debug.Log("[AWS Mobile Analytics] " + appId + " event " + analyticsEvent);
+			Debug.Log("[AWS Mobile Analytics] event " + analyticsEvent);
 		}
 
 		public void PauseSession()
 		{
-			Debug.Log("[AWS Mobile Analytics] " + appId + " session paused");
+			Debug.Log("[AWS Mobile Analytics] session paused");
 		}
 
 		public void ResumeSession()
 		{
-			Debug.Log("[AWS Mobile Analytics] " + appId + " session resumed");
+			Debug.Log("[AWS Mobile Analytics] session resumed");
 		}
 	}
 }

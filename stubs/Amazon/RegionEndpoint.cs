@@ -7,16 +7,16 @@ namespace Amazon
 	{
 		public static readonly RegionEndpoint USEast1 = new RegionEndpoint("us-east-1");
 
+		private readonly string systemName;
+
 		private RegionEndpoint(string systemName)
 		{
-			SystemName = systemName;
+			this.systemName = systemName;
 		}
-
-		public string SystemName { get; private set; }
 
 		public override string ToString()
 		{
-			return SystemName;
+			return systemName;
 		}
 	}
 }

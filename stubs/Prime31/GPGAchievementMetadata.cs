@@ -8,7 +8,6 @@ namespace Prime31
 	{
 		public string achievementId;
 		public string name;
-		public string achievementDescription;
 		/// <summary>0 standard, 1 incremental.</summary>
 		public int type;
 		/// <summary>0 unlocked, 1 revealed, 2 hidden.</summary>
