@@ -2,7 +2,9 @@
  * The shared model through the game's own code: PokerManager ranks the hand a PokerModel holds
  * (a pair, a flush, straights with the Ace high and low, a full house, and a joker that turns
  * itself into the card that makes the best hand), and BuildHandAttack sends only the poker hand's
- * cards to attack; a passive skill read from skill data is created by SkillManager on a unit's
+ * cards to attack; a round deals the first cards and three selections from the company's deck,
+ * a held selection card comes back in its place, and the hand's multiplier raises the attacking
+ * cards; a passive skill read from skill data is created by SkillManager on a unit's
  * card, activated at battle setup, and raises the card's ATK through its effect class; a PvP event
  * read from the server's JSON finds the current player's entry and rank, and reads back from its
  * cached copy as previously completed.
@@ -84,6 +86,72 @@ public class ModelTests
 		Assert.Equal(FaceValues.Queen, joker.FaceValue);
 		Assert.True(joker.Joker);
 		Assert.Single(pokerModel.JokersInHand);
+	}
+
+	[Fact]
+	public void APokerRoundDealsTheSelectionsAndKeepsAHeldCardInItsPlace()
+	{
+		string run = Path.Combine(Path.GetTempPath(), "model-tests-" + Guid.NewGuid().ToString("N"));
+		Player.Init(GameResources(), run);
+		const string DATA = "Local/android/Bundles/data/";
+		PlayerSettingsManager.Init(Resources.Load<TextAsset>(DATA + "data_playersettings"));
+		UnitManager.Init(Resources.Load(DATA + "data_unitmanifest"));
+		SkillManager.Init(Resources.Load<TextAsset>(DATA + "data_skillmanifest"));
+		foreach (Type effectClass in new[] { typeof(DamageToPlayerMod), typeof(DirectDMGToEnemy), typeof(DirectDMGToPlayer), typeof(EnemyStatMod), typeof(PlayerHOT), typeof(PlayerStatMod), typeof(EnemyTurnCounterMod) })
+		{
+			SkillManager.RegisterSkillEffectClass(effectClass.Name, effectClass);
+		}
+		PokerManager.DeserializeData(Resources.Load<TextAsset>(DATA + "data_pokerrules"));
+		PlayerModel.Instance = new PlayerModel();
+		PlayerModel.Instance.Initialize(new PlayerDefaultsDef(new JSONObject(Resources.Load<TextAsset>("Data/PlayerDefaults").text)));
+		PlayerCompanyBattleModel company = new PlayerCompanyBattleModel(PlayerModel.Instance.ActiveCompanyVO);
+		company.Init(new BattleInfo());
+
+		PokerModel pokerModel = new PokerModel();
+		pokerModel.Init(company);
+		int deckSize = pokerModel.Deck.CardModels.Count;
+		pokerModel.PerformInitialDeal();
+		Assert.Equal(2, pokerModel.Hand.Count);
+
+		// Round 0: the third selection card is held, the first is chosen.
+		pokerModel.PerformCardSelectionDeal();
+		Assert.Equal(3, pokerModel.SelectionCards.Count);
+		CardModel held = pokerModel.SelectionCards[2];
+		pokerModel.HoldCard(held);
+		pokerModel.SelectCard(pokerModel.SelectionCards[0], pokerModel.Hand.Count);
+		Assert.Equal(3, pokerModel.Hand.Count);
+		Assert.Equal(new[] { held }, pokerModel.SelectionCards.ToArray());
+
+		// Round 1: the held card comes back in its place, next to two new cards, and its hold
+		// runs out as the selection is shown.
+		pokerModel.PerformCardSelectionDeal();
+		Assert.Same(held, pokerModel.SelectionCards[2]);
+		Assert.DoesNotContain(pokerModel.SelectionCards[0], pokerModel.Hand);
+		pokerModel.DecrementHoldCounters();
+		Assert.False(pokerModel.AreCardsHeld);
+		pokerModel.SelectCard(held, pokerModel.Hand.Count);
+		pokerModel.PerformCardSelectionDeal();
+		pokerModel.SelectCard(pokerModel.SelectionCards[1], pokerModel.Hand.Count);
+		Assert.Equal(5, pokerModel.Hand.Count);
+
+		// The poker hand's cards attack, raised by the hand's multiplier.
+		pokerModel.SortHand();
+		pokerModel.DetermineHandResult();
+		pokerModel.BuildHandAttack();
+		Assert.Equal(pokerModel.CurrentHandResult.CardsInvolved.Count, pokerModel.AllAttackCards.Count);
+		Assert.Equal(5, pokerModel.AllAttackCards.Count + pokerModel.NonAttackCards.Count);
+		BattleStat atk = pokerModel.AllAttackCards[0].Stats["ATK"];
+		float before = atk.Value;
+		pokerModel.ApplyHandBonus();
+		Assert.Equal(before * pokerModel.CurrentHandResult.Multiplier, atk.Value, 2);
+
+		// The next hand starts from the whole deck again; the played hand stays readable.
+		pokerModel.DiscardHand();
+		pokerModel.PerformInitialDeal();
+		Assert.Equal(5, pokerModel.LastHand.Count);
+		Assert.Equal(2, pokerModel.Hand.Count);
+		Assert.Equal(deckSize, pokerModel.Deck.CardModels.Count);
+		SkillManager.Dispose();
 	}
 
 	const string SKILL_DATA = @"{
