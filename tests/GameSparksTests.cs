@@ -1,17 +1,27 @@
 /*
- * Tests of the game's GameSparks API classes against the SDK and game-server stand-ins. Each test
- * starts a fresh engine and run folder, so the server starts a new player.
+ * Tests of the game's GameSparks API classes against the SDK and game-server stand-ins: a new
+ * player's save from the player defaults, a recruit roll charged and kept by the server, a unit
+ * upgrade applied on both sides, the handled error when the upgrade would scrap a deck unit, and
+ * spending and refilling energy. Each test starts a fresh engine and run folder, so the server
+ * starts a new player.
  */
 using System;
 using System.IO;
 using Core;
+using Poker.Client.API;
+using Poker.Client.API.Impl;
 using Poker.Client.AsyncTasks;
+using Poker.Client.FTUE;
+using Poker.Shared.DataModel;
+using Poker.Shared.Managers;
 using UnityEngine;
 using Xunit;
 
 [Collection("Engine")]
 public class GameSparksTests
 {
+	const string DATA = "Local/android/Bundles/data/";
+
 	static string ResourcesRoot()
 	{
 		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
@@ -25,15 +35,145 @@ public class GameSparksTests
 		throw new DirectoryNotFoundException("src/Resources");
 	}
 
-	static void Start()
+	/// <summary>
+	/// A fresh engine and run folder, the definitions the player model reads, and the player
+	/// loaded through the game's storage API.
+	/// </summary>
+	static void StartEngine()
 	{
 		Player.Init(ResourcesRoot(), Path.Combine(Path.GetTempPath(), "gamesparks-tests-" + Guid.NewGuid().ToString("N")));
+	}
+
+	static void StartAndLoadPlayer()
+	{
+		StartEngine();
+		GameSettings.DeserializeData(Resources.Load<TextAsset>(DATA + "data_gamesettings"));
+		PlayerSettingsManager.Init(Resources.Load<TextAsset>(DATA + "data_playersettings"));
+		UnitManager.Init(Resources.Load(DATA + "data_unitmanifest"));
+		MissionManager.Init(Resources.Load(DATA + "data_missionmanifest"));
+		FTUEManager.Init(Resources.Load<TextAsset>(DATA + "data_ftue"));
+		GachaDefinitionManager.Init(Resources.Load<TextAsset>(DATA + "data_gachadefinitions"));
+		LoadPlayer();
+	}
+
+	static void LoadPlayer()
+	{
+		bool loaded = false;
+		new GameSparksStorageAPI().LoadUserData(userData => loaded = true);
+		Assert.True(Player.RunUntil(() => loaded, 5f));
+	}
+
+	static PlayerUnitVO Ace
+	{
+		get { return PlayerModel.Instance.Companies[0].GetUnit(FaceValues.Ace); }
+	}
+
+	/// <summary>
+	/// Rolls one premium recruit and answers the new unit's unique id.
+	/// </summary>
+	static string RollOne()
+	{
+		JSONObject result = null;
+		string error = "none";
+		new GameSparksGachaAPI().Roll(GachaDef.GachaTypes.Premium, "gacha_premium", 1, json => result = json, failure => error = failure);
+		Assert.True(Player.RunUntil(() => result != null || error != "none", 5f), "no reply to the roll");
+		Assert.NotNull(result);
+		return result["unitIds"].list[0].str;
+	}
+
+	[Fact]
+	public void LoadUserData_NewPlayer_StartsFromThePlayerDefaults()
+	{
+		StartAndLoadPlayer();
+
+		Assert.Equal(1000, PlayerModel.Instance.SoftCurrency);
+		Assert.Equal(50, PlayerModel.Instance.HardCurrency);
+		Assert.Equal(13, PlayerModel.Instance.Inventory.UnitCount);
+		Assert.Equal(3, Ace.Level);
+		Assert.Equal(PlayerModel.Instance.MaxEnergy, PlayerModel.Instance.IntEnergy);
+	}
+
+	[Fact]
+	public void Roll_ChargesTheDefinitionsPrice_AndTheServerKeepsTheUnit()
+	{
+		StartAndLoadPlayer();
+
+		string uniqueId = RollOne();
+
+		Assert.Equal(20, PlayerModel.Instance.HardCurrency);
+		string unitId = PlayerModel.Instance.Inventory.GetUnit(uniqueId).UnitId;
+
+		LoadPlayer();
+
+		Assert.Equal(20, PlayerModel.Instance.HardCurrency);
+		Assert.Equal(unitId, PlayerModel.Instance.Inventory.GetUnit(uniqueId).UnitId);
+	}
+
+	[Fact]
+	public void UpgradeUnit_ScrapsTheMaterial_ChargesTheCost_AndSetsTheXP()
+	{
+		StartAndLoadPlayer();
+		string scrapId = RollOne();
+		string aceId = Ace.Id;
+
+		bool done = false;
+		new GameSparksUnitManagementAPI().UpgradeUnit(aceId, new StringList { scrapId }, 300, 200, response => done = true, null);
+		Assert.True(Player.RunUntil(() => done, 5f));
+
+		Assert.Null(PlayerModel.Instance.Inventory.GetUnit(scrapId));
+		Assert.Equal(700, PlayerModel.Instance.SoftCurrency);
+		Assert.Equal(200, Ace.XP);
+
+		LoadPlayer();
+
+		Assert.Null(PlayerModel.Instance.Inventory.GetUnit(scrapId));
+		Assert.Equal(700, PlayerModel.Instance.SoftCurrency);
+		Assert.Equal(200, PlayerModel.Instance.Inventory.GetUnit(aceId).XP);
+	}
+
+	[Fact]
+	public void UpgradeUnit_ScrappingADeckUnit_ReportsTheHandledErrorAndChangesNothing()
+	{
+		StartAndLoadPlayer();
+		PlayerUnitVO king = PlayerModel.Instance.Companies[0].GetUnit(FaceValues.King);
+
+		string error = null;
+		new GameSparksUnitManagementAPI().UpgradeUnit(Ace.Id, new StringList { king.Id }, 300, 200, null, failure => error = failure);
+		Assert.True(Player.RunUntil(() => error != null, 5f));
+
+		Assert.Equal(UnitManagementAPI.TRYING_TO_SCRAP_UNIT_IN_DECK, error);
+		Assert.NotNull(PlayerModel.Instance.Inventory.GetUnit(king.Id));
+		Assert.Equal(1000, PlayerModel.Instance.SoftCurrency);
+	}
+
+	[Fact]
+	public void SpendEnergy_TakesTheAmount_AndRefillingPaysPremiumForAFullBar()
+	{
+		StartAndLoadPlayer();
+		GameSparksEnergySystemAPI energy = new GameSparksEnergySystemAPI();
+		int max = PlayerModel.Instance.IntEnergy;
+
+		bool spent = false;
+		energy.SpendEnergy(PlayerModel.EnergyTypes.PvE, 5, json => spent = true, null);
+		Assert.True(Player.RunUntil(() => spent, 5f));
+		Assert.Equal(max - 5, PlayerModel.Instance.IntEnergy);
+
+		bool refilled = false;
+		energy.ReplenishEnergy(PlayerModel.EnergyTypes.PvE, json => refilled = true, null);
+		Assert.True(Player.RunUntil(() => refilled, 5f));
+		Assert.Equal(max, PlayerModel.Instance.IntEnergy);
+		Assert.Equal(40, PlayerModel.Instance.HardCurrency);
+
+		LoadPlayer();
+
+		Assert.Equal(max, PlayerModel.Instance.IntEnergy);
+		Assert.Equal(40, PlayerModel.Instance.HardCurrency);
 	}
 
 	[Fact]
 	public void RefreshRuntime_SignsInAndAppliesTheServersFeatureSwitches()
 	{
-		Start();
+		StartEngine();
 
 		bool completed = false;
 		RefreshRuntimeAsyncTask task = new RefreshRuntimeAsyncTask();
