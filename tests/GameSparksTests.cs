@@ -1,8 +1,8 @@
 /*
  * Tests of the game's GameSparks API classes against the SDK and game-server stand-ins: a new
  * player's save from the player defaults, a recruit roll charged and kept by the server, a unit
- * upgrade applied on both sides, the handled error when the upgrade would scrap a deck unit, and
- * spending and refilling energy. Each test starts a fresh engine and run folder, so the server
+ * upgrade applied on both sides, the handled error when the upgrade would scrap a deck unit, a
+ * won battle credited and kept, spending and refilling energy, and the runtime refresh. Each test starts a fresh engine and run folder, so the server
  * starts a new player.
  */
 using System;
@@ -144,6 +144,36 @@ public class GameSparksTests
 		Assert.Equal(UnitManagementAPI.TRYING_TO_SCRAP_UNIT_IN_DECK, error);
 		Assert.NotNull(PlayerModel.Instance.Inventory.GetUnit(king.Id));
 		Assert.Equal(1000, PlayerModel.Instance.SoftCurrency);
+	}
+
+	[Fact]
+	public void EndBattle_CreditsTheWin_AndTheServerKeepsTheCaptureAndTheMission()
+	{
+		StartAndLoadPlayer();
+		MissionDef mission = MissionManager.FindMissionDef("1");
+		BattleResultVO battleResult = new BattleResultVO();
+		battleResult.Init(mission.MissionSetDef, mission);
+		battleResult.WonBattle = true;
+		battleResult.AddXP(5);
+		battleResult.AddCoinsEarned(3);
+		battleResult.AddDroppedUnit(new DropUnitVO("unit_paper_t1", 2));
+		PlayerModel.Instance.MarkMissionComplete(mission.Id);
+
+		BattleAPI.BattleResult reply = null;
+		new GameSparksBattleAPI().EndBattle(battleResult, null, result => reply = result, null);
+		Assert.True(Player.RunUntil(() => reply != null, 5f));
+
+		string capturedId = reply.CapturedUnits[0].PlayerUnitId;
+		Assert.Equal(50, PlayerModel.Instance.XP);
+		Assert.Equal(1030, PlayerModel.Instance.SoftCurrency);
+		Assert.Equal(2, PlayerModel.Instance.Inventory.GetUnit(capturedId).Level);
+
+		LoadPlayer();
+
+		Assert.Equal(50, PlayerModel.Instance.XP);
+		Assert.Equal(1030, PlayerModel.Instance.SoftCurrency);
+		Assert.Equal("unit_paper_t1", PlayerModel.Instance.Inventory.GetUnit(capturedId).UnitId);
+		Assert.True(PlayerModel.Instance.IsMissionComplete(mission.Id));
 	}
 
 	[Fact]
