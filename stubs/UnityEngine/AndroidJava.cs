@@ -90,14 +90,4 @@ namespace UnityEngine
 		{
 		}
 	}
-
-	public class AndroidJavaProxy
-	{
-		public readonly string javaInterface;
-
-		public AndroidJavaProxy(string javaInterface)
-		{
-			this.javaInterface = javaInterface;
-		}
-	}
 }

@@ -68,27 +68,9 @@ namespace UnityEngine
 		}
 	}
 
-	public class AnimationClip : Object
-	{
-		public float length
-		{
-			get { return 0f; }
-		}
-	}
-
 	public struct AnimatorStateInfo
 	{
 		internal int stateHash;
-
-		public int shortNameHash
-		{
-			get { return stateHash; }
-		}
-
-		public int fullPathHash
-		{
-			get { return stateHash; }
-		}
 
 		public float normalizedTime
 		{
@@ -109,11 +91,6 @@ namespace UnityEngine
 		{
 			return Animator.StringToHash(name) == stateHash || Animator.StringToHash("Base Layer." + name) == stateHash;
 		}
-
-		public bool IsTag(string tag)
-		{
-			return false;
-		}
 	}
 
 	public class Animator : Behaviour
@@ -130,12 +107,6 @@ namespace UnityEngine
 		[NonSerialized]
 		static readonly List<Animator> stepping = new List<Animator>();
 		RuntimeAnimatorController controller;
-
-		public RuntimeAnimatorController runtimeAnimatorController
-		{
-			get { return controller; }
-			set { controller = value; }
-		}
 
 		RuntimeAnimatorController Controller
 		{
@@ -216,18 +187,10 @@ namespace UnityEngine
 			stepping.Clear();
 		}
 		public float speed { get; set; } = 1f;
-		public bool applyRootMotion { get; set; }
-		public AnimatorUpdateMode updateMode { get; set; }
-		public AnimatorCullingMode cullingMode { get; set; }
 
 		public int layerCount
 		{
 			get { return 1; }
-		}
-
-		public bool isInitialized
-		{
-			get { return true; }
 		}
 
 		static readonly uint[] crcTable = MakeTable();
@@ -307,21 +270,6 @@ namespace UnityEngine
 			int hash;
 			states.TryGetValue(layerIndex, out hash);
 			return new AnimatorStateInfo { stateHash = hash };
-		}
-
-		public AnimatorStateInfo GetNextAnimatorStateInfo(int layerIndex)
-		{
-			return new AnimatorStateInfo();
-		}
-
-		public bool IsInTransition(int layerIndex)
-		{
-			return false;
-		}
-
-		public bool HasState(int layerIndex, int stateID)
-		{
-			return true;
 		}
 
 		public void SetTrigger(string name)
@@ -421,28 +369,6 @@ namespace UnityEngine
 		public void StopPlayback()
 		{
 		}
-
-		public void StartPlayback()
-		{
-		}
-
-		public void Rebind()
-		{
-		}
-	}
-
-	public enum AnimatorUpdateMode
-	{
-		Normal = 0,
-		AnimatePhysics = 1,
-		UnscaledTime = 2
-	}
-
-	public enum AnimatorCullingMode
-	{
-		AlwaysAnimate = 0,
-		CullUpdateTransforms = 1,
-		CullCompletely = 2
 	}
 
 	public class ParticleSystem : Component
@@ -455,7 +381,6 @@ namespace UnityEngine
 			public float size { get; set; }
 			public float lifetime { get; set; }
 			public float startLifetime { get; set; }
-			public float remainingLifetime { get; set; }
 			public float startSize { get; set; }
 			public Color32 startColor { get; set; }
 		}
@@ -464,35 +389,16 @@ namespace UnityEngine
 		Particle[] particles = new Particle[0];
 		bool playing;
 
-		public bool playOnAwake { get; set; } = true;
 		public bool loop { get; set; }
 		public float duration { get; set; }
 		public float startLifetime { get; set; } = 1f;
-		public float startSpeed { get; set; } = 1f;
 		public float startSize { get; set; } = 1f;
 		public Color startColor { get; set; } = Color.white;
-		public float playbackSpeed { get; set; } = 1f;
 		public float time { get; set; }
-		public bool enableEmission { get; set; } = true;
 
 		public bool isPlaying
 		{
 			get { return playing && loop; }
-		}
-
-		public bool isStopped
-		{
-			get { return !isPlaying; }
-		}
-
-		public bool isPaused
-		{
-			get { return false; }
-		}
-
-		public int particleCount
-		{
-			get { return particles.Length; }
 		}
 
 		public void Play()
@@ -540,15 +446,6 @@ namespace UnityEngine
 			time = restart ? t : time + t;
 		}
 
-		public void Emit(int count)
-		{
-		}
-
-		public bool IsAlive()
-		{
-			return isPlaying;
-		}
-
 		public void SetParticles(Particle[] particles, int size)
 		{
 			this.particles = new Particle[Math.Max(0, Math.Min(size, particles == null ? 0 : particles.Length))];
@@ -556,13 +453,6 @@ namespace UnityEngine
 			{
 				Array.Copy(particles, this.particles, this.particles.Length);
 			}
-		}
-
-		public int GetParticles(Particle[] particles)
-		{
-			int n = Math.Min(particles.Length, this.particles.Length);
-			Array.Copy(this.particles, particles, n);
-			return n;
 		}
 	}
 }

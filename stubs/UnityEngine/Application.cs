@@ -10,21 +10,12 @@ namespace UnityEngine
 {
 	public static class Application
 	{
-		public delegate void LogCallback(string condition, string stackTrace, LogType type);
-
-		public static event LogCallback logMessageReceived;
-
 		public static bool isEditor
 		{
 			get { return false; }
 		}
 
 		public static bool isPlaying
-		{
-			get { return true; }
-		}
-
-		public static bool isMobilePlatform
 		{
 			get { return true; }
 		}
@@ -36,8 +27,6 @@ namespace UnityEngine
 
 		public static int targetFrameRate { get; set; } = -1;
 
-		public static bool runInBackground { get; set; }
-
 		public static string version { get; set; } = "1.0";
 
 		public static string bundleIdentifier { get; set; } = "com.game.client";
@@ -45,16 +34,6 @@ namespace UnityEngine
 		public static string identifier
 		{
 			get { return bundleIdentifier; }
-		}
-
-		public static string unityVersion
-		{
-			get { return "5.6.0"; }
-		}
-
-		public static SystemLanguage systemLanguage
-		{
-			get { return SystemLanguage.English; }
 		}
 
 		public static NetworkReachability internetReachability
@@ -115,14 +94,6 @@ namespace UnityEngine
 		{
 			SceneManagement.SceneManager.LoadScene(name);
 		}
-
-		internal static void RaiseLog(string condition, string stackTrace, LogType type)
-		{
-			if (logMessageReceived != null)
-			{
-				logMessageReceived(condition, stackTrace, type);
-			}
-		}
 	}
 
 	public enum RuntimePlatform
@@ -141,30 +112,5 @@ namespace UnityEngine
 		NotReachable = 0,
 		ReachableViaCarrierDataNetwork = 1,
 		ReachableViaLocalAreaNetwork = 2
-	}
-
-	public enum LogType
-	{
-		Error = 0,
-		Assert = 1,
-		Warning = 2,
-		Log = 3,
-		Exception = 4
-	}
-
-	public enum SystemLanguage
-	{
-		English = 10,
-		French = 14,
-		German = 15,
-		Italian = 21,
-		Japanese = 22,
-		Korean = 23,
-		Portuguese = 28,
-		Russian = 30,
-		Spanish = 34,
-		ChineseSimplified = 40,
-		ChineseTraditional = 41,
-		Unknown = 42
 	}
 }

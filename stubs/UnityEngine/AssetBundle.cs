@@ -40,29 +40,14 @@ namespace UnityEngine
 			return Open(path);
 		}
 
-		public static AssetBundle LoadFromFile(string path)
-		{
-			return Open(path);
-		}
-
 		public static AssetBundleCreateRequest CreateFromMemory(byte[] binary)
 		{
 			return new AssetBundleCreateRequest { bundle = CreateFromMemoryImmediate(binary) };
 		}
 
-		public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] binary)
-		{
-			return CreateFromMemory(binary);
-		}
-
 		public static AssetBundle CreateFromMemoryImmediate(byte[] binary)
 		{
 			return Open(FolderOf(binary));
-		}
-
-		public static AssetBundle LoadFromMemory(byte[] binary)
-		{
-			return CreateFromMemoryImmediate(binary);
 		}
 
 		string RelativePath(string assetName)
@@ -130,26 +115,6 @@ namespace UnityEngine
 		{
 			string path = RelativePath(name) ?? name;
 			return Resources.LoadFrom(folder, path, type ?? typeof(Object), true);
-		}
-
-		public AssetBundleRequest LoadAssetAsync(string name, Type type)
-		{
-			return new AssetBundleRequest { loaded = LoadAsset(name, type) };
-		}
-
-		public AssetBundleRequest LoadAsync(string name, Type type)
-		{
-			return LoadAssetAsync(name, type);
-		}
-
-		public string[] GetAllAssetNames()
-		{
-			List<string> names = new List<string>();
-			foreach (string file in Directory.GetFiles(folder, "*", SearchOption.AllDirectories))
-			{
-				names.Add(Resources.AssetName(file).ToLowerInvariant());
-			}
-			return names.ToArray();
 		}
 
 		public void Unload(bool unloadAllLoadedObjects)

@@ -51,29 +51,6 @@ namespace UnityEngine
 	{
 		public virtual int width { get; set; } = 1;
 		public virtual int height { get; set; } = 1;
-		public FilterMode filterMode { get; set; }
-		public TextureWrapMode wrapMode { get; set; }
-	}
-
-	public enum FilterMode
-	{
-		Point = 0,
-		Bilinear = 1,
-		Trilinear = 2
-	}
-
-	public enum TextureWrapMode
-	{
-		Repeat = 0,
-		Clamp = 1
-	}
-
-	public enum TextureFormat
-	{
-		Alpha8 = 1,
-		RGB24 = 3,
-		RGBA32 = 4,
-		ARGB32 = 5
 	}
 
 	public class Texture2D : Texture
@@ -82,10 +59,6 @@ namespace UnityEngine
 		{
 			this.width = width;
 			this.height = height;
-		}
-
-		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height)
-		{
 		}
 
 		public Texture2D() : this(1, 1)
@@ -97,31 +70,8 @@ namespace UnityEngine
 			return data != null && data.Length > 0;
 		}
 
-		public void SetPixel(int x, int y, Color color)
-		{
-		}
-
-		public Color GetPixel(int x, int y)
-		{
-			return Color.clear;
-		}
-
 		public void Apply()
 		{
-		}
-
-		public byte[] EncodeToPNG()
-		{
-			return new byte[0];
-		}
-	}
-
-	public class RenderTexture : Texture
-	{
-		public RenderTexture(int width, int height, int depth)
-		{
-			this.width = width;
-			this.height = height;
 		}
 	}
 
@@ -151,11 +101,6 @@ namespace UnityEngine
 		public float length
 		{
 			get { return 0f; }
-		}
-
-		public int samples
-		{
-			get { return 0; }
 		}
 	}
 
@@ -191,7 +136,6 @@ namespace UnityEngine
 		public Shader shader { get; set; }
 		public Color color { get; set; } = Color.white;
 		public Texture mainTexture { get; set; }
-		public int renderQueue { get; set; }
 
 		public bool HasProperty(string name)
 		{
@@ -218,11 +162,6 @@ namespace UnityEngine
 		public float GetFloat(string name)
 		{
 			return 0f;
-		}
-
-		public void SetTexture(string name, Texture value)
-		{
-			mainTexture = value;
 		}
 	}
 
@@ -255,10 +194,6 @@ namespace UnityEngine
 			colors = new Color[0];
 			uv = new Vector2[0];
 			triangles = new int[0];
-		}
-
-		public void RecalculateBounds()
-		{
 		}
 	}
 }

@@ -94,10 +94,6 @@ namespace UnityEngine
 	{
 	}
 
-	public sealed class WaitForFixedUpdate : YieldInstruction
-	{
-	}
-
 	public abstract class CustomYieldInstruction : IEnumerator
 	{
 		public abstract bool keepWaiting { get; }
@@ -178,8 +174,6 @@ namespace UnityEngine
 
 		public int priority { get; set; }
 
-		public bool allowSceneActivation { get; set; } = true;
-
 		public event Action<AsyncOperation> completed
 		{
 			add { value(this); }
@@ -204,21 +198,6 @@ namespace UnityEngine
 		public AssetBundle assetBundle
 		{
 			get { return bundle; }
-		}
-	}
-
-	public class AssetBundleRequest : AsyncOperation
-	{
-		internal Object loaded;
-
-		public Object asset
-		{
-			get { return loaded; }
-		}
-
-		public Object[] allAssets
-		{
-			get { return loaded == null ? new Object[0] : new Object[] { loaded }; }
 		}
 	}
 }

@@ -23,11 +23,6 @@ namespace UnityEngine
 			Log(message);
 		}
 
-		public static void LogFormat(string format, params object[] args)
-		{
-			Log(string.Format(format, args));
-		}
-
 		public static void LogWarning(object message)
 		{
 			Console.WriteLine("Warning: " + message);
@@ -38,11 +33,6 @@ namespace UnityEngine
 			LogWarning(message);
 		}
 
-		public static void LogWarningFormat(string format, params object[] args)
-		{
-			LogWarning(string.Format(format, args));
-		}
-
 		public static void LogError(object message)
 		{
 			Console.Error.WriteLine("Error: " + message);
@@ -51,11 +41,6 @@ namespace UnityEngine
 		public static void LogError(object message, Object context)
 		{
 			LogError(message);
-		}
-
-		public static void LogErrorFormat(string format, params object[] args)
-		{
-			LogError(string.Format(format, args));
 		}
 
 		public static void LogException(Exception exception)
@@ -89,14 +74,6 @@ namespace UnityEngine
 		}
 
 		public static void DrawLine(Vector3 start, Vector3 end, Color color)
-		{
-		}
-
-		public static void DrawRay(Vector3 start, Vector3 dir, Color color)
-		{
-		}
-
-		public static void Break()
 		{
 		}
 	}

@@ -102,8 +102,6 @@ namespace UnityEngine
 
 		public string tag { get; set; } = "Untagged";
 
-		public bool isStatic { get; set; }
-
 		public bool CompareTag(string tag)
 		{
 			return this.tag == tag;
@@ -391,36 +389,6 @@ namespace UnityEngine
 		public static GameObject Find(string name)
 		{
 			return Player.FindInScene(name);
-		}
-
-		public static GameObject FindWithTag(string tag)
-		{
-			return FindGameObjectWithTag(tag);
-		}
-
-		public static GameObject FindGameObjectWithTag(string tag)
-		{
-			foreach (GameObject go in Player.ActiveObjects())
-			{
-				if (go.tag == tag)
-				{
-					return go;
-				}
-			}
-			return null;
-		}
-
-		public static GameObject[] FindGameObjectsWithTag(string tag)
-		{
-			List<GameObject> found = new List<GameObject>();
-			foreach (GameObject go in Player.ActiveObjects())
-			{
-				if (go.tag == tag)
-				{
-					found.Add(go);
-				}
-			}
-			return found.ToArray();
 		}
 	}
 

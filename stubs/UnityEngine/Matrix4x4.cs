@@ -79,23 +79,6 @@ namespace UnityEngine
 				v[8] * p.x + v[9] * p.y + v[10] * p.z + v[11]);
 		}
 
-		public Vector3 MultiplyPoint(Vector3 p)
-		{
-			float[] v = M;
-			float w = v[12] * p.x + v[13] * p.y + v[14] * p.z + v[15];
-			Vector3 r = MultiplyPoint3x4(p);
-			return w == 0f ? r : r / w;
-		}
-
-		public Vector3 MultiplyVector(Vector3 p)
-		{
-			float[] v = M;
-			return new Vector3(
-				v[0] * p.x + v[1] * p.y + v[2] * p.z,
-				v[4] * p.x + v[5] * p.y + v[6] * p.z,
-				v[8] * p.x + v[9] * p.y + v[10] * p.z);
-		}
-
 		public Matrix4x4 inverse
 		{
 			get

@@ -16,8 +16,6 @@ namespace UnityEngine
 		[System.NonSerialized]
 		internal bool startCalled;
 
-		public bool useGUILayout { get; set; } = true;
-
 		public Coroutine StartCoroutine(IEnumerator routine)
 		{
 			return Player.StartCoroutine(this, routine);
@@ -101,11 +99,6 @@ namespace UnityEngine
 		public bool IsInvoking(string methodName)
 		{
 			return Player.IsInvoking(this, methodName);
-		}
-
-		public static void print(object message)
-		{
-			Debug.Log(message);
 		}
 	}
 }

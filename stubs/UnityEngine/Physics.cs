@@ -80,33 +80,6 @@ namespace UnityEngine
 				default: return -1;
 			}
 		}
-
-		public static string LayerToName(int layer)
-		{
-			switch (layer)
-			{
-				case 0: return "Default";
-				case 1: return "TransparentFX";
-				case 2: return "Ignore Raycast";
-				case 4: return "Water";
-				case 5: return "UI";
-				default: return string.Empty;
-			}
-		}
-
-		public static int GetMask(params string[] layerNames)
-		{
-			int m = 0;
-			foreach (string n in layerNames)
-			{
-				int layer = NameToLayer(n);
-				if (layer >= 0)
-				{
-					m |= 1 << layer;
-				}
-			}
-			return m;
-		}
 	}
 
 	public class Collider : Component
@@ -129,12 +102,6 @@ namespace UnityEngine
 		{
 			get { return new Bounds(transform.TransformPoint(center), Vector3.Scale(size, transform.lossyScale)); }
 		}
-	}
-
-	public class SphereCollider : Collider
-	{
-		public Vector3 center { get; set; }
-		public float radius { get; set; } = 0.5f;
 	}
 
 	public class Collider2D : Behaviour

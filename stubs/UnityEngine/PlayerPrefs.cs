@@ -60,12 +60,6 @@ namespace UnityEngine
 			}
 		}
 
-		public static void DeleteAll()
-		{
-			Values.Clear();
-			Save();
-		}
-
 		public static void SetInt(string key, int value)
 		{
 			Set(key, new JValue(value));

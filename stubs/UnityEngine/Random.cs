@@ -35,16 +35,6 @@ namespace UnityEngine
 			return max <= min ? min : generator.Next(min, max);
 		}
 
-		public static Vector2 insideUnitCircle
-		{
-			get
-			{
-				double angle = generator.NextDouble() * Math.PI * 2.0;
-				double r = Math.Sqrt(generator.NextDouble());
-				return new Vector2((float)(Math.Cos(angle) * r), (float)(Math.Sin(angle) * r));
-			}
-		}
-
 		public static Quaternion rotation
 		{
 			get { return Quaternion.Euler(Range(0f, 360f), Range(0f, 360f), Range(0f, 360f)); }

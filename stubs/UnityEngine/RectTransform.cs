@@ -7,20 +7,6 @@ namespace UnityEngine
 {
 	public sealed class RectTransform : Transform
 	{
-		public enum Edge
-		{
-			Left = 0,
-			Right = 1,
-			Top = 2,
-			Bottom = 3
-		}
-
-		public enum Axis
-		{
-			Horizontal = 0,
-			Vertical = 1
-		}
-
 		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
@@ -38,12 +24,6 @@ namespace UnityEngine
 		{
 			get { return new Vector2(localPosition.x, localPosition.y); }
 			set { localPosition = new Vector3(value.x, value.y, localPosition.z); }
-		}
-
-		public Vector3 anchoredPosition3D
-		{
-			get { return localPosition; }
-			set { localPosition = value; }
 		}
 
 		Vector2 ParentSize
@@ -87,33 +67,6 @@ namespace UnityEngine
 				sizeDelta += offset;
 				anchoredPosition += Vector2.Scale(offset, pivot);
 			}
-		}
-
-		public void SetSizeWithCurrentAnchors(Axis axis, float size)
-		{
-			Vector2 parentSize = ParentSize;
-			Vector2 delta = sizeDelta;
-			int i = (int)axis;
-			delta[i] = size - parentSize[i] * (anchorMax[i] - anchorMin[i]);
-			sizeDelta = delta;
-		}
-
-		public void SetInsetAndSizeFromParentEdge(Edge edge, float inset, float size)
-		{
-			int axis = edge == Edge.Top || edge == Edge.Bottom ? 1 : 0;
-			bool end = edge == Edge.Top || edge == Edge.Right;
-			Vector2 min = anchorMin;
-			Vector2 max = anchorMax;
-			min[axis] = end ? 1f : 0f;
-			max[axis] = min[axis];
-			anchorMin = min;
-			anchorMax = max;
-			Vector2 delta = sizeDelta;
-			delta[axis] = size;
-			sizeDelta = delta;
-			Vector2 position = anchoredPosition;
-			position[axis] = end ? -inset - size * (1f - pivot[axis]) : inset + size * pivot[axis];
-			anchoredPosition = position;
 		}
 
 		public void GetLocalCorners(Vector3[] fourCornersArray)

@@ -28,13 +28,6 @@ namespace UnityEngine
 			return true;
 		}
 
-		public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
-		{
-			Vector2 local;
-			ScreenPointToLocalPointInRectangle(rect, screenPoint, cam, out local);
-			return rect.rect.Contains(local);
-		}
-
 		public static Vector2 WorldToScreenPoint(Camera cam, Vector3 worldPoint)
 		{
 			return cam == null ? new Vector2(worldPoint.x, worldPoint.y) : (Vector2)cam.WorldToScreenPoint(worldPoint);

@@ -13,10 +13,6 @@ namespace UnityEngine
 		public int sortingOrder { get; set; }
 		public string sortingLayerName { get; set; } = "Default";
 		public int sortingLayerID { get; set; }
-		public bool isVisible
-		{
-			get { return enabled && gameObject.activeInHierarchy; }
-		}
 
 		public Material material
 		{
@@ -43,12 +39,6 @@ namespace UnityEngine
 			set { material = value != null && value.Length > 0 ? value[0] : null; }
 		}
 
-		public Material[] sharedMaterials
-		{
-			get { return materials; }
-			set { materials = value; }
-		}
-
 		public virtual Bounds bounds
 		{
 			get { return new Bounds(transform.position, Vector3.zero); }
@@ -59,8 +49,6 @@ namespace UnityEngine
 	{
 		public Sprite sprite { get; set; }
 		public Color color { get; set; } = Color.white;
-		public bool flipX { get; set; }
-		public bool flipY { get; set; }
 
 		public override Bounds bounds
 		{
@@ -74,20 +62,6 @@ namespace UnityEngine
 
 	public class MeshRenderer : Renderer
 	{
-	}
-
-	public class MeshFilter : Component
-	{
-		public Mesh mesh { get; set; }
-		public Mesh sharedMesh { get; set; }
-	}
-
-	public enum CameraClearFlags
-	{
-		Skybox = 1,
-		SolidColor = 2,
-		Depth = 3,
-		Nothing = 4
 	}
 
 	public class Camera : Behaviour
@@ -114,28 +88,9 @@ namespace UnityEngine
 		}
 
 		public int cullingMask { get; set; } = -1;
-		public float orthographicSize { get; set; } = 5f;
 		public bool orthographic { get; set; }
-		public float fieldOfView { get; set; } = 60f;
-		public float nearClipPlane { get; set; } = 0.3f;
-		public float farClipPlane { get; set; } = 1000f;
 		public float depth { get; set; }
-		public Color backgroundColor { get; set; } = Color.black;
-		public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
-		public RenderTexture targetTexture { get; set; }
-		public float aspect
-		{
-			get { return (float)Screen.width / Screen.height; }
-		}
-		public int pixelWidth
-		{
-			get { return Screen.width; }
-		}
-		public int pixelHeight
-		{
-			get { return Screen.height; }
-		}
 
 		public Vector3 WorldToScreenPoint(Vector3 position)
 		{
@@ -148,50 +103,18 @@ namespace UnityEngine
 			return transform.TransformPoint(new Vector3(position.x - Screen.width / 2f, position.y - Screen.height / 2f, position.z));
 		}
 
-		public Vector3 WorldToViewportPoint(Vector3 position)
-		{
-			Vector3 screen = WorldToScreenPoint(position);
-			return new Vector3(screen.x / Screen.width, screen.y / Screen.height, screen.z);
-		}
-
-		public Vector3 ViewportToWorldPoint(Vector3 position)
-		{
-			return ScreenToWorldPoint(new Vector3(position.x * Screen.width, position.y * Screen.height, position.z));
-		}
-
 		public Ray ScreenPointToRay(Vector3 position)
 		{
 			return new Ray(ScreenToWorldPoint(new Vector3(position.x, position.y, 0f)), transform.forward);
 		}
-
-		public void Render()
-		{
-		}
-	}
-
-	public enum RenderMode
-	{
-		ScreenSpaceOverlay = 0,
-		ScreenSpaceCamera = 1,
-		WorldSpace = 2
 	}
 
 	public sealed class Canvas : Behaviour
 	{
 		public Camera worldCamera { get; set; }
-		public RenderMode renderMode { get; set; }
 		public int sortingOrder { get; set; }
 		public string sortingLayerName { get; set; } = "Default";
 		public int sortingLayerID { get; set; }
-		public bool overrideSorting { get; set; }
-		public float planeDistance { get; set; } = 100f;
-		public float scaleFactor { get; set; } = 1f;
-		public bool pixelPerfect { get; set; }
-
-		public bool isRootCanvas
-		{
-			get { return transform.parent == null || transform.parent.GetComponentInParent<Canvas>() == null; }
-		}
 
 		public static void ForceUpdateCanvases()
 		{
@@ -224,19 +147,6 @@ namespace UnityEngine
 		{
 			colorValue.a = alpha;
 		}
-
-		public float GetAlpha()
-		{
-			return colorValue.a;
-		}
-
-		public bool cull { get; set; }
-	}
-
-	public class Light : Behaviour
-	{
-		public Color color { get; set; } = Color.white;
-		public float intensity { get; set; } = 1f;
 	}
 
 	public enum ColorSpace
@@ -256,12 +166,6 @@ namespace UnityEngine
 	public sealed class LightmapData
 	{
 		public Texture2D lightmapFar { get; set; }
-		public Texture2D lightmapNear { get; set; }
-		public Texture2D lightmapColor
-		{
-			get { return lightmapFar; }
-			set { lightmapFar = value; }
-		}
 	}
 
 	public sealed class LightmapSettings : Object
@@ -283,36 +187,9 @@ namespace UnityEngine
 		{
 		}
 
-		public static void DrawWireSphere(Vector3 center, float radius)
-		{
-		}
-
 		public static void DrawWireCube(Vector3 center, Vector3 size)
 		{
 		}
-
-		public static void DrawCube(Vector3 center, Vector3 size)
-		{
-		}
-	}
-
-	public class GUIContent
-	{
-		public string text { get; set; }
-
-		public GUIContent()
-		{
-		}
-
-		public GUIContent(string text)
-		{
-			this.text = text;
-		}
-	}
-
-	public class GUIStyle
-	{
-		public int fontSize { get; set; }
 	}
 
 	public static class GUI
@@ -326,10 +203,6 @@ namespace UnityEngine
 		}
 
 		public static void Label(Rect position, string text)
-		{
-		}
-
-		public static void Label(Rect position, string text, GUIStyle style)
 		{
 		}
 

@@ -57,16 +57,4 @@ namespace UnityEngine
 		Italic = 2,
 		BoldAndItalic = 3
 	}
-
-	public enum HorizontalWrapMode
-	{
-		Wrap = 0,
-		Overflow = 1
-	}
-
-	public enum VerticalWrapMode
-	{
-		Truncate = 0,
-		Overflow = 1
-	}
 }

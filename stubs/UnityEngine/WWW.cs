@@ -24,10 +24,6 @@ namespace UnityEngine
 			Fetch();
 		}
 
-		public WWW(string url, WWWForm form) : this(url)
-		{
-		}
-
 		public WWW(string url, byte[] postData) : this(url)
 		{
 		}
@@ -69,16 +65,6 @@ namespace UnityEngine
 			return new WWW(url);
 		}
 
-		public static string EscapeURL(string s)
-		{
-			return Uri.EscapeDataString(s ?? string.Empty);
-		}
-
-		public static string UnEscapeURL(string s)
-		{
-			return Uri.UnescapeDataString(s ?? string.Empty);
-		}
-
 		public override bool keepWaiting
 		{
 			get { return false; }
@@ -114,11 +100,6 @@ namespace UnityEngine
 			get { return Encoding.UTF8.GetString(data); }
 		}
 
-		public Dictionary<string, string> responseHeaders
-		{
-			get { return new Dictionary<string, string>(); }
-		}
-
 		public AssetBundle assetBundle
 		{
 			get { return failure == null ? (AssetBundle.Open(localPath) ?? AssetBundle.CreateFromMemoryImmediate(data)) : null; }
@@ -131,39 +112,6 @@ namespace UnityEngine
 
 		public void Dispose()
 		{
-		}
-	}
-
-	public class WWWForm
-	{
-		readonly Dictionary<string, string> fields = new Dictionary<string, string>();
-
-		public void AddField(string fieldName, string value)
-		{
-			fields[fieldName] = value;
-		}
-
-		public void AddField(string fieldName, int i)
-		{
-			fields[fieldName] = i.ToString();
-		}
-
-		public byte[] data
-		{
-			get
-			{
-				List<string> parts = new List<string>();
-				foreach (KeyValuePair<string, string> p in fields)
-				{
-					parts.Add(Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value));
-				}
-				return Encoding.UTF8.GetBytes(string.Join("&", parts));
-			}
-		}
-
-		public Dictionary<string, string> headers
-		{
-			get { return new Dictionary<string, string>(); }
 		}
 	}
 }

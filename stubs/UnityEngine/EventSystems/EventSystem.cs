@@ -67,11 +67,6 @@ namespace UnityEngine.EventSystems
 		void OnScroll(PointerEventData eventData);
 	}
 
-	public interface IUpdateSelectedHandler : IEventSystemHandler
-	{
-		void OnUpdateSelected(BaseEventData eventData);
-	}
-
 	public interface ISelectHandler : IEventSystemHandler
 	{
 		void OnSelect(BaseEventData eventData);
@@ -85,11 +80,6 @@ namespace UnityEngine.EventSystems
 	public interface ISubmitHandler : IEventSystemHandler
 	{
 		void OnSubmit(BaseEventData eventData);
-	}
-
-	public interface ICancelHandler : IEventSystemHandler
-	{
-		void OnCancel(BaseEventData eventData);
 	}
 
 	public abstract class AbstractEventData
@@ -125,24 +115,11 @@ namespace UnityEngine.EventSystems
 		{
 			get { return system == null ? null : system.currentInputModule; }
 		}
-
-		public GameObject selectedObject
-		{
-			get { return system == null ? null : system.currentSelectedGameObject; }
-			set
-			{
-				if (system != null)
-				{
-					system.SetSelectedGameObject(value, this);
-				}
-			}
-		}
 	}
 
 	public struct RaycastResult
 	{
 		public GameObject gameObject { get; set; }
-		public BaseRaycaster module { get; set; }
 		public float distance { get; set; }
 		public int depth { get; set; }
 		public Vector3 worldPosition { get; set; }
@@ -168,49 +145,22 @@ namespace UnityEngine.EventSystems
 			Middle = 2
 		}
 
-		public enum FramePressState
-		{
-			Pressed = 0,
-			Released = 1,
-			PressedAndReleased = 2,
-			NotChanged = 3
-		}
-
 		public PointerEventData(EventSystem eventSystem) : base(eventSystem)
 		{
 		}
 
-		public GameObject pointerEnter { get; set; }
 		public GameObject pointerPress { get; set; }
 		public GameObject rawPointerPress { get; set; }
-		public GameObject pointerDrag { get; set; }
-		public GameObject lastPress { get; set; }
-		public RaycastResult pointerCurrentRaycast { get; set; }
-		public RaycastResult pointerPressRaycast { get; set; }
-		public List<GameObject> hovered { get; set; } = new List<GameObject>();
 		public bool eligibleForClick { get; set; }
 		public int pointerId { get; set; } = -1;
 		public Vector2 position { get; set; }
 		public Vector2 delta { get; set; }
-		public Vector2 pressPosition { get; set; }
 		public float clickTime { get; set; }
 		public int clickCount { get; set; }
 		public Vector2 scrollDelta { get; set; }
-		public bool useDragThreshold { get; set; } = true;
 		public bool dragging { get; set; }
 		public InputButton button { get; set; }
-		public Camera enterEventCamera { get; set; }
 		public Camera pressEventCamera { get; set; }
-
-		public bool IsPointerMoving()
-		{
-			return delta.sqrMagnitude > 0f;
-		}
-
-		public bool IsScrolling()
-		{
-			return scrollDelta.sqrMagnitude > 0f;
-		}
 	}
 
 	public abstract class BaseRaycaster : UIBehaviour
@@ -225,18 +175,9 @@ namespace UnityEngine.EventSystems
 			get { return int.MinValue; }
 		}
 
-		public virtual int renderOrderPriority
-		{
-			get { return int.MinValue; }
-		}
-
 		public virtual void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
 		{
 		}
-	}
-
-	public class PhysicsRaycaster : BaseRaycaster
-	{
 	}
 
 	public abstract class BaseInputModule : UIBehaviour
@@ -246,27 +187,15 @@ namespace UnityEngine.EventSystems
 		}
 	}
 
-	public class StandaloneInputModule : BaseInputModule
-	{
-	}
-
 	public class EventSystem : UIBehaviour
 	{
 		public static EventSystem current { get; set; }
 
 		GameObject selected;
 
-		public GameObject firstSelectedGameObject { get; set; }
-		public bool sendNavigationEvents { get; set; } = true;
-		public int pixelDragThreshold { get; set; } = 5;
 		public BaseInputModule currentInputModule
 		{
 			get { return GetComponent<BaseInputModule>(); }
-		}
-
-		public GameObject currentSelectedGameObject
-		{
-			get { return selected; }
 		}
 
 		public bool alreadySelecting { get; private set; }
@@ -316,11 +245,6 @@ namespace UnityEngine.EventSystems
 		{
 			return false;
 		}
-
-		public void RaycastAll(PointerEventData eventData, List<RaycastResult> raycastResults)
-		{
-			raycastResults.Clear();
-		}
 	}
 
 	public static class ExecuteEvents
@@ -335,16 +259,6 @@ namespace UnityEngine.EventSystems
 				throw new ArgumentException("Invalid type: " + data.GetType() + " passed to event expecting " + typeof(T));
 			}
 			return result;
-		}
-
-		public static EventFunction<IPointerEnterHandler> pointerEnterHandler
-		{
-			get { return (h, d) => h.OnPointerEnter(ValidateEventData<PointerEventData>(d)); }
-		}
-
-		public static EventFunction<IPointerExitHandler> pointerExitHandler
-		{
-			get { return (h, d) => h.OnPointerExit(ValidateEventData<PointerEventData>(d)); }
 		}
 
 		public static EventFunction<IPointerDownHandler> pointerDownHandler
@@ -362,34 +276,9 @@ namespace UnityEngine.EventSystems
 			get { return (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d)); }
 		}
 
-		public static EventFunction<IInitializePotentialDragHandler> initializePotentialDrag
-		{
-			get { return (h, d) => h.OnInitializePotentialDrag(ValidateEventData<PointerEventData>(d)); }
-		}
-
-		public static EventFunction<IBeginDragHandler> beginDragHandler
-		{
-			get { return (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d)); }
-		}
-
-		public static EventFunction<IDragHandler> dragHandler
-		{
-			get { return (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d)); }
-		}
-
-		public static EventFunction<IEndDragHandler> endDragHandler
-		{
-			get { return (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d)); }
-		}
-
 		public static EventFunction<IDropHandler> dropHandler
 		{
 			get { return (h, d) => h.OnDrop(ValidateEventData<PointerEventData>(d)); }
-		}
-
-		public static EventFunction<IScrollHandler> scrollHandler
-		{
-			get { return (h, d) => h.OnScroll(ValidateEventData<PointerEventData>(d)); }
 		}
 
 		public static EventFunction<ISelectHandler> selectHandler
@@ -400,16 +289,6 @@ namespace UnityEngine.EventSystems
 		public static EventFunction<IDeselectHandler> deselectHandler
 		{
 			get { return (h, d) => h.OnDeselect(d); }
-		}
-
-		public static EventFunction<ISubmitHandler> submitHandler
-		{
-			get { return (h, d) => h.OnSubmit(d); }
-		}
-
-		public static EventFunction<ICancelHandler> cancelHandler
-		{
-			get { return (h, d) => h.OnCancel(d); }
 		}
 
 		static List<T> Handlers<T>(GameObject target) where T : IEventSystemHandler

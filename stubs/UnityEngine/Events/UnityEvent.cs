@@ -23,13 +23,6 @@ namespace UnityEngine.Events
 
 	public delegate void UnityAction<T0, T1, T2, T3>(T0 arg0, T1 arg1, T2 arg2, T3 arg3);
 
-	public enum UnityEventCallState
-	{
-		Off = 0,
-		EditorAndRuntime = 1,
-		RuntimeOnly = 2
-	}
-
 	[Serializable]
 	public abstract class UnityEventBase
 	{
@@ -116,25 +109,6 @@ namespace UnityEngine.Events
 		public void RemoveAllListeners()
 		{
 			listeners.Clear();
-		}
-
-		public int GetPersistentEventCount()
-		{
-			return persistent.Count;
-		}
-
-		public string GetPersistentMethodName(int index)
-		{
-			return persistent[index].Value;
-		}
-
-		public Object GetPersistentTarget(int index)
-		{
-			return persistent[index].Key;
-		}
-
-		public void SetPersistentListenerState(int index, UnityEventCallState state)
-		{
 		}
 
 		internal int ListenerCount

@@ -5,29 +5,6 @@
  */
 namespace UnityEngine.SceneManagement
 {
-	public struct Scene
-	{
-		public string name
-		{
-			get { return "Main"; }
-		}
-
-		public int buildIndex
-		{
-			get { return 0; }
-		}
-
-		public bool isLoaded
-		{
-			get { return true; }
-		}
-
-		public GameObject[] GetRootGameObjects()
-		{
-			return new System.Collections.Generic.List<GameObject>(Player.Roots).ToArray();
-		}
-	}
-
 	public enum LoadSceneMode
 	{
 		Single = 0,
@@ -36,16 +13,6 @@ namespace UnityEngine.SceneManagement
 
 	public static class SceneManager
 	{
-		public static int sceneCount
-		{
-			get { return 1; }
-		}
-
-		public static Scene GetActiveScene()
-		{
-			return new Scene();
-		}
-
 		public static void LoadScene(int sceneBuildIndex)
 		{
 			Unload();
@@ -62,12 +29,6 @@ namespace UnityEngine.SceneManagement
 			{
 				Unload();
 			}
-		}
-
-		public static AsyncOperation LoadSceneAsync(string sceneName)
-		{
-			Unload();
-			return new AsyncOperation();
 		}
 
 		static void Unload()

@@ -38,14 +38,6 @@ namespace UnityEngine.UI
 		}
 	}
 
-	[Serializable]
-	public struct SpriteState
-	{
-		public Sprite highlightedSprite { get; set; }
-		public Sprite pressedSprite { get; set; }
-		public Sprite disabledSprite { get; set; }
-	}
-
 	public class Selectable : UIBehaviour, IPointerDownHandler, IPointerUpHandler, IPointerEnterHandler, IPointerExitHandler, ISelectHandler, IDeselectHandler
 	{
 		public enum Transition
@@ -66,7 +58,6 @@ namespace UnityEngine.UI
 
 		public Transition transition { get; set; } = Transition.ColorTint;
 		public ColorBlock colors { get; set; } = ColorBlock.defaultColorBlock;
-		public SpriteState spriteState { get; set; }
 		public Graphic targetGraphic { get; set; }
 
 		public Image image
@@ -181,12 +172,6 @@ namespace UnityEngine.UI
 
 	public class Toggle : Selectable, IPointerClickHandler, ISubmitHandler
 	{
-		public enum ToggleTransition
-		{
-			None = 0,
-			Fade = 1
-		}
-
 		[Serializable]
 		public class ToggleEvent : UnityEvent<bool>
 		{
@@ -197,7 +182,6 @@ namespace UnityEngine.UI
 
 		public ToggleEvent onValueChanged = new ToggleEvent();
 		public Graphic graphic;
-		public ToggleTransition toggleTransition = ToggleTransition.Fade;
 
 		public ToggleGroup group
 		{
@@ -323,38 +307,14 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public bool AnyTogglesOn()
-		{
-			return toggles.Exists(t => t.isOn);
-		}
-
 		public IEnumerable<Toggle> ActiveToggles()
 		{
 			return toggles.FindAll(t => t.isOn);
-		}
-
-		public void SetAllTogglesOff()
-		{
-			bool old = allowSwitchOff;
-			allowSwitchOff = true;
-			foreach (Toggle t in toggles.ToArray())
-			{
-				t.isOn = false;
-			}
-			allowSwitchOff = old;
 		}
 	}
 
 	public class Slider : Selectable
 	{
-		public enum Direction
-		{
-			LeftToRight = 0,
-			RightToLeft = 1,
-			BottomToTop = 2,
-			TopToBottom = 3
-		}
-
 		[Serializable]
 		public class SliderEvent : UnityEvent<float>
 		{
@@ -365,9 +325,6 @@ namespace UnityEngine.UI
 		float current;
 
 		public SliderEvent onValueChanged { get; set; } = new SliderEvent();
-		public RectTransform fillRect { get; set; }
-		public RectTransform handleRect { get; set; }
-		public Direction direction { get; set; }
 		public bool wholeNumbers { get; set; }
 
 		public float minValue
@@ -396,12 +353,6 @@ namespace UnityEngine.UI
 			set { Set(value, true); }
 		}
 
-		public float normalizedValue
-		{
-			get { return Mathf.Approximately(minimum, maximum) ? 0f : Mathf.InverseLerp(minimum, maximum, value); }
-			set { this.value = Mathf.Lerp(minimum, maximum, value); }
-		}
-
 		protected virtual void Set(float input, bool sendCallback)
 		{
 			float v = Mathf.Clamp(input, Math.Min(minimum, maximum), Math.Max(minimum, maximum));
@@ -421,58 +372,8 @@ namespace UnityEngine.UI
 		}
 	}
 
-	public class Scrollbar : Selectable
-	{
-		[Serializable]
-		public class ScrollEvent : UnityEvent<float>
-		{
-		}
-
-		float current;
-
-		public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
-		public float size { get; set; } = 0.2f;
-		public int numberOfSteps { get; set; }
-		public RectTransform handleRect { get; set; }
-
-		public float value
-		{
-			get { return current; }
-			set
-			{
-				float v = Mathf.Clamp01(value);
-				if (current != v)
-				{
-					current = v;
-					onValueChanged.Invoke(v);
-				}
-			}
-		}
-	}
-
 	public class InputField : Selectable, ISubmitHandler
 	{
-		public enum ContentType
-		{
-			Standard = 0,
-			Autocorrected = 1,
-			IntegerNumber = 2,
-			DecimalNumber = 3,
-			Alphanumeric = 4,
-			Name = 5,
-			EmailAddress = 6,
-			Password = 7,
-			Pin = 8,
-			Custom = 9
-		}
-
-		public enum LineType
-		{
-			SingleLine = 0,
-			MultiLineSubmit = 1,
-			MultiLineNewline = 2
-		}
-
 		[Serializable]
 		public class SubmitEvent : UnityEvent<string>
 		{
@@ -484,18 +385,10 @@ namespace UnityEngine.UI
 		}
 
 		string content = string.Empty;
-		bool focused;
 
 		public SubmitEvent onEndEdit { get; set; } = new SubmitEvent();
 		public OnChangeEvent onValueChanged { get; set; } = new OnChangeEvent();
-		public OnChangeEvent onValueChange
-		{
-			get { return onValueChanged; }
-			set { onValueChanged = value; }
-		}
 		public int characterLimit { get; set; }
-		public ContentType contentType { get; set; }
-		public LineType lineType { get; set; }
 		[SerializeField]
 		Text m_TextComponent;
 
@@ -505,12 +398,6 @@ namespace UnityEngine.UI
 		{
 			get { return m_TextComponent; }
 			set { m_TextComponent = value; }
-		}
-		public bool readOnly { get; set; }
-
-		public bool isFocused
-		{
-			get { return focused; }
 		}
 
 		public string text
@@ -536,36 +423,14 @@ namespace UnityEngine.UI
 			}
 		}
 
-		public void ActivateInputField()
-		{
-			focused = true;
-		}
-
-		public void DeactivateInputField()
-		{
-			if (focused)
-			{
-				focused = false;
-				onEndEdit.Invoke(content);
-			}
-		}
-
 		public virtual void OnSubmit(BaseEventData eventData)
 		{
-			focused = false;
 			onEndEdit.Invoke(content);
 		}
 	}
 
 	public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
 	{
-		public enum MovementType
-		{
-			Unrestricted = 0,
-			Elastic = 1,
-			Clamped = 2
-		}
-
 		[Serializable]
 		public class ScrollRectEvent : UnityEvent<Vector2>
 		{
@@ -590,14 +455,10 @@ namespace UnityEngine.UI
 		}
 		public bool horizontal { get; set; } = true;
 		public bool vertical { get; set; } = true;
-		public MovementType movementType { get; set; } = MovementType.Elastic;
-		public float elasticity { get; set; } = 0.1f;
 		public bool inertia { get; set; } = true;
 		public float decelerationRate { get; set; } = 0.135f;
 		public float scrollSensitivity { get; set; } = 1f;
 		public Vector2 velocity { get; set; }
-		public Scrollbar horizontalScrollbar { get; set; }
-		public Scrollbar verticalScrollbar { get; set; }
 		public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
 
 		public Vector2 normalizedPosition
@@ -613,12 +474,6 @@ namespace UnityEngine.UI
 				position = v;
 				onValueChanged.Invoke(position);
 			}
-		}
-
-		public float horizontalNormalizedPosition
-		{
-			get { return position.x; }
-			set { normalizedPosition = new Vector2(value, position.y); }
 		}
 
 		public float verticalNormalizedPosition
@@ -673,19 +528,5 @@ namespace UnityEngine.UI
 		protected virtual void LateUpdate()
 		{
 		}
-
-		public virtual void Rebuild(CanvasUpdate executing)
-		{
-		}
-	}
-
-	public enum CanvasUpdate
-	{
-		Prelayout = 0,
-		Layout = 1,
-		PostLayout = 2,
-		PreRender = 3,
-		LatePreRender = 4,
-		MaxUpdateValue = 5
 	}
 }
