@@ -1,6 +1,6 @@
 /*
- * The game's foundation through the game's own code: the player's action tracker survives a
- * JSONSerializer round trip; a state pushed on a stack machine hands control back to the state
+ * The game's foundation through the game's own code: a new player's save, and the player's action
+ * tracker, survive a JSONSerializer round trip; a state pushed on a stack machine hands control back to the state
  * before it when it completes, and a suspended battle state is resumed, not entered again, after
  * the state that replaced it completes; Localization fills a text's parameters and time
  * arguments; a delayed call and a countdown fire only once their time has passed on the frame
@@ -14,6 +14,7 @@ using System.IO;
 using Core;
 using Core.JSON;
 using Poker.Shared.DataModel;
+using Poker.Shared.Managers;
 using UnityEngine;
 using Xunit;
 
@@ -54,6 +55,48 @@ public class CoreTests
 		string run = Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid().ToString("N"));
 		Directory.CreateDirectory(Path.Combine(run, "Resources"));
 		Player.Init(Path.Combine(run, "Resources"), run);
+	}
+
+	static string GameResources()
+	{
+		DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
+
+		while (!Directory.Exists(Path.Combine(dir.FullName, "src", "Resources")))
+		{
+			dir = dir.Parent;
+		}
+
+		return Path.Combine(dir.FullName, "src", "Resources");
+	}
+
+	[Fact]
+	public void NewPlayerSaveSurvivesJSONRoundTrip()
+	{
+		Player.Init(GameResources(), Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid().ToString("N")));
+		PlayerSettingsManager.Init(Resources.Load("Local/android/Bundles/data/data_playersettings"));
+		UnitManager.InitForValidation(Resources.Load<TextAsset>("Local/android/Bundles/data/data_units"), Resources.Load<TextAsset>("Local/android/Bundles/data/data_unitcurves"));
+		PlayerModel.Instance = new PlayerModel();
+		PlayerModel.Instance.Initialize(new PlayerDefaultsDef(new JSONObject(Resources.Load<TextAsset>("Data/PlayerDefaults").text)));
+		PlayerModel.Instance.AddUnit(PlayerModel.Instance.Inventory.GetUnit(PlayerModel.Instance.ActiveCompanyVO.GetUnit(FaceValues.Ace).Id).UnitId);
+		string saved = PlayerModel.Serialize();
+		PlayerModel original = PlayerModel.Instance;
+
+		PlayerModel.Instance = new PlayerModel();
+		Assert.True(PlayerModel.Deserialize(new JSONObject(saved)));
+
+		// Loading seeds the empty currency tracker, so the tracker is the one part that differs.
+		JSONObject savedJson = new JSONObject(saved);
+		JSONObject reloadedJson = new JSONObject(PlayerModel.Serialize());
+		Assert.Equal(0, savedJson["currencyTracker"]["items"].Count);
+		Assert.True(reloadedJson["currencyTracker"]["items"].HasField("IAP"));
+		savedJson.RemoveField("currencyTracker");
+		reloadedJson.RemoveField("currencyTracker");
+
+		Assert.NotSame(original, PlayerModel.Instance);
+		Assert.Equal(savedJson.ToString(), reloadedJson.ToString());
+		Assert.Equal(original.Inventory.UnitCount, PlayerModel.Instance.Inventory.UnitCount);
+		Assert.Equal(original.ActiveCompanyVO.GetUnit(FaceValues.Ace).Id, PlayerModel.Instance.ActiveCompanyVO.GetUnit(FaceValues.Ace).Id);
+		Assert.Equal(original.XP, PlayerModel.Instance.XP);
 	}
 
 	[Fact]
