@@ -24,11 +24,11 @@
  * GetComponents<T>() (plural), which never adds.
  *
  * A frame: Start for scripts that have not started, FixedUpdate once for each fixedDeltaTime
- * step the clock has passed, Update, coroutines waiting on a frame,
- * time, another coroutine or an AsyncOperation, Invoke calls that are due, the animators'
- * events (see Animator), LateUpdate,
- * coroutines waiting for the end of the frame, then the Destroy calls that are due; after a
- * frame in which Application.Quit was called, OnApplicationQuit goes to every script.
+ * step the clock has passed, Update, coroutines waiting on a frame, time, another coroutine or
+ * an AsyncOperation, Invoke calls that are due, the animators' events (see Animator),
+ * LateUpdate, coroutines waiting for the end of the frame, then the Destroy calls that are
+ * due; after a frame in which Application.Quit was called, OnApplicationQuit goes to every
+ * script.
  * Messages (Awake, OnEnable, Start ...) are found by reflection whatever their access, and an
  * exception thrown by one is logged and the frame goes on, as in Unity.
  */
