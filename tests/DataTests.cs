@@ -179,7 +179,9 @@ public class DataTests
 				{
 					foreach (SpawnListEntryDef entry in MissionManager.GetSpawnListDef(spawnListId).SpawnListEntries)
 					{
-						Assert.NotNull(UnitManager.GetEnemyUnitDef(entry.UnitID));
+						EnemyUnitDef enemy = UnitManager.GetEnemyUnitDef(entry.UnitID);
+						Assert.NotNull(enemy);
+						Assert.True(string.IsNullOrEmpty(enemy.UnitDropId) || UnitManager.GetPlayerUnitDef(enemy.UnitDropId) != null, enemy.UnitDropId);
 						Assert.True(string.IsNullOrEmpty(entry.LootListID) || MissionManager.GetLootListDef(entry.LootListID) != null, entry.LootListID);
 					}
 				}
