@@ -86,6 +86,9 @@ public class DataTests
 		Assert.IsType<MissionManifest>(AssetManager.GetObject("data_missionmanifest"));
 		Assert.IsType<FTUEManifest>(AssetManager.GetObject("data_ftue"));
 
+		UnitManager.Init(AssetManager.GetObject("data_unitmanifest"));
+		AlliedCommanderManager.LoadNPCAlliedCommanders();
+
 		AssetManager.UnloadAssets(proxy.LoadHandle);
 	}
 
