@@ -77,6 +77,7 @@ namespace UnityEngine
 			GameObject clone = new GameObject(source.name, source.transform is RectTransform, true);
 			clone.assetRoot = false;
 			clone.isPlaceholder = source.isPlaceholder;
+			clone.absent = source.absent;
 			clone.layer = source.layer;
 			clone.tag = source.tag;
 			if (!source.activeSelf)

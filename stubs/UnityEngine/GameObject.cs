@@ -16,6 +16,8 @@ namespace UnityEngine
 		bool activeFlag = true;
 		internal bool assetRoot;
 		internal bool isPlaceholder;
+		/// <summary>Component types its prefab data says it lacks: a placeholder doesn't make these.</summary>
+		internal List<Type> absent;
 
 		public GameObject() : this("New Game Object")
 		{
@@ -179,7 +181,7 @@ namespace UnityEngine
 		public Component GetComponent(Type type)
 		{
 			Component found = Find(type);
-			if (found == null && isPlaceholder && Player.CanAdd(Placeholders.Concrete(type)))
+			if (found == null && isPlaceholder && Player.CanAdd(Placeholders.Concrete(type)) && (absent == null || !absent.Exists(a => a.IsAssignableFrom(type))))
 			{
 				found = AddComponent(Placeholders.Concrete(type));
 			}

@@ -10,6 +10,10 @@
  *      {"name": "Panel/soundToggle", "components": ["Toggle"],
  *       "onValueChanged": ["MoreUI.OnSoundToggled"]},
  *      {"name": "Panel/Title", "components": ["Text"], "text": "Settings", "active": false}]}
+ * A node's "fields" give serialized values of its components, by component type, read as
+ * JsonUtility reads them: {"fields": {"FTUENarrativeDialog": {"Animations": [...]}}}. Its
+ * "absent" lists component types the prefab lacks, so GetComponent answers null for them and
+ * the code adds its own: {"absent": ["PopupStateMachine"]}.
  * A child's name may be a path. A component is named by its full or short type name. An event
  * (onClick, onValueChanged, onEndEdit or any UnityEvent field or property of a component on
  * that object) gets a persistent listener per entry: "Method" calls the nearest component, on
@@ -69,6 +73,34 @@ namespace UnityEngine
 					}
 				}
 			}
+			JObject fields = node["fields"] as JObject;
+			if (fields != null)
+			{
+				foreach (JProperty p in fields.Properties())
+				{
+					Type type = Resources.FindType(p.Name);
+					Component c = type == null ? null : go.GetComponent(type);
+					if (c == null || !(p.Value is JObject))
+					{
+						Debug.LogError("Prefab data: no component " + p.Name + " for fields on " + Player.PathOf(go));
+						continue;
+					}
+					JsonFields.Fill(c, (JObject)p.Value);
+				}
+			}
+			JArray absent = node["absent"] as JArray;
+			if (absent != null)
+			{
+				go.absent = new List<Type>();
+				foreach (JToken typeName in absent)
+				{
+					Type type = Resources.FindType((string)typeName);
+					if (type != null)
+					{
+						go.absent.Add(type);
+					}
+				}
+			}
 			JToken text = node["text"];
 			if (text != null)
 			{
@@ -93,7 +125,7 @@ namespace UnityEngine
 			foreach (JProperty p in node.Properties())
 			{
 				JArray calls = p.Value as JArray;
-				if (calls == null || p.Name == "children" || p.Name == "components")
+				if (calls == null || p.Name == "children" || p.Name == "components" || p.Name == "absent")
 				{
 					continue;
 				}
