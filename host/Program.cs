@@ -4,6 +4,7 @@
  * project's own components (as the scene holds them), wires GameStateController.StateMachine (set
  * only by the scene in Unity), and runs frames. Touch input comes as typed lines on standard input:
  *   click NAME        the active button, toggle or pointer handler whose path ends with NAME
+ *                     (or NAME and "Button": "click Missions" for MissionsButton)
  *   type NAME TEXT    sets the text of the input field whose path ends with NAME
  *   wait SECONDS      runs frames for that much game time
  *   show              prints the active objects' paths with their texts; [click] marks what can be clicked
@@ -172,7 +173,7 @@ public static class Program
 		foreach (GameObject go in Player.ActiveObjects())
 		{
 			string path = Player.PathOf(go);
-			if ((path == name || path.EndsWith("/" + name)) && go.activeInHierarchy && accept(go))
+			if ((path == name || path.EndsWith("/" + name) || path.EndsWith("/" + name + "Button")) && go.activeInHierarchy && accept(go))
 			{
 				found = go;
 			}
