@@ -96,7 +96,7 @@ public class ModelTests
 		const string DATA = "Local/android/Bundles/data/";
 		PlayerSettingsManager.Init(Resources.Load<TextAsset>(DATA + "data_playersettings"));
 		UnitManager.Init(Resources.Load(DATA + "data_unitmanifest"));
-		SkillManager.Init(Resources.Load<TextAsset>(DATA + "data_skillmanifest"));
+		SkillManager.Init(Resources.Load(DATA + "data_skillmanifest"));
 		foreach (Type effectClass in new[] { typeof(DamageToPlayerMod), typeof(DirectDMGToEnemy), typeof(DirectDMGToPlayer), typeof(EnemyStatMod), typeof(PlayerHOT), typeof(PlayerStatMod), typeof(EnemyTurnCounterMod) })
 		{
 			SkillManager.RegisterSkillEffectClass(effectClass.Name, effectClass);
