@@ -1,6 +1,6 @@
 /*
- * Tests of the client's services: the daily check-in rules the reward calendar rests on, the
- * invite campaign's claimable rewards, purchases through PaymentsManager and GooglePaymentUtils
+ * Tests of the client's services: the daily check-in rules the reward calendar rests on (and a
+ * check-in and claim through the game-server stand-in), the invite campaign's claimable rewards, purchases through PaymentsManager and GooglePaymentUtils
  * over the billing stand-in (unpaid unless the test pays), the data refresh's Swrve task, and the
  * menu music the landing screen keeps playing.
  */
@@ -77,6 +77,37 @@ public class ClientServicesTests
 
 		data.RewardHistory.RewardIds.Add("day2");
 		Assert.True(data.AllRewardsClaimed);
+	}
+
+	[Fact]
+	public void DailyCheckIn_CountsOnTheServer_AndItsRewardSetCanBeClaimedOnce()
+	{
+		StartEngine();
+		DailyRewardsData data = null;
+		DailyRewardAPI.Instance.GetDailyRewards(d => data = d);
+		Assert.True(Player.RunUntil(() => data != null, 5f));
+		Assert.False(data.HasCheckedIn(DateTime.Now));
+		RewardSet firstSet = data.RewardSets[0];
+
+		bool checkedIn = false;
+		DailyRewardAPI.Instance.CheckIn(ok => checkedIn = ok);
+		Assert.True(Player.RunUntil(() => checkedIn, 5f));
+
+		data = null;
+		DailyRewardAPI.Instance.GetDailyRewards(d => data = d);
+		Assert.True(Player.RunUntil(() => data != null, 5f));
+		Assert.True(data.HasCheckedIn(DateTime.Now));
+		Assert.True(data.CheckIns.Count >= firstSet.CheckInCount);
+
+		bool answered = false;
+		DailyRewardAPI.Instance.Claim(firstSet.Id, ok => answered = true);
+		Assert.True(Player.RunUntil(() => answered, 5f));
+
+		data = null;
+		DailyRewardAPI.Instance.GetDailyRewards(d => data = d);
+		Assert.True(Player.RunUntil(() => data != null, 5f));
+		Assert.Contains(firstSet.Id, data.RewardHistory.RewardIds);
+		Assert.False(data.AllRewardsClaimed);
 	}
 
 	[Fact]
