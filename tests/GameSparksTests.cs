@@ -2,7 +2,8 @@
  * Tests of the game's GameSparks API classes against the SDK and game-server stand-ins: a new
  * player's save from the player defaults, a recruit roll charged and kept by the server, a unit
  * upgrade applied on both sides, the handled error when the upgrade would scrap a deck unit, a
- * won battle credited and kept, spending and refilling energy, and the runtime refresh. Each test starts a fresh engine and run folder, so the server
+ * won battle credited and kept, a PvP match started, spending and refilling energy, and the
+ * runtime refresh. Each test starts a fresh engine and run folder, so the server
  * starts a new player.
  */
 using System;
@@ -174,6 +175,27 @@ public class GameSparksTests
 		Assert.Equal(1030, PlayerModel.Instance.SoftCurrency);
 		Assert.Equal("unit_paper_t1", PlayerModel.Instance.Inventory.GetUnit(capturedId).UnitId);
 		Assert.True(PlayerModel.Instance.IsMissionComplete(mission.Id));
+	}
+
+	[Fact]
+	public void PvPMatch_StartsABattleAgainstTheOpponentsFortress_ForItsEnergy()
+	{
+		StartAndLoadPlayer();
+		int pvpEnergy = PlayerModel.Instance.IntPvPEnergy;
+
+		PlayerProfile opponent = null;
+		MatchmakingManager.FindMatch(match => opponent = match, null, false);
+		Assert.True(Player.RunUntil(() => opponent != null, 5f));
+		Assert.NotNull(opponent.PvPData);
+
+		JSONObject response = null;
+		new GameSparksPvPAPI().StartPvPBattle((json, profile) => response = json, null);
+		Assert.True(Player.RunUntil(() => response != null, 5f));
+
+		MissionDef mission = new MissionDef(response["data"], true);
+		Assert.Equal(opponent.PvPData.WaveCount, mission.PregenWaves.Count);
+		Assert.NotNull(UnitManager.GetEnemyUnitDef(mission.BossEnemyUnitId));
+		Assert.Equal(pvpEnergy - opponent.PvPData.EnergyAttackCost, PlayerModel.Instance.IntPvPEnergy);
 	}
 
 	[Fact]
