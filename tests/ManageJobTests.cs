@@ -1,0 +1,107 @@
+/*
+ * The recruit, store and unit-management jobs through the game's own code, as a returning player
+ * (tutorial done) reaches them from the landing screen: the scene is made as host/Program.cs
+ * makes it, the player's taps go to the buttons the screens show, and each job's effect is read
+ * back from the player model and from the save the game-server stand-in keeps.
+ */
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Core;
+using GameServer;
+using Newtonsoft.Json.Linq;
+using Poker.Client.Analytics;
+using Poker.Client.GameStates;
+using Poker.Client.UI;
+using Poker.Shared.DataModel;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class ManageJobTests
+{
+	static string ResourcesRoot()
+	{
+		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+		{
+			string candidate = Path.Combine(dir.FullName, "src", "Resources");
+			if (Directory.Exists(candidate))
+			{
+				return candidate;
+			}
+		}
+		throw new DirectoryNotFoundException("src/Resources");
+	}
+
+	/// <summary>
+	/// Boots the scene for a player whose save says the tutorial was skipped, up to the screens
+	/// after the data refresh (the landing screen, with the daily reward over it).
+	/// </summary>
+	static GameStateMachine StartReturningPlayer()
+	{
+		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		Player.Init(ResourcesRoot(), Path.Combine(Path.GetTempPath(), "manage-tests-" + Guid.NewGuid().ToString("N")));
+		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
+		save.Root["ftueData"]["completedEvents"] = new JArray("FTUE_SKIPPED");
+		save.Save();
+
+		new GameObject("LoggerConfig", typeof(LoggerConfig));
+		new GameObject("MonoBehaviourProxy", typeof(MonoBehaviourProxy));
+		new GameObject("Download", typeof(Download));
+		new GameObject("InternetReachabilityVerifier", typeof(InternetReachabilityVerifier));
+		new GameObject("SwrveComponent", typeof(SwrveComponent));
+		new GameObject("HelpShiftGO", typeof(HelpShiftGO));
+		new GameObject("Analytics", typeof(Analytics));
+		GameObject container = new GameObject("UI Container", typeof(UIContainer));
+		new GameObject("UICamera", typeof(Camera)).transform.SetParent(container.transform);
+		GameObject game = new GameObject("GameStateController", typeof(GameStateController));
+		GameStateMachine machine = game.AddComponent<GameStateMachine>();
+		game.GetComponent<GameStateController>().StateMachine = machine;
+
+		Assert.True(Player.RunUntil(() => machine.CurrentState is DailyRewardState || machine.CurrentState is Poker.Client.GameStates.Landing.LandingState, 30f));
+		Player.Run(0.5f);
+		return machine;
+	}
+
+	/// <summary>
+	/// A tap on the active object whose path ends with name, then half a second of frames.
+	/// </summary>
+	static void Tap(string name)
+	{
+		GameObject target = Player.ActiveObjects().LastOrDefault(go => go.activeInHierarchy && Player.PathOf(go).EndsWith(name));
+		Assert.True(Player.Click(target), "no active " + name);
+		Player.Run(0.5f);
+	}
+
+	static JObject ServerSave()
+	{
+		return PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier).Root;
+	}
+
+	[Fact]
+	public void Recruit_StandardRollOfOne_SpendsGems_AndRevealsTheNewCard()
+	{
+		GameStateMachine machine = StartReturningPlayer();
+		int gems = PlayerModel.Instance.HardCurrency;
+		int units = PlayerModel.Instance.Inventory.UnitCount;
+
+		GameStateController.Instance.ShowRecruit();
+		Assert.True(Player.RunUntil(() => machine.CurrentState is GachaStoreState, 5f));
+		Player.Run(0.5f);
+		Tap("gacha_storefront_premium");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is GachaStandardState, 5f));
+		Player.Run(0.5f);
+		Tap("GachaStandardUI/Content/Button1");
+		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Gacha.GachaState, 5f));
+		Player.Run(2f);
+
+		Assert.Equal(gems - 30, PlayerModel.Instance.HardCurrency);
+		Assert.Equal(units + 1, PlayerModel.Instance.Inventory.UnitCount);
+		Assert.Equal(gems - 30, (int)ServerSave()["playerCurrency"]["premiumCurrency"]);
+		Tap("CardRevealer1/Card1/CardContainer");
+		Assert.True(GameObject.Find("UI Container/GachaUI/Content/Buttons/RollOneButton").GetComponent<UnityEngine.UI.Button>().interactable);
+	}
+}
