@@ -96,6 +96,9 @@ namespace GameServer
 			get { return (JObject)Blob["inventory"]["Units"]; }
 		}
 
+		/// <summary>
+		/// A list the save keeps (messages, allies, autobattleData ...).
+		/// </summary>
 		public JArray List(string field)
 		{
 			return (JArray)Root[field];
