@@ -1,10 +1,10 @@
 /*
  * Tests of the game's GameSparks API classes against the SDK and game-server stand-ins: a new
- * player's save from the player defaults, a recruit roll charged and kept by the server, a unit
- * upgrade applied on both sides, the handled error when the upgrade would scrap a deck unit, a
- * won battle credited and kept, a PvP match started, spending and refilling energy, and the
- * runtime refresh. Each test starts a fresh engine and run folder, so the server
- * starts a new player.
+ * player's save from the player defaults, a recruit roll charged and kept by the server, a prize
+ * box draw counted by the server, a unit upgrade applied on both sides, the handled error when
+ * the upgrade would scrap a deck unit, a won battle credited and kept, a PvP match started,
+ * spending and refilling energy, and the runtime refresh. Each test starts a fresh engine and run
+ * folder, so the server starts a new player.
  */
 using System;
 using System.IO;
@@ -108,6 +108,31 @@ public class GameSparksTests
 
 		Assert.Equal(20, PlayerModel.Instance.HardCurrency);
 		Assert.Equal(unitId, PlayerModel.Instance.Inventory.GetUnit(uniqueId).UnitId);
+	}
+
+	[Fact]
+	public void GachaBox_DrawChargesThePriceAndTheServerCountsTheClaim()
+	{
+		StartAndLoadPlayer();
+		GameSparksGachaAPI gacha = new GameSparksGachaAPI();
+
+		JSONObject drawn = null;
+		string error = null;
+		gacha.RollGachaBox("gacha_box_event", json => drawn = json, failure => error = failure);
+		Assert.True(Player.RunUntil(() => drawn != null || error != null, 5f));
+		Assert.Null(error);
+
+		string unitId = drawn["unitId"].str;
+		Assert.Equal(unitId, PlayerModel.Instance.Inventory.GetUnit(drawn["uniqueUnitId"].str).UnitId);
+		Assert.Equal(30, PlayerModel.Instance.HardCurrency);
+
+		JSONObject box = null;
+		gacha.GetGachaBox("gacha_box_event", json => box = json, null);
+		Assert.True(Player.RunUntil(() => box != null, 5f));
+
+		GachaBox gachaBox = new GachaBox(JSONUtils.Json(box, "response"));
+		Assert.Equal(1, gachaBox.ClaimedCount);
+		Assert.Equal(1, gachaBox.FindGachaBoxItem(unitId).ClaimedCount);
 	}
 
 	[Fact]

@@ -121,14 +121,13 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The player's box for that gacha (its box table: items with quantities, the reset
-		/// price), with the counts claimed so far, in the form GachaBox reads.
+		/// The player's box for that gacha (its weight table's units with their quantities, the
+		/// definition's reset price), with the counts claimed so far, in the form GachaBox reads.
 		/// </summary>
 		private static JObject Box(PlayerSave player, string gachaBoxId)
 		{
 			JObject definition = Definition(gachaBoxId);
-			JObject table = definition == null ? null : GameData.DataSet("data_gachadefinitions")?["Box Tables"]?[(string)definition["weighttablename"]] as JObject;
-			if (table == null)
+			if (definition == null || (string)definition["gachatype"] != "Box")
 			{
 				return null;
 			}
@@ -150,12 +149,12 @@ namespace GameServer
 				["narrativeId"] = definition["displaydescriptionid"],
 				["imageAssetKey"] = definition["storebackgroundassetkey"],
 				["canReset"] = true,
-				["resetCost"] = table["resetcost"],
-				["resetCurrency"] = table["resetcurrency"],
-				["items"] = new JArray(table["items"].Select(item => new JObject
+				["resetCost"] = definition["resetcost"] ?? 0,
+				["resetCurrency"] = definition["resetcurrencytype"] ?? definition["currencytype"],
+				["items"] = new JArray(WeightTable(definition).Select(item => new JObject
 				{
 					["itemId"] = item["playerunitid"],
-					["quantity"] = item["quantity"],
+					["quantity"] = item["quantity"] ?? 1,
 					["claimedCount"] = claimed[(string)item["playerunitid"]] ?? 0,
 					["minLevel"] = item["minlevel"],
 					["maxLevel"] = item["maxlevel"]
