@@ -1,8 +1,9 @@
 /*
  * Tests of the client's services: the daily check-in rules the reward calendar rests on (and a
- * check-in and claim through the game-server stand-in), the invite campaign's claimable rewards, purchases through PaymentsManager and GooglePaymentUtils
- * over the billing stand-in (unpaid unless the test pays), the data refresh's Swrve task, and the
- * menu music the landing screen keeps playing.
+ * check-in and claim through the game-server stand-in), the invite campaign's claimable rewards,
+ * purchases through PaymentsManager and GooglePaymentUtils over the billing stand-in (unpaid
+ * unless the test pays), the data refresh's Swrve task, and the menu music the landing screen
+ * keeps playing.
  */
 using System;
 using System.IO;
