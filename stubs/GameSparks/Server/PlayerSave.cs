@@ -105,19 +105,23 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The cloud profile others see (shared/server-protocol.md 1.16).
+		/// The cloud profile others see (shared/server-protocol.md 1.16); the leader is the active
+		/// deck's ace.
 		/// </summary>
 		public JObject Profile()
 		{
-			JObject leader = Units.Properties().Select(p => (JObject)p.Value).FirstOrDefault(u => (string)u["unitId"] == (string)Blob["activeLeaderUnitId"]);
+			JToken deck = Blob["companies"][(int)Blob["activeCompanyIndex"]]["deck"]["unitIds"];
+			JObject leader = Unit((string)deck[deck.Count() - 1]);
+			long lastPlayed;
+			long.TryParse((string)Root["lastPlayedTimestamp"], out lastPlayed);
 			return new JObject
 			{
 				["id"] = Id,
 				["name"] = Name,
 				["xp"] = Blob["xp"],
-				["leaderunitid"] = Blob["activeLeaderUnitId"],
+				["leaderunitid"] = leader == null ? Blob["activeLeaderUnitId"] : leader["unitId"],
 				["leaderunitxp"] = leader == null ? 0 : leader["xp"],
-				["tsLastPlayed"] = Root["lastPlayedTimestamp"]
+				["tsLastPlayed"] = lastPlayed
 			};
 		}
 
