@@ -96,7 +96,7 @@ namespace Poker.Client.Audio
 			Core.Logger.Log(LOG_CATEGORY, "Loaded " + audioDefMap.Count + " sounds and " + audioGroupMap.Count + " groups");
 		}
 
-		public static void Dispose()
+		private static void Dispose()
 		{
 			audioDefMap.Clear();
 			audioGroupMap.Clear();
