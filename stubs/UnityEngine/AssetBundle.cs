@@ -6,7 +6,6 @@
  * matched without extension and case, also in subfolders.
  */
 using System;
-using System.Collections.Generic;
 using System.IO;
 using System.Text;
 

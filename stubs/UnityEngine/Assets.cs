@@ -3,7 +3,6 @@
  * sprites, textures, audio clips, materials, shaders, fonts and meshes are blank placeholders
  * that keep only their names and the few values the code sets (missing art is blank).
  */
-using System;
 using System.Text;
 
 namespace UnityEngine

@@ -36,7 +36,6 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using System.Reflection;
 using UnityEngine.EventSystems;
 
 namespace UnityEngine
