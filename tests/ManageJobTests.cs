@@ -39,12 +39,16 @@ public class ManageJobTests
 	/// Boots the scene for a player whose save says the tutorial was skipped, up to the screens
 	/// after the data refresh (the landing screen, with the daily reward over it).
 	/// </summary>
-	static GameStateMachine StartReturningPlayer()
+	static GameStateMachine StartReturningPlayer(Action<JObject> editSave = null)
 	{
 		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		Player.Init(ResourcesRoot(), Path.Combine(Path.GetTempPath(), "manage-tests-" + Guid.NewGuid().ToString("N")));
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
 		save.Root["ftueData"]["completedEvents"] = new JArray("FTUE_SKIPPED");
+		if (editSave != null)
+		{
+			editSave(save.Root);
+		}
 		save.Save();
 
 		new GameObject("LoggerConfig", typeof(LoggerConfig));
@@ -103,5 +107,66 @@ public class ManageJobTests
 		Assert.Equal(gems - 30, (int)ServerSave()["playerCurrency"]["premiumCurrency"]);
 		Tap("CardRevealer1/Card1/CardContainer");
 		Assert.True(GameObject.Find("UI Container/GachaUI/Content/Buttons/RollOneButton").GetComponent<UnityEngine.UI.Button>().interactable);
+	}
+
+	[Fact]
+	public void Store_RefillEnergy_SpendsGems_AndFillsEnergyOnTheServer()
+	{
+		GameStateMachine machine = StartReturningPlayer(save => save["userData"]["lastServerEnergyValue"] = 5);
+		int gems = PlayerModel.Instance.HardCurrency;
+		Assert.True(PlayerModel.Instance.IntEnergy < PlayerModel.Instance.MaxEnergy);
+
+		GameStateController.Instance.ShowStore();
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Store.StoreState, 5f));
+		Player.Run(0.5f);
+		Tap("StoreMenuItem2");
+		Tap("ReplenishEnergyPopup/Content/ButtonsWidget/RefillButton");
+		Player.Run(1f);
+
+		Assert.Equal(PlayerModel.Instance.MaxEnergy, PlayerModel.Instance.IntEnergy);
+		Assert.Equal(gems - 10, PlayerModel.Instance.HardCurrency);
+		JObject saved = ServerSave();
+		Assert.Equal(PlayerModel.Instance.MaxEnergy, (int)(float)saved["userData"]["lastServerEnergyValue"]);
+		Assert.Equal(gems - 10, (int)saved["playerCurrency"]["premiumCurrency"]);
+	}
+
+	[Fact]
+	public void Store_ExpandInventory_SpendsGems_AndRaisesTheUnitLimit()
+	{
+		GameStateMachine machine = StartReturningPlayer(save => save["playerCurrency"]["premiumCurrency"] = 100);
+		int limit = PlayerModel.Instance.InventoryLimit;
+
+		GameStateController.Instance.ShowStore();
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Store.StoreState, 5f));
+		Player.Run(0.5f);
+		Tap("StoreMenuItem3");
+		Tap("ExpandArsenalPopup/Content/ButtonsWidget/ExpandButton");
+		Player.Run(1f);
+
+		Assert.Equal(limit + 10, PlayerModel.Instance.InventoryLimit);
+		Assert.Equal(50, PlayerModel.Instance.HardCurrency);
+		JObject saved = ServerSave();
+		Assert.Equal(limit + 10, (int)saved["userData"]["inventoryLimit"]);
+		Assert.Equal(50, (int)saved["playerCurrency"]["premiumCurrency"]);
+	}
+
+	[Fact]
+	public void GemStore_PurchaseThroughUnpaidBilling_GrantsNothing_AndLeavesTheStoreOpen()
+	{
+		GameStateMachine machine = StartReturningPlayer();
+		int gems = PlayerModel.Instance.HardCurrency;
+
+		GameStateController.Instance.ShowStore();
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Store.StoreState, 5f));
+		Player.Run(0.5f);
+		Tap("StoreMenuItem1");
+		Player.Run(1f);
+		Tap("PremiumCurrencyStorePopup/Content/ScrollView/Content/PremiumCurrencyStoreItem/Button1");
+		Player.Run(1f);
+
+		Assert.Equal(gems, PlayerModel.Instance.HardCurrency);
+		Assert.Equal(gems, (int)ServerSave()["playerCurrency"]["premiumCurrency"]);
+		Assert.NotNull(GameObject.Find("UI Container/OverlayUI/PremiumCurrencyStorePopup"));
+		Assert.Null(GameObject.Find("UI Container/OverlayUI/RewardPopup"));
 	}
 }
