@@ -11,9 +11,11 @@
  *       "onValueChanged": ["MoreUI.OnSoundToggled"]},
  *      {"name": "Panel/Title", "components": ["Text"], "text": "Settings", "active": false}]}
  * A node's "fields" give serialized values of its components, by component type, read as
- * JsonUtility reads them: {"fields": {"FTUENarrativeDialog": {"Animations": [...]}}}. Its
- * "absent" lists component types the prefab lacks, so GetComponent answers null for them and
- * the code adds its own: {"absent": ["PopupStateMachine"]}.
+ * JsonUtility reads them: {"fields": {"FTUENarrativeDialog": {"Animations": [...]}}}; a field of
+ * a GameObject or Component type (or an array or list of them) takes the objects at the child
+ * paths given ("." the object itself): {"fields": {"PokerView": {"SelectionCardAnchors":
+ * ["Anchors/0", "Anchors/1"]}}}. Its "absent" lists component types the prefab lacks, so
+ * GetComponent answers null for them and the code adds its own: {"absent": ["PopupStateMachine"]}.
  * A child's name may be a path. A component is named by its full or short type name. An event
  * (onClick, onValueChanged, onEndEdit or any UnityEvent field or property of a component on
  * that object) gets a persistent listener per entry: "Method" calls the nearest component, on
@@ -86,6 +88,7 @@ namespace UnityEngine
 						continue;
 					}
 					JsonFields.Fill(c, (JObject)p.Value);
+					SetReferences(go, c, (JObject)p.Value);
 				}
 			}
 			JArray absent = node["absent"] as JArray;
@@ -118,6 +121,70 @@ namespace UnityEngine
 			{
 				go.SetActive((bool)active);
 			}
+		}
+
+		/// <summary>
+		/// The fields of a GameObject or Component type (or arrays and lists of them), which
+		/// JsonUtility leaves alone, take the objects at the given child paths ("." the object).
+		/// </summary>
+		static void SetReferences(GameObject go, Component c, JObject values)
+		{
+			foreach (FieldInfo f in Serialization.Fields(c.GetType()))
+			{
+				JToken value;
+				if (!Serialization.IsSerialized(f) || !values.TryGetValue(f.Name, out value))
+				{
+					continue;
+				}
+				Type type = f.FieldType;
+				bool list = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>);
+				Type element = type.IsArray ? type.GetElementType() : list ? type.GetGenericArguments()[0] : type;
+				if (!typeof(Object).IsAssignableFrom(element))
+				{
+					continue;
+				}
+				JArray paths = value as JArray ?? new JArray(value);
+				Array found = Array.CreateInstance(element, paths.Count);
+				for (int i = 0; i < paths.Count; i++)
+				{
+					found.SetValue(Reference(go, (string)paths[i], element), i);
+				}
+				if (type.IsArray)
+				{
+					f.SetValue(c, found);
+				}
+				else if (list)
+				{
+					System.Collections.IList items = (System.Collections.IList)Activator.CreateInstance(type);
+					foreach (object item in found)
+					{
+						items.Add(item);
+					}
+					f.SetValue(c, items);
+				}
+				else
+				{
+					f.SetValue(c, found.Length > 0 ? found.GetValue(0) : null);
+				}
+			}
+		}
+
+		static object Reference(GameObject go, string path, Type type)
+		{
+			Transform t = string.IsNullOrEmpty(path) || path == "." ? go.transform : go.transform.Find(path);
+			if (t == null)
+			{
+				return null;
+			}
+			if (type == typeof(GameObject))
+			{
+				return t.gameObject;
+			}
+			if (type == typeof(RectTransform))
+			{
+				return Player.EnsureRectTransform(t.gameObject);
+			}
+			return typeof(Transform).IsAssignableFrom(type) ? t : (object)t.gameObject.GetComponent(type);
 		}
 
 		static void ResolveEvents(GameObject go, JObject node)
