@@ -31,17 +31,18 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// A fortress laid out like the first mission: a wave for each of its wave sets, on the
-		/// set's ground, each with MAX_WAVE_WIDTH slots; the units given (unit id, level,
+		/// A fortress of waves laid out like the first mission's (its wave sets' ground and wave
+		/// types, in turn), each with MAX_WAVE_WIDTH slots; the units given (unit id, level,
 		/// inventory id) fill the first slot of the waves in turn.
 		/// </summary>
-		public static JObject Fortress(IList<Tuple<string, int, string>> units)
+		public static JObject Fortress(int waveCount, IList<Tuple<string, int, string>> units)
 		{
 			JObject mission = GameData.Mission("1") ?? new JObject { ["WaveSets"] = new JArray(new JObject()) };
+			JArray waveSets = (JArray)mission["WaveSets"];
 			JArray waves = new JArray();
-			foreach (JToken waveSet in mission["WaveSets"])
+			for (int i = 0; i < waveCount; i++)
 			{
-				JToken waveDef = waveSet.SelectToken("availableWaveDefs[0]");
+				JToken waveDef = waveSets[i % waveSets.Count].SelectToken("availableWaveDefs[0]");
 				waves.Add(new JObject
 				{
 					["environmentchunkid"] = waveDef?["EnvironmentChunkId"] ?? string.Empty,
@@ -67,9 +68,12 @@ namespace GameServer
 			};
 		}
 
+		/// <summary>
+		/// An empty fortress with a wave for each of the first mission's wave sets.
+		/// </summary>
 		public static JObject DefaultFortress()
 		{
-			return Fortress(new List<Tuple<string, int, string>>());
+			return Fortress(GameData.Mission("1")?["WaveSets"]?.Count() ?? 1, new List<Tuple<string, int, string>>());
 		}
 
 		/// <summary>
@@ -98,7 +102,7 @@ namespace GameServer
 						["tsLastPlayed"] = Server.Now()
 					},
 					["pvpData"] = npc["pvpData"],
-					["fortress"] = Fortress(Enumerable.Repeat(Tuple.Create((string)npc["unitid"], unitLevel, string.Empty), waveCount).ToList())
+					["fortress"] = Fortress(waveCount, Enumerable.Repeat(Tuple.Create((string)npc["unitid"], unitLevel, string.Empty), waveCount).ToList())
 				});
 			}
 			return opponents;
