@@ -150,12 +150,34 @@ public static class Program
 		return true;
 	}
 
+	/// <summary>
+	/// False under a disabled Canvas, which draws nothing and takes no taps.
+	/// </summary>
+	static bool Drawn(GameObject go)
+	{
+		for (Transform t = go.transform; t != null; t = t.parent)
+		{
+			foreach (Component c in t.gameObject.GetComponents<Component>())
+			{
+				if (c is Canvas && !((Canvas)c).enabled)
+				{
+					return false;
+				}
+			}
+		}
+		return true;
+	}
+
 	static bool Clickable(GameObject go)
 	{
+		if (!Drawn(go))
+		{
+			return false;
+		}
 		foreach (Component c in go.GetComponents<Component>())
 		{
 			Selectable selectable = c as Selectable;
-			if (selectable != null && (!selectable.interactable || !selectable.enabled))
+			if (selectable != null && (!selectable.IsInteractable() || !selectable.enabled))
 			{
 				continue;
 			}
@@ -246,7 +268,7 @@ public static class Program
 	{
 		foreach (GameObject go in Player.ActiveObjects())
 		{
-			if (!go.activeInHierarchy)
+			if (!go.activeInHierarchy || !Drawn(go))
 			{
 				continue;
 			}
