@@ -198,14 +198,15 @@ public static class Program
 
 	static void Type(string name, string text)
 	{
-		GameObject go = Find(name, g => g.GetComponent<InputField>() != null || TextProperty(g) != null);
+		GameObject go = Find(name, g => g.GetComponents<InputField>().Length > 0 || TextProperty(g) != null);
 		if (go == null)
 		{
 			return;
 		}
-		InputField field = go.GetComponent<InputField>();
-		if (field != null)
+		InputField[] fields = go.GetComponents<InputField>();
+		if (fields.Length > 0)
 		{
+			InputField field = fields[0];
 			field.text = text;
 			field.onEndEdit.Invoke(text);
 		}
