@@ -46,7 +46,7 @@ namespace GameServer
 				{
 					["environmentchunkid"] = waveDef?["EnvironmentChunkId"] ?? string.Empty,
 					["wavetypeid"] = GameData.Wave((string)waveDef?["BattlefieldWaveDefId"])?["TypeID"] ?? string.Empty,
-					["enemyunits"] = new JArray(Enumerable.Range(0, MAX_WAVE_WIDTH).Select(slot => new JObject { ["unitid"] = null, ["unitlevel"] = null, ["inventoryid"] = null }))
+					["enemyunits"] = new JArray(Enumerable.Range(0, MAX_WAVE_WIDTH).Select(slot => new JObject { ["unitid"] = string.Empty, ["unitlevel"] = string.Empty, ["inventoryid"] = string.Empty }))
 				});
 			}
 			for (int i = 0; i < units.Count; i++)
