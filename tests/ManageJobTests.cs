@@ -169,4 +169,69 @@ public class ManageJobTests
 		Assert.NotNull(GameObject.Find("UI Container/OverlayUI/PremiumCurrencyStorePopup"));
 		Assert.Null(GameObject.Find("UI Container/OverlayUI/RewardPopup"));
 	}
+
+	/// <summary>
+	/// A unit of the save's inventory that no deck or fortress uses.
+	/// </summary>
+	static void AddSpareUnit(JObject save)
+	{
+		save["userData"]["inventory"]["Units"]["u13"] = new JObject { ["Id"] = "u13", ["unitId"] = "unit_scissors_t1", ["xp"] = 0 };
+		save["userData"]["inventory"]["nextUnitId"] = 14;
+	}
+
+	static GameStateMachine OpenManage()
+	{
+		GameStateMachine machine = (GameStateMachine)GameStateController.Instance.StateMachine;
+		GameStateController.Instance.ShowUnitManagement(Poker.Client.GameStates.UnitManagement.UnitManagementUI.States.Selector);
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.UnitManagement.UnitManagementState, 5f));
+		Player.Run(0.5f);
+		return machine;
+	}
+
+	/// <summary>
+	/// The first card of the all-units view that shows a unit matching the test.
+	/// </summary>
+	static GameObject Card(Func<PlayerUnitVO, bool> test)
+	{
+		return Player.ActiveObjects().FirstOrDefault(go => go.activeInHierarchy && go.GetComponent<Poker.Client.GameStates.UnitManagement.AllViewCardContainer>() != null && test(go.GetComponent<Poker.Client.GameStates.UnitManagement.AllViewCardContainer>().PlayerUnitVO));
+	}
+
+	[Fact]
+	public void Manage_ViewAllThenHome_MarksTheNewUnitsViewedOnTheServer()
+	{
+		StartReturningPlayer();
+		OpenManage();
+		Tap("ViewInventoryButton");
+		Assert.True(Player.Click(Card(unit => unit != null)));
+		Player.Run(0.5f);
+		Assert.NotNull(GameObject.Find("UI Container/OverlayUI/QuickViewPopup"));
+		Tap("QuickViewPopup/Content/ExitButton");
+		Tap("OverlayUI/Navigation/Buttons/Home");
+		Player.Run(1f);
+
+		Assert.IsNotType<Poker.Client.GameStates.UnitManagement.UnitManagementState>(GameStateController.Instance.StateMachine.CurrentState);
+		Assert.Contains(ServerSave()["userData"]["inventory"]["UnitHistoryVO"]["UnitHistory"].Children<JProperty>(), unit => (bool)unit.Value["ViewedUnitInfo"]);
+	}
+
+	[Fact]
+	public void Manage_SellASpareUnit_PaysCoins_AndTakesTheUnitFromTheServersInventory()
+	{
+		StartReturningPlayer(AddSpareUnit);
+		int coins = PlayerModel.Instance.SoftCurrency;
+		OpenManage();
+		Tap("ViewInventoryButton");
+		Tap("EditInventoryButtons/SellModeButton");
+		Assert.True(Player.Click(Card(unit => unit != null && unit.Id == "u13")));
+		Player.Run(0.5f);
+		Tap("SellModeButtons/SellButton");
+		// The unit is a promotion material: the sale waits for Continue.
+		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
+		Player.Run(2f);
+
+		Assert.Null(PlayerModel.Instance.Inventory.GetUnit("u13"));
+		Assert.True(PlayerModel.Instance.SoftCurrency > coins);
+		JObject saved = ServerSave();
+		Assert.Null(saved["userData"]["inventory"]["Units"]["u13"]);
+		Assert.Equal(PlayerModel.Instance.SoftCurrency, (int)saved["playerCurrency"]["softCurrency"]);
+	}
 }

@@ -1,8 +1,9 @@
 /*
  * A scroll view over a long list that keeps only a window of item views and reuses them. The
  * views are the content's children that are IFRGOptimizedScrollRectItem components, made up to
- * windowSize from itemPrefab when one is set. The window starts at CurrentIndex: cached view i
- * shows list index CurrentIndex + i, wrapping past the end of the list, and each view is handed
+ * windowSize (no more than the list has items) from itemPrefab when one is set. The window
+ * starts at CurrentIndex: cached view i shows list index CurrentIndex + i, wrapping past the
+ * end of the list, and each view is handed
  * with its index to onInitializeItem (the owner's initialize method, wired in the prefab); views
  * past the end of a list shorter than the window are hidden. CenterScrollerItem moves the window
  * so that an item's row sits in its middle (ForceRecenterIndex rows from the top when set).
@@ -59,27 +60,35 @@ namespace Core
 					}
 				}
 
-				while (itemPrefab != null && cachedItems.Count < windowSize)
-				{
-					GameObject go = ObjectManager.Instantiate(itemPrefab);
-					IFRGOptimizedScrollRectItem item = FindItem(go);
-
-					// A prefab without an item component cannot serve as a view.
-					if (item == null)
-					{
-						Logger.LogError("DALVEROOptimizedScrollRect - item prefab " + itemPrefab.name + " has no IFRGOptimizedScrollRectItem");
-						Destroy(go);
-						break;
-					}
-
-					go.transform.SetParent(content, false);
-					createdItems.Add(go);
-					cachedItems.Add(item);
-				}
 			}
 
 			currentIndex = startIndex;
 			UpdateWindow(count, true);
+		}
+
+		/// <summary>
+		/// Makes views from itemPrefab until the window holds windowSize of them, or as many as
+		/// the list has items.
+		/// </summary>
+		private void MakeViews(int count)
+		{
+			while (content != null && itemPrefab != null && cachedItems.Count < Mathf.Min(windowSize, count))
+			{
+				GameObject go = ObjectManager.Instantiate(itemPrefab);
+				IFRGOptimizedScrollRectItem item = FindItem(go);
+
+				// A prefab without an item component cannot serve as a view.
+				if (item == null)
+				{
+					Logger.LogError("DALVEROOptimizedScrollRect - item prefab " + itemPrefab.name + " has no IFRGOptimizedScrollRectItem");
+					Destroy(go);
+					break;
+				}
+
+				go.transform.SetParent(content, false);
+				createdItems.Add(go);
+				cachedItems.Add(item);
+			}
 		}
 
 		public void UpdateWindow()
@@ -105,6 +114,7 @@ namespace Core
 		{
 			itemCount = Mathf.Max(0, count);
 			currentIndex = itemCount == 0 ? 0 : ((currentIndex % itemCount) + itemCount) % itemCount;
+			MakeViews(itemCount);
 
 			for (int i = 0; i < cachedItems.Count; i++)
 			{

@@ -207,7 +207,7 @@ namespace UnityEngine
 					string spec = (string)call;
 					int dot = spec.LastIndexOf('.');
 					string method = dot < 0 ? spec : spec.Substring(dot + 1);
-					Component target = FindTarget(go, dot < 0 ? null : spec.Substring(0, dot), method);
+					Component target = FindTarget(go, dot < 0 ? null : spec.Substring(0, dot), method, Arity(unityEvent));
 					if (target == null)
 					{
 						Debug.LogError("Prefab data: no target for " + spec + " on " + Player.PathOf(go));
@@ -252,7 +252,20 @@ namespace UnityEngine
 			return null;
 		}
 
-		static Component FindTarget(GameObject go, string typeName, string method)
+		/// <summary>
+		/// The number of arguments the event passes (UnityEvent<T0, T1, T2> passes three).
+		/// </summary>
+		static int Arity(UnityEventBase unityEvent)
+		{
+			Type t = unityEvent.GetType();
+			while (t != null && !t.IsGenericType)
+			{
+				t = t.BaseType;
+			}
+			return t == null ? 1 : t.GetGenericArguments().Length;
+		}
+
+		static Component FindTarget(GameObject go, string typeName, string method, int argumentCount)
 		{
 			for (Transform t = go.transform; t != null; t = t.parent)
 			{
@@ -260,7 +273,7 @@ namespace UnityEngine
 				{
 					Type type = c.GetType();
 					bool typeMatches = typeName == null || type.Name == typeName || type.FullName == typeName;
-					if (typeMatches && UnityEventBase.FindMethod(type, method, 1) != null)
+					if (typeMatches && UnityEventBase.FindMethod(type, method, argumentCount) != null)
 					{
 						return c;
 					}

@@ -54,6 +54,7 @@ namespace Poker.Client.GameStates
 			this.cachedTransform = base.transform;
 			this.canvasGroup = this.cachedTransform.GetComponent<CanvasGroup>();
 			this.dropshipIconBundledImage = GameObjectUtils.FindChildComponent<BundledImage>(base.transform, "DropshipIcon");
+			backgroundBundledImage = GameObjectUtils.FindChildComponent<BundledImage>(transform,"ImageMask/Image");
 			// Each image that starts loading raises numBundledImagesToLoad, so
 			// OnBundledImageLoaded knows how many completions to wait for. An entry with both keys
 			// set waits for two.
@@ -69,7 +70,6 @@ namespace Poker.Client.GameStates
 			}
 			// The background is used without a null check, so every store prefab needs a
 			// BundledImage child at ImageMask/Image.
-			backgroundBundledImage = GameObjectUtils.FindChildComponent<BundledImage>(transform,"ImageMask/Image");
 			if (!string.IsNullOrEmpty(gachaDef.StoreBackgroundAssetKey))
 			{
 				this.numBundledImagesToLoad++;
