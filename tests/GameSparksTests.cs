@@ -1,8 +1,8 @@
 /*
  * Tests of the game's GameSparks API classes against the SDK and game-server stand-ins: a new
  * player's save from the player defaults, a recruit roll charged and kept by the server, a prize
- * box draw counted by the server, a unit upgrade applied on both sides, the handled error when
- * the upgrade would scrap a deck unit, a won battle credited and kept, a PvP match started,
+ * box draw counted by the server, a unit sold and a unit upgraded on both sides, the handled error
+ * when the upgrade would scrap a deck unit, a won battle credited and kept, a PvP match started,
  * spending and refilling energy, and the runtime refresh. Each test starts a fresh engine and run
  * folder, so the server starts a new player.
  */
@@ -133,6 +133,26 @@ public class GameSparksTests
 		GachaBox gachaBox = new GachaBox(JSONUtils.Json(box, "response"));
 		Assert.Equal(1, gachaBox.ClaimedCount);
 		Assert.Equal(1, gachaBox.FindGachaBoxItem(unitId).ClaimedCount);
+	}
+
+	[Fact]
+	public void SellUnits_PaysTheSellPrice_AndTheServerDropsTheUnits()
+	{
+		StartAndLoadPlayer();
+		PlayerUnitVO unit = PlayerModel.Instance.Inventory.GetUnit(RollOne());
+		int price = UnitManager.GetSellPrice(unit.PlayerUnitDef.SellCurveId, unit.Level, unit.PlayerUnitDef.Tier);
+
+		bool sold = false;
+		new GameSparksUnitManagementAPI().SellUnits(new StringList { unit.Id }, price, response => sold = true, null);
+		Assert.True(Player.RunUntil(() => sold, 5f));
+
+		Assert.Null(PlayerModel.Instance.Inventory.GetUnit(unit.Id));
+		Assert.Equal(1000 + price, PlayerModel.Instance.SoftCurrency);
+
+		LoadPlayer();
+
+		Assert.Null(PlayerModel.Instance.Inventory.GetUnit(unit.Id));
+		Assert.Equal(1000 + price, PlayerModel.Instance.SoftCurrency);
 	}
 
 	[Fact]
