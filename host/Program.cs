@@ -150,12 +150,34 @@ public static class Program
 		return true;
 	}
 
+	/// <summary>
+	/// False under a disabled Canvas, which draws nothing and takes no taps.
+	/// </summary>
+	static bool Drawn(GameObject go)
+	{
+		for (Transform t = go.transform; t != null; t = t.parent)
+		{
+			foreach (Component c in t.gameObject.GetComponents<Component>())
+			{
+				if (c is Canvas && !((Canvas)c).enabled)
+				{
+					return false;
+				}
+			}
+		}
+		return true;
+	}
+
 	static bool Clickable(GameObject go)
 	{
+		if (!Drawn(go))
+		{
+			return false;
+		}
 		foreach (Component c in go.GetComponents<Component>())
 		{
 			Selectable selectable = c as Selectable;
-			if (selectable != null && (!selectable.interactable || !selectable.enabled))
+			if (selectable != null && (!selectable.IsInteractable() || !selectable.enabled))
 			{
 				continue;
 			}
@@ -198,14 +220,15 @@ public static class Program
 
 	static void Type(string name, string text)
 	{
-		GameObject go = Find(name, g => g.GetComponent<InputField>() != null || TextProperty(g) != null);
+		GameObject go = Find(name, g => g.GetComponents<InputField>().Length > 0 || TextProperty(g) != null);
 		if (go == null)
 		{
 			return;
 		}
-		InputField field = go.GetComponent<InputField>();
-		if (field != null)
+		InputField[] fields = go.GetComponents<InputField>();
+		if (fields.Length > 0)
 		{
+			InputField field = fields[0];
 			field.text = text;
 			field.onEndEdit.Invoke(text);
 		}
@@ -246,7 +269,7 @@ public static class Program
 	{
 		foreach (GameObject go in Player.ActiveObjects())
 		{
-			if (!go.activeInHierarchy)
+			if (!go.activeInHierarchy || !Drawn(go))
 			{
 				continue;
 			}
