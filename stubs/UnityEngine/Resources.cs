@@ -157,7 +157,7 @@ namespace UnityEngine
 					return cached;
 				}
 			}
-			else if (Directory.Exists(basePath) && type.IsAssignableFrom(typeof(TextAsset)))
+			else if (Directory.Exists(basePath) && !File.Exists(basePath + PrefabData.Extension) && type.IsAssignableFrom(typeof(TextAsset)))
 			{
 				if (!cache.TryGetValue(key + "bundle", out cached))
 				{
