@@ -187,7 +187,19 @@ namespace UnityEngine
 				{
 					if (Serialization.IsSerialized(f))
 					{
-						f.SetValue(copy, Copy(f.GetValue(value), map, depth + 1));
+						// Like Unity's serializer, a list the constructor already made is refilled in place.
+						object copied = Copy(f.GetValue(value), map, depth + 1);
+						IList made = f.GetValue(copy) as IList;
+						if (made != null && copied != null && made.GetType() == copied.GetType() && !made.IsFixedSize)
+						{
+							made.Clear();
+							foreach (object item in (IList)copied)
+							{
+								made.Add(item);
+							}
+							continue;
+						}
+						f.SetValue(copy, copied);
 					}
 				}
 				return copy;

@@ -1,8 +1,9 @@
 /*
  * Stand-in for the Unity engine: filling an object's serialized fields from JSON by field
  * name, the way JsonUtility.FromJsonOverwrite does (used for `.asset.json` ScriptableObjects).
- * Object references are not read; enums take their number or their name. A value that does
- * not fit its field is logged and left out.
+ * Object references are read only in prefab data (ReferenceRoot set): a string names a child
+ * of the prefab by path. A list already in the field is refilled in place, as Unity does. Enums
+ * take their number or their name. A value that does not fit its field is logged and left out.
  */
 using System;
 using System.Runtime.CompilerServices;
@@ -15,6 +16,12 @@ namespace UnityEngine
 {
 	internal static class JsonFields
 	{
+		/// <summary>
+		/// The prefab whose children a string names in an object-reference field, while
+		/// PrefabData fills a component; null otherwise.
+		/// </summary>
+		internal static Transform ReferenceRoot;
+
 		public static void Fill(object target, JObject json)
 		{
 			foreach (FieldInfo f in Serialization.Fields(target.GetType()))
@@ -49,7 +56,13 @@ namespace UnityEngine
 			value = null;
 			if (typeof(Object).IsAssignableFrom(type))
 			{
-				return false;
+				if (ReferenceRoot == null || token.Type != JTokenType.String)
+				{
+					return false;
+				}
+				Transform child = ReferenceRoot.Find((string)token);
+				value = child == null ? null : type == typeof(GameObject) ? child.gameObject : type == typeof(Transform) ? child : (object)child.GetComponent(type);
+				return child != null;
 			}
 			if (token.Type == JTokenType.Null)
 			{
@@ -79,7 +92,17 @@ namespace UnityEngine
 					object v;
 					list.Add(Read(item, element, null, out v) ? v : (element.IsValueType ? Activator.CreateInstance(element) : null));
 				}
-				if (type.IsArray)
+				IList existingList = existing as IList;
+				if (!type.IsArray && existingList != null)
+				{
+					existingList.Clear();
+					foreach (object item in list)
+					{
+						existingList.Add(item);
+					}
+					value = existingList;
+				}
+				else if (type.IsArray)
 				{
 					Array result = Array.CreateInstance(element, list.Count);
 					list.CopyTo(result, 0);

@@ -11,7 +11,8 @@
  *       "onValueChanged": ["MoreUI.OnSoundToggled"]},
  *      {"name": "Panel/Title", "components": ["Text"], "text": "Settings", "active": false}]}
  * A node's "fields" give serialized values of its components, by component type, read as
- * JsonUtility reads them: {"fields": {"FTUENarrativeDialog": {"Animations": [...]}}}. Its
+ * JsonUtility reads them: {"fields": {"FTUENarrativeDialog": {"Animations": [...]}}}; a string in
+ * a reference field names a child by path from that node: {"PokerView": {"DeckAnchor": "Deck"}}. Its
  * "absent" lists component types the prefab lacks, so GetComponent answers null for them and
  * the code adds its own: {"absent": ["PopupStateMachine"]}.
  * A child's name may be a path. A component is named by its full or short type name. An event
@@ -85,7 +86,15 @@ namespace UnityEngine
 						Debug.LogError("Prefab data: no component " + p.Name + " for fields on " + Player.PathOf(go));
 						continue;
 					}
-					JsonFields.Fill(c, (JObject)p.Value);
+					JsonFields.ReferenceRoot = go.transform;
+					try
+					{
+						JsonFields.Fill(c, (JObject)p.Value);
+					}
+					finally
+					{
+						JsonFields.ReferenceRoot = null;
+					}
 				}
 			}
 			JArray absent = node["absent"] as JArray;
