@@ -6,11 +6,13 @@
  * sends and the state that follows it. A state entered by Play, or by SetTrigger naming its
  * trigger, sends its events to the animator's GameObject (as SendMessage) in the next frame's
  * animation step (after Update), then the following state is entered. An animator with no
- * controller set loads Resources "Animators/<its GameObject's name without (Clone)>"; a
- * `.asset.json` there reads, for example:
+ * controller set loads Resources "Animators/<its GameObject's name without the suffixes in
+ * parentheses added to it, such as (Clone)>"; a `.asset.json` there reads, for example:
  *   {"$type": "UnityEngine.RuntimeAnimatorController", "states": [
  *     {"name": "Enter", "trigger": "Off_Enter", "events": [{"function": "DispatchEvent",
  *      "stringParameter": "entered"}], "next": "Idle"}, {"name": "Idle"}]}
+ * The first state listed is the default state: it is entered each time the animator becomes
+ * active and enabled, as Unity's animator starts over on enable.
  */
 using System;
 using System.Collections.Generic;
@@ -105,6 +107,8 @@ namespace UnityEngine
 		[NonSerialized]
 		bool controllerLooked;
 		[NonSerialized]
+		bool playing;
+		[NonSerialized]
 		static readonly List<Animator> stepping = new List<Animator>();
 		RuntimeAnimatorController controller;
 
@@ -116,14 +120,32 @@ namespace UnityEngine
 				{
 					controllerLooked = true;
 					string name = gameObject.name;
-					while (name.EndsWith("(Clone)", StringComparison.Ordinal))
+					while (name.EndsWith(")", StringComparison.Ordinal) && name.LastIndexOf('(') > 0)
 					{
-						name = name.Substring(0, name.Length - "(Clone)".Length);
+						name = name.Substring(0, name.LastIndexOf('('));
 					}
 					controller = Resources.Load("Animators/" + name, typeof(RuntimeAnimatorController)) as RuntimeAnimatorController;
 				}
 				return controller;
 			}
+		}
+
+		/// <summary>
+		/// Called by Player as the animator's object turns active or inactive: entering the active
+		/// side starts the default state.
+		/// </summary>
+		internal void SyncActive(bool active)
+		{
+			active = active && enabled;
+			if (active && !playing)
+			{
+				RuntimeAnimatorController c = Controller;
+				if (c != null && c.states != null && c.states.Length > 0 && c.states[0] != null)
+				{
+					Enter(StringToHash(c.states[0].name));
+				}
+			}
+			playing = active;
 		}
 
 		void Enter(int stateHash)

@@ -420,6 +420,10 @@ namespace UnityEngine
 			{
 				Placeholders.FillReferences(component);
 			}
+			if (lifecycle && component is Animator)
+			{
+				((Animator)component).SyncActive(go.activeInHierarchy);
+			}
 			if (lifecycle && component is MonoBehaviour)
 			{
 				if (Placeholders.Filling)
@@ -472,6 +476,11 @@ namespace UnityEngine
 				{
 					Sync(b, go.activeInHierarchy);
 				}
+				Animator animator = c as Animator;
+				if (animator != null)
+				{
+					animator.SyncActive(go.activeInHierarchy);
+				}
 			}
 			foreach (Transform child in go.transform.children.ToArray())
 			{
@@ -485,6 +494,11 @@ namespace UnityEngine
 			if (b != null && !b.destroyed && b.gameObject != null)
 			{
 				Sync(b, b.gameObject.activeInHierarchy);
+			}
+			Animator animator = behaviour as Animator;
+			if (animator != null && animator.gameObject != null)
+			{
+				animator.SyncActive(animator.gameObject.activeInHierarchy);
 			}
 		}
 
