@@ -48,6 +48,16 @@ namespace Core
 			this.stateName = GetType().Name;
 		}
 
+		/// <summary>
+		/// Called by the machine just before OnEnter, so that a state whose OnEnter does not call
+		/// this base one can still Complete.
+		/// </summary>
+		internal void Attach(StateMachine<T> machine)
+		{
+			stateMachine = machine;
+			isComplete = false;
+		}
+
 		public virtual void OnEnter(string lastStateName, Hashtable lastStateData, StateMachine<T> stateMachine)
 		{
 			this.stateMachine = stateMachine;

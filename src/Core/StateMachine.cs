@@ -40,6 +40,7 @@ namespace Core
 			}
 			else
 			{
+				currentState.Attach(this);
 				currentState.OnEnter(lastState, lastStateData, this);
 			}
 		}
