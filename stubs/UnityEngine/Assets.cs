@@ -133,7 +133,7 @@ namespace UnityEngine
 			}
 		}
 
-		public Shader shader { get; set; }
+		public Shader shader { get; set; } = new Shader();
 		public Color color { get; set; } = Color.white;
 		public Texture mainTexture { get; set; }
 
