@@ -86,6 +86,9 @@ public class DataTests
 		Assert.IsType<MissionManifest>(AssetManager.GetObject("data_missionmanifest"));
 		Assert.IsType<FTUEManifest>(AssetManager.GetObject("data_ftue"));
 
+		UnitManager.Init(AssetManager.GetObject("data_unitmanifest"));
+		AlliedCommanderManager.LoadNPCAlliedCommanders();
+
 		AssetManager.UnloadAssets(proxy.LoadHandle);
 	}
 
@@ -179,7 +182,9 @@ public class DataTests
 				{
 					foreach (SpawnListEntryDef entry in MissionManager.GetSpawnListDef(spawnListId).SpawnListEntries)
 					{
-						Assert.NotNull(UnitManager.GetEnemyUnitDef(entry.UnitID));
+						EnemyUnitDef enemy = UnitManager.GetEnemyUnitDef(entry.UnitID);
+						Assert.NotNull(enemy);
+						Assert.True(string.IsNullOrEmpty(enemy.UnitDropId) || UnitManager.GetPlayerUnitDef(enemy.UnitDropId) != null, enemy.UnitDropId);
 						Assert.True(string.IsNullOrEmpty(entry.LootListID) || MissionManager.GetLootListDef(entry.LootListID) != null, entry.LootListID);
 					}
 				}

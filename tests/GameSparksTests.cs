@@ -1,9 +1,10 @@
 /*
  * Tests of the game's GameSparks API classes against the SDK and game-server stand-ins: a new
- * player's save from the player defaults, a recruit roll charged and kept by the server, a unit
- * upgrade applied on both sides, the handled error when the upgrade would scrap a deck unit, a
- * won battle credited and kept, spending and refilling energy, and the runtime refresh. Each test starts a fresh engine and run folder, so the server
- * starts a new player.
+ * player's save from the player defaults, a recruit roll charged and kept by the server, a prize
+ * box draw counted by the server, a unit upgrade applied on both sides, the handled error when
+ * the upgrade would scrap a deck unit, a won battle credited and kept, a PvP match started,
+ * spending and refilling energy, and the runtime refresh. Each test starts a fresh engine and run
+ * folder, so the server starts a new player.
  */
 using System;
 using System.IO;
@@ -110,6 +111,31 @@ public class GameSparksTests
 	}
 
 	[Fact]
+	public void GachaBox_DrawChargesThePriceAndTheServerCountsTheClaim()
+	{
+		StartAndLoadPlayer();
+		GameSparksGachaAPI gacha = new GameSparksGachaAPI();
+
+		JSONObject drawn = null;
+		string error = null;
+		gacha.RollGachaBox("gacha_box_event", json => drawn = json, failure => error = failure);
+		Assert.True(Player.RunUntil(() => drawn != null || error != null, 5f));
+		Assert.Null(error);
+
+		string unitId = drawn["unitId"].str;
+		Assert.Equal(unitId, PlayerModel.Instance.Inventory.GetUnit(drawn["uniqueUnitId"].str).UnitId);
+		Assert.Equal(30, PlayerModel.Instance.HardCurrency);
+
+		JSONObject box = null;
+		gacha.GetGachaBox("gacha_box_event", json => box = json, null);
+		Assert.True(Player.RunUntil(() => box != null, 5f));
+
+		GachaBox gachaBox = new GachaBox(JSONUtils.Json(box, "response"));
+		Assert.Equal(1, gachaBox.ClaimedCount);
+		Assert.Equal(1, gachaBox.FindGachaBoxItem(unitId).ClaimedCount);
+	}
+
+	[Fact]
 	public void UpgradeUnit_ScrapsTheMaterial_ChargesTheCost_AndSetsTheXP()
 	{
 		StartAndLoadPlayer();
@@ -174,6 +200,27 @@ public class GameSparksTests
 		Assert.Equal(1030, PlayerModel.Instance.SoftCurrency);
 		Assert.Equal("unit_paper_t1", PlayerModel.Instance.Inventory.GetUnit(capturedId).UnitId);
 		Assert.True(PlayerModel.Instance.IsMissionComplete(mission.Id));
+	}
+
+	[Fact]
+	public void PvPMatch_StartsABattleAgainstTheOpponentsFortress_ForItsEnergy()
+	{
+		StartAndLoadPlayer();
+		int pvpEnergy = PlayerModel.Instance.IntPvPEnergy;
+
+		PlayerProfile opponent = null;
+		MatchmakingManager.FindMatch(match => opponent = match, null, false);
+		Assert.True(Player.RunUntil(() => opponent != null, 5f));
+		Assert.NotNull(opponent.PvPData);
+
+		JSONObject response = null;
+		new GameSparksPvPAPI().StartPvPBattle((json, profile) => response = json, null);
+		Assert.True(Player.RunUntil(() => response != null, 5f));
+
+		MissionDef mission = new MissionDef(response["data"], true);
+		Assert.Equal(opponent.PvPData.WaveCount, mission.PregenWaves.Count);
+		Assert.NotNull(UnitManager.GetEnemyUnitDef(mission.BossEnemyUnitId));
+		Assert.Equal(pvpEnergy - opponent.PvPData.EnergyAttackCost, PlayerModel.Instance.IntPvPEnergy);
 	}
 
 	[Fact]

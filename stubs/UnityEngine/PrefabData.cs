@@ -11,10 +11,12 @@
  *       "onValueChanged": ["MoreUI.OnSoundToggled"]},
  *      {"name": "Panel/Title", "components": ["Text"], "text": "Settings", "active": false}]}
  * A node's "fields" give serialized values of its components, by component type, read as
- * JsonUtility reads them: {"fields": {"FTUENarrativeDialog": {"Animations": [...]}}}; a string in
- * a reference field names a child by path from that node: {"PokerView": {"DeckAnchor": "Deck"}}. Its
- * "absent" lists component types the prefab lacks, so GetComponent answers null for them and
- * the code adds its own: {"absent": ["PopupStateMachine"]}.
+ * JsonUtility reads them: {"fields": {"FTUENarrativeDialog": {"Animations": [...]}}}; a field of
+ * a GameObject or Component type (or an array or list of them) takes the objects at the child
+ * paths given ("." the object itself): {"fields": {"PokerView": {"SelectionCardAnchors":
+ * ["Anchors/0", "Anchors/1"]}}}, also inside a serializable object a field holds. Its "absent"
+ * lists component types the prefab lacks, so
+ * GetComponent answers null for them and the code adds its own: {"absent": ["PopupStateMachine"]}.
  * A child's name may be a path. A component is named by its full or short type name. An event
  * (onClick, onValueChanged, onEndEdit or any UnityEvent field or property of a component on
  * that object) gets a persistent listener per entry: "Method" calls the nearest component, on
@@ -86,15 +88,8 @@ namespace UnityEngine
 						Debug.LogError("Prefab data: no component " + p.Name + " for fields on " + Player.PathOf(go));
 						continue;
 					}
-					JsonFields.ReferenceRoot = go.transform;
-					try
-					{
-						JsonFields.Fill(c, (JObject)p.Value);
-					}
-					finally
-					{
-						JsonFields.ReferenceRoot = null;
-					}
+					JsonFields.Fill(c, (JObject)p.Value);
+					SetReferences(go, c, (JObject)p.Value);
 				}
 			}
 			JArray absent = node["absent"] as JArray;
@@ -127,6 +122,77 @@ namespace UnityEngine
 			{
 				go.SetActive((bool)active);
 			}
+		}
+
+		/// <summary>
+		/// The fields of a GameObject or Component type (or arrays and lists of them), which
+		/// JsonUtility leaves alone, take the objects at the given child paths ("." the object).
+		/// </summary>
+		static void SetReferences(GameObject go, object c, JObject values)
+		{
+			foreach (FieldInfo f in Serialization.Fields(c.GetType()))
+			{
+				JToken value;
+				if (!Serialization.IsSerialized(f) || !values.TryGetValue(f.Name, out value))
+				{
+					continue;
+				}
+				Type type = f.FieldType;
+				bool list = type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>);
+				Type element = type.IsArray ? type.GetElementType() : list ? type.GetGenericArguments()[0] : type;
+				if (!typeof(Object).IsAssignableFrom(element))
+				{
+					// A plain serializable object in the field takes its own references.
+					if (value is JObject && f.GetValue(c) != null && !type.IsValueType)
+					{
+						SetReferences(go, f.GetValue(c), (JObject)value);
+					}
+					continue;
+				}
+				JArray paths = value as JArray ?? new JArray(value);
+				Array found = Array.CreateInstance(element, paths.Count);
+				for (int i = 0; i < paths.Count; i++)
+				{
+					found.SetValue(Reference(go, (string)paths[i], element), i);
+				}
+				if (type.IsArray)
+				{
+					f.SetValue(c, found);
+				}
+				else if (list)
+				{
+					// A list already in the field is refilled in place, as JsonFields does.
+					System.Collections.IList items = (System.Collections.IList)f.GetValue(c) ?? (System.Collections.IList)Activator.CreateInstance(type);
+					items.Clear();
+					foreach (object item in found)
+					{
+						items.Add(item);
+					}
+					f.SetValue(c, items);
+				}
+				else
+				{
+					f.SetValue(c, found.Length > 0 ? found.GetValue(0) : null);
+				}
+			}
+		}
+
+		static object Reference(GameObject go, string path, Type type)
+		{
+			Transform t = string.IsNullOrEmpty(path) || path == "." ? go.transform : go.transform.Find(path);
+			if (t == null)
+			{
+				return null;
+			}
+			if (type == typeof(GameObject))
+			{
+				return t.gameObject;
+			}
+			if (type == typeof(RectTransform))
+			{
+				return Player.EnsureRectTransform(t.gameObject);
+			}
+			return typeof(Transform).IsAssignableFrom(type) ? t : (object)t.gameObject.GetComponent(type);
 		}
 
 		static void ResolveEvents(GameObject go, JObject node)
