@@ -14,7 +14,8 @@
  * JsonUtility reads them: {"fields": {"FTUENarrativeDialog": {"Animations": [...]}}}; a field of
  * a GameObject or Component type (or an array or list of them) takes the objects at the child
  * paths given ("." the object itself): {"fields": {"PokerView": {"SelectionCardAnchors":
- * ["Anchors/0", "Anchors/1"]}}}. Its "absent" lists component types the prefab lacks, so
+ * ["Anchors/0", "Anchors/1"]}}}, also inside a serializable object a field holds. Its "absent"
+ * lists component types the prefab lacks, so
  * GetComponent answers null for them and the code adds its own: {"absent": ["PopupStateMachine"]}.
  * A child's name may be a path. A component is named by its full or short type name. An event
  * (onClick, onValueChanged, onEndEdit or any UnityEvent field or property of a component on
@@ -127,7 +128,7 @@ namespace UnityEngine
 		/// The fields of a GameObject or Component type (or arrays and lists of them), which
 		/// JsonUtility leaves alone, take the objects at the given child paths ("." the object).
 		/// </summary>
-		static void SetReferences(GameObject go, Component c, JObject values)
+		static void SetReferences(GameObject go, object c, JObject values)
 		{
 			foreach (FieldInfo f in Serialization.Fields(c.GetType()))
 			{
@@ -141,6 +142,11 @@ namespace UnityEngine
 				Type element = type.IsArray ? type.GetElementType() : list ? type.GetGenericArguments()[0] : type;
 				if (!typeof(Object).IsAssignableFrom(element))
 				{
+					// A plain serializable object in the field takes its own references.
+					if (value is JObject && f.GetValue(c) != null && !type.IsValueType)
+					{
+						SetReferences(go, f.GetValue(c), (JObject)value);
+					}
 					continue;
 				}
 				JArray paths = value as JArray ?? new JArray(value);
@@ -155,7 +161,9 @@ namespace UnityEngine
 				}
 				else if (list)
 				{
-					System.Collections.IList items = (System.Collections.IList)Activator.CreateInstance(type);
+					// A list already in the field is refilled in place, as JsonFields does.
+					System.Collections.IList items = (System.Collections.IList)f.GetValue(c) ?? (System.Collections.IList)Activator.CreateInstance(type);
+					items.Clear();
 					foreach (object item in found)
 					{
 						items.Add(item);
