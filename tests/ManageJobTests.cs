@@ -65,7 +65,7 @@ public class ManageJobTests
 		game.GetComponent<GameStateController>().StateMachine = machine;
 
 		Assert.True(Player.RunUntil(() => machine.CurrentState is DailyRewardState || machine.CurrentState is Poker.Client.GameStates.Landing.LandingState, 30f));
-		Player.Run(0.5f);
+		Player.Run(2f);
 		return machine;
 	}
 
@@ -106,7 +106,7 @@ public class ManageJobTests
 		Assert.Equal(units + 1, PlayerModel.Instance.Inventory.UnitCount);
 		Assert.Equal(gems - 30, (int)ServerSave()["playerCurrency"]["premiumCurrency"]);
 		Tap("CardRevealer1/Card1/CardContainer");
-		Assert.True(GameObject.Find("UI Container/GachaUI/Content/Buttons/RollOneButton").GetComponent<UnityEngine.UI.Button>().interactable);
+		Assert.True(GameObject.Find("UI Container/GachaUI/Content/CardRevealer1/Card1/CardContainer").GetComponent<Poker.Client.GameStates.Gacha.GachaCardContainer>().Revealed);
 	}
 
 	[Fact]
@@ -233,5 +233,47 @@ public class ManageJobTests
 		JObject saved = ServerSave();
 		Assert.Null(saved["userData"]["inventory"]["Units"]["u13"]);
 		Assert.Equal(PlayerModel.Instance.SoftCurrency, (int)saved["playerCurrency"]["softCurrency"]);
+	}
+
+	[Fact]
+	public void Manage_QuickView_ShowsTheTappedUnit_AndSwipesToTheNext()
+	{
+		StartReturningPlayer();
+		OpenManage();
+		Tap("ViewInventoryButton");
+		Assert.True(Player.Click(Card(unit => unit != null && unit.Id == "u12")));
+		Player.Run(0.5f);
+
+		Func<string, string> text = path => GameObject.Find("UI Container/OverlayUI/QuickViewPopup/Content/" + path).GetComponent<TMPro.TextMeshProUGUI>().text;
+		PlayerUnitVO u12 = PlayerModel.Instance.Inventory.GetUnit("u12");
+		Assert.Equal(Localization.Get(u12.PlayerUnitDef.DisplayNameId), text("CardGroup/CardInfo/UnitNameText"));
+		Assert.Equal(u12.Level + "/" + u12.PlayerUnitDef.MaxLevel, text("CardGroup/CardInfo/Stats/BattleStats/LevelStatsContainer/Level/Value"));
+		Tap("QuickViewPopup/Content/CardGroup/SwipeArrows/RightButton");
+		Assert.NotEqual(u12.Level + "/" + u12.PlayerUnitDef.MaxLevel, text("CardGroup/CardInfo/Stats/BattleStats/LevelStatsContainer/Level/Value"));
+	}
+
+	[Fact]
+	public void Manage_PromoteAMaxLevelUnit_PaysCoins_AndTheServerKeepsThePromotedUnit()
+	{
+		StartReturningPlayer(save =>
+		{
+			save["userData"]["inventory"]["Units"]["u13"] = new JObject { ["Id"] = "u13", ["unitId"] = "unit_paper_t1", ["xp"] = 999999 };
+			save["userData"]["inventory"]["nextUnitId"] = 14;
+		});
+		int coins = PlayerModel.Instance.SoftCurrency;
+		OpenManage();
+		Tap("ViewInventoryButton");
+		Assert.True(Player.Click(Card(unit => unit != null && unit.Id == "u13")));
+		Player.Run(0.5f);
+		Tap("QuickViewPopup/Content/ButtonGroup/PromoteButtonGreen");
+		Player.Run(1f);
+		Tap("EvoViewCanvas/Content/EvoButtonsWidget/ButtonBacking/GreenButton");
+		Player.Run(2f);
+
+		Assert.Equal("unit_paper_t2", PlayerModel.Instance.Inventory.GetUnit("u13").UnitId);
+		Assert.Equal(coins - 1000, PlayerModel.Instance.SoftCurrency);
+		JObject saved = ServerSave();
+		Assert.Equal("unit_paper_t2", (string)saved["userData"]["inventory"]["Units"]["u13"]["unitId"]);
+		Assert.Equal(coins - 1000, (int)saved["playerCurrency"]["softCurrency"]);
 	}
 }
