@@ -1,0 +1,122 @@
+/*
+ * The PvP, revive, tutorial and gate jobs through the game's own code: the scene is made as
+ * host/Program.cs makes it, the player's taps go to the buttons the screens show, and each job's
+ * effect is read back from the game's state, the player model and the server stand-in's save.
+ */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Core;
+using GameServer;
+using Newtonsoft.Json.Linq;
+using Poker.Client.Analytics;
+using Poker.Client.GameStates;
+using Poker.Client.UI;
+using Poker.Shared.DataModel;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class PvpJobTests
+{
+	static string ResourcesRoot()
+	{
+		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+		{
+			string candidate = Path.Combine(dir.FullName, "src", "Resources");
+			if (Directory.Exists(candidate))
+			{
+				return candidate;
+			}
+		}
+		throw new DirectoryNotFoundException("src/Resources");
+	}
+
+	/// <summary>
+	/// Boots the scene for a player whose save the given edit shapes, until stop holds.
+	/// </summary>
+	static GameStateMachine Start(Action<JObject> editSave, Func<GameStateMachine, bool> stop)
+	{
+		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		Player.Init(ResourcesRoot(), Path.Combine(Path.GetTempPath(), "pvp-tests-" + Guid.NewGuid().ToString("N")));
+		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
+		editSave(save.Root);
+		save.Save();
+
+		new GameObject("LoggerConfig", typeof(LoggerConfig));
+		new GameObject("MonoBehaviourProxy", typeof(MonoBehaviourProxy));
+		new GameObject("Download", typeof(Download));
+		new GameObject("InternetReachabilityVerifier", typeof(InternetReachabilityVerifier));
+		new GameObject("SwrveComponent", typeof(SwrveComponent));
+		new GameObject("HelpShiftGO", typeof(HelpShiftGO));
+		new GameObject("Analytics", typeof(Analytics));
+		GameObject container = new GameObject("UI Container", typeof(UIContainer));
+		new GameObject("UICamera", typeof(Camera)).transform.SetParent(container.transform);
+		GameObject game = new GameObject("GameStateController", typeof(GameStateController));
+		GameStateMachine machine = game.AddComponent<GameStateMachine>();
+		game.GetComponent<GameStateController>().StateMachine = machine;
+
+		Assert.True(Player.RunUntil(() => stop(machine), 30f));
+		Player.Run(0.5f);
+		return machine;
+	}
+
+	/// <summary>
+	/// A returning player (tutorial skipped) whose fortress holds one unit in each of two waves,
+	/// booted to the landing screen (or the daily reward over it).
+	/// </summary>
+	static GameStateMachine StartWithFortress(Action<JObject> editSave = null)
+	{
+		return Start(save =>
+		{
+			save["ftueData"]["completedEvents"] = new JArray("FTUE_SKIPPED");
+			save["pvpFortress"] = PvPEvents.Fortress(2, new List<Tuple<string, int, string>> { Tuple.Create("unit_rock_t1", 1, "u2"), Tuple.Create("unit_paper_t1", 1, "u1") });
+			if (editSave != null)
+			{
+				editSave(save);
+			}
+		}, machine => machine.CurrentState is DailyRewardState || machine.CurrentState is Poker.Client.GameStates.Landing.LandingState);
+	}
+
+	static void Tap(string name)
+	{
+		GameObject target = Player.ActiveObjects().LastOrDefault(go => go.activeInHierarchy && Player.PathOf(go).EndsWith(name));
+		Assert.True(Player.Click(target), "no active " + name);
+		Player.Run(0.5f);
+	}
+
+	static JObject ServerSave()
+	{
+		return PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier).Root;
+	}
+
+	[Fact]
+	public void Invade_FindsAnOpponent_SkipCostsCoins_AndGoSpendsPvPEnergyIntoTheBattle()
+	{
+		GameStateMachine machine = StartWithFortress();
+		Tap("CheckInButton");
+		Tap("CheckInButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Landing.LandingState, 5f));
+		Player.Run(1f);
+
+		Tap("InvadeButtons/InvadeButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f), machine.CurrentState.GetType().Name);
+		Player.Run(1f);
+		string first = GameObject.Find("UI Container/PvPPregameUI/Content/OpponentView/Content/NameWidget/NameValue").GetComponent<TMPro.TextMeshProUGUI>().text;
+		Assert.False(string.IsNullOrEmpty(first));
+
+		int coins = PlayerModel.Instance.SoftCurrency;
+		Tap("TopUIWidget/Shuffle");
+		Player.Run(1f);
+		Assert.Equal(coins - 1000, PlayerModel.Instance.SoftCurrency);
+		Assert.Equal(coins - 1000, (int)ServerSave()["playerCurrency"]["softCurrency"]);
+
+		float energy = (float)ServerSave()["userData"]["lastServerPvPEnergyValue"];
+		Tap("InvadeButtonContainer/InvadeButton");
+		Assert.True(Player.RunUntil(() => GameObject.Find("UI Container/BattleUI") != null, 10f));
+		Assert.Equal(energy - 1, (float)ServerSave()["userData"]["lastServerPvPEnergyValue"]);
+	}
+}
