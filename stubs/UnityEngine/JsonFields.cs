@@ -1,8 +1,9 @@
 /*
  * Stand-in for the Unity engine: filling an object's serialized fields from JSON by field
  * name, the way JsonUtility.FromJsonOverwrite does (used for `.asset.json` ScriptableObjects).
- * Object references are not read; enums take their number or their name. A value that does
- * not fit its field is logged and left out.
+ * Object references are not read; a list already in the field is refilled in place, as Unity
+ * does; enums take their number or their name. A value that does not fit its field is logged and
+ * left out.
  */
 using System;
 using System.Runtime.CompilerServices;
@@ -79,7 +80,17 @@ namespace UnityEngine
 					object v;
 					list.Add(Read(item, element, null, out v) ? v : (element.IsValueType ? Activator.CreateInstance(element) : null));
 				}
-				if (type.IsArray)
+				IList existingList = existing as IList;
+				if (!type.IsArray && existingList != null)
+				{
+					existingList.Clear();
+					foreach (object item in list)
+					{
+						existingList.Add(item);
+					}
+					value = existingList;
+				}
+				else if (type.IsArray)
 				{
 					Array result = Array.CreateInstance(element, list.Count);
 					list.CopyTo(result, 0);
