@@ -17,6 +17,7 @@ using Poker.Client.GameStates;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [Collection("Engine")]
@@ -275,5 +276,22 @@ public class ManageJobTests
 		JObject saved = ServerSave();
 		Assert.Equal("unit_paper_t2", (string)saved["userData"]["inventory"]["Units"]["u13"]["unitId"]);
 		Assert.Equal(coins - 1000, (int)saved["playerCurrency"]["softCurrency"]);
+	}
+
+	[Fact]
+	public void Manage_RenameADeck_TheServerKeepsTheName()
+	{
+		StartReturningPlayer();
+		OpenManage();
+		Tap("EditDeckButton");
+		Player.Run(1f);
+		Tap("DeckInfo/EditDeckNameButton");
+		InputField field = GameObject.Find("UI Container/OverlayUI/EditDeckNamePopup/Content/NameField").GetComponent<InputField>();
+		field.text = "Alpha";
+		field.onEndEdit.Invoke("Alpha");
+		Tap("EditDeckNamePopup/Content/ButtonsWidget/DoneButton");
+		Player.Run(1f);
+
+		Assert.Contains(ServerSave()["userData"]["companies"].Children(), company => (string)company["name"] == "Alpha");
 	}
 }
