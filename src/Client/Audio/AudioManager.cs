@@ -153,7 +153,7 @@ namespace Poker.Client.Audio
 				{
 					completeCallback();
 				}
-			}, false);
+			});
 		}
 
 		public static void PlayAudio(string audioId)
