@@ -1,0 +1,231 @@
+/*
+ * The mission and battle jobs through the game's own code, as a returning player (tutorial done)
+ * reaches them from the landing screen: the scene is made as host/Program.cs makes it, the
+ * player's taps go to the buttons the screens show, and each job's effect is read back from the
+ * state machines, the player model and the save the game-server stand-in keeps.
+ */
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Core;
+using GameServer;
+using Newtonsoft.Json.Linq;
+using Poker.Client.Analytics;
+using Poker.Client.GameStates;
+using Poker.Client.GameStates.AlliedCommanderSelect;
+using Poker.Client.GameStates.Autoplay;
+using Poker.Client.GameStates.Battle;
+using Poker.Client.GameStates.Landing;
+using Poker.Client.GameStates.MissionSelect;
+using Poker.Client.GameStates.PostGame;
+using Poker.Client.GameStates.TeamSelect;
+using Poker.Client.UI;
+using Poker.Shared.DataModel;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class BattleJobTests
+{
+	static string ResourcesRoot()
+	{
+		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
+		{
+			string candidate = Path.Combine(dir.FullName, "src", "Resources");
+			if (Directory.Exists(candidate))
+			{
+				return candidate;
+			}
+		}
+		throw new DirectoryNotFoundException("src/Resources");
+	}
+
+	/// <summary>
+	/// Boots the scene for a player whose save says the tutorial was skipped, closes the daily
+	/// reward and whatever pops over the landing screen, and opens mission select.
+	/// </summary>
+	static GameStateMachine StartAtMissionSelect(Action<JObject> editSave = null)
+	{
+		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		Player.Init(ResourcesRoot(), Path.Combine(Path.GetTempPath(), "battle-tests-" + Guid.NewGuid().ToString("N")));
+		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
+		save.Root["ftueData"]["completedEvents"] = new JArray("FTUE_SKIPPED");
+		if (editSave != null)
+		{
+			editSave(save.Root);
+		}
+		save.Save();
+
+		new GameObject("LoggerConfig", typeof(LoggerConfig));
+		new GameObject("MonoBehaviourProxy", typeof(MonoBehaviourProxy));
+		new GameObject("Download", typeof(Download));
+		new GameObject("InternetReachabilityVerifier", typeof(InternetReachabilityVerifier));
+		new GameObject("SwrveComponent", typeof(SwrveComponent));
+		new GameObject("HelpShiftGO", typeof(HelpShiftGO));
+		new GameObject("Analytics", typeof(Analytics));
+		GameObject container = new GameObject("UI Container", typeof(UIContainer));
+		new GameObject("UICamera", typeof(Camera)).transform.SetParent(container.transform);
+		GameObject game = new GameObject("GameStateController", typeof(GameStateController));
+		GameStateMachine machine = game.AddComponent<GameStateMachine>();
+		game.GetComponent<GameStateController>().StateMachine = machine;
+
+		Assert.True(Player.RunUntil(() => machine.CurrentState is DailyRewardState || machine.CurrentState is LandingState, 30f));
+		Player.Run(0.5f);
+		while (!(machine.CurrentState is LandingState) && Find("DailyRewardUI/Content/CheckInButton") != null)
+		{
+			Tap("DailyRewardUI/Content/CheckInButton");
+		}
+		Assert.True(Player.RunUntil(() => machine.CurrentState is LandingState, 5f));
+		ClosePopups();
+		Tap("MissionsButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is MissionSelectState, 5f));
+		return machine;
+	}
+
+	/// <summary>
+	/// A returning player past level 3 (allies, the battle's close button) who has won mission 1
+	/// (autoplay).
+	/// </summary>
+	static void Veteran(JObject save)
+	{
+		save["userData"]["xp"] = 300;
+		save["userData"]["missionSetProgressions"] = JArray.Parse("[{\"MissionSetId\": \"1\", \"AllMissionsComplete\": false, \"CompletedMissions\": [\"1\"], \"AttemptedMissions\": [\"1\"], \"ChipMasteryData\": []}]");
+	}
+
+	/// <summary>
+	/// Closes the offers and news that pop over the screens (the starter pack past level 3, the
+	/// news shown again when a popup above it closes).
+	/// </summary>
+	static void ClosePopups()
+	{
+		foreach (string close in new[] { "StarterPackPopup/Content/CloseButton", "MOTDPopup/Content/TitleBar/CloseButton" })
+		{
+			if (Find(close) != null)
+			{
+				Tap(close);
+			}
+		}
+	}
+
+	static GameObject Find(string name)
+	{
+		return Player.ActiveObjects().LastOrDefault(go => go.activeInHierarchy && Player.PathOf(go).EndsWith(name));
+	}
+
+	/// <summary>
+	/// A tap on the active object whose path ends with name, then half a second of frames.
+	/// </summary>
+	static void Tap(string name)
+	{
+		Assert.True(Player.Click(Find(name)), "no active " + name);
+		Player.Run(0.5f);
+	}
+
+	static void TapMission(string missionId)
+	{
+		MissionScrollItem row = UnityEngine.Object.FindObjectsOfType<MissionScrollItem>().First(item => item.MissionDef.Id == missionId);
+		Assert.True(Player.Click(row.transform.Find("Content").gameObject));
+		Player.Run(0.5f);
+	}
+
+	/// <summary>
+	/// The battlefield's advance is timed by the wall clock (AdvanceBattlefieldState), so frames
+	/// run until the condition holds or 20 real seconds pass.
+	/// </summary>
+	static bool RunUntilReal(Func<bool> done)
+	{
+		Stopwatch watch = Stopwatch.StartNew();
+		while (!done() && watch.Elapsed.TotalSeconds < 20)
+		{
+			Player.Run(0.1f);
+		}
+		return done();
+	}
+
+	static State<BattleController> BattleStep()
+	{
+		BattleController controller = BattleController.Instance;
+		return controller == null ? null : (State<BattleController>)typeof(StateMachine<BattleController>).GetField("currentState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller.GetComponent<BattleStateMachine>());
+	}
+
+	[Fact]
+	public void Missions_ShowTheSetsMissions_AndAMissionOpensTheModePopup()
+	{
+		StartAtMissionSelect();
+
+		Assert.Equal(new[] { "1", "2", "3" }, UnityEngine.Object.FindObjectsOfType<MissionScrollItem>().Select(item => item.MissionDef.Id).OrderBy(id => id));
+		TapMission("2");
+
+		Assert.NotNull(Find("MissionModeSelectPopup/Content/AutoActive/BattleGreen"));
+		Assert.Equal("Forest Road", Find("MissionModeSelectPopup/Content/MissionInfo/Content/TitleContainer/Title").GetComponent<TMPro.TextMeshProUGUI>().text);
+	}
+
+	[Fact]
+	public void Play_BeforeAlliesUnlock_SpendsTheEnergy_AndTheBattleDealsAfterTheBet()
+	{
+		GameStateMachine machine = StartAtMissionSelect();
+		int energy = PlayerModel.Instance.IntEnergy;
+		TapMission("2");
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
+
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
+		Assert.Equal(energy - 3, PlayerModel.Instance.IntEnergy);
+		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+
+		Tap("BattleUI/BetPanel_NoBet/DealButtonContainer/Button");
+		Assert.True(RunUntilReal(() => BattleStep() is PlayerSelectCardsBattleState));
+		Assert.Equal(3, BattleController.Instance.BattleModel.PokerModel.SelectionCards.Count);
+	}
+
+	[Fact]
+	public void Play_WithAlliesUnlocked_ChoosesAnAlly_ThenADeck_AndTheBattleLoads()
+	{
+		GameStateMachine machine = StartAtMissionSelect(Veteran);
+		TapMission("1");
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is AlliedCommanderSelectState, 5f));
+
+		Tap("AlliedCommanderSelectUI/Content/ScrollView/Content/Ally1");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is TeamSelectState, 5f));
+		ClosePopups();
+		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
+
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
+		Assert.NotNull(BattleController.Instance.BattleInfo.AlliedCommander);
+	}
+
+	[Fact]
+	public void Quit_FromTheBattle_AfterConfirming_ReturnsToTheLandingScreen()
+	{
+		GameStateMachine machine = StartAtMissionSelect(Veteran);
+		TapMission("1");
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is AlliedCommanderSelectState, 5f));
+		Tap("Ally1");
+		ClosePopups();
+		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
+		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+
+		Tap("BattleUI/TopPanel/LeftButtonsGroup/CloseButton");
+		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
+
+		Assert.True(Player.RunUntil(() => machine.CurrentState is LandingState, 10f));
+	}
+
+	[Fact]
+	public void Autoplay_ShowsTheResult_ThenThePostGame_AndContinueReturnsToMissions()
+	{
+		GameStateMachine machine = StartAtMissionSelect(Veteran);
+		TapMission("1");
+		Tap("MissionModeSelectPopup/Content/AutoActive/AutoYellow");
+
+		Assert.True(Player.RunUntil(() => machine.CurrentState is AutoplayState, 10f));
+		Assert.True(Player.RunUntil(() => machine.CurrentState is PostGameState, 10f));
+		Tap("PostGameUI/Content/ButtonsWidget/Content/ContinueButton");
+
+		Assert.True(Player.RunUntil(() => machine.CurrentState is MissionSelectState, 10f));
+	}
+}
