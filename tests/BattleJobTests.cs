@@ -49,7 +49,18 @@ public class BattleJobTests
 	/// </summary>
 	static GameStateMachine StartAtMissionSelect(Action<JObject> editSave = null)
 	{
+		// As in a new process: bundle loads, pooled objects and the battle screen's listeners to the
+		// boost and skill managers that an earlier test's scene left are forgotten (all are static).
 		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		((IDictionary)typeof(ObjectManager).GetField("pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		((IDictionary)typeof(ObjectManager).GetField("pooledObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		foreach (Type manager in new[] { typeof(Poker.Shared.Managers.BoostManager), typeof(Poker.Shared.Managers.SkillManager) })
+		{
+			foreach (FieldInfo listeners in manager.GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+			{
+				listeners.SetValue(null, null);
+			}
+		}
 		Player.Init(ResourcesRoot(), Path.Combine(Path.GetTempPath(), "battle-tests-" + Guid.NewGuid().ToString("N")));
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
 		save.Root["ftueData"]["completedEvents"] = new JArray("FTUE_SKIPPED");
