@@ -81,6 +81,20 @@ public class PvpJobTests
 		}, machine => machine.CurrentState is DailyRewardState || machine.CurrentState is Poker.Client.GameStates.Landing.LandingState);
 	}
 
+	/// <summary>
+	/// Past the daily reward (check in, then close it) to the landing screen.
+	/// </summary>
+	static void ToLanding(GameStateMachine machine)
+	{
+		for (int i = 0; i < 4 && !(machine.CurrentState is Poker.Client.GameStates.Landing.LandingState); i++)
+		{
+			Tap("DailyRewardUI/Content/CheckInButton");
+			Player.Run(1f);
+		}
+		Assert.IsType<Poker.Client.GameStates.Landing.LandingState>(machine.CurrentState);
+		Player.Run(1f);
+	}
+
 	static void Tap(string name)
 	{
 		GameObject target = Player.ActiveObjects().LastOrDefault(go => go.activeInHierarchy && Player.PathOf(go).EndsWith(name));
@@ -97,10 +111,7 @@ public class PvpJobTests
 	public void Invade_FindsAnOpponent_SkipCostsCoins_AndGoSpendsPvPEnergyIntoTheBattle()
 	{
 		GameStateMachine machine = StartWithFortress();
-		Tap("CheckInButton");
-		Tap("CheckInButton");
-		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Landing.LandingState, 5f));
-		Player.Run(1f);
+		ToLanding(machine);
 
 		Tap("InvadeButtons/InvadeButton");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f), machine.CurrentState.GetType().Name);
@@ -118,5 +129,24 @@ public class PvpJobTests
 		Tap("InvadeButtonContainer/InvadeButton");
 		Assert.True(Player.RunUntil(() => GameObject.Find("UI Container/BattleUI") != null, 10f));
 		Assert.Equal(energy - 1, (float)ServerSave()["userData"]["lastServerPvPEnergyValue"]);
+	}
+
+	[Fact]
+	public void Leaderboard_AnEndedEventsReward_IsClaimedIntoTheInbox()
+	{
+		GameStateMachine machine = StartWithFortress(save => save["pvpEvent"] = new JObject { ["id"] = "pvp_20200106", ["expiration"] = 1578873600, ["score"] = 250 });
+		ToLanding(machine);
+
+		Tap("IconButtonsWidget/LeaderboardButton");
+		Assert.True(Player.RunUntil(() => GameObject.Find("UI Container/OverlayUI/PvPEventCompletePopup") != null, 5f));
+		Assert.IsType<Poker.Client.GameStates.Leaderboard.LeaderboardState>(machine.CurrentState);
+		Tap("PvPEventCompletePopup/Content/ClaimRewardButton");
+		Player.Run(1f);
+
+		JObject saved = ServerSave();
+		Assert.Equal(JTokenType.Null, saved["pvpEventEnded"].Type);
+		Assert.Contains(saved["messages"], message => (string)message["type"] == "pvpEventReward");
+		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Social.InboxState, 5f));
 	}
 }
