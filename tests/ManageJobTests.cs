@@ -294,4 +294,34 @@ public class ManageJobTests
 
 		Assert.Contains(ServerSave()["userData"]["companies"].Children(), company => (string)company["name"] == "Alpha");
 	}
+
+	[Fact]
+	public void Recruit_PrizeBox_RollClaimsAPrize_AndResetRefillsTheBox()
+	{
+		GameStateMachine machine = StartReturningPlayer(save => save["playerCurrency"]["premiumCurrency"] = 200);
+		GameStateController.Instance.ShowRecruit();
+		Assert.True(Player.RunUntil(() => machine.CurrentState is GachaStoreState, 5f));
+		Player.Run(0.5f);
+		Tap("gacha_storefront_box");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is GachaBoxState, 5f));
+		Player.Run(0.5f);
+		Tap("GachaButtonsWidget/Button1");
+		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Gacha.GachaState, 5f));
+		Assert.Equal(180, PlayerModel.Instance.HardCurrency);
+		Assert.Equal(180, (int)ServerSave()["playerCurrency"]["premiumCurrency"]);
+
+		machine.PopState();
+		Assert.True(Player.RunUntil(() => machine.CurrentState is GachaBoxState, 5f));
+		Player.Run(1f);
+		Func<string> claimed = () => Player.ActiveObjects().Where(go => Player.PathOf(go).EndsWith("Content/Value") && Player.PathOf(go).Contains("/Slot")).Sum(go => int.Parse(go.GetComponent<TMPro.TextMeshProUGUI>().text.Split('/')[0])).ToString();
+		Assert.Equal("1", claimed());
+		Tap("GachaButtonsWidget/Button2");
+		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
+		Player.Run(2f);
+
+		Assert.Equal(130, PlayerModel.Instance.HardCurrency);
+		Assert.Equal(130, (int)ServerSave()["playerCurrency"]["premiumCurrency"]);
+		Assert.Equal("0", claimed());
+	}
 }
