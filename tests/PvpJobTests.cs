@@ -59,7 +59,7 @@ public class PvpJobTests
 		GameStateMachine machine = game.AddComponent<GameStateMachine>();
 		game.GetComponent<GameStateController>().StateMachine = machine;
 
-		Assert.True(Player.RunUntil(() => stop(machine), 30f));
+		Assert.True(Player.RunUntil(() => stop(machine), 30f), "in " + machine.CurrentState);
 		Player.Run(0.5f);
 		return machine;
 	}
@@ -148,5 +148,20 @@ public class PvpJobTests
 		Assert.Contains(saved["messages"], message => (string)message["type"] == "pvpEventReward");
 		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Social.InboxState, 5f));
+	}
+
+	[Fact]
+	public void ABannedPlayer_GetsTheBannedScreen_WithItsHelpButton()
+	{
+		GameStateMachine machine = Start(save =>
+		{
+			save["ftueData"]["completedEvents"] = new JArray("FTUE_SKIPPED");
+			save["userStatus"] = "banned";
+		}, m => m.CurrentState is Poker.Client.GameStates.Banned.BannedState || m.CurrentState is Poker.Client.GameStates.Landing.LandingState || m.CurrentState is DailyRewardState);
+
+		Assert.IsType<Poker.Client.GameStates.Banned.BannedState>(machine.CurrentState);
+		Assert.Null(GameObject.Find("UI Container/OverlayUI/Navigation/Buttons/Home"));
+		Tap("BannedUI/Content/HelpButton");
+		Assert.IsType<Poker.Client.GameStates.Banned.BannedState>(machine.CurrentState);
 	}
 }

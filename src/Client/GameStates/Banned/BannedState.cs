@@ -15,6 +15,12 @@ namespace Poker.Client.GameStates.Banned
 		{
 		}
 
+		public override void OnInitialize (string lastStateName, System.Collections.Hashtable lastStateData, Core.StateMachine<GameStateController> stateMachine)
+		{
+			base.OnInitialize (lastStateName, lastStateData, stateMachine);
+			OnInitializeComplete();
+		}
+
 		public override void OnEnter (string lastStateName, System.Collections.Hashtable lastStateData, Core.StateMachine<GameStateController> stateMachine)
 		{
 			base.OnEnter (lastStateName, lastStateData, stateMachine);
