@@ -164,4 +164,19 @@ public class PvpJobTests
 		Tap("BannedUI/Content/HelpButton");
 		Assert.IsType<Poker.Client.GameStates.Banned.BannedState>(machine.CurrentState);
 	}
+
+	[Fact]
+	public void PlatformButton_OpensTheGooglePlayGamesPopup_AndCloseDismissesIt()
+	{
+		GameStateMachine machine = StartWithFortress();
+		ToLanding(machine);
+
+		Tap("IconButtonsWidget/PlatformButton");
+		Assert.True(Player.RunUntil(() => GameObject.Find("UI Container/OverlayUI/GooglePlayPlatformPopup") != null, 2f));
+		Tap("GooglePlayPlatformPopup/Content/CloseButton");
+		Player.Run(1f);
+
+		Assert.Null(GameObject.Find("UI Container/OverlayUI/GooglePlayPlatformPopup"));
+		Assert.IsType<Poker.Client.GameStates.Landing.LandingState>(machine.CurrentState);
+	}
 }
