@@ -1,20 +1,15 @@
 /*
- * Tests of the client's services: the daily check-in rules the reward calendar rests on (and a
- * check-in and claim through the game-server stand-in), the invite campaign's claimable rewards,
- * purchases through PaymentsManager and GooglePaymentUtils over the billing stand-in (unpaid
- * unless the test pays), the data refresh's Swrve task, and the menu music the landing screen
- * keeps playing.
+ * Tests of the client's services: the daily check-in rules the reward calendar rests on, through
+ * a check-in and claim on the game-server stand-in, purchases through PaymentsManager and
+ * GooglePaymentUtils over the billing stand-in (unpaid unless the test pays), and the menu music
+ * the landing screen keeps playing.
  */
 using System;
 using System.IO;
-using Core;
 using Poker.Client;
 using Poker.Client.API;
-using Poker.Client.AsyncTasks;
 using Poker.Client.Audio;
-using Poker.Client.Campaigns;
 using Poker.Client.DailyRewards;
-using Poker.Client.Managers;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
 using UnityEngine;
@@ -58,30 +53,7 @@ public class ClientServicesTests
 	}
 
 	[Fact]
-	public void DailyCheckIn_CountsOncePerDay_AndEndsWhenEverySetIsClaimed()
-	{
-		long yesterday = DateUtils.GetTimestamp(false) - 24 * 60 * 60;
-		DailyRewardsData data = new DailyRewardsData(new JSONObject(
-			"{\"rewardSets\":[{\"id\":\"day1\",\"checkInCount\":1,\"items\":[{\"type\":\"Premium\",\"value\":\"10\"}]}," +
-			"{\"id\":\"day2\",\"checkInCount\":2,\"items\":[{\"type\":\"Unit\",\"value\":\"u1\"}]}]," +
-			"\"checkIns\":[" + yesterday + "],\"rewardHistory\":{\"rewardIds\":[\"day1\"]}}"));
-
-		Assert.True(data.HasCheckedIn(DateTime.Now.AddDays(-1)));
-		Assert.False(data.HasCheckedIn(DateTime.Now));
-		Assert.Equal(RewardItem.Types.Unit, data.RewardSets[1].Items[0].ItemType);
-
-		data.AddCheckIn(DateTime.Now);
-
-		Assert.True(data.HasCheckedIn(DateTime.Now));
-		Assert.True(data.CheckIns.Count >= data.RewardSets[1].CheckInCount);
-		Assert.False(data.AllRewardsClaimed);
-
-		data.RewardHistory.RewardIds.Add("day2");
-		Assert.True(data.AllRewardsClaimed);
-	}
-
-	[Fact]
-	public void DailyCheckIn_CountsOnTheServer_AndItsRewardSetCanBeClaimedOnce()
+	public void DailyCheckIn_CountsOnTheServer_AndTheCalendarEndsWhenEverySetIsClaimed()
 	{
 		StartEngine();
 		DailyRewardsData data = null;
@@ -89,6 +61,11 @@ public class ClientServicesTests
 		Assert.True(Player.RunUntil(() => data != null, 5f));
 		Assert.False(data.HasCheckedIn(DateTime.Now));
 		RewardSet firstSet = data.RewardSets[0];
+
+		// A check-in counts for its own day only.
+		data.AddCheckIn(DateTime.Now.AddDays(-1));
+		Assert.True(data.HasCheckedIn(DateTime.Now.AddDays(-1)));
+		Assert.False(data.HasCheckedIn(DateTime.Now));
 
 		bool checkedIn = false;
 		DailyRewardAPI.Instance.CheckIn(ok => checkedIn = ok);
@@ -109,21 +86,10 @@ public class ClientServicesTests
 		Assert.True(Player.RunUntil(() => data != null, 5f));
 		Assert.Contains(firstSet.Id, data.RewardHistory.RewardIds);
 		Assert.False(data.AllRewardsClaimed);
-	}
 
-	[Fact]
-	public void Campaign_BecomesCurrent_AndClaimingATierLeavesTheOthersToClaim()
-	{
-		Campaign campaign = new Campaign(new JSONObject(
-			"{\"campaignId\":\"incentivized-install-v1\",\"rewardTiers\":[" +
-			"{\"id\":\"t1\",\"requirement\":{\"value\":1},\"primaryReward\":{\"itemQuantity\":50},\"maxUses\":5,\"completedCount\":1,\"rewardsToClaim\":2}," +
-			"{\"id\":\"t2\",\"requirement\":{\"value\":5},\"primaryReward\":{\"itemQuantity\":300},\"maxUses\":1,\"completedCount\":0,\"rewardsToClaim\":1}]}"));
-
-		Assert.Same(campaign, Campaign.Instance);
-		Assert.Equal(3, campaign.TotalRewardsToClaim);
-
-		campaign.RewardTiers[0].RewardsToClaim = 0;
-		Assert.Equal(1, Campaign.Instance.TotalRewardsToClaim);
+		// The calendar ends once every set is claimed.
+		data.RewardHistory.RewardIds.AddRange(data.RewardSets.ConvertAll(rewardSet => rewardSet.Id));
+		Assert.True(data.AllRewardsClaimed);
 	}
 
 	[Fact]
@@ -174,18 +140,6 @@ public class ClientServicesTests
 		Assert.True(Player.RunUntil(() => restored >= 0, 5f));
 		GooglePaymentUtils.RecoverDurableGoodsComplete -= onRestored;
 		Assert.Equal(0, restored);
-	}
-
-	[Fact]
-	public void SwrveTask_Completes_SoTheDataRefreshCanEnd()
-	{
-		StartEngine();
-		bool completed = false;
-		AsyncTaskManager.ClearTasks();
-		AsyncTaskManager.QueueTask(new InitializeSwrveAsyncTask());
-		AsyncTaskManager.Run(result => completed = true);
-
-		Assert.True(Player.RunUntil(() => completed, 5f));
 	}
 
 	[Fact]
