@@ -3,8 +3,6 @@
  * through the SDKs, LoadingState and the data refresh to the tutorial's first step.
  */
 using System;
-using System.Collections;
-using System.Reflection;
 using System.IO;
 using Core;
 using Poker.Client.Analytics;
@@ -34,9 +32,6 @@ public class BootTests
 	[Fact]
 	public void Start_BootsANewPlayer_ThroughTheDataRefresh_ToTheTutorialsFirstStep()
 	{
-		// As in a new process: bundle loads that an earlier test's scene left unfinished are
-		// forgotten (the asset manager keeps them in a static map, and the boot would wait on them).
-		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		Player.Init(ResourcesRoot(), Path.Combine(Path.GetTempPath(), "boot-tests-" + Guid.NewGuid().ToString("N")));
 		new GameObject("LoggerConfig", typeof(LoggerConfig));
 		new GameObject("MonoBehaviourProxy", typeof(MonoBehaviourProxy));

@@ -133,5 +133,9 @@ public class ClientUiTests
 
 		Assert.True(Player.Click(ui.transform.Find("Navigation/BackButton").gameObject));
 		Assert.True(back);
+
+		// The screen stays up until the rows' image loads are done, so no bundle load is left
+		// waiting in AssetManager's static map for the next test.
+		Player.Run(1f);
 	}
 }
