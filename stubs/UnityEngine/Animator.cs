@@ -313,7 +313,7 @@ namespace UnityEngine
 
 		public void ResetTrigger(string name)
 		{
-			parameters[StringToHash(name)] = false;
+			ResetTrigger(StringToHash(name));
 		}
 
 		public void ResetTrigger(int id)
@@ -323,7 +323,7 @@ namespace UnityEngine
 
 		public void SetBool(string name, bool value)
 		{
-			parameters[StringToHash(name)] = value;
+			SetBool(StringToHash(name), value);
 		}
 
 		public void SetBool(int id, bool value)
@@ -338,13 +338,12 @@ namespace UnityEngine
 
 		public bool GetBool(int id)
 		{
-			object v;
-			return parameters.TryGetValue(id, out v) && v is bool && (bool)v;
+			return GetParameter<bool>(id);
 		}
 
 		public void SetInteger(string name, int value)
 		{
-			parameters[StringToHash(name)] = value;
+			SetInteger(StringToHash(name), value);
 		}
 
 		public void SetInteger(int id, int value)
@@ -359,13 +358,12 @@ namespace UnityEngine
 
 		public int GetInteger(int id)
 		{
-			object v;
-			return parameters.TryGetValue(id, out v) && v is int ? (int)v : 0;
+			return GetParameter<int>(id);
 		}
 
 		public void SetFloat(string name, float value)
 		{
-			parameters[StringToHash(name)] = value;
+			SetFloat(StringToHash(name), value);
 		}
 
 		public void SetFloat(int id, float value)
@@ -380,8 +378,16 @@ namespace UnityEngine
 
 		public float GetFloat(int id)
 		{
+			return GetParameter<float>(id);
+		}
+
+		/// <summary>
+		/// A parameter's value, or the type's default when it is unset or of another type.
+		/// </summary>
+		T GetParameter<T>(int id)
+		{
 			object v;
-			return parameters.TryGetValue(id, out v) && v is float ? (float)v : 0f;
+			return parameters.TryGetValue(id, out v) && v is T ? (T)v : default(T);
 		}
 
 		public void Update(float deltaTime)
