@@ -47,18 +47,7 @@ namespace UnityEngine
 
 		static void BuildNode(GameObject go, JObject node)
 		{
-			JArray children = node["children"] as JArray;
-			if (children != null)
-			{
-				foreach (JObject child in children)
-				{
-					Transform t = go.transform.Find((string)child["name"] ?? "Child");
-					if (t != null)
-					{
-						BuildNode(t.gameObject, child);
-					}
-				}
-			}
+			VisitChildren(go, node, BuildNode);
 			JArray components = node["components"] as JArray;
 			if (components != null)
 			{
@@ -224,6 +213,14 @@ namespace UnityEngine
 					unityEvent.AddPersistent(target, method);
 				}
 			}
+			VisitChildren(go, node, ResolveEvents);
+		}
+
+		/// <summary>
+		/// Calls visit on each child the node lists that the object has under the same name.
+		/// </summary>
+		static void VisitChildren(GameObject go, JObject node, Action<GameObject, JObject> visit)
+		{
 			JArray children = node["children"] as JArray;
 			if (children != null)
 			{
@@ -232,7 +229,7 @@ namespace UnityEngine
 					Transform t = go.transform.Find((string)child["name"] ?? "Child");
 					if (t != null)
 					{
-						ResolveEvents(t.gameObject, child);
+						visit(t.gameObject, child);
 					}
 				}
 			}
