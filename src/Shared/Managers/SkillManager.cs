@@ -351,22 +351,22 @@ namespace Poker.Shared.Managers
 
             if (skillEffectVisualFxDefMap != null)
             {
-                skillEffectVisualFxDefMap.Clear();
+                skillEffectVisualFxDefMap = null;
             }
 
             if (skillEffectDefMap != null)
             {
-                skillEffectDefMap.Clear();
+                skillEffectDefMap = null;
             }
 
             if (skillTriggerCriteriaMap != null)
             {
-                skillTriggerCriteriaMap.Clear();
+                skillTriggerCriteriaMap = null;
             }
 
             if (skillEffectTargetCriteriaMap != null)
             {
-                skillEffectTargetCriteriaMap.Clear();
+                skillEffectTargetCriteriaMap = null;
             }
 
             // Models are dropped from the lists without their Deactivate being called and without
