@@ -326,7 +326,7 @@ namespace Poker.Shared.Managers
 
             if (skillAnnounceDefMap != null)
             {
-                skillAnnounceDefMap.Clear();
+                skillAnnounceDefMap = null;
             }
 
             if (skillEffectClassMap != null)
