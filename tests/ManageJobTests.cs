@@ -14,6 +14,7 @@ using GameServer;
 using Newtonsoft.Json.Linq;
 using Poker.Client.Analytics;
 using Poker.Client.GameStates;
+using Poker.Client.GameStates.Overlay;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
 using UnityEngine;
@@ -323,5 +324,24 @@ public class ManageJobTests
 		Assert.Equal(130, PlayerModel.Instance.HardCurrency);
 		Assert.Equal(130, (int)ServerSave()["playerCurrency"]["premiumCurrency"]);
 		Assert.Equal("0", claimed());
+	}
+
+	[Fact]
+	public void StarterPack_OfferedToALevelThreePlayer_PurchaseThroughUnpaidBillingGrantsNothing()
+	{
+		StartReturningPlayer(save => save["userData"]["xp"] = 1000);
+		int gems = PlayerModel.Instance.HardCurrency;
+		Assert.True(PlayerModel.Instance.AutopopStarterPack);
+
+		OverlayUI.Instance.ShowStarterPackPopup();
+		Player.Run(1f);
+		Assert.NotNull(GameObject.Find("UI Container/OverlayUI/StarterPackPopup"));
+		Tap("StarterPackPopup/Content/StarterPackItem/Button1");
+		Player.Run(1f);
+
+		Assert.Equal(gems, PlayerModel.Instance.HardCurrency);
+		Assert.Equal(gems, (int)ServerSave()["playerCurrency"]["premiumCurrency"]);
+		Assert.True(PlayerModel.Instance.StarterPackAvailable);
+		Assert.Null(GameObject.Find("UI Container/OverlayUI/RewardPopup"));
 	}
 }
