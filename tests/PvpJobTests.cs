@@ -179,4 +179,22 @@ public class PvpJobTests
 		Assert.Null(GameObject.Find("UI Container/OverlayUI/GooglePlayPlatformPopup"));
 		Assert.IsType<Poker.Client.GameStates.Landing.LandingState>(machine.CurrentState);
 	}
+
+	[Fact]
+	public void AFailedRequest_OffersRetryTwice_ThenOnlyClose()
+	{
+		StartWithFortress();
+		// Go with no match held on the server: it answers with an error no caller handles.
+		Poker.Client.API.PvPAPI.Instance.StartPvPBattle((response, profile) => { }, failure => { });
+		Player.Run(1f);
+
+		Func<string> label = () => Player.ActiveObjects().Last(go => Player.PathOf(go).EndsWith("NetworkErrorCanvas/InfoWidget/Button/Text")).GetComponent<TMPro.TextMeshProUGUI>().text;
+		Assert.Equal("Retry", label());
+		Tap("NetworkErrorCanvas/InfoWidget/Button");
+		Player.Run(1f);
+		Assert.Equal("Retry", label());
+		Tap("NetworkErrorCanvas/InfoWidget/Button");
+		Player.Run(1f);
+		Assert.Equal("Close", label());
+	}
 }
