@@ -239,4 +239,32 @@ public class BattleJobTests
 
 		Assert.True(Player.RunUntil(() => machine.CurrentState is MissionSelectState, 10f));
 	}
+
+	[Fact]
+	public void Redeal_DuringTheCardChoice_IsPaidInBattleChips_AndDealsAgain()
+	{
+		GameStateMachine machine = StartAtMissionSelect(Veteran);
+		TapMission("1");
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is AlliedCommanderSelectState, 5f));
+		Tap("Ally1");
+		ClosePopups();
+		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
+		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+		PokerModel poker = BattleController.Instance.BattleModel.PokerModel;
+		int chips = poker.ChipCount;
+
+		Tap("BattleUI/BetPanel/BetMoreContainer/Button");
+		Tap("BattleUI/BetPanel/DealButtonContainer/Button");
+		Assert.True(RunUntilReal(() => BattleStep() is PlayerSelectCardsBattleState));
+		Assert.Equal(chips - poker.CurrentBet, poker.ChipCount);
+		int left = poker.ChipCount;
+		Assert.True(Player.RunUntil(() => Find("BattleUI/BottomPanel/BoostButton03").GetComponent<UnityEngine.UI.Button>().interactable, 5f));
+
+		Tap("BattleUI/BottomPanel/BoostButton03");
+		Assert.True(RunUntilReal(() => poker.ChipCount == left - 15 && BattleStep() is BetState));
+		Tap("BattleUI/BetPanel/DealButtonContainer/Button");
+		Assert.True(RunUntilReal(() => BattleStep() is PlayerSelectCardsBattleState));
+		Assert.Equal(3, poker.SelectionCards.Count);
+	}
 }
