@@ -331,10 +331,14 @@ public class ManageJobTests
 	{
 		StartReturningPlayer(save => save["userData"]["xp"] = 1000);
 		int gems = PlayerModel.Instance.HardCurrency;
-		Assert.True(PlayerModel.Instance.AutopopStarterPack);
+		Assert.True(PlayerModel.Instance.StarterPackAvailableAndRequirementMet);
 
-		OverlayUI.Instance.ShowStarterPackPopup();
-		Player.Run(1f);
+		// The landing screen pops the offer once a day; otherwise it is shown as the landing does.
+		if (GameObject.Find("UI Container/OverlayUI/StarterPackPopup") == null)
+		{
+			OverlayUI.Instance.ShowStarterPackPopup();
+			Player.Run(1f);
+		}
 		Assert.NotNull(GameObject.Find("UI Container/OverlayUI/StarterPackPopup"));
 		Tap("StarterPackPopup/Content/StarterPackItem/Button1");
 		Player.Run(1f);
