@@ -197,4 +197,13 @@ public class PvpJobTests
 		Player.Run(1f);
 		Assert.Equal("Close", label());
 	}
+
+	[Fact]
+	public void AfterTheTutorialsManageSteps_TheLandingScreenRegistersTheDeviceForPush()
+	{
+		GameStateMachine machine = StartWithFortress(save => save["ftueData"]["completedEvents"] = new JArray("FTUE_SKIPPED", "MANAGE", "FTUE_RETURN_HOME_FROM_MANAGE", "FTUE_ENTER_MISSION_SELECT_FROM_MANAGE"));
+		ToLanding(machine);
+
+		Assert.Equal("gcm-" + SystemInfo.deviceUniqueIdentifier, (string)ServerSave()["pushRegistrations"][0]["pushId"]);
+	}
 }

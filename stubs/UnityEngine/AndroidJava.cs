@@ -2,7 +2,8 @@
  * Stand-in for the Unity engine: AndroidJavaObject and AndroidJavaClass with no Java behind
  * them. Static fields and calls answer plainly: Build.VERSION.SDK_INT is 24, an object-typed
  * answer is another such stand-in object (so chains of calls go through), anything else is
- * the type's default; void calls do nothing.
+ * the type's default; void calls do nothing, but for the game's push plugin's register, which
+ * answers with a registration id.
  */
 using System;
 
@@ -54,6 +55,12 @@ namespace UnityEngine
 
 		public void CallStatic(string methodName, params object[] args)
 		{
+			// The game's push plugin registers the device at once and answers the object it names
+			// with a registration id, as the plugin's UnitySendMessage would.
+			if (className == "com.dalvero.android.gcm.DALVEROGcmPlugin" && methodName == "register")
+			{
+				GameObject.Find((string)args[1]).SendMessage("OnRegistrationSuccess", "gcm-" + SystemInfo.deviceUniqueIdentifier);
+			}
 		}
 
 		public T CallStatic<T>(string methodName, params object[] args)
