@@ -32,7 +32,8 @@ namespace GameServer
 
 		/// <summary>
 		/// A fortress of waves laid out like the first mission's (its wave sets' ground and wave
-		/// types, in turn), each with MAX_WAVE_WIDTH slots; the units given (unit id, level,
+		/// types, in turn), each with MAX_WAVE_WIDTH - 1 slots (the most units a wave of that width
+		/// lays out); the units given (unit id, level,
 		/// inventory id) fill the first slot of the waves in turn.
 		/// </summary>
 		public static JObject Fortress(int waveCount, IList<Tuple<string, int, string>> units)
@@ -47,7 +48,7 @@ namespace GameServer
 				{
 					["environmentchunkid"] = waveDef?["EnvironmentChunkId"] ?? string.Empty,
 					["wavetypeid"] = GameData.Wave((string)waveDef?["BattlefieldWaveDefId"])?["TypeID"] ?? string.Empty,
-					["enemyunits"] = new JArray(Enumerable.Range(0, MAX_WAVE_WIDTH).Select(slot => new JObject { ["unitid"] = string.Empty, ["unitlevel"] = string.Empty, ["inventoryid"] = string.Empty }))
+					["enemyunits"] = new JArray(Enumerable.Range(0, MAX_WAVE_WIDTH - 1).Select(slot => new JObject { ["unitid"] = string.Empty, ["unitlevel"] = string.Empty, ["inventoryid"] = string.Empty }))
 				});
 			}
 			for (int i = 0; i < units.Count; i++)
