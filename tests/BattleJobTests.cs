@@ -267,4 +267,42 @@ public class BattleJobTests
 		Assert.True(RunUntilReal(() => BattleStep() is PlayerSelectCardsBattleState));
 		Assert.Equal(3, poker.SelectionCards.Count);
 	}
+
+	/// <summary>
+	/// A person's drag of a selection card onto the hand: once the cards take touches, the card's
+	/// touch tracker reports the hold, the drag carries the card over the drop target, and the
+	/// tracker reports the release.
+	/// </summary>
+	static void DragSelectionCard(int index)
+	{
+		CardView view = BattleController.Instance.PokerView.GetCardView(BattleController.Instance.BattleModel.PokerModel.SelectionCards[index], false);
+		Assert.True(Player.RunUntil(() => view.CardDragDrop.AllEnabled, 5f), "the cards take no touches");
+		TouchTracker tracker = view.GetComponent<TouchTracker>();
+		typeof(CardDragDrop).GetMethod("OnHeld", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view.CardDragDrop, new object[] { tracker, Vector2.zero });
+		Bounds target = (Bounds)typeof(CardDragDrop).GetField("targetBounds", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view.CardDragDrop);
+		typeof(CardDragDrop).GetField("destinationPosition", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(view.CardDragDrop, target.center);
+		Assert.True(Player.RunUntil(() => view.CardDragDrop.OverTarget, 2f), "the card never reached the drop target");
+		typeof(CardDragDrop).GetMethod("OnDragReleased", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view.CardDragDrop, new object[] { tracker, Vector2.zero });
+		Player.Run(1f);
+	}
+
+	[Fact]
+	public void ThreeCardsChosen_FormTheHand_ThatAttacksTheEnemies()
+	{
+		GameStateMachine machine = StartAtMissionSelect();
+		TapMission("1");
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
+		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+		BattlefieldModel battlefield = BattleController.Instance.BattleModel.BattlefieldModel;
+		float enemyHP = battlefield.AllEnemyUnits.Sum(enemy => (float)enemy.HP);
+
+		Tap("BattleUI/BetPanel_NoBet/DealButtonContainer/Button");
+		for (int pick = 0; pick < 3; pick++)
+		{
+			Assert.True(RunUntilReal(() => BattleStep() is PlayerSelectCardsBattleState));
+			DragSelectionCard(0);
+		}
+
+		Assert.True(RunUntilReal(() => battlefield.AllEnemyUnits.Sum(enemy => (float)enemy.HP) < enemyHP));
+	}
 }
