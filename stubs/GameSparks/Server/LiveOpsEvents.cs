@@ -53,9 +53,9 @@ namespace GameServer
 			return new JObject
 			{
 				["campaignId"] = request["campaignId"],
-				["subjectStringId"] = string.Empty,
-				["messageStringId"] = string.Empty,
-				["inviteLink"] = string.Empty,
+				["subjectStringId"] = "friend_invite_subject",
+				["messageStringId"] = "friend_invite_message",
+				["inviteLink"] = "https://www.studio.example/invite/" + player.Id,
 				["rewardTiers"] = new JArray(),
 				["a2u"] = new JObject { ["campaigns"] = new JArray(completed.Select(id => new JObject { ["campaignId"] = id, ["completed"] = true })) }
 			};
