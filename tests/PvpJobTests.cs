@@ -179,4 +179,31 @@ public class PvpJobTests
 		Assert.Null(GameObject.Find("UI Container/OverlayUI/GooglePlayPlatformPopup"));
 		Assert.IsType<Poker.Client.GameStates.Landing.LandingState>(machine.CurrentState);
 	}
+
+	[Fact]
+	public void AFailedRequest_OffersRetryTwice_ThenOnlyClose()
+	{
+		StartWithFortress();
+		// Go with no match held on the server: it answers with an error no caller handles.
+		Poker.Client.API.PvPAPI.Instance.StartPvPBattle((response, profile) => { }, failure => { });
+		Player.Run(1f);
+
+		Func<string> label = () => Player.ActiveObjects().Last(go => Player.PathOf(go).EndsWith("NetworkErrorCanvas/InfoWidget/Button/Text")).GetComponent<TMPro.TextMeshProUGUI>().text;
+		Assert.Equal("Retry", label());
+		Tap("NetworkErrorCanvas/InfoWidget/Button");
+		Player.Run(1f);
+		Assert.Equal("Retry", label());
+		Tap("NetworkErrorCanvas/InfoWidget/Button");
+		Player.Run(1f);
+		Assert.Equal("Close", label());
+	}
+
+	[Fact]
+	public void AfterTheTutorialsManageSteps_TheLandingScreenRegistersTheDeviceForPush()
+	{
+		GameStateMachine machine = StartWithFortress(save => save["ftueData"]["completedEvents"] = new JArray("FTUE_SKIPPED", "MANAGE", "FTUE_RETURN_HOME_FROM_MANAGE", "FTUE_ENTER_MISSION_SELECT_FROM_MANAGE"));
+		ToLanding(machine);
+
+		Assert.Equal("gcm-" + SystemInfo.deviceUniqueIdentifier, (string)ServerSave()["pushRegistrations"][0]["pushId"]);
+	}
 }
