@@ -4,7 +4,8 @@
  * then taps the screens' buttons as a person would and checks what the player and the server
  * keep: the daily check-in's reward arriving in the inbox and paid out there, the news popup's
  * call to action, finding and inviting an ally, accepting an invite and removing the ally, the
- * invite-friends screen, the More screen's music toggle and purchase restore, and a deep link.
+ * invite-friends screen sharing the player's invite link, the More screen's music toggle and
+ * purchase restore, and a deep link.
  */
 using System;
 using System.Collections;
@@ -241,6 +242,7 @@ public class SocialJobTests
 		Tap("ShareButtons/CopyLinkButton");
 
 		Assert.Equal(Localization.Get("copied_to_clipboard"), Text("SimpleNotif1BtnPopup/Content/Text"));
+		Assert.Contains(PlayerProfileManager.CurrentPlayer.Id, Poker.Client.Campaigns.Campaign.Instance.GetMessageString());
 	}
 
 	[Fact]
