@@ -206,4 +206,26 @@ public class PvpJobTests
 
 		Assert.Equal("gcm-" + SystemInfo.deviceUniqueIdentifier, (string)ServerSave()["pushRegistrations"][0]["pushId"]);
 	}
+
+	[Fact]
+	public void AfterTheSecondMission_TheRecruitIntroNarrative_LeadsAForcedTapIntoRecruit()
+	{
+		GameStateMachine machine = Start(save =>
+		{
+			save["ftueData"]["completedEvents"] = new JArray("FIRST_BATTLE", "SECOND_MISSION");
+			save["userData"]["missionSetProgressions"] = new JArray(new JObject { ["MissionSetId"] = "1", ["AllMissionsComplete"] = false, ["CompletedMissions"] = new JArray("1", "2"), ["AttemptedMissions"] = new JArray("1", "2"), ["ChipMasteryData"] = new JArray() });
+		}, m => m.CurrentState is Poker.Client.GameStates.FTUENarrative.FTUELandingState || m.CurrentState is Poker.Client.GameStates.Landing.LandingState);
+		Assert.IsType<Poker.Client.GameStates.FTUENarrative.FTUELandingState>(machine.CurrentState);
+
+		for (int i = 0; i < 5 && GameObject.Find("UI Container/OverlayUI/ftue_narrative_recruit(Clone)") != null; i++)
+		{
+			Tap("ftue_narrative_recruit(Clone)");
+			Player.Run(1f);
+		}
+		Assert.Contains(ServerSave()["ftueData"]["completedEvents"], e => (string)e == "FTUE_ENTER_RECRUIT_INTRO");
+		Tap("Navigation/Buttons/Recruit");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is GachaStoreState, 5f));
+		Player.Run(1f);
+		Assert.Contains(ServerSave()["ftueData"]["completedEvents"], e => (string)e == "FTUE_ENTER_RECRUIT");
+	}
 }
