@@ -348,4 +348,18 @@ public class ManageJobTests
 		Assert.True(PlayerModel.Instance.StarterPackAvailable);
 		Assert.Null(GameObject.Find("UI Container/OverlayUI/RewardPopup"));
 	}
+
+	[Fact]
+	public void Manage_UpgradeAll_TappingAUnitOpensItsUpgradeScreen()
+	{
+		StartReturningPlayer();
+		OpenManage();
+		Tap("UpgradeAllButton");
+		GameObject card = Player.ActiveObjects().FirstOrDefault(go => go.activeInHierarchy && go.GetComponent<Poker.Client.GameStates.UnitManagement.UpgradeAllViewCardContainer>() != null && go.GetComponent<Poker.Client.GameStates.UnitManagement.UpgradeAllViewCardContainer>().PlayerUnitVO != null);
+		Assert.True(Player.Click(card));
+		Player.Run(1f);
+
+		Assert.NotNull(GameObject.Find("UI Container/UpgradeCanvas"));
+		Assert.Null(GameObject.Find("UI Container/UpgradeAllViewCanvas"));
+	}
 }

@@ -25,6 +25,7 @@ namespace Poker.Client.GameStates.UnitManagement
         {
             base.OnEnter(lastStateName, lastStateData, stateMachine);
 
+            TargetObject.CreatePromoteAllView();
             TargetObject.ActivateSelector(false);
 			TargetObject.UnitManagementModel.PlayerCompanyEditVO.SortData.AvailableUnitStatType = UnitSortData.UnitStatTypes.Both;
             TargetObject.UnitManagementModel.PlayerCompanyEditVO.SortData.UsesInUseFlag = true;
@@ -41,6 +42,7 @@ namespace Poker.Client.GameStates.UnitManagement
             TargetObject.UnitManagementModel.PlayerCompanyEditVO.SortData.UsesInUseFlag = false;
 
 			TargetObject.PromoteAllUnitsView.Hide();
+			TargetObject.DestroyPromoteAllView();
 
 			OnExitComplete(null);
 

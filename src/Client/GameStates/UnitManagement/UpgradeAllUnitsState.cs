@@ -25,6 +25,7 @@ namespace Poker.Client.GameStates.UnitManagement
         {
             base.OnEnter(lastStateName, lastStateData, stateMachine);
 
+            TargetObject.CreateUpgradeAllView();
             TargetObject.ActivateSelector(false);
 			TargetObject.UnitManagementModel.PlayerCompanyEditVO.SortData.AvailableUnitStatType = UnitSortData.UnitStatTypes.Both;
             TargetObject.UnitManagementModel.PlayerCompanyEditVO.SortData.UsesInUseFlag = true;
@@ -42,6 +43,7 @@ namespace Poker.Client.GameStates.UnitManagement
             TargetObject.UnitManagementModel.PlayerCompanyEditVO.SortData.UsesInUseFlag = false;
 
 			TargetObject.UpgradeAllUnitsView.Hide();
+			TargetObject.DestroyUpgradeAllView();
 
 			OnExitComplete(null);
 
