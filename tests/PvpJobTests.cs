@@ -228,4 +228,27 @@ public class PvpJobTests
 		Player.Run(1f);
 		Assert.Contains(ServerSave()["ftueData"]["completedEvents"], e => (string)e == "FTUE_ENTER_RECRUIT");
 	}
+
+	[Fact]
+	public void AfterRecruiting_TheManageIntro_LeadsIntoManage_WhereItsDialogExplainsTheScreen()
+	{
+		GameStateMachine machine = Start(save =>
+		{
+			save["ftueData"]["completedEvents"] = new JArray("FIRST_BATTLE", "SECOND_MISSION", "RECRUIT");
+			save["userData"]["missionSetProgressions"] = new JArray(new JObject { ["MissionSetId"] = "1", ["AllMissionsComplete"] = false, ["CompletedMissions"] = new JArray("1", "2"), ["AttemptedMissions"] = new JArray("1", "2"), ["ChipMasteryData"] = new JArray() });
+		}, m => m.CurrentState is Poker.Client.GameStates.FTUENarrative.FTUELandingState || m.CurrentState is Poker.Client.GameStates.Landing.LandingState);
+
+		for (int i = 0; i < 5 && GameObject.Find("UI Container/OverlayUI/ftue_narrative_manage(Clone)") != null; i++)
+		{
+			Tap("ftue_narrative_manage(Clone)");
+			Player.Run(1f);
+		}
+		Tap("Navigation/Buttons/Manage");
+		Assert.True(Player.RunUntil(() => GameObject.Find("UI Container/OverlayUI/ftue_popup(Clone)") != null, 5f));
+		Assert.IsType<Poker.Client.GameStates.UnitManagement.UnitManagementState>(machine.CurrentState);
+		Tap("ftue_popup(Clone)/Content/ButtonsWidget/Button1");
+		Player.Run(1f);
+
+		Assert.Contains(ServerSave()["ftueData"]["completedEvents"], e => (string)e == "FTUE_EXPLAIN_MANAGEMENT");
+	}
 }
