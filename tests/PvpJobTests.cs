@@ -251,4 +251,26 @@ public class PvpJobTests
 
 		Assert.Contains(ServerSave()["ftueData"]["completedEvents"], e => (string)e == "FTUE_EXPLAIN_MANAGEMENT");
 	}
+
+	[Fact]
+	public void AfterTheFirstMission_InvadeAsksForAName_ThenGoesOnToThePregame()
+	{
+		GameStateMachine machine = StartWithFortress(save =>
+		{
+			save["ftueData"]["completedEvents"] = new JArray("FIRST_BATTLE", "SECOND_MISSION", "RECRUIT", "MANAGE");
+			save["userData"]["missionSetProgressions"] = new JArray(new JObject { ["MissionSetId"] = "1", ["AllMissionsComplete"] = false, ["CompletedMissions"] = new JArray("1", "2"), ["AttemptedMissions"] = new JArray("1", "2"), ["ChipMasteryData"] = new JArray() });
+		});
+		ToLanding(machine);
+
+		Tap("InvadeButtons/InvadeButton");
+		GameObject field = GameObject.Find("UI Container/OverlayUI/FTUEProfileSetup/Content/NameField");
+		Assert.NotNull(field);
+		field.GetComponent<UnityEngine.UI.InputField>().text = "Reyes";
+		Tap("FTUEProfileSetup/Content/ConfirmButton");
+
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f));
+		JObject saved = ServerSave();
+		Assert.Equal("Reyes", (string)saved["name"]);
+		Assert.Contains(saved["ftueData"]["completedEvents"], e => (string)e == "SHOW_PROFILE_SETUP");
+	}
 }
