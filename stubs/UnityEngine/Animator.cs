@@ -11,11 +11,13 @@
  *   {"$type": "UnityEngine.RuntimeAnimatorController", "states": [
  *     {"name": "Enter", "trigger": "Off_Enter", "events": [{"function": "DispatchEvent",
  *      "stringParameter": "entered"}], "next": "Idle"}, {"name": "Idle"}]}
- * The first state listed is the default state: it is entered each time the animator becomes
+ * A state's "length" (seconds, default 0) delays its events and its following state by that
+ * much game time. The first state listed is the default state: it is entered each time the animator becomes
  * active and enabled, as Unity's animator starts over on enable.
  */
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -35,6 +37,7 @@ namespace UnityEngine
 			public string trigger;
 			public AnimationEventData[] events;
 			public string next;
+			public float length;
 		}
 
 		public StateData[] states;
@@ -109,6 +112,8 @@ namespace UnityEngine
 		[NonSerialized]
 		bool playing;
 		[NonSerialized]
+		readonly Dictionary<int, float> enteredAt = new Dictionary<int, float>();
+		[NonSerialized]
 		static readonly List<Animator> stepping = new List<Animator>();
 		RuntimeAnimatorController controller;
 
@@ -155,6 +160,7 @@ namespace UnityEngine
 			if (c != null && c.Find(stateHash) != null)
 			{
 				entered.Add(stateHash);
+				enteredAt[stateHash] = Time.time;
 				if (!stepping.Contains(this))
 				{
 					stepping.Add(this);
@@ -179,9 +185,13 @@ namespace UnityEngine
 				{
 					continue;
 				}
-				int[] due = a.entered.ToArray();
-				a.entered.Clear();
-				stepping.Remove(a);
+				Animator animator = a;
+				int[] due = a.entered.Where(h => Time.time - animator.enteredAt[h] >= animator.Controller.Find(h).length - 1e-4f).ToArray();
+				a.entered.RemoveAll(h => due.Contains(h));
+				if (a.entered.Count == 0)
+				{
+					stepping.Remove(a);
+				}
 				foreach (int hash in due)
 				{
 					RuntimeAnimatorController.StateData state = a.Controller.Find(hash);
