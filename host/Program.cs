@@ -79,7 +79,7 @@ public static class Program
 		return 0;
 	}
 
-	static string FindResources()
+	public static string FindResources()
 	{
 		foreach (string start in new string[] { Directory.GetCurrentDirectory(), AppContext.BaseDirectory })
 		{
@@ -96,9 +96,10 @@ public static class Program
 	}
 
 	/// <summary>
-	/// The scene's root objects. Awake runs as each is made; Start on the first frame.
+	/// The scene's root objects. Awake runs as each is made; Start on the first frame. The tests
+	/// boot the game through this too.
 	/// </summary>
-	static void BuildScene()
+	public static GameStateMachine BuildScene()
 	{
 		new GameObject("LoggerConfig", typeof(LoggerConfig));
 		new GameObject("MonoBehaviourProxy", typeof(MonoBehaviourProxy));
@@ -110,7 +111,9 @@ public static class Program
 		GameObject container = new GameObject("UI Container", typeof(UIContainer));
 		new GameObject("UICamera", typeof(Camera)).transform.SetParent(container.transform);
 		GameObject game = new GameObject("GameStateController", typeof(GameStateController));
-		game.GetComponent<GameStateController>().StateMachine = game.AddComponent<GameStateMachine>();
+		GameStateMachine machine = game.AddComponent<GameStateMachine>();
+		game.GetComponent<GameStateController>().StateMachine = machine;
+		return machine;
 	}
 
 	static bool Execute(string line)

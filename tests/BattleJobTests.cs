@@ -30,19 +30,6 @@ using Xunit;
 [Collection("Engine")]
 public class BattleJobTests
 {
-	static string ResourcesRoot()
-	{
-		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-		{
-			string candidate = Path.Combine(dir.FullName, "src", "Resources");
-			if (Directory.Exists(candidate))
-			{
-				return candidate;
-			}
-		}
-		throw new DirectoryNotFoundException("src/Resources");
-	}
-
 	/// <summary>
 	/// Boots the scene for a player whose save says the tutorial was skipped, closes the daily
 	/// reward and whatever pops over the landing screen, and opens mission select.
@@ -61,7 +48,7 @@ public class BattleJobTests
 				listeners.SetValue(null, null);
 			}
 		}
-		Player.Init(ResourcesRoot(), Path.Combine(Path.GetTempPath(), "battle-tests-" + Guid.NewGuid().ToString("N")));
+		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "battle-tests-" + Guid.NewGuid().ToString("N")));
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
 		save.Root["ftueData"]["completedEvents"] = new JArray("FTUE_SKIPPED");
 		if (editSave != null)
@@ -70,18 +57,7 @@ public class BattleJobTests
 		}
 		save.Save();
 
-		new GameObject("LoggerConfig", typeof(LoggerConfig));
-		new GameObject("MonoBehaviourProxy", typeof(MonoBehaviourProxy));
-		new GameObject("Download", typeof(Download));
-		new GameObject("InternetReachabilityVerifier", typeof(InternetReachabilityVerifier));
-		new GameObject("SwrveComponent", typeof(SwrveComponent));
-		new GameObject("HelpShiftGO", typeof(HelpShiftGO));
-		new GameObject("Analytics", typeof(Analytics));
-		GameObject container = new GameObject("UI Container", typeof(UIContainer));
-		new GameObject("UICamera", typeof(Camera)).transform.SetParent(container.transform);
-		GameObject game = new GameObject("GameStateController", typeof(GameStateController));
-		GameStateMachine machine = game.AddComponent<GameStateMachine>();
-		game.GetComponent<GameStateController>().StateMachine = machine;
+		GameStateMachine machine = Program.BuildScene();
 
 		Assert.True(Player.RunUntil(() => machine.CurrentState is DailyRewardState || machine.CurrentState is LandingState, 30f));
 		Player.Run(0.5f);

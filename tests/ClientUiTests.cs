@@ -19,25 +19,12 @@ using Xunit;
 [Collection("Engine")]
 public class ClientUiTests
 {
-	static string ResourcesRoot()
-	{
-		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-		{
-			string candidate = Path.Combine(dir.FullName, "src", "Resources");
-			if (Directory.Exists(candidate))
-			{
-				return candidate;
-			}
-		}
-		throw new DirectoryNotFoundException("src/Resources");
-	}
-
 	/// <summary>
 	/// The scene's UI container and the overlay, made as the game makes them.
 	/// </summary>
 	static OverlayUI StartOverlay()
 	{
-		Player.Init(ResourcesRoot(), Path.Combine(Path.GetTempPath(), "clientui-tests-" + Guid.NewGuid().ToString("N")));
+		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "clientui-tests-" + Guid.NewGuid().ToString("N")));
 		GameObject container = ObjectManager.Instantiate(Resources.Load("UI/UIContainer") as GameObject);
 		container.name = "UI Container";
 		container.GetComponent<UIContainer>();

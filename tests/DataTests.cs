@@ -30,20 +30,7 @@ public class DataTests
 
 	public DataTests()
 	{
-		Player.Init(ResourcesRoot(), Path.Combine(Path.GetTempPath(), "data-tests-" + Guid.NewGuid().ToString("N")));
-	}
-
-	static string ResourcesRoot()
-	{
-		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-		{
-			string candidate = Path.Combine(dir.FullName, "src", "Resources");
-			if (Directory.Exists(candidate))
-			{
-				return candidate;
-			}
-		}
-		throw new DirectoryNotFoundException("src/Resources");
+		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "data-tests-" + Guid.NewGuid().ToString("N")));
 	}
 
 	static UnityEngine.Object Data(string key)

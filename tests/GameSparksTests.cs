@@ -23,26 +23,13 @@ public class GameSparksTests
 {
 	const string DATA = "Local/android/Bundles/data/";
 
-	static string ResourcesRoot()
-	{
-		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-		{
-			string candidate = Path.Combine(dir.FullName, "src", "Resources");
-			if (Directory.Exists(candidate))
-			{
-				return candidate;
-			}
-		}
-		throw new DirectoryNotFoundException("src/Resources");
-	}
-
 	/// <summary>
 	/// A fresh engine and run folder, the definitions the player model reads, and the player
 	/// loaded through the game's storage API.
 	/// </summary>
 	static void StartEngine()
 	{
-		Player.Init(ResourcesRoot(), Path.Combine(Path.GetTempPath(), "gamesparks-tests-" + Guid.NewGuid().ToString("N")));
+		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "gamesparks-tests-" + Guid.NewGuid().ToString("N")));
 	}
 
 	static void StartAndLoadPlayer()

@@ -17,24 +17,11 @@ using Xunit;
 [Collection("Engine")]
 public class LooseEndsTests
 {
-	static string ResourcesRoot()
-	{
-		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-		{
-			string candidate = Path.Combine(dir.FullName, "src", "Resources");
-			if (Directory.Exists(candidate))
-			{
-				return candidate;
-			}
-		}
-		throw new DirectoryNotFoundException("src/Resources");
-	}
-
 	[Fact]
 	public void StartupAudio_OnceLoaded_GivesTheMenuMusicItsClip()
 	{
 		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		Player.Init(ResourcesRoot(), Path.Combine(Path.GetTempPath(), "loose-tests-" + Guid.NewGuid().ToString("N")));
+		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "loose-tests-" + Guid.NewGuid().ToString("N")));
 		new GameObject("InternetReachabilityVerifier").AddComponent<InternetReachabilityVerifier>();
 		bool manifestLoaded = false;
 		AssetManager.Init(string.Empty, ok => manifestLoaded = ok);
@@ -51,7 +38,7 @@ public class LooseEndsTests
 	[Fact]
 	public void PassiveSkillOfTheSkillData_AtBattleSetup_RaisesItsCardsAttack()
 	{
-		Player.Init(ResourcesRoot(), Path.Combine(Path.GetTempPath(), "loose-tests-" + Guid.NewGuid().ToString("N")));
+		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "loose-tests-" + Guid.NewGuid().ToString("N")));
 		UnitManager.Init(Resources.Load("Local/android/Bundles/data/data_unitmanifest"));
 		SkillManager.Init(Resources.Load("Local/android/Bundles/data/data_skillmanifest"));
 		SkillManager.RegisterSkillEffectClass("PlayerStatMod", typeof(PlayerStatMod));

@@ -24,19 +24,6 @@ using Xunit;
 [Collection("Engine")]
 public class ManageJobTests
 {
-	static string ResourcesRoot()
-	{
-		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-		{
-			string candidate = Path.Combine(dir.FullName, "src", "Resources");
-			if (Directory.Exists(candidate))
-			{
-				return candidate;
-			}
-		}
-		throw new DirectoryNotFoundException("src/Resources");
-	}
-
 	/// <summary>
 	/// Boots the scene for a player whose save says the tutorial was skipped, up to the screens
 	/// after the data refresh (the landing screen, with the daily reward over it).
@@ -44,7 +31,7 @@ public class ManageJobTests
 	static GameStateMachine StartReturningPlayer(Action<JObject> editSave = null)
 	{
 		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		Player.Init(ResourcesRoot(), Path.Combine(Path.GetTempPath(), "manage-tests-" + Guid.NewGuid().ToString("N")));
+		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "manage-tests-" + Guid.NewGuid().ToString("N")));
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
 		save.Root["ftueData"]["completedEvents"] = new JArray("FTUE_SKIPPED");
 		if (editSave != null)
@@ -53,18 +40,7 @@ public class ManageJobTests
 		}
 		save.Save();
 
-		new GameObject("LoggerConfig", typeof(LoggerConfig));
-		new GameObject("MonoBehaviourProxy", typeof(MonoBehaviourProxy));
-		new GameObject("Download", typeof(Download));
-		new GameObject("InternetReachabilityVerifier", typeof(InternetReachabilityVerifier));
-		new GameObject("SwrveComponent", typeof(SwrveComponent));
-		new GameObject("HelpShiftGO", typeof(HelpShiftGO));
-		new GameObject("Analytics", typeof(Analytics));
-		GameObject container = new GameObject("UI Container", typeof(UIContainer));
-		new GameObject("UICamera", typeof(Camera)).transform.SetParent(container.transform);
-		GameObject game = new GameObject("GameStateController", typeof(GameStateController));
-		GameStateMachine machine = game.AddComponent<GameStateMachine>();
-		game.GetComponent<GameStateController>().StateMachine = machine;
+		GameStateMachine machine = Program.BuildScene();
 
 		Assert.True(Player.RunUntil(() => machine.CurrentState is DailyRewardState || machine.CurrentState is Poker.Client.GameStates.Landing.LandingState, 30f));
 		Player.Run(2f);

@@ -22,42 +22,18 @@ using Xunit;
 [Collection("Engine")]
 public class PvpJobTests
 {
-	static string ResourcesRoot()
-	{
-		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-		{
-			string candidate = Path.Combine(dir.FullName, "src", "Resources");
-			if (Directory.Exists(candidate))
-			{
-				return candidate;
-			}
-		}
-		throw new DirectoryNotFoundException("src/Resources");
-	}
-
 	/// <summary>
 	/// Boots the scene for a player whose save the given edit shapes, until stop holds.
 	/// </summary>
 	static GameStateMachine Start(Action<JObject> editSave, Func<GameStateMachine, bool> stop)
 	{
 		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		Player.Init(ResourcesRoot(), Path.Combine(Path.GetTempPath(), "pvp-tests-" + Guid.NewGuid().ToString("N")));
+		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "pvp-tests-" + Guid.NewGuid().ToString("N")));
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
 		editSave(save.Root);
 		save.Save();
 
-		new GameObject("LoggerConfig", typeof(LoggerConfig));
-		new GameObject("MonoBehaviourProxy", typeof(MonoBehaviourProxy));
-		new GameObject("Download", typeof(Download));
-		new GameObject("InternetReachabilityVerifier", typeof(InternetReachabilityVerifier));
-		new GameObject("SwrveComponent", typeof(SwrveComponent));
-		new GameObject("HelpShiftGO", typeof(HelpShiftGO));
-		new GameObject("Analytics", typeof(Analytics));
-		GameObject container = new GameObject("UI Container", typeof(UIContainer));
-		new GameObject("UICamera", typeof(Camera)).transform.SetParent(container.transform);
-		GameObject game = new GameObject("GameStateController", typeof(GameStateController));
-		GameStateMachine machine = game.AddComponent<GameStateMachine>();
-		game.GetComponent<GameStateController>().StateMachine = machine;
+		GameStateMachine machine = Program.BuildScene();
 
 		Assert.True(Player.RunUntil(() => stop(machine), 30f), "in " + machine.CurrentState);
 		Player.Run(0.5f);

@@ -37,19 +37,6 @@ public class SocialJobTests
 
 	GameStateMachine machine;
 
-	static string ResourcesRoot()
-	{
-		for (DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory); dir != null; dir = dir.Parent)
-		{
-			string candidate = Path.Combine(dir.FullName, "src", "Resources");
-			if (Directory.Exists(candidate))
-			{
-				return candidate;
-			}
-		}
-		throw new DirectoryNotFoundException("src/Resources");
-	}
-
 	static string SaveFolder
 	{
 		get { return Path.Combine(Application.persistentDataPath, "gameserver"); }
@@ -85,25 +72,14 @@ public class SocialJobTests
 		MOTDManager.IsNewSession = true;
 		typeof(MessageManager).GetField("lastUpdateTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, DateTime.FromFileTime(0));
 		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		Player.Init(ResourcesRoot(), Path.Combine(Path.GetTempPath(), "social-tests-" + Guid.NewGuid().ToString("N")));
+		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "social-tests-" + Guid.NewGuid().ToString("N")));
 		PlayerSave me = ReturningPlayer(SystemInfo.deviceUniqueIdentifier, "Alice");
 		if (prepare != null)
 		{
 			prepare(me);
 			me.Save();
 		}
-		new GameObject("LoggerConfig", typeof(LoggerConfig));
-		new GameObject("MonoBehaviourProxy", typeof(MonoBehaviourProxy));
-		new GameObject("Download", typeof(Download));
-		new GameObject("InternetReachabilityVerifier", typeof(InternetReachabilityVerifier));
-		new GameObject("SwrveComponent", typeof(SwrveComponent));
-		new GameObject("HelpShiftGO", typeof(HelpShiftGO));
-		new GameObject("Analytics", typeof(Analytics));
-		GameObject container = new GameObject("UI Container", typeof(UIContainer));
-		new GameObject("UICamera", typeof(Camera)).transform.SetParent(container.transform);
-		GameObject game = new GameObject("GameStateController", typeof(GameStateController));
-		machine = game.AddComponent<GameStateMachine>();
-		game.GetComponent<GameStateController>().StateMachine = machine;
+		machine = Program.BuildScene();
 
 		Assert.True(Player.RunUntil(() => machine.CurrentState is DailyRewardState && Find("DailyRewardUI/Content/CheckInButton") != null, 30f), "booted to " + machine.CurrentState);
 		return me;
