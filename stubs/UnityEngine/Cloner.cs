@@ -155,9 +155,9 @@ namespace UnityEngine
 			if (unityEvent != null)
 			{
 				UnityEventBase fresh = (UnityEventBase)Activator.CreateInstance(t, true);
-				foreach (KeyValuePair<Object, string> call in unityEvent.persistent)
+				foreach (UnityEventBase.PersistentCall call in unityEvent.persistent)
 				{
-					fresh.AddPersistent((Object)Copy(call.Key, map, depth + 1), call.Value);
+					fresh.AddPersistent((Object)Copy(call.target, map, depth + 1), call.method, call.argument);
 				}
 				return fresh;
 			}

@@ -20,7 +20,11 @@
  * A child's name may be a path. A component is named by its full or short type name. An event
  * (onClick, onValueChanged, onEndEdit or any UnityEvent field or property of a component on
  * that object) gets a persistent listener per entry: "Method" calls the nearest component, on
- * the object or above it, that has such a method; "Type.Method" the nearest of that type. The
+ * the object or above it, that has such a method; "Type.Method" the nearest of that type;
+ * "Type.Method(1)" or "Method(GemStore)" calls it with that one argument (an int where the text
+ * is a number, else the string), as a Unity persistent call with its argument does. A reference
+ * path beginning with "/" is taken from the prefab's root, and a property of an Object type
+ * is set as a field is ({"fields": {"Toggle": {"group": "/Content/List"}}}). The
  * built prefab is still a placeholder: what it does not describe is made when asked for.
  */
 using System;
@@ -119,6 +123,15 @@ namespace UnityEngine
 		/// </summary>
 		static void SetReferences(GameObject go, object c, JObject values)
 		{
+			foreach (JProperty value in values.Properties())
+			{
+				// A property of an Object type (a toggle's group) is set through its setter.
+				PropertyInfo p = c.GetType().GetProperty(value.Name);
+				if (p != null && p.CanWrite && typeof(Object).IsAssignableFrom(p.PropertyType) && value.Value.Type == JTokenType.String)
+				{
+					p.SetValue(c, Reference(go, (string)value.Value, p.PropertyType));
+				}
+			}
 			foreach (FieldInfo f in Serialization.Fields(c.GetType()))
 			{
 				JToken value;
@@ -168,7 +181,7 @@ namespace UnityEngine
 
 		static object Reference(GameObject go, string path, Type type)
 		{
-			Transform t = string.IsNullOrEmpty(path) || path == "." ? go.transform : go.transform.Find(path);
+			Transform t = string.IsNullOrEmpty(path) || path == "." ? go.transform : path.StartsWith("/", StringComparison.Ordinal) ? go.transform.root.Find(path) : go.transform.Find(path);
 			if (t == null)
 			{
 				return null;
@@ -202,15 +215,24 @@ namespace UnityEngine
 				foreach (JToken call in calls)
 				{
 					string spec = (string)call;
+					object argument = null;
+					int open = spec.IndexOf('(');
+					if (open > 0 && spec.EndsWith(")", StringComparison.Ordinal))
+					{
+						string text = spec.Substring(open + 1, spec.Length - open - 2);
+						int number;
+						argument = int.TryParse(text, out number) ? (object)number : text;
+						spec = spec.Substring(0, open);
+					}
 					int dot = spec.LastIndexOf('.');
 					string method = dot < 0 ? spec : spec.Substring(dot + 1);
-					Component target = FindTarget(go, dot < 0 ? null : spec.Substring(0, dot), method, Arity(unityEvent));
+					Component target = FindTarget(go, dot < 0 ? null : spec.Substring(0, dot), method, argument == null ? Arity(unityEvent) : 1);
 					if (target == null)
 					{
 						Debug.LogError("Prefab data: no target for " + spec + " on " + Player.PathOf(go));
 						continue;
 					}
-					unityEvent.AddPersistent(target, method);
+					unityEvent.AddPersistent(target, method, argument);
 				}
 			}
 			VisitChildren(go, node, ResolveEvents);

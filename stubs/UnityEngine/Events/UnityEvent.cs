@@ -2,7 +2,8 @@
  * Stand-in for the Unity engine: UnityEngine.Events, the UI's events. A UnityEvent keeps its
  * persistent listeners (a target object and a method name, which a prefab's data sets: see
  * Resources) and the listeners added at run time; Invoke calls the persistent ones, then the
- * others, in order. A persistent method that takes one parameter gets the event's argument.
+ * others, in order. A persistent method that takes one parameter gets the event's argument, or
+ * the one argument (an int or a string) its listener carries, as Unity's persistent calls do.
  * Instantiate copies the persistent listeners (their targets inside the clone remapped), not
  * the run-time ones.
  */
@@ -28,29 +29,42 @@ namespace UnityEngine.Events
 	{
 		[NonSerialized]
 		internal readonly List<Delegate> listeners = new List<Delegate>();
-		internal readonly List<KeyValuePair<Object, string>> persistent = new List<KeyValuePair<Object, string>>();
+		internal readonly List<PersistentCall> persistent = new List<PersistentCall>();
 
-		internal void AddPersistent(Object target, string methodName)
+		internal class PersistentCall
 		{
-			persistent.Add(new KeyValuePair<Object, string>(target, methodName));
+			public Object target;
+			public string method;
+			public object argument;
+		}
+
+		internal void AddPersistent(Object target, string methodName, object argument = null)
+		{
+			persistent.Add(new PersistentCall { target = target, method = methodName, argument = argument });
 		}
 
 		internal void InvokePersistent(object[] args)
 		{
-			foreach (KeyValuePair<Object, string> call in persistent.ToArray())
+			foreach (PersistentCall call in persistent.ToArray())
 			{
-				if (call.Key == null)
+				if (call.target == null)
 				{
 					continue;
 				}
-				MethodInfo method = FindMethod(call.Key.GetType(), call.Value, args.Length);
+				object[] callArgs = call.argument == null ? args : new object[] { call.argument };
+				MethodInfo method = FindMethod(call.target.GetType(), call.method, callArgs.Length);
 				if (method == null)
 				{
 					continue;
 				}
+				ParameterInfo[] parameters = method.GetParameters();
+				if (call.argument != null && !parameters[0].ParameterType.IsInstanceOfType(call.argument))
+				{
+					callArgs = new object[] { Convert.ChangeType(call.argument, parameters[0].ParameterType) };
+				}
 				try
 				{
-					method.Invoke(call.Key, method.GetParameters().Length == 0 ? null : args);
+					method.Invoke(call.target, parameters.Length == 0 ? null : callArgs);
 				}
 				catch (TargetInvocationException e)
 				{
