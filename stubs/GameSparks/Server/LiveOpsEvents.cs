@@ -1,9 +1,11 @@
 /*
  * Part of the game-server stand-in: the event scripts for what the backend runs around play: the
  * runtime feature switches, the invite campaign, targeted notifications and the daily check-in
- * rewards (claimed rewards arrive as inbox messages). The switches, the campaign (no reward tiers)
- * and the reward calendar are the server's own settings, kept here. See shared/server-protocol.md
- * 1.3 and 1.4.
+ * rewards (claimed rewards arrive as inbox messages). The switches, the campaign's reward tiers
+ * and the reward calendar are the server's own settings, kept here. A tier is earned once for each
+ * time its count of friends has installed through the player's invite link (an install whose
+ * tracker is that link), up to its uses; a claimed tier pays its gems by inbox message. See
+ * shared/server-protocol.md 1.3 and 1.4.
  */
 using System;
 using System.Collections.Generic;
@@ -23,13 +25,17 @@ namespace GameServer
 			"{'id':'checkin_3','checkInCount':3,'items':[{'type':'Social','value':'50'}]}," +
 			"{'id':'checkin_7','checkInCount':7,'items':[{'type':'Premium','value':'20'}]}]");
 
+		private static readonly JArray rewardTiers = JArray.Parse(
+			"[{'id':'invite_1','targetStringId':'friend_invite_target_installs','requirement':{'value':1},'primaryReward':{'itemQuantity':10},'maxUses':5}," +
+			"{'id':'invite_5','targetStringId':'friend_invite_target_installs','requirement':{'value':5},'primaryReward':{'itemQuantity':50},'maxUses':1}]");
+
 		public static void Register(Dictionary<string, Func<PlayerSave, JObject, JObject>> events)
 		{
 			events["getRuntime"] = GetRuntime;
 			events["registerCampaignInstall"] = (player, request) => { player.Root["installTracker"] = request["tracker"]; return null; };
 			events["refreshCampaigns"] = (player, request) => null;
 			events["getCampaign"] = GetCampaign;
-			events["campaignClaim"] = (player, request) => null;
+			events["campaignClaim"] = ClaimCampaign;
 			events["a2uCampaignClaim"] = ClaimA2U;
 			events["refreshTargetedNotifications"] = (player, request) => null;
 			events["getDailyRewards"] = GetDailyRewards;
@@ -55,10 +61,56 @@ namespace GameServer
 				["campaignId"] = request["campaignId"],
 				["subjectStringId"] = "friend_invite_subject",
 				["messageStringId"] = "friend_invite_message",
-				["inviteLink"] = "https://www.studio.example/invite/" + player.Id,
-				["rewardTiers"] = new JArray(),
+				["inviteLink"] = InviteLink(player),
+				["rewardTiers"] = new JArray(rewardTiers.Select(tier => Progress(player, (JObject)tier))),
 				["a2u"] = new JObject { ["campaigns"] = new JArray(completed.Select(id => new JObject { ["campaignId"] = id, ["completed"] = true })) }
 			};
+		}
+
+		private static string InviteLink(PlayerSave player)
+		{
+			return "https://www.studio.example/invite/" + player.Id;
+		}
+
+		/// <summary>
+		/// The tier with the player's progress: completedCount the uses claimed, rewardsToClaim
+		/// those earned by the friends' installs and not claimed yet.
+		/// </summary>
+		private static JObject Progress(PlayerSave player, JObject tier)
+		{
+			string link = InviteLink(player);
+			int installs = AccountEvents.OtherPlayers(player).Count(other => (string)other.Root["installTracker"] == link);
+			int earned = Math.Min((int)tier["maxUses"], installs / (int)tier["requirement"]["value"]);
+			int claimed = (int?)player.Root["campaignClaims"]?[(string)tier["id"]] ?? 0;
+			JObject progress = (JObject)tier.DeepClone();
+			progress["completedCount"] = claimed;
+			progress["rewardsToClaim"] = earned - claimed;
+			return progress;
+		}
+
+		private static JObject ClaimCampaign(PlayerSave player, JObject request)
+		{
+			JToken tier = rewardTiers.FirstOrDefault(t => (string)t["id"] == (string)request["rewardTierId"]);
+			JObject progress = tier == null ? null : Progress(player, (JObject)tier);
+			if (progress == null || (int)progress["rewardsToClaim"] <= 0)
+			{
+				return new JObject { ["claimed"] = false };
+			}
+			JObject claims = player.Root["campaignClaims"] as JObject;
+			if (claims == null)
+			{
+				player.Root["campaignClaims"] = claims = new JObject();
+			}
+			claims[(string)tier["id"]] = (int)progress["completedCount"] + (int)progress["rewardsToClaim"];
+			SocialEvents.Deliver(player, "genericRewardMessage", "-1", string.Empty, new JObject
+			{
+				["headerStringId"] = "friend_invite_reward_header",
+				["bodyStringId"] = "friend_invite_reward_body",
+				["strRepl"] = new JArray(),
+				["rewardType"] = "Premium",
+				["rewardValue"] = ((int)progress["rewardsToClaim"] * (int)tier["primaryReward"]["itemQuantity"]).ToString()
+			});
+			return new JObject { ["claimed"] = true };
 		}
 
 		private static JObject ClaimA2U(PlayerSave player, JObject request)
