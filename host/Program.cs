@@ -5,9 +5,14 @@
  * only by the scene in Unity), and runs frames. Touch input comes as typed lines on standard input:
  *   click NAME        the active button, toggle or pointer handler whose path ends with NAME
  *                     (or NAME and "Button": "click Missions" for MissionsButton)
+ *   drag NAME TARGET  a finger put down on the draggable object NAME (one with a touch tracker or
+ *                     a drag handler), moved onto TARGET (any active object) and lifted there
+ *   hold NAME         a finger held a second on the draggable or clickable object NAME
  *   type NAME TEXT    sets the text of the input field whose path ends with NAME
  *   wait SECONDS      runs frames for that much game time
- *   show              prints the active objects' paths with their texts; [click] marks what can be clicked
+ *   show              prints the active objects' paths with their texts; [click] marks what can be
+ *                     clicked, [drag] what can be dragged; objects with the same path are
+ *                     numbered: NAME#2 names the second of them
  *   quit              ends
  * It ends at quit, at Application.Quit, or when standard input ends.
  * Options: --run DIR (persistent data, caches, PlayerPrefs; default ./run), --resources DIR
@@ -140,6 +145,19 @@ public static class Program
 					Click(line.Substring(line.IndexOf(' ') + 1).Trim());
 				}
 				break;
+			case "drag":
+				string[] names = line.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+				if (names.Length == 3)
+				{
+					Drag(names[1], names[2]);
+				}
+				break;
+			case "hold":
+				if (parts.Length > 1)
+				{
+					Hold(line.Substring(line.IndexOf(' ') + 1).Trim());
+				}
+				break;
 			case "type":
 				if (parts.Length > 1)
 				{
@@ -147,7 +165,7 @@ public static class Program
 				}
 				break;
 			default:
-				Console.WriteLine("? commands: click NAME, type NAME TEXT, wait SECONDS, show, quit");
+				Console.WriteLine("? commands: click NAME, drag NAME TARGET, hold NAME, type NAME TEXT, wait SECONDS, show, quit");
 				break;
 		}
 		return true;
@@ -192,22 +210,53 @@ public static class Program
 		return false;
 	}
 
+	/// <summary>
+	/// An object a finger can pick up: a touch tracker's (battle cards) or a UI drag handler's.
+	/// </summary>
+	static bool Draggable(GameObject go)
+	{
+		if (!Drawn(go))
+		{
+			return false;
+		}
+		foreach (Component c in go.GetComponents<Component>())
+		{
+			Behaviour b = c as Behaviour;
+			if ((c is TouchTracker || c is IBeginDragHandler || c is IDragHandler) && (b == null || b.enabled))
+			{
+				return true;
+			}
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// The last accepted active object whose path ends with name (or name and "Button"); with
+	/// "#N" at its end, the N-th of them.
+	/// </summary>
 	static GameObject Find(string name, Func<GameObject, bool> accept)
 	{
-		GameObject found = null;
+		int index = 0;
+		int hash = name.LastIndexOf('#');
+		if (hash > 0 && int.TryParse(name.Substring(hash + 1), out index))
+		{
+			name = name.Substring(0, hash);
+		}
+		List<GameObject> found = new List<GameObject>();
 		foreach (GameObject go in Player.ActiveObjects())
 		{
 			string path = Player.PathOf(go);
 			if ((path == name || path.EndsWith("/" + name) || path.EndsWith("/" + name + "Button")) && go.activeInHierarchy && accept(go))
 			{
-				found = go;
+				found.Add(go);
 			}
 		}
-		if (found == null)
+		if (found.Count == 0 || index > found.Count)
 		{
-			Console.WriteLine("no active " + name);
+			Console.WriteLine("no active " + name + (index > 0 ? "#" + index : ""));
+			return null;
 		}
-		return found;
+		return index > 0 ? found[index - 1] : found[found.Count - 1];
 	}
 
 	static void Click(string name)
@@ -218,6 +267,29 @@ public static class Program
 			return;
 		}
 		Player.Click(go);
+		Player.Run(SETTLE_SECONDS);
+	}
+
+	static void Drag(string name, string target)
+	{
+		GameObject from = Find(name, Draggable);
+		GameObject to = from == null ? null : Find(target, g => true);
+		if (to == null)
+		{
+			return;
+		}
+		Player.Drag(from, to);
+		Player.Run(SETTLE_SECONDS);
+	}
+
+	static void Hold(string name)
+	{
+		GameObject go = Find(name, g => Draggable(g) || Clickable(g));
+		if (go == null)
+		{
+			return;
+		}
+		Player.Hold(go);
 		Player.Run(SETTLE_SECONDS);
 	}
 
@@ -270,6 +342,7 @@ public static class Program
 
 	static void Show()
 	{
+		Dictionary<string, int> seen = new Dictionary<string, int>();
 		foreach (GameObject go in Player.ActiveObjects())
 		{
 			if (!go.activeInHierarchy || !Drawn(go))
@@ -280,9 +353,14 @@ public static class Program
 			PropertyInfo p = TextProperty(go, out owner);
 			string text = p == null ? null : p.GetValue(owner) as string;
 			bool clickable = Clickable(go);
-			if (clickable || !string.IsNullOrEmpty(text))
+			bool draggable = Draggable(go);
+			if (clickable || draggable || !string.IsNullOrEmpty(text))
 			{
-				Console.WriteLine(Player.PathOf(go) + (clickable ? " [click]" : "") + (string.IsNullOrEmpty(text) ? "" : " \"" + text.Replace("\n", " ") + "\""));
+				string path = Player.PathOf(go);
+				int count;
+				seen.TryGetValue(path, out count);
+				seen[path] = ++count;
+				Console.WriteLine(path + (count > 1 ? "#" + count : "") + (clickable ? " [click]" : "") + (draggable ? " [drag]" : "") + (string.IsNullOrEmpty(text) ? "" : " \"" + text.Replace("\n", " ") + "\""));
 			}
 		}
 	}

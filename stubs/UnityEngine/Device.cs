@@ -1,8 +1,7 @@
 /*
- * Stand-in for the Unity engine: Screen, SystemInfo, Input and Touch answering plainly for
- * a phone held upright with no touch down (the host's clicks go to the UI directly); the
- * device id is made once and kept in the run folder. Also Profiler (the managed heap size),
- * UnityException and ISerializationCallbackReceiver.
+ * Stand-in for the Unity engine: Screen and SystemInfo answering plainly for a phone held
+ * upright (touches: see Input); the device id is made once and kept in the run folder. Also
+ * KeyCode, Profiler (the managed heap size), UnityException and ISerializationCallbackReceiver.
  */
 using System;
 
@@ -41,19 +40,6 @@ namespace UnityEngine
 		}
 	}
 
-	public static class Input
-	{
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
-		public static bool multiTouchEnabled { get; set; } = true;
-		public static Touch[] touches { get { return new Touch[0]; } }
-
-		public static bool GetMouseButtonDown(int button) { return false; }
-		public static bool GetMouseButtonUp(int button) { return false; }
-		public static float GetAxis(string axisName) { return 0f; }
-		public static bool GetKeyDown(KeyCode key) { return false; }
-		public static bool GetKeyDown(string name) { return false; }
-	}
-
 	public enum KeyCode
 	{
 		None = 0,
@@ -62,23 +48,6 @@ namespace UnityEngine
 		Return = 13,
 		Escape = 27,
 		Space = 32
-	}
-
-	public struct Touch
-	{
-		public Vector2 position { get; set; }
-		public Vector2 deltaPosition { get; set; }
-		public float deltaTime { get; set; }
-		public TouchPhase phase { get; set; }
-	}
-
-	public enum TouchPhase
-	{
-		Began = 0,
-		Moved = 1,
-		Stationary = 2,
-		Ended = 3,
-		Canceled = 4
 	}
 
 	public static class Profiler

@@ -28,7 +28,8 @@ namespace UnityEngine
 
 		/// <summary>
 		/// The component a placeholder adds for a type: the type itself, or for the engine's
-		/// abstract UI and physics bases a plain kind of them (an Image for a Graphic ...).
+		/// abstract UI and physics bases a plain kind of them (an Image for a Graphic, a unit
+		/// BoxCollider for a Collider ...).
 		/// </summary>
 		public static Type Concrete(Type type)
 		{
@@ -39,6 +40,10 @@ namespace UnityEngine
 			if (type == typeof(UI.LayoutGroup) || type == typeof(UI.HorizontalOrVerticalLayoutGroup))
 			{
 				return typeof(UI.VerticalLayoutGroup);
+			}
+			if (type == typeof(Collider))
+			{
+				return typeof(BoxCollider);
 			}
 			if (type == typeof(EventSystems.BaseRaycaster))
 			{

@@ -14,6 +14,18 @@
  *   Player.Pause(bool paused) sends OnApplicationPause / OnApplicationFocus to every script.
  *   Player.Click(GameObject) a tap: pointer down, up and click to the object's enabled
  *                             handlers (Button.onClick, Toggle ...); false if none or inactive.
+ *   Player.Drag(GameObject from, GameObject to)  a finger put down on from's screen point, moved
+ *                             over frames to to's screen point, rested there and lifted: Input's
+ *                             touch goes through each phase (see Input), and the event system's
+ *                             pointer down, begin drag, drag, pointer up, drop (on to or the
+ *                             nearest handler above it) and end drag go to the handlers as Unity
+ *                             sends them; false if either object is inactive.
+ *   Player.Hold(GameObject)   a finger put down on the object's screen point, resting a second,
+ *                             then lifted (with pointer down, up and click for UI handlers).
+ *   Player.ScreenPoint(GameObject)  where the object shows on the screen: a UI object's rect
+ *                             centre through its canvas's camera; another object's collider
+ *                             centre (or position) through the first camera whose culling mask
+ *                             holds its layer, as NGUITools.FindCameraForLayer finds it.
  *   Player.Roots              the scene's root GameObjects (in creation order).
  *   Player.ActiveObjects()    every active GameObject of the scene, depth first.
  *   Player.PathOf(GameObject) "Root/Child/Grandchild".
@@ -90,6 +102,7 @@ namespace UnityEngine
 			Resources.Forget();
 			Animator.Forget();
 			EventSystem.current = null;
+			Input.Forget();
 		}
 
 		public static IList<GameObject> Roots
@@ -202,6 +215,7 @@ namespace UnityEngine
 			}
 			StepCoroutines(true);
 			RunDestroys();
+			Input.EndFrame();
 			if (Quitting && !quitSent)
 			{
 				quitSent = true;
@@ -236,6 +250,186 @@ namespace UnityEngine
 			handled |= ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
 			handled |= ExecuteEvents.Execute(target, data, ExecuteEvents.pointerClickHandler);
 			return handled;
+		}
+
+		const int DRAG_FRAMES = 10;
+		const float DRAG_REST_SECONDS = 0.25f;
+		const float HOLD_SECONDS = 1f;
+		const float DRAG_THRESHOLD = 10f;
+
+		/// <summary>
+		/// A drag from one object to another over frames (see the header). Unity's event system
+		/// begins a drag once the pointer is DRAG_THRESHOLD pixels from where it went down, sends
+		/// the press's pointer up when another object takes the drag, and on release sends
+		/// pointer up, click (when the release is over the pressed object), drop and end drag.
+		/// </summary>
+		public static bool Drag(GameObject from, GameObject to)
+		{
+			if (from == null || to == null || !from.activeInHierarchy || !to.activeInHierarchy)
+			{
+				return false;
+			}
+			Vector2 start = ScreenPoint(from);
+			Vector2 end = ScreenPoint(to);
+			PointerEventData data = Press(from, start);
+			for (int i = 1; i <= DRAG_FRAMES; i++)
+			{
+				MoveTo(data, Vector2.Lerp(start, end, (float)i / DRAG_FRAMES));
+			}
+			float rest = Time.unscaledTime + DRAG_REST_SECONDS;
+			while (Time.unscaledTime < rest && !Quitting)
+			{
+				MoveTo(data, end);
+			}
+			Lift(data, to, end);
+			return true;
+		}
+
+		/// <summary>
+		/// A press held a second on the object, then lifted where it went down.
+		/// </summary>
+		public static bool Hold(GameObject target)
+		{
+			if (target == null || !target.activeInHierarchy)
+			{
+				return false;
+			}
+			Vector2 point = ScreenPoint(target);
+			PointerEventData data = Press(target, point);
+			float end = Time.unscaledTime + HOLD_SECONDS;
+			while (Time.unscaledTime < end && !Quitting)
+			{
+				MoveTo(data, point);
+			}
+			Lift(data, target, point);
+			return true;
+		}
+
+		static PointerEventData Press(GameObject target, Vector2 point)
+		{
+			PointerEventData data = new PointerEventData(EventSystem.current)
+			{
+				button = PointerEventData.InputButton.Left,
+				position = point,
+				pressEventCamera = CanvasCamera(target),
+				clickTime = Time.unscaledTime,
+				clickCount = 1,
+				eligibleForClick = true
+			};
+			data.pointerPress = ExecuteEvents.ExecuteHierarchy(target, data, ExecuteEvents.pointerDownHandler) ?? ExecuteEvents.GetEventHandler<IPointerClickHandler>(target);
+			data.rawPointerPress = target;
+			data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(target);
+			data.pressPosition = point;
+			if (data.pointerDrag != null)
+			{
+				ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.initializePotentialDragHandler);
+			}
+			Input.Press(point);
+			Tick();
+			return data;
+		}
+
+		static void MoveTo(PointerEventData data, Vector2 point)
+		{
+			data.delta = point - data.position;
+			data.position = point;
+			Input.Move(point);
+			if (data.pointerDrag != null && !data.dragging && (point - data.pressPosition).sqrMagnitude >= DRAG_THRESHOLD * DRAG_THRESHOLD)
+			{
+				ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.beginDragHandler);
+				data.dragging = true;
+			}
+			if (data.dragging && data.delta != Vector2.zero)
+			{
+				if (data.pointerPress != data.pointerDrag)
+				{
+					ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+					data.eligibleForClick = false;
+					data.pointerPress = null;
+					data.rawPointerPress = null;
+				}
+				ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
+			}
+			Tick();
+		}
+
+		static void Lift(PointerEventData data, GameObject over, Vector2 point)
+		{
+			data.delta = point - data.position;
+			data.position = point;
+			Input.Release(point);
+			ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
+			if (data.eligibleForClick && data.pointerPress != null && data.pointerPress == ExecuteEvents.GetEventHandler<IPointerClickHandler>(over))
+			{
+				ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerClickHandler);
+			}
+			if (data.pointerDrag != null && data.dragging)
+			{
+				ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.dropHandler);
+				ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
+			}
+			data.dragging = false;
+			data.pointerDrag = null;
+			data.pointerPress = null;
+			Tick();
+		}
+
+		/// <summary>
+		/// The screen point of the object (see the header).
+		/// </summary>
+		public static Vector2 ScreenPoint(GameObject go)
+		{
+			RectTransform rect = go.transform as RectTransform;
+			if (rect != null && Canvas(go) != null)
+			{
+				Vector3[] corners = new Vector3[4];
+				rect.GetWorldCorners(corners);
+				return RectTransformUtility.WorldToScreenPoint(CanvasCamera(go), (corners[0] + corners[2]) / 2f);
+			}
+			Vector3 point = go.transform.position;
+			Collider[] colliders = go.GetComponents<Collider>();
+			Collider2D[] colliders2D = go.GetComponents<Collider2D>();
+			if (colliders.Length > 0)
+			{
+				point = colliders[0].bounds.center;
+			}
+			else if (colliders2D.Length > 0)
+			{
+				point = colliders2D[0].bounds.center;
+			}
+			foreach (Object o in SceneObjectsOfType(typeof(Camera)))
+			{
+				if ((((Camera)o).cullingMask & (1 << go.layer)) != 0)
+				{
+					return ((Camera)o).WorldToScreenPoint(point);
+				}
+			}
+			return point;
+		}
+
+		/// <summary>
+		/// The nearest Canvas at or above the object, or null.
+		/// </summary>
+		static Canvas Canvas(GameObject go)
+		{
+			for (Transform t = go.transform; t != null; t = t.parent)
+			{
+				Canvas[] canvases = t.gameObject.GetComponents<Canvas>();
+				if (canvases.Length > 0)
+				{
+					return canvases[0];
+				}
+			}
+			return null;
+		}
+
+		/// <summary>
+		/// The camera a UI object's canvas draws through (null for an overlay canvas or no canvas).
+		/// </summary>
+		static Camera CanvasCamera(GameObject go)
+		{
+			Canvas canvas = Canvas(go);
+			return canvas == null ? null : canvas.worldCamera;
 		}
 
 		public static void Pause(bool paused)

@@ -17,6 +17,8 @@
  * ["Anchors/0", "Anchors/1"]}}}, also inside a serializable object a field holds. Its "absent"
  * lists component types the prefab lacks, so
  * GetComponent answers null for them and the code adds its own: {"absent": ["PopupStateMachine"]}.
+ * A node's "position" [x, y] or [x, y, z] is its local position, where the code lays things
+ * out from where the prefab put them (a screen unit is a pixel, see Camera).
  * A child's name may be a path. A component is named by its full or short type name. An event
  * (onClick, onValueChanged, onEndEdit or any UnityEvent field or property of a component on
  * that object) gets a persistent listener per entry: "Method" calls the nearest component, on
@@ -106,6 +108,11 @@ namespace UnityEngine
 					}
 				}
 			}
+			JArray position = node["position"] as JArray;
+			if (position != null && position.Count >= 2)
+			{
+				go.transform.localPosition = new Vector3((float)position[0], (float)position[1], position.Count > 2 ? (float)position[2] : 0f);
+			}
 			JToken active = node["active"];
 			if (active != null && active.Type == JTokenType.Boolean)
 			{
@@ -189,7 +196,7 @@ namespace UnityEngine
 			foreach (JProperty p in node.Properties())
 			{
 				JArray calls = p.Value as JArray;
-				if (calls == null || p.Name == "children" || p.Name == "components" || p.Name == "absent")
+				if (calls == null || p.Name == "children" || p.Name == "components" || p.Name == "absent" || p.Name == "position")
 				{
 					continue;
 				}

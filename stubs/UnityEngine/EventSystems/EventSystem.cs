@@ -1,7 +1,8 @@
 /*
  * Stand-in for the Unity engine: UnityEngine.EventSystems, pointer events without a pointer.
- * The host's clicks are delivered with ExecuteEvents (pointer down, up, click); EventSystem
- * keeps the current one and the selected object; raycasts find nothing (nothing is drawn).
+ * The host's clicks and drags are delivered with ExecuteEvents (see Player.Click, Player.Drag);
+ * EventSystem keeps the current one and the selected object; raycasts find nothing (nothing is
+ * drawn).
  */
 using System;
 using System.Collections.Generic;
@@ -151,6 +152,8 @@ namespace UnityEngine.EventSystems
 
 		public GameObject pointerPress { get; set; }
 		public GameObject rawPointerPress { get; set; }
+		public GameObject pointerDrag { get; set; }
+		public Vector2 pressPosition { get; set; }
 		public bool eligibleForClick { get; set; }
 		public int pointerId { get; set; } = -1;
 		public Vector2 position { get; set; }
@@ -274,6 +277,26 @@ namespace UnityEngine.EventSystems
 		public static EventFunction<IPointerClickHandler> pointerClickHandler
 		{
 			get { return (h, d) => h.OnPointerClick(ValidateEventData<PointerEventData>(d)); }
+		}
+
+		public static EventFunction<IInitializePotentialDragHandler> initializePotentialDragHandler
+		{
+			get { return (h, d) => h.OnInitializePotentialDrag(ValidateEventData<PointerEventData>(d)); }
+		}
+
+		public static EventFunction<IBeginDragHandler> beginDragHandler
+		{
+			get { return (h, d) => h.OnBeginDrag(ValidateEventData<PointerEventData>(d)); }
+		}
+
+		public static EventFunction<IDragHandler> dragHandler
+		{
+			get { return (h, d) => h.OnDrag(ValidateEventData<PointerEventData>(d)); }
+		}
+
+		public static EventFunction<IEndDragHandler> endDragHandler
+		{
+			get { return (h, d) => h.OnEndDrag(ValidateEventData<PointerEventData>(d)); }
 		}
 
 		public static EventFunction<IDropHandler> dropHandler
