@@ -10,6 +10,7 @@
  *   hold NAME         a finger held a second on the draggable or clickable object NAME
  *   type NAME TEXT    sets the text of the input field whose path ends with NAME
  *   wait SECONDS      runs frames for that much game time
+ *   network off|on    takes the device's network away or gives it back (Application.internetReachability)
  *   show              prints the active objects' paths with their texts; [click] marks what can be
  *                     clicked, [drag] what can be dragged; objects with the same path are
  *                     numbered: NAME#2 names the second of them
@@ -164,8 +165,11 @@ public static class Program
 					Type(parts[1], parts.Length > 2 ? parts[2] : "");
 				}
 				break;
+			case "network":
+				Application.internetReachability = parts.Length > 1 && parts[1] == "off" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
+				break;
 			default:
-				Console.WriteLine("? commands: click NAME, drag NAME TARGET, hold NAME, type NAME TEXT, wait SECONDS, show, quit");
+				Console.WriteLine("? commands: click NAME, drag NAME TARGET, hold NAME, type NAME TEXT, wait SECONDS, network off|on, show, quit");
 				break;
 		}
 		return true;

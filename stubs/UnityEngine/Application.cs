@@ -2,6 +2,8 @@
  * Stand-in for the Unity engine: UnityEngine.Application. The game runs as an Android player
  * (not the editor); persistentDataPath and temporaryCachePath are folders in the run folder
  * Player.Init was given; Quit sets Player.Quitting for the host; OpenURL prints the address.
+ * The device is on the network unless the host or a test takes it away by setting
+ * internetReachability (Unity's is read-only: the device sets it).
  */
 using System;
 using System.IO;
@@ -36,10 +38,7 @@ namespace UnityEngine
 			get { return bundleIdentifier; }
 		}
 
-		public static NetworkReachability internetReachability
-		{
-			get { return NetworkReachability.ReachableViaLocalAreaNetwork; }
-		}
+		public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
 
 		static string Folder(string name)
 		{

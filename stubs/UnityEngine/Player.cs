@@ -98,6 +98,7 @@ namespace UnityEngine
 			Directory.CreateDirectory(RunFolder);
 			Time.Reset();
 			Application.targetFrameRate = -1;
+			Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 			PlayerPrefs.Forget();
 			Resources.Forget();
 			Animator.Forget();
