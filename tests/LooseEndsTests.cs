@@ -1,22 +1,107 @@
 /*
  * Loose ends between areas: the startup sounds the boot preloads can be played, and a passive
- * skill of the game's skill data takes effect when the battle is set up.
+ * skill of the game's skill data takes effect when the battle is set up. Then, from the start as
+ * a returning player tapping the screens: a new unit's reveal ends on a tap and the recruit
+ * screen offers its reroll, the mission select's Spec-ops tab, choosing another language, claiming
+ * a friend-invite reward tier through the inbox, and the no-connection overlay while the device
+ * is off the network.
  */
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using Core;
+using GameServer;
+using Newtonsoft.Json.Linq;
 using Poker.Client.Audio;
+using Poker.Client.GameStates;
 using Poker.Client.GameStates.Battle;
+using Poker.Client.GameStates.Landing;
+using Poker.Client.GameStates.MissionSelect;
+using Poker.Client.GameStates.More;
+using Poker.Client.Managers;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
 using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 [Collection("Engine")]
 public class LooseEndsTests
 {
+	GameStateMachine machine;
+
+	static string SaveFolder
+	{
+		get { return Path.Combine(Application.persistentDataPath, "gameserver"); }
+	}
+
+	/// <summary>
+	/// A fresh run folder with this device's returning player (the tutorial skipped, the save
+	/// edited as asked), booted and past the daily check-in and the news to the landing screen.
+	/// </summary>
+	PlayerSave BootToLanding(Action<PlayerSave> prepare = null)
+	{
+		typeof(LandingState).GetField("lastDailyRewardsPopTimestamp", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0L);
+		typeof(LandingState).GetField("motdShownThisSession", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		MOTDManager.IsNewSession = true;
+		ForgetInbox();
+		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "loose-tests-" + Guid.NewGuid().ToString("N")));
+		PlayerSave me = PlayerSave.Load(SaveFolder, SystemInfo.deviceUniqueIdentifier);
+		me.Root["ftueData"]["completedEvents"] = new JArray("FTUE_SKIPPED");
+		if (prepare != null)
+		{
+			prepare(me);
+		}
+		me.Save();
+		machine = Program.BuildScene();
+
+		Assert.True(Player.RunUntil(() => machine.CurrentState is DailyRewardState && Find("DailyRewardUI/Content/CheckInButton") != null, 30f), "booted to " + machine.CurrentState);
+		Tap("DailyRewardUI/Content/CheckInButton");
+		Tap("DailyRewardUI/Content/CheckInButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is LandingState && Find("MOTDPopup/Content/TitleBar/CloseButton") != null, 10f));
+		Tap("MOTDPopup/Content/TitleBar/CloseButton");
+		return me;
+	}
+
+	/// <summary>
+	/// The inbox's last fetch is forgotten, as when its refresh interval has passed.
+	/// </summary>
+	static void ForgetInbox()
+	{
+		typeof(MessageManager).GetField("lastUpdateTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, DateTime.FromFileTime(0));
+	}
+
+	/// <summary>
+	/// The last active, tappable object whose path ends with the given one, as the host finds it.
+	/// </summary>
+	static GameObject Find(string path)
+	{
+		return Player.ActiveObjects().LastOrDefault(go => go.activeInHierarchy && Player.PathOf(go).EndsWith("/" + path)
+			&& go.GetComponents<Component>().Any(c => c is Selectable ? ((Selectable)c).IsInteractable() : c is UnityEngine.EventSystems.IPointerClickHandler));
+	}
+
+	static void Tap(string path)
+	{
+		Assert.True(Player.RunUntil(() => Find(path) != null, 5f), "nothing to tap at " + path);
+		Player.Click(Find(path));
+		Player.Run(0.5f);
+	}
+
+	static string Text(string path)
+	{
+		GameObject go = Player.ActiveObjects().LastOrDefault(o => Player.PathOf(o).EndsWith("/" + path));
+		Component shown = go == null ? null : go.GetComponents<Component>().FirstOrDefault(c => c.GetType().GetProperty("text") != null);
+		return shown == null ? null : (string)shown.GetType().GetProperty("text").GetValue(shown);
+	}
+
+	void WaitFor<T>()
+	{
+		Assert.True(Player.RunUntil(() => machine.CurrentState is T, 10f), "not in " + typeof(T).Name + " but " + machine.CurrentState);
+		Player.Run(0.5f);
+	}
 	[Fact]
 	public void StartupAudio_OnceLoaded_GivesTheMenuMusicItsClip()
 	{
@@ -55,5 +140,107 @@ public class LooseEndsTests
 
 		Assert.Equal(atk * 1.1f, card.Stats["ATK"].Value, 2);
 		SkillManager.Dispose();
+	}
+
+	[Fact]
+	public void Recruit_ANewUnitsRevealEndsOnATap_AndTheScreenOffersTheReroll()
+	{
+		BootToLanding(me =>
+		{
+			me.Root["userData"]["inventory"]["UnitHistoryVO"]["UnitHistory"] = new JObject();
+			me.Root["playerCurrency"]["premiumCurrency"] = 200;
+		});
+		Tap("OverlayUI/Navigation/Buttons/Recruit");
+		Tap("gacha_storefront_premium");
+		Tap("GachaStandardUI/Content/Button1");
+		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
+		WaitFor<Poker.Client.GameStates.Gacha.GachaState>();
+		Tap("CardRevealer1/Card1/CardContainer");
+		Assert.True(Player.RunUntil(() => GameStateController.Instance.UnitInfo.CurrentlyActive, 5f));
+
+		Tap("UnitInfo/Navigation/TitleBar/BackButton");
+		Assert.False(GameStateController.Instance.UnitInfo.CurrentlyActive);
+		Tap("GachaUI/Content/Buttons/RollOneButton");
+		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
+
+		Assert.True(Player.RunUntil(() => PlayerModel.Instance.HardCurrency == 140, 5f));
+		Assert.Equal(140, (int)PlayerSave.Load(SaveFolder, SystemInfo.deviceUniqueIdentifier).Root["playerCurrency"]["premiumCurrency"]);
+	}
+
+	[Fact]
+	public void MissionSelect_TheSpecOpsTab_ListsTheSpecOpsMissionSets()
+	{
+		BootToLanding();
+		Tap("LandingUI/Content/BattleButtonsWidget/MissionsButton");
+		WaitFor<MissionSelectState>();
+
+		Tap("MissionSelectUI/Navigation/Tabs/Tab2");
+
+		Assert.Equal(MissionManager.GetMissionSets(MissionSetDef.MissionSetTypes.SpecialOps)[0].Name, Text("MissionSelectScrollItem/Chapter/MissionSetName"));
+	}
+
+	[Fact]
+	public void Language_ChoosingFrench_ReturnsToTheLandingScreenInFrench()
+	{
+		BootToLanding();
+		try
+		{
+			Tap("OverlayUI/Navigation/Buttons/More");
+			WaitFor<MoreState>();
+			Tap("Content/ScrollView/Content/LanguageButton");
+			Tap("LanguageSelectMenu/Content/ScrollView/Content/French");
+
+			Assert.True(Player.RunUntil(() => machine.CurrentState is LandingState, 10f));
+			Assert.Equal("fr", LanguageSupport.LanguageCode);
+			Tap("OverlayUI/Navigation/Buttons/More");
+			WaitFor<MoreState>();
+			Assert.Equal("Plus", Text("MoreUI/Navigation/TitleBar/Title/TitleText"));
+		}
+		finally
+		{
+			LanguageSupport.LanguageCode = LanguageSupport.DefaultLanguageCode;
+			Localization.language = LanguageSupport.DefaultLanguageCode;
+		}
+	}
+
+	[Fact]
+	public void InviteCampaign_AFriendsInstallEarnsATier_WhoseClaimPaysItsGemsThroughTheInbox()
+	{
+		PlayerSave me = BootToLanding(save =>
+		{
+			PlayerSave friend = PlayerSave.Load(SaveFolder, "friend");
+			friend.Root["installTracker"] = "https://www.studio.example/invite/" + save.Id;
+			friend.Save();
+		});
+		int gems = PlayerModel.Instance.HardCurrency;
+
+		Tap("LandingUI/Content/LargeIconButtons/GiftsButton");
+		WaitFor<FriendInviteState>();
+		Tap("RewardTierItem(Clone)/ItemContainer/Buttons/ClaimButton/GreenButton");
+		Assert.True(Player.RunUntil(() => PlayerSave.Load(SaveFolder, SystemInfo.deviceUniqueIdentifier).List("messages").Count == 1, 5f));
+		ForgetInbox();
+		Tap("RewardTierItem(Clone)/ItemContainer/Buttons/InboxButton");
+		Tap("GenericRewardItem(Clone)/Content/Button");
+
+		Assert.True(Player.RunUntil(() => PlayerModel.Instance.HardCurrency == gems + 10, 5f));
+		Assert.Equal(gems + 10, PlayerSave.Load(SaveFolder, SystemInfo.deviceUniqueIdentifier).Balance("premium"));
+	}
+
+	[Fact]
+	public void Network_OffTheNetwork_TheNoConnectionOverlayBlocksUntilItIsBack()
+	{
+		BootToLanding();
+		Player.Run(2f);
+		Application.internetReachability = NetworkReachability.NotReachable;
+
+		Tap("OverlayUI/Navigation/Buttons/Recruit");
+		Assert.True(Player.RunUntil(() => GameObject.Find("NetworkConnectivityCanvas") != null, 5f));
+		Player.Run(3f);
+		Assert.NotNull(GameObject.Find("NetworkConnectivityCanvas"));
+		Assert.False(machine.CurrentState is GachaStoreState);
+
+		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+		WaitFor<GachaStoreState>();
+		Assert.Null(GameObject.Find("NetworkConnectivityCanvas"));
 	}
 }
