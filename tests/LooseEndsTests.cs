@@ -47,7 +47,16 @@ public class LooseEndsTests
 		typeof(LandingState).GetField("motdShownThisSession", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 		MOTDManager.IsNewSession = true;
 		ForgetInbox();
-		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		// As in a new process: the assets an earlier scene loaded, the connection check's cache
+		// (taken on that scene's clock) and a check it left waiting are forgotten.
+		typeof(NetworkConnectionManager).GetField("lastVerifiedTimestamp", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
+		typeof(NetworkConnectionManager).GetField("performingCheck", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		((IList)typeof(NetworkConnectionManager).GetField("connectedCallbacks", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		foreach (string map in new string[] { "loadingAssetBundleGroupMap", "assetMap", "assetIdToActiveLoadHandlesMap", "loadHandleToAssetIdMap" })
+		{
+			((IDictionary)typeof(AssetManager).GetField(map, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		}
+		((IList)typeof(AssetManager).GetField("activeLoadProxies", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
 		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "loose-tests-" + Guid.NewGuid().ToString("N")));
 		PlayerSave me = PlayerSave.Load(SaveFolder, SystemInfo.deviceUniqueIdentifier);
 		me.Root["ftueData"]["completedEvents"] = new JArray("FTUE_SKIPPED");
