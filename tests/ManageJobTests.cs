@@ -231,7 +231,7 @@ public class ManageJobTests
 	}
 
 	[Fact]
-	public void Manage_PromoteAMaxLevelUnit_PaysCoins_AndTheServerKeepsThePromotedUnit()
+	public void Manage_PromoteAMaxLevelUnit_PaysCoins_TheServerKeepsThePromotedUnit_AndTapToContinueReturns()
 	{
 		StartReturningPlayer(save =>
 		{
@@ -247,6 +247,10 @@ public class ManageJobTests
 		Player.Run(1f);
 		Tap("EvoViewCanvas/Content/EvoButtonsWidget/ButtonBacking/GreenButton");
 		Player.Run(2f);
+		// The promotion's sequence ends on "Tap to continue", which goes back to the quick view.
+		Tap("UI Container/EvoViewCanvas");
+		Assert.Null(GameObject.Find("UI Container/EvoViewCanvas"));
+		Assert.NotNull(GameObject.Find("UI Container/OverlayUI/QuickViewPopup"));
 
 		Assert.Equal("unit_paper_t2", PlayerModel.Instance.Inventory.GetUnit("u13").UnitId);
 		Assert.Equal(coins - 1000, PlayerModel.Instance.SoftCurrency);
