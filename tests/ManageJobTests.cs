@@ -17,7 +17,9 @@ using Poker.Client.GameStates;
 using Poker.Client.GameStates.Overlay;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
+using Poker.Client.GameStates.UnitManagement;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -257,6 +259,141 @@ public class ManageJobTests
 		JObject saved = ServerSave();
 		Assert.Equal("unit_paper_t2", (string)saved["userData"]["inventory"]["Units"]["u13"]["unitId"]);
 		Assert.Equal(coins - 1000, (int)saved["playerCurrency"]["softCurrency"]);
+	}
+
+
+	/// <summary>
+	/// The prefabs' layout is not described, so every UI object sits at its parent's origin; a
+	/// drop target is laid apart from the others (1000 above) as the screen's layout would place
+	/// it, and the frames run until the scroll views have settled around it.
+	/// </summary>
+	static void LayApart(GameObject target, float y = 1000f)
+	{
+		RectTransform rect = (RectTransform)target.transform;
+		rect.anchoredPosition += new Vector2(0f, y);
+		Player.Run(1f);
+	}
+
+	/// <summary>
+	/// A finger put down on from, moved over ten frames to to, rested there and lifted, to the
+	/// dragged object's handlers (until the engine stand-in's Player.Drag lands).
+	/// </summary>
+	static void Drag(GameObject from, GameObject to)
+	{
+		Camera camera = Poker.Client.UI.UIContainer.Instance.UICamera;
+		Vector2 start = camera.WorldToScreenPoint(from.transform.position);
+		Vector2 end = camera.WorldToScreenPoint(to.transform.position);
+		Core.DALVERODrag dragged = from.GetComponents<Core.DALVERODrag>()[0];
+		PointerEventData data = new PointerEventData(EventSystem.current) { position = start };
+		dragged.OnPointerDown(data);
+		Player.Tick();
+		for (int i = 1; i <= 10; i++)
+		{
+			Vector2 point = Vector2.Lerp(start, end, i / 10f);
+			data.delta = point - data.position;
+			data.position = point;
+			if (i == 1)
+			{
+				dragged.OnBeginDrag(data);
+			}
+			dragged.OnDrag(data);
+			Player.Tick();
+		}
+		Player.Run(0.25f);
+		dragged.OnPointerUp(data);
+		dragged.OnEndDrag(data);
+		Player.Run(1f);
+	}
+
+	static T[] Shown<T>() where T : Component
+	{
+		return Player.ActiveObjects().Where(go => go.activeInHierarchy).SelectMany(go => go.GetComponents<T>()).ToArray();
+	}
+
+	/// <summary>
+	/// The deck editor in edit mode; every deck of the save holds the same units (those of the
+	/// first), so whichever deck the editor centres is a full one.
+	/// </summary>
+	static PlayerCompanyEditVO EditDeck()
+	{
+		OpenManage();
+		Tap("EditDeckButton");
+		Tap("DeckWidgetButtons/EditButton");
+		Player.Run(1f);
+		EditDeckViewInventoryCardContainer card = Shown<EditDeckViewInventoryCardContainer>().First();
+		return (PlayerCompanyEditVO)typeof(BaseInventoryCardContainer).GetField("playerCompanyEditVO", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(card);
+	}
+
+	static void SameDecks(JObject save)
+	{
+		JArray companies = (JArray)save["userData"]["companies"];
+		for (int i = 1; i < companies.Count; i++)
+		{
+			companies[i]["deck"] = companies[0]["deck"].DeepClone();
+		}
+	}
+
+	/// <summary>
+	/// The card slot of the deck the editor shows.
+	/// </summary>
+	static DeckViewCardContainer Slot(PlayerCompanyEditVO deck, FaceValues faceValue)
+	{
+		FieldInfo companyIndex = typeof(DeckView).GetField("companyIndex", BindingFlags.NonPublic | BindingFlags.Instance);
+		DeckView view = Shown<DeckView>().First(v => (int)companyIndex.GetValue(v) == deck.ActiveCompanyIndex);
+		return view.GetComponentsInChildren<DeckViewCardContainer>().First(slot => slot.FaceValue == faceValue);
+	}
+
+	[Fact]
+	public void Manage_EditDeck_DragInAUnit_SwapTwoCards_TakeOneOut_AndTheServerKeepsTheDeck()
+	{
+		StartReturningPlayer(save => { AddSpareUnit(save); SameDecks(save); });
+		PlayerCompanyEditVO deck = EditDeck();
+		int index = deck.ActiveCompanyIndex;
+
+		// The spare unit from the drawer onto the Two.
+		GameObject spare = Shown<EditDeckViewInventoryCardContainer>().First(card => card.PlayerUnitVO.Id == "u13").gameObject;
+		LayApart(Slot(deck, FaceValues.Two).gameObject);
+		Drag(spare, Slot(deck, FaceValues.Two).gameObject);
+		Assert.Equal("u13", deck.ActiveCompanyVO.GetUnit(FaceValues.Two).Id);
+
+		// The King onto the Queen.
+		LayApart(Slot(deck, FaceValues.Queen).gameObject);
+		Drag(Slot(deck, FaceValues.King).gameObject, Slot(deck, FaceValues.Queen).gameObject);
+		Assert.Equal("u10", deck.ActiveCompanyVO.GetUnit(FaceValues.King).Id);
+		Assert.Equal("u11", deck.ActiveCompanyVO.GetUnit(FaceValues.Queen).Id);
+
+		// The Three back into the drawer.
+		LayApart(GameObject.Find("UI Container/EditDeckViewCanvas/Content/InventoryWidget/InventoryContent"), -3000f);
+		Drag(Slot(deck, FaceValues.Three).gameObject, GameObject.Find("UI Container/EditDeckViewCanvas/Content/InventoryWidget/InventoryContent"));
+		Assert.True(deck.ActiveCompanyVO.GetUnit(FaceValues.Three).IsEmpty);
+
+		Tap("InventoryContent/GreenButton");
+		Player.Run(1f);
+		JArray saved = (JArray)ServerSave()["userData"]["companies"][index]["deck"]["unitIds"];
+		Assert.Equal(new[] { "u13", "uEmpty", "u2", "u3", "u4", "u5", "u6", "u7", "u8", "u9", "u11", "u10", "u12" }, saved.Select(id => (string)id));
+	}
+
+	[Fact]
+	public void Manage_EditDeck_AUnitThatPutsTheDeckOverItsCostLimit_IsRefused()
+	{
+		StartReturningPlayer(save =>
+		{
+			AddSpareUnit(save);
+			save["userData"]["inventory"]["Units"]["u13"]["unitId"] = "unit_rock_t2";
+			// Two promoted units bring the deck to 152 of the 160 a player of this level may field.
+			save["userData"]["inventory"]["Units"]["u1"]["unitId"] = "unit_paper_t2";
+			save["userData"]["inventory"]["Units"]["u2"]["unitId"] = "unit_rock_t2";
+			SameDecks(save);
+		});
+		PlayerCompanyEditVO deck = EditDeck();
+		Assert.Equal(152, deck.ActiveCompanyVO.Cost);
+
+		GameObject spare = Shown<EditDeckViewInventoryCardContainer>().First(card => card.PlayerUnitVO.Id == "u13").gameObject;
+		LayApart(Slot(deck, FaceValues.Two).gameObject);
+		Drag(spare, Slot(deck, FaceValues.Two).gameObject);
+
+		Assert.Equal("u0", deck.ActiveCompanyVO.GetUnit(FaceValues.Two).Id);
+		Assert.Equal(Localization.Get("deck_cost_limit_reached"), GameObject.Find("UI Container/OverlayUI/SimpleNotif1BtnPopup/Content/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
 	}
 
 	[Fact]
