@@ -19,7 +19,6 @@ using Poker.Client.UI;
 using Poker.Shared.DataModel;
 using Poker.Client.GameStates.UnitManagement;
 using UnityEngine;
-using UnityEngine.EventSystems;
 using UnityEngine.UI;
 using Xunit;
 
@@ -263,45 +262,11 @@ public class ManageJobTests
 
 
 	/// <summary>
-	/// The prefabs' layout is not described, so every UI object sits at its parent's origin; a
-	/// drop target is laid apart from the others (1000 above) as the screen's layout would place
-	/// it, and the frames run until the scroll views have settled around it.
-	/// </summary>
-	static void LayApart(GameObject target, float y = 1000f)
-	{
-		RectTransform rect = (RectTransform)target.transform;
-		rect.anchoredPosition += new Vector2(0f, y);
-		Player.Run(1f);
-	}
-
-	/// <summary>
-	/// A finger put down on from, moved over ten frames to to, rested there and lifted, to the
-	/// dragged object's handlers (until the engine stand-in's Player.Drag lands).
+	/// A drag from one object onto another, then a second for the screens to settle.
 	/// </summary>
 	static void Drag(GameObject from, GameObject to)
 	{
-		Camera camera = Poker.Client.UI.UIContainer.Instance.UICamera;
-		Vector2 start = camera.WorldToScreenPoint(from.transform.position);
-		Vector2 end = camera.WorldToScreenPoint(to.transform.position);
-		Core.DALVERODrag dragged = from.GetComponents<Core.DALVERODrag>()[0];
-		PointerEventData data = new PointerEventData(EventSystem.current) { position = start };
-		dragged.OnPointerDown(data);
-		Player.Tick();
-		for (int i = 1; i <= 10; i++)
-		{
-			Vector2 point = Vector2.Lerp(start, end, i / 10f);
-			data.delta = point - data.position;
-			data.position = point;
-			if (i == 1)
-			{
-				dragged.OnBeginDrag(data);
-			}
-			dragged.OnDrag(data);
-			Player.Tick();
-		}
-		Player.Run(0.25f);
-		dragged.OnPointerUp(data);
-		dragged.OnEndDrag(data);
+		Assert.True(Player.Drag(from, to));
 		Player.Run(1f);
 	}
 
@@ -352,18 +317,15 @@ public class ManageJobTests
 
 		// The spare unit from the drawer onto the Two.
 		GameObject spare = Shown<EditDeckViewInventoryCardContainer>().First(card => card.PlayerUnitVO.Id == "u13").gameObject;
-		LayApart(Slot(deck, FaceValues.Two).gameObject);
 		Drag(spare, Slot(deck, FaceValues.Two).gameObject);
 		Assert.Equal("u13", deck.ActiveCompanyVO.GetUnit(FaceValues.Two).Id);
 
 		// The King onto the Queen.
-		LayApart(Slot(deck, FaceValues.Queen).gameObject);
 		Drag(Slot(deck, FaceValues.King).gameObject, Slot(deck, FaceValues.Queen).gameObject);
 		Assert.Equal("u10", deck.ActiveCompanyVO.GetUnit(FaceValues.King).Id);
 		Assert.Equal("u11", deck.ActiveCompanyVO.GetUnit(FaceValues.Queen).Id);
 
 		// The Three back into the drawer.
-		LayApart(GameObject.Find("UI Container/EditDeckViewCanvas/Content/InventoryWidget/InventoryContent"), -3000f);
 		Drag(Slot(deck, FaceValues.Three).gameObject, GameObject.Find("UI Container/EditDeckViewCanvas/Content/InventoryWidget/InventoryContent"));
 		Assert.True(deck.ActiveCompanyVO.GetUnit(FaceValues.Three).IsEmpty);
 
@@ -389,7 +351,6 @@ public class ManageJobTests
 		Assert.Equal(152, deck.ActiveCompanyVO.Cost);
 
 		GameObject spare = Shown<EditDeckViewInventoryCardContainer>().First(card => card.PlayerUnitVO.Id == "u13").gameObject;
-		LayApart(Slot(deck, FaceValues.Two).gameObject);
 		Drag(spare, Slot(deck, FaceValues.Two).gameObject);
 
 		Assert.Equal("u0", deck.ActiveCompanyVO.GetUnit(FaceValues.Two).Id);
