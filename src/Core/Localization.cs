@@ -5,11 +5,14 @@
  * line breaks, and a written \n becomes a line break. Get looks a key up in the current language,
  * falling back to the first language when the text is empty and to the key itself when the key is
  * unknown, then fills the {0}, {1} ... placeholders with the given parameters followed by any
- * format arguments (a TimeSpan takes its format from the placeholder, as in {0:hh\:mm\:ss}).
+ * format arguments (a TimeSpan takes its format from the placeholder, as in {0:hh\:mm\:ss}); a
+ * placeholder given nothing is left empty, so a label such as "ATK {0}" read without a value is
+ * the prefix "ATK " the unit views put before a value of their own.
  */
 using System;
 using System.Collections.Generic;
 using System.Text;
+using System.Text.RegularExpressions;
 using UnityEngine;
 
 namespace Core
@@ -170,6 +173,14 @@ namespace Core
 			if (formatArgs != null)
 			{
 				args.AddRange(formatArgs);
+			}
+
+			foreach (Match placeholder in Regex.Matches(text, @"\{(\d+)[^}]*\}"))
+			{
+				while (args.Count <= int.Parse(placeholder.Groups[1].Value))
+				{
+					args.Add(string.Empty);
+				}
 			}
 
 			if (args.Count == 0)
