@@ -1,0 +1,283 @@
+/*
+ * Jobs walked from the start by a returning player (the tutorial skipped in the game-server
+ * stand-in's save), as the host makes the scene: the background data refresh on a state change
+ * and on resume, the full unit info opened from the quick view, the inventory's sort popup, the
+ * inbox's PvP activity tab and rejecting an invite, the Chip-King sale row of the gem store, and
+ * the session and currency reports.
+ */
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Core;
+using GameServer;
+using Newtonsoft.Json.Linq;
+using Poker.Client.GameStates;
+using Poker.Client.GameStates.Landing;
+using Poker.Client.GameStates.MissionSelect;
+using Poker.Client.GameStates.Social;
+using Poker.Client.GameStates.Shared.UnitInfo;
+using Poker.Client.GameStates.UnitManagement;
+using Poker.Client.Managers;
+using Poker.Shared.DataModel;
+using Poker.Shared.Managers;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+[Collection("Engine")]
+public class ReviewTests
+{
+	const string OTHER_DEVICE = "otherdevice";
+
+	GameStateMachine machine;
+
+	static string SaveFolder
+	{
+		get { return Path.Combine(Application.persistentDataPath, "gameserver"); }
+	}
+
+	static PlayerSave ReturningPlayer(string deviceId, string name)
+	{
+		PlayerSave save = PlayerSave.Load(SaveFolder, deviceId);
+		// The tutorial skipped, past the step after which the background refresh runs.
+		save.Root["ftueData"]["completedEvents"] = new JArray("FTUE_SKIPPED", "FTUE_ENTER_MISSION_SELECT_FROM_MANAGE");
+		save.Name = name;
+		save.Save();
+		return save;
+	}
+
+	static PlayerSave Reload(string deviceId)
+	{
+		return PlayerSave.Load(SaveFolder, deviceId);
+	}
+
+	/// <summary>
+	/// A new run folder with this device's returning player (and whatever prepare adds to the
+	/// server), booted past the daily check-in (its first tier claimed when asked) and the news
+	/// popup to the landing screen.
+	/// </summary>
+	PlayerSave BootToLanding(Action<PlayerSave> prepare = null, bool claimCheckIn = false)
+	{
+		// As in a new process: the session's popups, the last inbox fetch and unfinished bundle
+		// loads of an earlier scene are forgotten.
+		typeof(LandingState).GetField("lastDailyRewardsPopTimestamp", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0L);
+		typeof(LandingState).GetField("motdShownThisSession", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		MOTDManager.IsNewSession = true;
+		typeof(GameStateController).GetField("sessionSent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+		typeof(MessageManager).GetField("lastUpdateTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, DateTime.FromFileTime(0));
+		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "review-tests-" + Guid.NewGuid().ToString("N")));
+		PlayerSave me = ReturningPlayer(SystemInfo.deviceUniqueIdentifier, "Alice");
+		if (prepare != null)
+		{
+			prepare(me);
+			me.Save();
+		}
+		machine = Program.BuildScene();
+
+		Assert.True(Player.RunUntil(() => machine.CurrentState is DailyRewardState && Find("DailyRewardUI/Content/CheckInButton") != null, 30f), "booted to " + machine.CurrentState);
+		Tap("DailyRewardUI/Content/CheckInButton");
+		if (claimCheckIn)
+		{
+			Tap("RewardTier(Clone)/ClaimButton/GreenButton");
+		}
+		Tap("DailyRewardUI/Content/CheckInButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is LandingState && Find("MOTDPopup/Content/TitleBar/CloseButton") != null, 10f));
+		Tap("MOTDPopup/Content/TitleBar/CloseButton");
+		return me;
+	}
+
+	static GameObject Find(string path)
+	{
+		return Player.ActiveObjects().LastOrDefault(go => go.activeInHierarchy && Player.PathOf(go).EndsWith("/" + path)
+			&& go.GetComponents<Component>().Any(c => c is Selectable ? ((Selectable)c).IsInteractable() : c is UnityEngine.EventSystems.IPointerClickHandler));
+	}
+
+	static void Tap(string path)
+	{
+		Assert.True(Player.RunUntil(() => Find(path) != null, 5f), "nothing to tap at " + path);
+		Player.Click(Find(path));
+		Player.Run(0.5f);
+	}
+
+	static string Text(string path)
+	{
+		GameObject go = Player.ActiveObjects().LastOrDefault(o => o.activeInHierarchy && Player.PathOf(o).EndsWith("/" + path));
+		Component shown = go == null ? null : go.GetComponents<Component>().FirstOrDefault(c => c.GetType().GetProperty("text") != null);
+		return shown == null ? null : (string)shown.GetType().GetProperty("text").GetValue(shown);
+	}
+
+	void WaitFor<T>()
+	{
+		Assert.True(Player.RunUntil(() => machine.CurrentState is T, 10f), "not in " + typeof(T).Name + " but " + machine.CurrentState);
+		Player.Run(0.5f);
+	}
+
+	/// <summary>
+	/// As if the last data refresh were long past.
+	/// </summary>
+	void RefreshIntervalPassed()
+	{
+		typeof(GameStateMachine).GetField("lastDataRefresh", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(machine, DateTime.MinValue);
+	}
+
+	static bool AllyListed(string name)
+	{
+		return AlliedCommanderManager.GetFriendAlliedCommanders().Any(ally => ally.PlayerProfile.Name == name);
+	}
+
+	/// <summary>
+	/// The cards of the all-units view that show a unit, top to bottom.
+	/// </summary>
+	static AllViewCardContainer[] Cards()
+	{
+		return Player.ActiveObjects().Select(go => go.GetComponent<AllViewCardContainer>()).Where(card => card != null && card.gameObject.activeInHierarchy && card.PlayerUnitVO != null).ToArray();
+	}
+
+	/// <summary>
+	/// The all-units view's list, in the order its rows show it.
+	/// </summary>
+	static PlayerUnitVO.List Shown()
+	{
+		return (PlayerUnitVO.List)typeof(AllUnitsView).GetField("currentUnits", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(UnityEngine.Object.FindObjectOfType<AllUnitsView>());
+	}
+
+	static string Stat(AllViewCardContainer card)
+	{
+		return card.transform.Find("Content/Stats/SortedStat/Value").GetComponent<TMPro.TextMeshProUGUI>().text;
+	}
+
+	[Fact]
+	public void BackgroundRefresh_OnAStateChangeAndOnResume_AfterTheInterval_FetchesTheAlliesAgain()
+	{
+		PlayerSave other = null;
+		BootToLanding(me => other = ReturningPlayer(OTHER_DEVICE, "Bob"));
+		Assert.False(AllyListed("Bob"));
+
+		PlayerSave me = Reload(SystemInfo.deviceUniqueIdentifier);
+		me.List("allies").Add(new JObject { ["pid"] = other.Id });
+		me.Save();
+		Tap("LandingUI/Content/BattleButtonsWidget/MissionsButton");
+		WaitFor<MissionSelectState>();
+		Assert.False(AllyListed("Bob"));
+
+		RefreshIntervalPassed();
+		Tap("OverlayUI/Navigation/Buttons/Home");
+		WaitFor<LandingState>();
+		Assert.True(AllyListed("Bob"));
+
+		me = Reload(SystemInfo.deviceUniqueIdentifier);
+		me.List("allies").Clear();
+		me.Save();
+		RefreshIntervalPassed();
+		Player.Pause(true);
+		Player.Pause(false);
+		FieldInfo inProgress = typeof(DataRefreshManager).GetField("inProgress", BindingFlags.NonPublic | BindingFlags.Static);
+		Assert.True(Player.RunUntil(() => !AllyListed("Bob") && !(bool)inProgress.GetValue(null), 5f));
+	}
+
+	[Fact]
+	public void UnitInfo_TheQuickViewsViewButton_OpensTheFullInfoOfThatUnit_AndBackReturnsToTheInventory()
+	{
+		BootToLanding();
+		Tap("OverlayUI/Navigation/Buttons/Manage");
+		WaitFor<UnitManagementState>();
+		Tap("ViewInventoryButton");
+		PlayerUnitVO unit = Cards()[0].PlayerUnitVO;
+		Player.Click(Cards()[0].gameObject);
+		Player.Run(0.5f);
+		Tap("QuickViewPopup/Content/ButtonGroup/ViewButton");
+
+		Assert.True(Player.RunUntil(() => Text("UnitInfo/Navigation/TitleBar/Title/TitleText") == Localization.Get(unit.PlayerUnitDef.DisplayNameId), 5f));
+		Tap("UnitInfo/Navigation/TitleBar/BackButton");
+		FieldInfo shown = typeof(UnitInfo).GetField("currentlyActive", BindingFlags.NonPublic | BindingFlags.Instance);
+		Assert.True(Player.RunUntil(() => !(bool)shown.GetValue(GameStateController.Instance.UnitInfo) && Cards().Length > 0, 5f));
+		Player.Click(Cards()[0].gameObject);
+		Player.Run(0.5f);
+		Assert.NotNull(Find("QuickViewPopup/Content/ButtonGroup/ViewButton"));
+	}
+
+	[Fact]
+	public void SortPopup_SortingByCostAscending_ReordersTheInventory_AndLabelsEachCardsCost()
+	{
+		BootToLanding();
+		Tap("OverlayUI/Navigation/Buttons/Manage");
+		WaitFor<UnitManagementState>();
+		Tap("ViewInventoryButton");
+		Assert.StartsWith("<#a0edff>" + Localization.Get("attack_label").Trim(), Stat(Cards()[0]));
+		string[] byAttack = Shown().Select(unit => unit.Id).ToArray();
+
+		Tap("EditInventoryButtons/SortButton");
+		Tap("SortingPopup/Content/StatToggles/Cost");
+		Tap("SortingPopup/Content/SortDirection/Ascending");
+		Tap("SortingPopup/Content/ContinueButton");
+		Player.Run(1f);
+
+		Assert.Null(Find("SortingPopup/Content/ContinueButton"));
+		PlayerUnitVO.List byCost = Shown();
+		Assert.NotEqual(byAttack, byCost.Select(unit => unit.Id).ToArray());
+		for (int i = 1; i < byCost.Count; i++)
+		{
+			Assert.True(PlayerUnitVO.SortOnCost(byCost[i - 1], byCost[i]) >= 0);
+		}
+		Assert.All(Cards(), card => Assert.Equal("<#a0edff>" + Localization.Get("cost_label") + "<#FFFFFF>" + card.PlayerUnitVO.PlayerUnitDef.Cost, Stat(card)));
+	}
+
+	[Fact]
+	public void Inbox_ADefenceReportIsUnderPvPActivity_AndARejectedInviteIsDeletedOnTheServer()
+	{
+		BootToLanding(me =>
+		{
+			PlayerSave other = ReturningPlayer(OTHER_DEVICE, "Bob");
+			SocialEvents.Deliver(me, "allyInvite", other.Id, other.Name, new JObject());
+			SocialEvents.Deliver(me, "pvpDefenseReward", other.Id, other.Name, new JObject { ["reward"] = new JObject { ["amount"] = 5, ["eventPoints"] = 3 } });
+		});
+
+		Tap("LandingUI/Content/IconButtonsWidget/MailButton");
+		WaitFor<InboxState>();
+		Assert.Null(Find("PvPActivityItem(Clone)/Content/Button"));
+		Tap("InboxUI/Navigation/TabBar/TabRight");
+		Assert.NotNull(Find("PvPActivityItem(Clone)/Content/Button"));
+		Assert.Null(Find("AllyInviteItem(Clone)/Content/RejectButton"));
+		Assert.Null(Find("InboxUI/Navigation/TabBar/TabRight"));
+
+		Tap("InboxUI/Navigation/TabBar/TabLeft");
+		Tap("AllyInviteItem(Clone)/Content/RejectButton");
+		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
+		Assert.True(Player.RunUntil(() => !Reload(SystemInfo.deviceUniqueIdentifier).List("messages").Any(m => (string)m["type"] == "allyInvite"), 5f));
+		Assert.Empty(Reload(SystemInfo.deviceUniqueIdentifier).List("allies"));
+	}
+
+	[Fact]
+	public void ChipKingSale_IsARowOfTheGemStore_AndBuyingItThroughUnpaidBillingGrantsNothing()
+	{
+		BootToLanding();
+		int gems = PlayerModel.Instance.HardCurrency;
+		Tap("OverlayUI/Navigation/Buttons/Store");
+		Tap("StoreMenuItem1");
+		Assert.Equal(Localization.Get("store_bundle_chip_king_sale_name"), Text("PremiumCurrencyStorePopup/Content/ScrollView/Content/ChipKingSaleItem/ItemTextContainer/ItemName"));
+
+		Tap("PremiumCurrencyStorePopup/Content/ScrollView/Content/ChipKingSaleItem/Button1");
+		Player.Run(1f);
+
+		Assert.Equal(gems, PlayerModel.Instance.HardCurrency);
+		Assert.Equal(gems, (int)Reload(SystemInfo.deviceUniqueIdentifier).Root["playerCurrency"]["premiumCurrency"]);
+		Assert.Null(GameObject.Find("UI Container/OverlayUI/RewardPopup"));
+	}
+
+	[Fact]
+	public void Analytics_TheSessionIsReported_AndTheCheckInsCoinsReachTheServersCurrencyTracker()
+	{
+		int reports = GSAnalytics.AnalyticsServer.Reports.Count;
+		BootToLanding(null, true);
+		Assert.Contains(GSAnalytics.AnalyticsServer.Reports.Skip(reports), report => report.Contains("\"SESSION_DATA\""));
+
+		Tap("LandingUI/Content/IconButtonsWidget/MailButton");
+		WaitFor<InboxState>();
+		Tap("GenericRewardItem(Clone)/Content/Button");
+
+		Assert.True(Player.RunUntil(() => (int?)Reload(SystemInfo.deviceUniqueIdentifier).Blob.SelectToken("currencyTracker.items.Soft.TotalReceived") == 500, 5f));
+	}
+}
