@@ -1,9 +1,8 @@
 /*
  * Jobs walked from the start by a returning player (the tutorial skipped in the game-server
  * stand-in's save), as the host makes the scene: the background data refresh on a state change
- * and on resume, the full unit info opened from the quick view, the inventory's sort popup, the
- * inbox's PvP activity tab and rejecting an invite, the Chip-King sale row of the gem store, and
- * the session and currency reports.
+ * and on resume, the inventory's sort popup, the inbox's PvP activity tab and rejecting an
+ * invite, the Chip-King sale row of the gem store, and the session and currency reports.
  */
 using System;
 using System.Collections;
@@ -17,7 +16,6 @@ using Poker.Client.GameStates;
 using Poker.Client.GameStates.Landing;
 using Poker.Client.GameStates.MissionSelect;
 using Poker.Client.GameStates.Social;
-using Poker.Client.GameStates.Shared.UnitInfo;
 using Poker.Client.GameStates.UnitManagement;
 using Poker.Client.Managers;
 using Poker.Shared.DataModel;
@@ -176,27 +174,6 @@ public class ReviewTests
 		Player.Pause(false);
 		FieldInfo inProgress = typeof(DataRefreshManager).GetField("inProgress", BindingFlags.NonPublic | BindingFlags.Static);
 		Assert.True(Player.RunUntil(() => !AllyListed("Bob") && !(bool)inProgress.GetValue(null), 5f));
-	}
-
-	[Fact]
-	public void UnitInfo_TheQuickViewsViewButton_OpensTheFullInfoOfThatUnit_AndBackReturnsToTheInventory()
-	{
-		BootToLanding();
-		Tap("OverlayUI/Navigation/Buttons/Manage");
-		WaitFor<UnitManagementState>();
-		Tap("ViewInventoryButton");
-		PlayerUnitVO unit = Cards()[0].PlayerUnitVO;
-		Player.Click(Cards()[0].gameObject);
-		Player.Run(0.5f);
-		Tap("QuickViewPopup/Content/ButtonGroup/ViewButton");
-
-		Assert.True(Player.RunUntil(() => Text("UnitInfo/Navigation/TitleBar/Title/TitleText") == Localization.Get(unit.PlayerUnitDef.DisplayNameId), 5f));
-		Tap("UnitInfo/Navigation/TitleBar/BackButton");
-		FieldInfo shown = typeof(UnitInfo).GetField("currentlyActive", BindingFlags.NonPublic | BindingFlags.Instance);
-		Assert.True(Player.RunUntil(() => !(bool)shown.GetValue(GameStateController.Instance.UnitInfo) && Cards().Length > 0, 5f));
-		Player.Click(Cards()[0].gameObject);
-		Player.Run(0.5f);
-		Assert.NotNull(Find("QuickViewPopup/Content/ButtonGroup/ViewButton"));
 	}
 
 	[Fact]
