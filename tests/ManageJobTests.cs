@@ -357,6 +357,62 @@ public class ManageJobTests
 		Assert.Equal(Localization.Get("deck_cost_limit_reached"), GameObject.Find("UI Container/OverlayUI/SimpleNotif1BtnPopup/Content/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
 	}
 
+	/// <summary>
+	/// The fortress editor in edit mode; the first card of its drawer.
+	/// </summary>
+	static EditFortressViewInventoryCardContainer EditFortress()
+	{
+		// The player model outlives a test's scene: a fortress an earlier test cached is dropped,
+		// so Manage reads this player's from the server as a fresh start does.
+		PlayerModel.Instance.FortressVO = null;
+		OpenManage();
+		Tap("EditFortressButton");
+		Tap("EditFortressViewCanvas/Content/EditButton");
+		Player.Run(1f);
+		return Shown<EditFortressViewInventoryCardContainer>().First();
+	}
+
+	/// <summary>
+	/// The drop target of the wave the editor has centred (the last wave, on a first visit).
+	/// </summary>
+	static GameObject CentredWave()
+	{
+		return Shown<EditFortressWaveDropHandler>().First(wave => wave.WaveView.WaveIndex == 1).gameObject;
+	}
+
+	[Fact]
+	public void Manage_EditFortress_DragAUnitIntoAWave_AndTheServerKeepsTheFortress()
+	{
+		StartReturningPlayer(save =>
+		{
+			save["pvpFortress"] = PvPEvents.Fortress(2, new[] { Tuple.Create("pvp_scissors_t1", 1, "u0"), Tuple.Create("pvp_paper_t1", 1, "u1") });
+		});
+		EditFortressViewInventoryCardContainer card = EditFortress();
+		string id = card.PlayerUnitVO.Id;
+
+		Drag(card.gameObject, CentredWave());
+		Tap("EditFortressViewCanvas/Content/InventoryWidget/InventoryContent/GreenButton");
+		Player.Run(1f);
+
+		JArray waves = (JArray)ServerSave()["pvpFortress"]["waves"];
+		Assert.Equal(new[] { "u1", id, "" }, waves[1]["enemyunits"].Select(unit => (string)unit["inventoryid"]));
+		Assert.Equal("u0", (string)waves[0]["enemyunits"][0]["inventoryid"]);
+	}
+
+	[Fact]
+	public void Manage_EditFortress_AFortressWithAnEmptyWave_IsNotSaved()
+	{
+		StartReturningPlayer();
+		EditFortressViewInventoryCardContainer card = EditFortress();
+
+		Drag(card.gameObject, CentredWave());
+		Tap("EditFortressViewCanvas/Content/InventoryWidget/InventoryContent/GreenButton");
+		Player.Run(1f);
+
+		Assert.Equal(Localization.Get("validate_fortress_empty_waves"), GameObject.Find("UI Container/OverlayUI/SimpleNotif1BtnPopup/Content/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
+		Assert.DoesNotContain(card.PlayerUnitVO.Id, ServerSave()["pvpFortress"].SelectTokens("waves[*].enemyunits[*].inventoryid").Select(unit => (string)unit));
+	}
+
 	[Fact]
 	public void Manage_RenameADeck_TheServerKeepsTheName()
 	{
