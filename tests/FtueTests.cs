@@ -1,0 +1,139 @@
+/*
+ * The tutorial (FTUE) as a new player meets it: the scene is made as host/Program.cs makes it for
+ * a fresh run folder, the player's taps and drags go to what the screens show, and each step's
+ * effect is read back from the state machines and the save the game-server stand-in keeps.
+ */
+using System;
+using System.Collections;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Core;
+using GameServer;
+using Newtonsoft.Json.Linq;
+using Poker.Client.GameStates;
+using Poker.Client.GameStates.Battle;
+using Poker.Client.GameStates.FTUENarrative;
+using Poker.Client.GameStates.PostGame;
+using Poker.Shared.DataModel;
+using UnityEngine;
+using Xunit;
+
+[Collection("Engine")]
+public class FtueTests
+{
+	/// <summary>
+	/// Starts the game as a fresh process would, on the run folder given (a new one: a new player).
+	/// </summary>
+	static GameStateMachine Start(string runFolder)
+	{
+		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		((IDictionary)typeof(ObjectManager).GetField("pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		((IDictionary)typeof(ObjectManager).GetField("pooledObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		foreach (Type manager in new[] { typeof(Poker.Shared.Managers.BoostManager), typeof(Poker.Shared.Managers.SkillManager) })
+		{
+			foreach (FieldInfo listeners in manager.GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+			{
+				listeners.SetValue(null, null);
+			}
+		}
+		Player.Init(Program.FindResources(), runFolder);
+		GameStateMachine machine = Program.BuildScene();
+		Assert.True(Player.RunUntil(() => machine.CurrentState is FTUELandingState || machine.CurrentState is Poker.Client.GameStates.Landing.LandingState, 30f));
+		Player.Run(0.5f);
+		return machine;
+	}
+
+	static string NewRunFolder()
+	{
+		return Path.Combine(Path.GetTempPath(), "ftue-tests-" + Guid.NewGuid().ToString("N"));
+	}
+
+	/// <summary>
+	/// Taps through the intro narrative, whose last page starts the first battle.
+	/// </summary>
+	static void TapThroughIntro(GameStateMachine machine)
+	{
+		Assert.IsType<FTUELandingState>(machine.CurrentState);
+		for (int i = 0; i < 5 && Find("OverlayUI/ftue_narrative_intro(Clone)") != null; i++)
+		{
+			Tap("ftue_narrative_intro(Clone)");
+		}
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
+	}
+
+	static GameObject Find(string name)
+	{
+		return Player.ActiveObjects().LastOrDefault(go => go.activeInHierarchy && Player.PathOf(go).EndsWith(name));
+	}
+
+	static void Tap(string name)
+	{
+		Assert.True(Player.Click(Find(name)), "no active " + name);
+		Player.Run(0.5f);
+	}
+
+	static JObject ServerSave()
+	{
+		return PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier).Root;
+	}
+
+	static bool RunUntilReal(Func<bool> done, double seconds = 20)
+	{
+		Stopwatch watch = Stopwatch.StartNew();
+		while (!done() && watch.Elapsed.TotalSeconds < seconds)
+		{
+			Player.Run(0.1f);
+		}
+		return done();
+	}
+
+	static State<BattleController> BattleStep()
+	{
+		BattleController controller = BattleController.Instance;
+		return controller == null ? null : (State<BattleController>)typeof(StateMachine<BattleController>).GetField("currentState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller.GetComponent<BattleStateMachine>());
+	}
+
+	/// <summary>
+	/// A person's drag of a selection card up onto the hand.
+	/// </summary>
+	static void DragSelectionCard(int index)
+	{
+		PokerView poker = BattleController.Instance.PokerView;
+		CardView view = poker.GetCardView(BattleController.Instance.BattleModel.PokerModel.SelectionCards[index], false);
+		Assert.True(Player.RunUntil(() => view.CardDragDrop.AllEnabled, 5f), "the cards take no touches");
+		Assert.True(Player.Drag(view.gameObject, poker.CardSelectionTarget.gameObject));
+		Player.Run(1f);
+	}
+
+	/// <summary>
+	/// The tip text the tutorial shows (FTUETip's bubble), or null while no tip shows.
+	/// </summary>
+	static string TipText()
+	{
+		GameObject label = Find("OverlayUI/FTUETip/Content/TipWidget/TipWidgetTop/Text");
+		return label == null ? null : label.GetComponent<TMPro.TextMeshProUGUI>().text;
+	}
+
+	static string[] CompletedSteps()
+	{
+		return ServerSave()["ftueData"]["completedEvents"].Select(step => (string)step).ToArray();
+	}
+
+	[Fact]
+	public void LeavingTheFirstBattleBeforeItsWin_TheNextStartBeginsTheTutorialAgain()
+	{
+		string runFolder = NewRunFolder();
+		TapThroughIntro(Start(runFolder));
+		Assert.True(RunUntilReal(() => Find("OverlayUI/ftue_dialog_commander(Clone)/Content/ButtonsWidget/Button1") != null));
+		Assert.Contains("FTUE_FIRST_BATTLE_INTRO", CompletedSteps());
+
+		// The steps of a group not finished are dropped when the save is read again.
+		GameStateMachine machine = Start(runFolder);
+
+		Assert.IsType<FTUELandingState>(machine.CurrentState);
+		Assert.Equal("Welcome, Commander", Find("OverlayUI/ftue_narrative_intro(Clone)/CopyLabel").GetComponent<TMPro.TextMeshProUGUI>().text);
+		TapThroughIntro(machine);
+	}
+}
