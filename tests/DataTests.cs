@@ -295,6 +295,8 @@ public class DataTests
 	public void TutorialStoreRecruitAndLiveDataLoadThroughTheirManagers()
 	{
 		FTUEManager.Init(Data("data_ftue"));
+		// The completed steps are static and outlive Init; an earlier test's player may have left some.
+		FTUEManager.ClearFTUEEvents();
 		Assert.True(FTUEManager.CheckEvent("FTUE_SHOW_INTRODUCTION"));
 		Assert.False(FTUEManager.CheckEvent("FTUE_FIRST_BATTLE_INTRO"));
 		Assert.Equal("Recruit", FTUEManager.FindEvent("FTUE_ENTER_RECRUIT").GetActionDataString("active_nav", string.Empty));
