@@ -2,7 +2,7 @@
  * Jobs walked from the start by a returning player (the tutorial skipped in the game-server
  * stand-in's save), as the host makes the scene: the background data refresh on a state change
  * and on resume, the inventory's sort popup, the inbox's PvP activity tab and rejecting an
- * invite, the Chip-King sale row of the gem store, and the session and currency reports.
+ * invite, an ally's quick view, the Chip-King sale row of the gem store, and the session and currency reports.
  */
 using System;
 using System.Collections;
@@ -225,6 +225,27 @@ public class ReviewTests
 		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
 		Assert.True(Player.RunUntil(() => !Reload(SystemInfo.deviceUniqueIdentifier).List("messages").Any(m => (string)m["type"] == "allyInvite"), 5f));
 		Assert.Empty(Reload(SystemInfo.deviceUniqueIdentifier).List("allies"));
+	}
+
+	[Fact]
+	public void AllyList_TappingAnAllysCard_QuickViewsTheirCommander()
+	{
+		BootToLanding(me =>
+		{
+			PlayerSave other = ReturningPlayer(OTHER_DEVICE, "Bob");
+			me.List("allies").Add(new JObject { ["pid"] = other.Id });
+			other.List("allies").Add(new JObject { ["pid"] = me.Id });
+			other.Save();
+		});
+
+		Tap("OverlayUI/Navigation/Buttons/Social");
+		WaitFor<SocialState>();
+		Tap("MenuItemAllyList");
+		WaitFor<Poker.Client.GameStates.AllyList.AllyListState>();
+		AlliedCommander bob = AlliedCommanderManager.GetFriendAlliedCommanders().Single(ally => ally.PlayerProfile.Name == "Bob");
+		Tap("AllyListItem/UICard");
+
+		Assert.Equal(Localization.Get(bob.PlayerUnitVO.PlayerUnitDef.DisplayNameId), Text("QuickViewPopup/Content/CardGroup/CardInfo/UnitNameText"));
 	}
 
 	[Fact]
