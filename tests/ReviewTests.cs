@@ -177,6 +177,38 @@ public class ReviewTests
 	}
 
 	[Fact]
+	public void VersionGate_AReleaseRequiringANewerClient_AtTheNextRefresh_ShowsTheUpdateScreen_WhoseButtonQuits()
+	{
+		BootToLanding();
+		// The release info as a CDN would publish it, served from a folder, and the local assets
+		// switched off as in a build that checks its version.
+		string cdn = Path.Combine(Player.RunFolder, "cdn");
+		Directory.CreateDirectory(Path.Combine(cdn, "release"));
+		File.WriteAllText(Path.Combine(cdn, "release", "release-info.json"), "{\"build\": \"7\", \"assetHash\": \"a\", \"requiredClientVersion\": \"9.0\", \"appUpdateUrl\": \"https://store.example/update\"}");
+		FieldInfo local = typeof(Core.Environment).GetField("useLocalAssets", BindingFlags.NonPublic | BindingFlags.Instance);
+		IDictionary roots = (IDictionary)typeof(Core.Environment).GetField("cdnRoots", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Core.Environment.Instance);
+		object environment = typeof(Core.Environment).GetField("currentEnvironment", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Core.Environment.Instance);
+		object root = roots[environment];
+		try
+		{
+			local.SetValue(Core.Environment.Instance, false);
+			roots[environment] = new Uri(cdn).AbsoluteUri + "/";
+			RefreshIntervalPassed();
+			Tap("LandingUI/Content/BattleButtonsWidget/MissionsButton");
+
+			WaitFor<Poker.Client.GameStates.Info.InfoState>();
+			Assert.Equal(Localization.Get("new_update"), Text("InfoUI/InfoWidget/InfoText"));
+			Tap("InfoUI/InfoWidget/Button");
+			Assert.True(Player.Quitting);
+		}
+		finally
+		{
+			local.SetValue(Core.Environment.Instance, true);
+			roots[environment] = root;
+		}
+	}
+
+	[Fact]
 	public void SortPopup_SortingByCostAscending_ReordersTheInventory_AndLabelsEachCardsCost()
 	{
 		BootToLanding();
