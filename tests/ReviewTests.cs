@@ -203,8 +203,11 @@ public class ReviewTests
 		}
 		finally
 		{
+			// The app quits here, so the refresh it was in never ends; the next start begins anew.
 			local.SetValue(Core.Environment.Instance, true);
 			roots[environment] = root;
+			typeof(DataRefreshManager).GetField("inProgress", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+			typeof(DataRefreshManager).GetField("completeEvent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		}
 	}
 
