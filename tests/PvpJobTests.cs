@@ -14,6 +14,7 @@ using GameServer;
 using Newtonsoft.Json.Linq;
 using Poker.Client.Analytics;
 using Poker.Client.GameStates;
+using Poker.Client.GameStates.Battle;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
 using UnityEngine;
@@ -23,15 +24,35 @@ using Xunit;
 public class PvpJobTests
 {
 	/// <summary>
-	/// Boots the scene for a player whose save the given edit shapes, until stop holds.
+	/// Boots the scene for a player whose save the given edit shapes (and what other players do
+	/// on the server before it starts), until stop holds.
 	/// </summary>
-	static GameStateMachine Start(Action<JObject> editSave, Func<GameStateMachine, bool> stop)
+	static GameStateMachine Start(Action<JObject> editSave, Func<GameStateMachine, bool> stop, Action<PlayerSave> others = null)
 	{
+		// As in a new process: the player model, the offered opponent, the PvP event, bundle loads,
+		// pooled objects and the battle screen's listeners to the boost and skill managers that an
+		// earlier test's scene left are forgotten.
+		PlayerModel.Instance = new PlayerModel();
+		Poker.Shared.Managers.MatchmakingManager.ClearCachedMatchProfile();
+		typeof(Poker.Client.Managers.PvPEventManager).GetField("pvpEvent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		((IDictionary)typeof(ObjectManager).GetField("pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		((IDictionary)typeof(ObjectManager).GetField("pooledObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
+		foreach (Type manager in new[] { typeof(Poker.Shared.Managers.BoostManager), typeof(Poker.Shared.Managers.SkillManager) })
+		{
+			foreach (FieldInfo listeners in manager.GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+			{
+				listeners.SetValue(null, null);
+			}
+		}
 		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "pvp-tests-" + Guid.NewGuid().ToString("N")));
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
 		editSave(save.Root);
 		save.Save();
+		if (others != null)
+		{
+			others(save);
+		}
 
 		GameStateMachine machine = Program.BuildScene();
 
@@ -44,7 +65,7 @@ public class PvpJobTests
 	/// A returning player (tutorial skipped) whose fortress holds one unit in each of two waves,
 	/// booted to the landing screen (or the daily reward over it).
 	/// </summary>
-	static GameStateMachine StartWithFortress(Action<JObject> editSave = null)
+	static GameStateMachine StartWithFortress(Action<JObject> editSave = null, Action<PlayerSave> others = null)
 	{
 		return Start(save =>
 		{
@@ -54,7 +75,7 @@ public class PvpJobTests
 			{
 				editSave(save);
 			}
-		}, machine => machine.CurrentState is DailyRewardState || machine.CurrentState is Poker.Client.GameStates.Landing.LandingState);
+		}, machine => machine.CurrentState is DailyRewardState || machine.CurrentState is Poker.Client.GameStates.Landing.LandingState, others);
 	}
 
 	/// <summary>
@@ -248,5 +269,150 @@ public class PvpJobTests
 		JObject saved = ServerSave();
 		Assert.Equal("Reyes", (string)saved["name"]);
 		Assert.Contains(saved["ftueData"]["completedEvents"], e => (string)e == "SHOW_PROFILE_SETUP");
+	}
+
+	/// <summary>
+	/// The battlefield's advance is timed by the wall clock (AdvanceBattlefieldState), so frames
+	/// run until the condition holds or 20 real seconds pass.
+	/// </summary>
+	static bool RunUntilReal(Func<bool> done)
+	{
+		System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+		while (!done() && watch.Elapsed.TotalSeconds < 20)
+		{
+			Player.Run(0.1f);
+		}
+		return done();
+	}
+
+	static State<BattleController> BattleStep()
+	{
+		BattleController controller = BattleController.Instance;
+		return controller == null ? null : (State<BattleController>)typeof(StateMachine<BattleController>).GetField("currentState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(controller.GetComponent<BattleStateMachine>());
+	}
+
+	/// <summary>
+	/// A player past level 3 (the battle's close button) from the landing screen, past the offers
+	/// that pop over it, through the pregame's Go into the PvP battle, until it waits for the bet.
+	/// </summary>
+	static GameStateMachine InvadeUntilTheBet()
+	{
+		GameStateMachine machine = StartWithFortress(save => save["userData"]["xp"] = 300);
+		ToLanding(machine);
+		foreach (string close in new[] { "StarterPackPopup/Content/CloseButton", "MOTDPopup/Content/TitleBar/CloseButton" })
+		{
+			if (Player.ActiveObjects().Any(go => go.activeInHierarchy && Player.PathOf(go).EndsWith(close)))
+			{
+				Tap(close);
+			}
+		}
+		Tap("InvadeButtons/InvadeButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f));
+		Player.Run(1f);
+		Tap("InvadeButtonContainer/InvadeButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
+		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+		return machine;
+	}
+
+	static string TallyValue(string row)
+	{
+		return GameObject.Find("UI Container/PostGameUI/Content/PvPPointsTallyWidget/RewardsLayoutGroup/" + row + "/Content/Value").GetComponent<TMPro.TextMeshProUGUI>().text;
+	}
+
+	/// <summary>
+	/// The player's tap on the points tally, which it waits for before the rewards show.
+	/// </summary>
+	static void DismissTally()
+	{
+		Poker.Client.GameStates.PostGame.PvPPointTallyWidget tally = UnityEngine.Object.FindObjectsOfType<Poker.Client.GameStates.PostGame.PvPPointTallyWidget>().Single();
+		((Action)typeof(Poker.Client.GameStates.PostGame.PvPPointTallyWidget).GetField("Exiting", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tally))();
+		Player.Run(3f);
+	}
+
+	[Fact]
+	public void QuittingAnInvasion_ReportsALoss_ScoredForTakingPart_AndTheNavigatorLeadsToTheNextMatch()
+	{
+		GameStateMachine machine = InvadeUntilTheBet();
+
+		Tap("BattleUI/TopPanel/LeftButtonsGroup/CloseButton");
+		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PostGame.PostGameState, 10f));
+		Player.Run(1f);
+
+		JObject saved = ServerSave();
+		Assert.Equal(10, (int)saved["pvpEvent"]["score"]);
+		Assert.Equal(10, (int)saved["playerCurrency"]["pvpCurrency"]);
+		Assert.Equal(JTokenType.Null, saved["pvpMatch"].Type);
+		Assert.Equal(Localization.Get("pts_postfix", new StringList { "10" }), TallyValue("Total"));
+		DismissTally();
+		Tap("PostGameUI/Content/ButtonsWidget/Content/ContinueButton");
+		Tap("PostGameNavigator/Content/ContinueButton");
+
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f));
+	}
+
+	[Fact]
+	public void WinningAnInvasion_ScoresItsWavesEnemiesAndTheWin_AndContinueGoesStraightToTheNextMatch()
+	{
+		GameStateMachine machine = InvadeUntilTheBet();
+		int enemies = BattleController.Instance.BattleModel.BattlefieldModel.AllEnemyUnits.Count;
+		int waves = BattleController.Instance.BattleModel.BattlefieldModel.Waves.Count;
+
+		// The debug build's panel wins the battle at once.
+		Tap("OverlayUI/Debug");
+		Tap("DebugPanel/Content/WinBattle");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PostGame.PostGameState, 10f));
+		Player.Run(1f);
+
+		int points = 15 * waves + 5 * enemies + 10 + 200;
+		Assert.Equal(points, (int)ServerSave()["pvpEvent"]["score"]);
+		Assert.Equal(points, PlayerModel.Instance.PvPCurrency);
+		Assert.Equal(Localization.Get("pts_postfix", new StringList { points.ToString() }), TallyValue("Total"));
+		DismissTally();
+		Tap("PostGameUI/Content/ButtonsWidget/Content/ContinueButton");
+
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f));
+	}
+
+	[Fact]
+	public void InvadeWithAnEmptyFortress_SaysItIsInvalid_AndManageOpensTheFortressEditor()
+	{
+		GameStateMachine machine = Start(save => save["ftueData"]["completedEvents"] = new JArray("FTUE_SKIPPED"), m => m.CurrentState is DailyRewardState || m.CurrentState is Poker.Client.GameStates.Landing.LandingState);
+		ToLanding(machine);
+
+		Tap("InvadeButtons/InvadeButton");
+		Assert.Equal(Localization.Get("fortress_is_invalid"), GameObject.Find("UI Container/OverlayUI/SimpleNotif1BtnPopup/Content/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
+		Tap("SimpleNotif1BtnPopup/Content/ButtonsWidget/Button");
+
+		Assert.True(Player.RunUntil(() => GameObject.Find("UI Container/EditFortressViewCanvas") != null, 5f));
+		Assert.IsType<Poker.Client.GameStates.UnitManagement.UnitManagementState>(machine.CurrentState);
+	}
+
+	[Fact]
+	public void AnAttackTheFortressRepelled_ShowsInTheInbox_AndClaimingItPaysMedals()
+	{
+		GameStateMachine machine = StartWithFortress(null, me =>
+		{
+			// Another player, matched with this one, loses the battle against the fortress.
+			string token = (string)Server.Handle(new JObject { ["@class"] = ".DeviceAuthenticationRequest", ["deviceId"] = "attacker" }, null)["authToken"];
+			PlayerSave attacker = PlayerSave.Load(me.Folder, "attacker");
+			attacker.Name = "Mallory";
+			attacker.Root["pvpMatch"] = new JObject { ["profile"] = me.Profile(), ["fortress"] = me.Root["pvpFortress"] };
+			attacker.Save();
+			Server.Handle(new JObject { ["@class"] = ".LogEventRequest", ["eventKey"] = "EndPvPBattle", ["battleResults"] = "{\"wonBattle\": \"False\", \"xpEarned\": \"0\", \"softCurrencyEarned\": \"0\", \"wavesDefeated\": \"0\", \"enemiesDefeated\": \"1\"}" }, token);
+		});
+		ToLanding(machine);
+
+		Tap("LandingUI/Content/IconButtonsWidget/MailButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Social.InboxState, 5f));
+		Player.Run(1f);
+		Assert.Equal("Mallory", GameObject.Find("UI Container/InboxUI/Content/ScrollView/Content/PvPActivityItem(Clone)/Content/Container/PlayerName").GetComponent<TMPro.TextMeshProUGUI>().text);
+		Tap("PvPActivityItem(Clone)/Content/Button");
+		Player.Run(1f);
+
+		Assert.Equal(10, (int)ServerSave()["playerCurrency"]["pvpCurrency"]);
+		Assert.Equal(10, PlayerModel.Instance.PvPCurrency);
+		Assert.NotNull(GameObject.Find("UI Container/InboxUI/Content/ScrollView/Content/PvPActivityItem(Clone)/Content/ClaimedIcon"));
 	}
 }
