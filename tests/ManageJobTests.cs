@@ -414,6 +414,34 @@ public class ManageJobTests
 	}
 
 	[Fact]
+	public void Manage_Upgrade_DragAScrapUnitIntoASlot_PayCoins_AndTheServerKeepsTheXP()
+	{
+		StartReturningPlayer(AddSpareUnit);
+		int coins = PlayerModel.Instance.SoftCurrency;
+		OpenManage();
+		Tap("UpgradeAllButton");
+		UpgradeAllViewCardContainer target = Shown<UpgradeAllViewCardContainer>().First(card => card.PlayerUnitVO != null && card.PlayerUnitVO.Id == "u12");
+		Assert.True(Player.Click(target.gameObject));
+		Player.Run(1f);
+		int xp = PlayerModel.Instance.Inventory.GetUnit("u12").XP;
+
+		GameObject scrap = Shown<UpgradeInventoryCardContainer>().First(card => card.PlayerUnitVO.Id == "u13").gameObject;
+		Drag(scrap, GameObject.Find("UI Container/UpgradeCanvas/Content/CardHolders/Container1/CardHolder"));
+		Tap("UpgradeCanvas/Content/Inventory/BottomButtons/LevelUpButton");
+		// The scrap unit is a promotion material: the upgrade waits for Continue.
+		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
+		Player.Run(2f);
+
+		Assert.Null(PlayerModel.Instance.Inventory.GetUnit("u13"));
+		Assert.True(PlayerModel.Instance.Inventory.GetUnit("u12").XP > xp);
+		Assert.True(PlayerModel.Instance.SoftCurrency < coins);
+		JObject saved = ServerSave();
+		Assert.Null(saved["userData"]["inventory"]["Units"]["u13"]);
+		Assert.Equal(PlayerModel.Instance.Inventory.GetUnit("u12").XP, (int)saved["userData"]["inventory"]["Units"]["u12"]["xp"]);
+		Assert.Equal(PlayerModel.Instance.SoftCurrency, (int)saved["playerCurrency"]["softCurrency"]);
+	}
+
+	[Fact]
 	public void Manage_RenameADeck_TheServerKeepsTheName()
 	{
 		StartReturningPlayer();
