@@ -3,8 +3,8 @@
  * stand-in at src/Resources and at a run folder, creates the scene's root objects with the
  * project's own components (as the scene holds them), wires GameStateController.StateMachine (set
  * only by the scene in Unity), and runs frames. Touch input comes as typed lines on standard input:
- *   click NAME        the active button, toggle or pointer handler whose path ends with NAME
- *                     (or NAME and "Button": "click Missions" for MissionsButton)
+ *   click NAME        the active button, toggle, pointer handler or touch tracker whose path ends
+ *                     with NAME (or NAME and "Button": "click Missions" for MissionsButton)
  *   drag NAME TARGET  a finger put down on the draggable object NAME (one with a touch tracker or
  *                     a drag handler), moved onto TARGET (any active object) and lifted there
  *   hold NAME         a finger held a second on the draggable or clickable object NAME
@@ -202,7 +202,7 @@ public static class Program
 			{
 				continue;
 			}
-			if (c is IPointerClickHandler || c is IPointerDownHandler || c is IPointerUpHandler)
+			if (c is IPointerClickHandler || c is IPointerDownHandler || c is IPointerUpHandler || c is TouchTracker)
 			{
 				return true;
 			}

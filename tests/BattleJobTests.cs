@@ -244,6 +244,27 @@ public class BattleJobTests
 		Assert.Equal(3, poker.SelectionCards.Count);
 	}
 
+	[Fact]
+	public void ATouchOnACard_ShowsItsUnitsInfo()
+	{
+		StartAtMissionSelect();
+		TapMission("1");
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
+		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+		Tap("BattleUI/BetPanel_NoBet/DealButtonContainer/Button");
+		Assert.True(RunUntilReal(() => BattleStep() is PlayerSelectCardsBattleState));
+		PokerView poker = BattleController.Instance.PokerView;
+		CardModel card = BattleController.Instance.BattleModel.PokerModel.SelectionCards[1];
+		CardView view = poker.GetCardView(card, false);
+		Assert.True(Player.RunUntil(() => view.CardDragDrop.AllEnabled, 5f), "the cards take no touches");
+		BattleUnitInfo info = UnityEngine.Object.FindObjectOfType<BattleUnitInfo>();
+
+		Assert.True(Player.Click(view.gameObject));
+
+		Assert.Same(card, info.CurrentCardModel);
+		Assert.Equal(Localization.Get(card.PlayerUnitBattleModel.PlayerUnitVO.UnitDef.DisplayNameId), Find("BattleUI/BattleUnitInfo/Content/BattleStatsWidget/Name").GetComponent<TMPro.TextMeshProUGUI>().text);
+	}
+
 	/// <summary>
 	/// A person's drag of a selection card onto the hand's drop target, once the cards take
 	/// touches.

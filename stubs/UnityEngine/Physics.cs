@@ -1,6 +1,7 @@
 /*
  * Stand-in for the Unity engine: colliders, rays and raycasts. There is no physics scene here:
- * colliders keep their values and raycasts test the boxes of active BoxColliders.
+ * colliders keep their values and raycasts test the boxes of active BoxColliders. Layers: Unity's
+ * built-in ones and the project's own (Card, BattlefieldGround).
  */
 using System;
 
@@ -77,6 +78,8 @@ namespace UnityEngine
 				case "Ignore Raycast": return 2;
 				case "Water": return 4;
 				case "UI": return 5;
+				case "Card": return 8;
+				case "BattlefieldGround": return 9;
 				default: return -1;
 			}
 		}

@@ -13,17 +13,19 @@
  *   Player.Quitting           set by Application.Quit; the host ends its loop on it.
  *   Player.Pause(bool paused) sends OnApplicationPause / OnApplicationFocus to every script.
  *   Player.Click(GameObject) a tap: pointer down, up and click to the object's enabled
- *                             handlers (Button.onClick, Toggle ...); false if none or inactive.
- *   Player.Drag(GameObject from, GameObject to)  a finger put down on from's screen point, moved
- *                             over frames to to's screen point, rested there and lifted: Input's
- *                             touch goes through each phase (see Input), and the event system's
- *                             pointer down, begin drag, drag, pointer up, drop (on to or the
- *                             nearest handler above it) and end drag go to the handlers as Unity
- *                             sends them; false if either object is inactive.
+ *                             handlers (Button.onClick, Toggle ...); without such handlers, a
+ *                             finger down and up on a collider's object (two frames); false if
+ *                             neither or inactive.
+ *   Player.Drag(GameObject from, GameObject to)  a finger put down on from's screen point, rested a
+ *                             moment, moved over frames to to's screen point, rested there and
+ *                             lifted: Input's touch goes through each phase (see Input), and the
+ *                             event system's pointer down, begin drag, drag, pointer up, drop (on
+ *                             to or the nearest handler above it) and end drag go to the handlers
+ *                             as Unity sends them; false if either object is inactive.
  *   Player.Hold(GameObject)   a finger put down on the object's screen point, resting a second,
  *                             then lifted (with pointer down, up and click for UI handlers).
  *   Player.ScreenPoint(GameObject)  where the object shows on the screen: a UI object's rect
- *                             centre through its canvas's camera; another object's collider
+ *                             centre through its root canvas's camera; another object's collider
  *                             centre (or position) through the first camera whose culling mask
  *                             holds its layer, as NGUITools.FindCameraForLayer finds it.
  *   Player.Roots              the scene's root GameObjects (in creation order).
@@ -228,8 +230,9 @@ namespace UnityEngine
 
 		/// <summary>
 		/// A tap on target as the event system delivers it: pointer down, pointer up and click to
-		/// the target's enabled handlers (a Button's onClick, a Toggle ...). False when the object
-		/// is inactive or has no pointer handler.
+		/// the target's enabled handlers (a Button's onClick, a Toggle ...). An object with none
+		/// but a collider (a battle card) is touched instead: the finger goes down on its screen
+		/// point for a frame and lifts the next. False when the object is inactive or has neither.
 		/// </summary>
 		public static bool Click(GameObject target)
 		{
@@ -249,6 +252,12 @@ namespace UnityEngine
 			bool handled = ExecuteEvents.Execute(target, data, ExecuteEvents.pointerDownHandler);
 			handled |= ExecuteEvents.Execute(target, data, ExecuteEvents.pointerUpHandler);
 			handled |= ExecuteEvents.Execute(target, data, ExecuteEvents.pointerClickHandler);
+			if (!handled && (target.GetComponents<Collider>().Length > 0 || target.GetComponents<Collider2D>().Length > 0))
+			{
+				Vector2 point = ScreenPoint(target);
+				Lift(Press(target, point), target, point);
+				return true;
+			}
 			return handled;
 		}
 
@@ -272,15 +281,12 @@ namespace UnityEngine
 			Vector2 start = ScreenPoint(from);
 			Vector2 end = ScreenPoint(to);
 			PointerEventData data = Press(from, start);
+			Rest(data, start, DRAG_REST_SECONDS);
 			for (int i = 1; i <= DRAG_FRAMES; i++)
 			{
 				MoveTo(data, Vector2.Lerp(start, end, (float)i / DRAG_FRAMES));
 			}
-			float rest = Time.unscaledTime + DRAG_REST_SECONDS;
-			while (Time.unscaledTime < rest && !Quitting)
-			{
-				MoveTo(data, end);
-			}
+			Rest(data, end, DRAG_REST_SECONDS);
 			Lift(data, to, end);
 			return true;
 		}
@@ -296,11 +302,7 @@ namespace UnityEngine
 			}
 			Vector2 point = ScreenPoint(target);
 			PointerEventData data = Press(target, point);
-			float end = Time.unscaledTime + HOLD_SECONDS;
-			while (Time.unscaledTime < end && !Quitting)
-			{
-				MoveTo(data, point);
-			}
+			Rest(data, point, HOLD_SECONDS);
 			Lift(data, target, point);
 			return true;
 		}
@@ -327,6 +329,18 @@ namespace UnityEngine
 			Input.Press(point);
 			Tick();
 			return data;
+		}
+
+		/// <summary>
+		/// The finger stays down at point for that long.
+		/// </summary>
+		static void Rest(PointerEventData data, Vector2 point, float seconds)
+		{
+			float end = Time.unscaledTime + seconds;
+			while (Time.unscaledTime < end && !Quitting)
+			{
+				MoveTo(data, point);
+			}
 		}
 
 		static void MoveTo(PointerEventData data, Vector2 point)
@@ -408,19 +422,21 @@ namespace UnityEngine
 		}
 
 		/// <summary>
-		/// The nearest Canvas at or above the object, or null.
+		/// The root canvas of a UI object (the topmost Canvas at or above it, whose camera the
+		/// canvases nested in it draw through), or null.
 		/// </summary>
 		static Canvas Canvas(GameObject go)
 		{
+			Canvas root = null;
 			for (Transform t = go.transform; t != null; t = t.parent)
 			{
 				Canvas[] canvases = t.gameObject.GetComponents<Canvas>();
 				if (canvases.Length > 0)
 				{
-					return canvases[0];
+					root = canvases[0];
 				}
 			}
-			return null;
+			return root;
 		}
 
 		/// <summary>

@@ -17,8 +17,9 @@
  * ["Anchors/0", "Anchors/1"]}}}, also inside a serializable object a field holds. Its "absent"
  * lists component types the prefab lacks, so
  * GetComponent answers null for them and the code adds its own: {"absent": ["PopupStateMachine"]}.
- * A node's "position" [x, y] or [x, y, z] is its local position, where the code lays things
- * out from where the prefab put them (a screen unit is a pixel, see Camera).
+ * A node's "position" and "scale" ([x, y] or [x, y, z]) are its local position and scale, where
+ * the code lays things out from where the prefab put them (a world unit shows as a pixel, see
+ * Camera); its "layer" names its layer (for touches raycast by layer).
  * A child's name may be a path. A component is named by its full or short type name. An event
  * (onClick, onValueChanged, onEndEdit or any UnityEvent field or property of a component on
  * that object) gets a persistent listener per entry: "Method" calls the nearest component, on
@@ -113,6 +114,16 @@ namespace UnityEngine
 			{
 				go.transform.localPosition = new Vector3((float)position[0], (float)position[1], position.Count > 2 ? (float)position[2] : 0f);
 			}
+			JArray scale = node["scale"] as JArray;
+			if (scale != null && scale.Count >= 2)
+			{
+				go.transform.localScale = new Vector3((float)scale[0], (float)scale[1], scale.Count > 2 ? (float)scale[2] : 1f);
+			}
+			JToken layer = node["layer"];
+			if (layer != null)
+			{
+				go.layer = LayerMask.NameToLayer((string)layer);
+			}
 			JToken active = node["active"];
 			if (active != null && active.Type == JTokenType.Boolean)
 			{
@@ -196,7 +207,7 @@ namespace UnityEngine
 			foreach (JProperty p in node.Properties())
 			{
 				JArray calls = p.Value as JArray;
-				if (calls == null || p.Name == "children" || p.Name == "components" || p.Name == "absent" || p.Name == "position")
+				if (calls == null || p.Name == "children" || p.Name == "components" || p.Name == "absent" || p.Name == "position" || p.Name == "scale")
 				{
 					continue;
 				}
