@@ -3,8 +3,8 @@
  * skill of the game's skill data takes effect when the battle is set up. Then, from the start as
  * a returning player tapping the screens: a new unit's reveal ends on a tap and the recruit
  * screen offers its reroll, the mission select's Spec-ops tab, choosing another language, claiming
- * a friend-invite reward tier through the inbox, and the no-connection overlay while the device
- * is off the network.
+ * a friend-invite reward tier through the inbox, the no-connection overlay while the device is
+ * off the network, and the deep links to the gem store and the fortress editor.
  */
 using System;
 using System.Collections;
@@ -19,8 +19,10 @@ using Poker.Client.GameStates;
 using Poker.Client.GameStates.Battle;
 using Poker.Client.GameStates.Landing;
 using Poker.Client.GameStates.MissionSelect;
+using Poker.Client.GameStates.Overlay;
 using Poker.Client.GameStates.More;
 using Poker.Client.Managers;
+using Poker.Client.UI;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
 using UnityEngine;
@@ -71,6 +73,8 @@ public class LooseEndsTests
 		Tap("DailyRewardUI/Content/CheckInButton");
 		Tap("DailyRewardUI/Content/CheckInButton");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is LandingState && Find("MOTDPopup/Content/TitleBar/CloseButton") != null, 10f));
+		// The news is closed once it has loaded its items (the loading panel over it gone).
+		Player.Run(1f);
 		Tap("MOTDPopup/Content/TitleBar/CloseButton");
 		return me;
 	}
@@ -251,5 +255,19 @@ public class LooseEndsTests
 		Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 		WaitFor<GachaStoreState>();
 		Assert.Null(GameObject.Find("NetworkConnectivityCanvas"));
+	}
+
+	[Fact]
+	public void DeepLinks_ToTheGemStoreAndTheFortress_OpenTheirScreens()
+	{
+		BootToLanding();
+
+		DeepLinkManager.FollowLink("GemStore");
+		Assert.True(Player.RunUntil(() => OverlayUI.Instance.PopupStateMachine.CurrentState is PremiumCurrencyStorePopupState && Find("PremiumCurrencyStorePopup/Content/TitleBar/ExitButton") != null, 5f));
+		Tap("PremiumCurrencyStorePopup/Content/TitleBar/ExitButton");
+
+		DeepLinkManager.FollowLink("UnitManagement_Fortress");
+		WaitFor<Poker.Client.GameStates.UnitManagement.UnitManagementState>();
+		Assert.True(Player.RunUntil(() => GameObject.Find("UI Container/EditFortressViewCanvas") != null, 5f));
 	}
 }
