@@ -16,6 +16,7 @@ using Poker.Client.GameStates;
 using Poker.Client.GameStates.Battle;
 using Poker.Client.GameStates.FTUENarrative;
 using Poker.Client.GameStates.PostGame;
+using Poker.Client.GameStates.UnitManagement;
 using Poker.Shared.DataModel;
 using UnityEngine;
 using Xunit;
@@ -135,5 +136,50 @@ public class FtueTests
 		Assert.IsType<FTUELandingState>(machine.CurrentState);
 		Assert.Equal("Welcome, Commander", Find("OverlayUI/ftue_narrative_intro(Clone)/CopyLabel").GetComponent<TMPro.TextMeshProUGUI>().text);
 		TapThroughIntro(machine);
+	}
+
+	/// <summary>
+	/// The manage steps, from the manage intro to the forced tap home: the tutorial's drag of the
+	/// first inventory card onto the centred deck's Ace, its Done, then Home, after which the landing
+	/// points at Missions and the group is saved as done.
+	/// </summary>
+	[Fact]
+	public void ManageSteps_AfterTheAceIsReplaced_DoneAndAForcedHome_FinishTheGroup()
+	{
+		string runFolder = NewRunFolder();
+		Player.Init(Program.FindResources(), runFolder);
+		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
+		save.Root["ftueData"]["completedEvents"] = new JArray("FIRST_BATTLE", "SECOND_MISSION", "RECRUIT");
+		save.Root["userData"]["missionSetProgressions"] = JArray.Parse("[{\"MissionSetId\": \"1\", \"AllMissionsComplete\": false, \"CompletedMissions\": [\"1\", \"2\"], \"AttemptedMissions\": [\"1\", \"2\"], \"ChipMasteryData\": []}]");
+		save.Save();
+		GameStateMachine machine = Start(runFolder);
+		for (int i = 0; i < 5 && Find("OverlayUI/ftue_narrative_manage(Clone)") != null; i++)
+		{
+			Tap("ftue_narrative_manage(Clone)");
+		}
+		Tap("Navigation/Buttons/Manage");
+		Assert.True(Player.RunUntil(() => Find("OverlayUI/ftue_popup(Clone)/Content/ButtonsWidget/Button1") != null, 5f));
+		Tap("ftue_popup(Clone)/Content/ButtonsWidget/Button1");
+		Tap("EditDeckButton");
+		Tap("DeckWidgetButtons/EditButton");
+		Player.Run(1f);
+		Assert.Equal("Pick up your new unit.", TipText());
+
+		GameObject card = UnityEngine.Object.FindObjectsOfType<EditDeckViewInventoryCardContainer>().First(container => container.gameObject.activeInHierarchy).gameObject;
+		EditDeckView editor = UnityEngine.Object.FindObjectOfType<EditDeckView>();
+		DeckView deck = (DeckView)typeof(EditDeckView).GetProperty("CurrentDeckView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
+		Assert.True(Player.Drag(card, deck.GetSlotTransform(FaceValues.Ace).gameObject));
+		Player.Run(1f);
+		Assert.Equal("Tap Done.", TipText());
+		Tap("InventoryContent/GreenButton");
+		Player.Run(1f);
+		Assert.Equal("Go back home.", TipText());
+		Tap("Navigation/Buttons/Home");
+
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Landing.LandingState, 5f));
+		Player.Run(1f);
+		Assert.Equal("Back to the missions!", TipText());
+		Assert.Contains("MANAGE", CompletedSteps());
+		Assert.Contains("FTUE_RETURN_HOME_FROM_MANAGE", CompletedSteps());
 	}
 }
