@@ -136,7 +136,7 @@ namespace Core
 			AssetManager.AssetLoadProxy loadProxy = AssetManager.PreloadAssets(new List<string>() { proxy.AssetKey }, (loaded) =>
 			{
 				proxy.OnLoaded(AssetManager.GetObject(proxy.AssetKey));
-			}, false);
+			}, true);
 
 			if (loadProxy == null)
 			{
