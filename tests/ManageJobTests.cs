@@ -357,6 +357,90 @@ public class ManageJobTests
 		Assert.Equal(Localization.Get("deck_cost_limit_reached"), GameObject.Find("UI Container/OverlayUI/SimpleNotif1BtnPopup/Content/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
 	}
 
+	/// <summary>
+	/// The fortress editor in edit mode; the first card of its drawer.
+	/// </summary>
+	static EditFortressViewInventoryCardContainer EditFortress()
+	{
+		// The player model outlives a test's scene: a fortress an earlier test cached is dropped,
+		// so Manage reads this player's from the server as a fresh start does.
+		PlayerModel.Instance.FortressVO = null;
+		OpenManage();
+		Tap("EditFortressButton");
+		Tap("EditFortressViewCanvas/Content/EditButton");
+		Player.Run(1f);
+		return Shown<EditFortressViewInventoryCardContainer>().First();
+	}
+
+	/// <summary>
+	/// The drop target of the wave the editor has centred (the last wave, on a first visit).
+	/// </summary>
+	static GameObject CentredWave()
+	{
+		return Shown<EditFortressWaveDropHandler>().First(wave => wave.WaveView.WaveIndex == 1).gameObject;
+	}
+
+	[Fact]
+	public void Manage_EditFortress_DragAUnitIntoAWave_AndTheServerKeepsTheFortress()
+	{
+		StartReturningPlayer(save =>
+		{
+			save["pvpFortress"] = PvPEvents.Fortress(2, new[] { Tuple.Create("pvp_scissors_t1", 1, "u0"), Tuple.Create("pvp_paper_t1", 1, "u1") });
+		});
+		EditFortressViewInventoryCardContainer card = EditFortress();
+		string id = card.PlayerUnitVO.Id;
+
+		Drag(card.gameObject, CentredWave());
+		Tap("EditFortressViewCanvas/Content/InventoryWidget/InventoryContent/GreenButton");
+		Player.Run(1f);
+
+		JArray waves = (JArray)ServerSave()["pvpFortress"]["waves"];
+		Assert.Equal(new[] { "u1", id, "" }, waves[1]["enemyunits"].Select(unit => (string)unit["inventoryid"]));
+		Assert.Equal("u0", (string)waves[0]["enemyunits"][0]["inventoryid"]);
+	}
+
+	[Fact]
+	public void Manage_EditFortress_AFortressWithAnEmptyWave_IsNotSaved()
+	{
+		StartReturningPlayer();
+		EditFortressViewInventoryCardContainer card = EditFortress();
+
+		Drag(card.gameObject, CentredWave());
+		Tap("EditFortressViewCanvas/Content/InventoryWidget/InventoryContent/GreenButton");
+		Player.Run(1f);
+
+		Assert.Equal(Localization.Get("validate_fortress_empty_waves"), GameObject.Find("UI Container/OverlayUI/SimpleNotif1BtnPopup/Content/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
+		Assert.DoesNotContain(card.PlayerUnitVO.Id, ServerSave()["pvpFortress"].SelectTokens("waves[*].enemyunits[*].inventoryid").Select(unit => (string)unit));
+	}
+
+	[Fact]
+	public void Manage_Upgrade_DragAScrapUnitIntoASlot_PayCoins_AndTheServerKeepsTheXP()
+	{
+		StartReturningPlayer(AddSpareUnit);
+		int coins = PlayerModel.Instance.SoftCurrency;
+		OpenManage();
+		Tap("UpgradeAllButton");
+		UpgradeAllViewCardContainer target = Shown<UpgradeAllViewCardContainer>().First(card => card.PlayerUnitVO != null && card.PlayerUnitVO.Id == "u12");
+		Assert.True(Player.Click(target.gameObject));
+		Player.Run(1f);
+		int xp = PlayerModel.Instance.Inventory.GetUnit("u12").XP;
+
+		GameObject scrap = Shown<UpgradeInventoryCardContainer>().First(card => card.PlayerUnitVO.Id == "u13").gameObject;
+		Drag(scrap, GameObject.Find("UI Container/UpgradeCanvas/Content/CardHolders/Container1/CardHolder"));
+		Tap("UpgradeCanvas/Content/Inventory/BottomButtons/LevelUpButton");
+		// The scrap unit is a promotion material: the upgrade waits for Continue.
+		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
+		Player.Run(2f);
+
+		Assert.Null(PlayerModel.Instance.Inventory.GetUnit("u13"));
+		Assert.True(PlayerModel.Instance.Inventory.GetUnit("u12").XP > xp);
+		Assert.True(PlayerModel.Instance.SoftCurrency < coins);
+		JObject saved = ServerSave();
+		Assert.Null(saved["userData"]["inventory"]["Units"]["u13"]);
+		Assert.Equal(PlayerModel.Instance.Inventory.GetUnit("u12").XP, (int)saved["userData"]["inventory"]["Units"]["u12"]["xp"]);
+		Assert.Equal(PlayerModel.Instance.SoftCurrency, (int)saved["playerCurrency"]["softCurrency"]);
+	}
+
 	[Fact]
 	public void Manage_RenameADeck_TheServerKeepsTheName()
 	{
