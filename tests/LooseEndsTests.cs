@@ -4,7 +4,8 @@
  * a returning player tapping the screens: a new unit's reveal ends on a tap and the recruit
  * screen offers its reroll, the mission select's Spec-ops tab, choosing another language, claiming
  * a friend-invite reward tier through the inbox, the no-connection overlay while the device is
- * off the network, and the deep links to the gem store and the fortress editor.
+ * off the network, the deep links to the gem store and the fortress editor, and the over-capacity
+ * navigator's link to selling units.
  */
 using System;
 using System.Collections;
@@ -269,5 +270,19 @@ public class LooseEndsTests
 		DeepLinkManager.FollowLink("UnitManagement_Fortress");
 		WaitFor<Poker.Client.GameStates.UnitManagement.UnitManagementState>();
 		Assert.True(Player.RunUntil(() => GameObject.Find("UI Container/EditFortressViewCanvas") != null, 5f));
+	}
+
+	[Fact]
+	public void OverCapacity_PlayingAMission_OffersTheNavigator_WhoseSellLinkOpensManage()
+	{
+		BootToLanding(me => me.Root["userData"]["inventoryLimit"] = 10);
+		Tap("LandingUI/Content/BattleButtonsWidget/MissionsButton");
+		WaitFor<MissionSelectState>();
+		Tap("MissionScrollItem/Content");
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
+
+		Assert.Equal(PlayerModel.Instance.Inventory.UnitCount + "/10", Text("OverCapacityNavigator/Content/Capacity/Value"));
+		Tap("OverCapacityNavigator/Content/SellButton");
+		WaitFor<Poker.Client.GameStates.UnitManagement.UnitManagementState>();
 	}
 }
