@@ -1,8 +1,10 @@
 /*
  * Jobs walked from the start by a returning player (the tutorial skipped in the game-server
- * stand-in's save), as the host makes the scene: the background data refresh on a state change
- * and on resume, the inventory's sort popup, the inbox's PvP activity tab and rejecting an
- * invite, an ally's quick view, the Chip-King sale row of the gem store, and the session and currency reports.
+ * stand-in's save), as the host makes the scene: the landing screen's once-a-session popups, a
+ * refill offered when a mission needs more energy, the version gate, the background data refresh
+ * on a state change and on resume, the inventory's sort popup, the inbox's PvP activity tab and
+ * rejecting an invite, an ally's quick view, the Chip-King sale row of the gem store, and the
+ * session and currency reports.
  */
 using System;
 using System.Collections;
@@ -15,6 +17,7 @@ using Newtonsoft.Json.Linq;
 using Poker.Client.GameStates;
 using Poker.Client.GameStates.Landing;
 using Poker.Client.GameStates.MissionSelect;
+using Poker.Client.UI;
 using Poker.Client.GameStates.Social;
 using Poker.Client.GameStates.UnitManagement;
 using Poker.Client.Managers;
@@ -83,6 +86,8 @@ public class ReviewTests
 		}
 		Tap("DailyRewardUI/Content/CheckInButton");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is LandingState && Find("MOTDPopup/Content/TitleBar/CloseButton") != null, 10f));
+		// The news takes its close tap once its items are in.
+		Player.Run(1f);
 		Tap("MOTDPopup/Content/TitleBar/CloseButton");
 		return me;
 	}
@@ -209,6 +214,42 @@ public class ReviewTests
 			typeof(DataRefreshManager).GetField("inProgress", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
 			typeof(DataRefreshManager).GetField("completeEvent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		}
+	}
+
+	[Fact]
+	public void Landing_ReturningHomeInTheSameSession_PopsNeitherTheCheckInNorTheNewsAgain()
+	{
+		BootToLanding();
+		Tap("LandingUI/Content/BattleButtonsWidget/MissionsButton");
+		WaitFor<MissionSelectState>();
+		Tap("OverlayUI/Navigation/Buttons/Home");
+		WaitFor<LandingState>();
+		Player.Run(2f);
+
+		Assert.IsType<LandingState>(machine.CurrentState);
+		Assert.Null(Find("MOTDPopup/Content/TitleBar/CloseButton"));
+		Assert.NotNull(Find("LandingUI/Content/BattleButtonsWidget/MissionsButton"));
+	}
+
+	[Fact]
+	public void Play_WithTooLittleEnergy_OffersARefill_ThatPaysGemsAndFillsTheEnergy()
+	{
+		BootToLanding(me => me.Blob["lastServerEnergyValue"] = 1.0);
+		int gems = PlayerModel.Instance.HardCurrency;
+		Tap("LandingUI/Content/BattleButtonsWidget/MissionsButton");
+		WaitFor<MissionSelectState>();
+		MissionScrollItem row = UnityEngine.Object.FindObjectsOfType<MissionScrollItem>().First(item => item.MissionDef.Id == "2");
+		Player.Click(row.transform.Find("Content").gameObject);
+		Player.Run(0.5f);
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
+
+		Assert.Equal(Localization.Get("insufficient_energy"), Text("SimpleNotif2BtnPopup/Content/Text"));
+		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
+		Tap("ReplenishEnergyPopup/Content/ButtonsWidget/RefillButton");
+
+		Assert.True(Player.RunUntil(() => PlayerModel.Instance.IntEnergy == PlayerModel.Instance.MaxEnergy, 5f));
+		Assert.True(PlayerModel.Instance.HardCurrency < gems);
+		Assert.IsType<MissionSelectState>(machine.CurrentState);
 	}
 
 	[Fact]
