@@ -36,19 +36,7 @@ public class BattleJobTests
 	/// </summary>
 	static GameStateMachine StartAtMissionSelect(Action<JObject> editSave = null)
 	{
-		// As in a new process: bundle loads, pooled objects and the battle screen's listeners to the
-		// boost and skill managers that an earlier test's scene left are forgotten (all are static).
-		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((IDictionary)typeof(ObjectManager).GetField("pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((IDictionary)typeof(ObjectManager).GetField("pooledObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		foreach (Type manager in new[] { typeof(Poker.Shared.Managers.BoostManager), typeof(Poker.Shared.Managers.SkillManager) })
-		{
-			foreach (FieldInfo listeners in manager.GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
-			{
-				listeners.SetValue(null, null);
-			}
-		}
-		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "battle-tests-" + Guid.NewGuid().ToString("N")));
+		NewProcess.Begin(NewProcess.RunFolder("battle"));
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
 		save.Root["ftueData"]["completedEvents"] = new JArray("FTUE_SKIPPED");
 		if (editSave != null)
@@ -118,18 +106,14 @@ public class BattleJobTests
 		Player.Run(0.5f);
 	}
 
-	/// <summary>
-	/// The battlefield's advance is timed by the wall clock (AdvanceBattlefieldState), so frames
-	/// run until the condition holds or 20 real seconds pass.
-	/// </summary>
-	static bool RunUntilReal(Func<bool> done)
+	static string Stuck()
 	{
-		Stopwatch watch = Stopwatch.StartNew();
-		while (!done() && watch.Elapsed.TotalSeconds < 20)
-		{
-			Player.Run(0.1f);
-		}
-		return done();
+		object step = BattleStep();
+		if (step == null) return "no battle";
+		string d = step.GetType().Name + " timeScale=" + UnityEngine.Time.timeScale;
+		foreach (FieldInfo f in step.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance))
+			d += " " + f.Name + "=" + f.GetValue(step);
+		return d;
 	}
 
 	static State<BattleController> BattleStep()
@@ -160,10 +144,10 @@ public class BattleJobTests
 
 		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
 		Assert.Equal(energy - 3, PlayerModel.Instance.IntEnergy);
-		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + Stuck());
 
 		Tap("BattleUI/BetPanel_NoBet/DealButtonContainer/Button");
-		Assert.True(RunUntilReal(() => BattleStep() is PlayerSelectCardsBattleState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + Stuck());
 		Assert.Equal(3, BattleController.Instance.BattleModel.PokerModel.SelectionCards.Count);
 	}
 
@@ -194,7 +178,7 @@ public class BattleJobTests
 		Tap("Ally1");
 		ClosePopups();
 		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
-		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + Stuck());
 
 		Tap("BattleUI/TopPanel/LeftButtonsGroup/CloseButton");
 		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
@@ -226,21 +210,21 @@ public class BattleJobTests
 		Tap("Ally1");
 		ClosePopups();
 		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
-		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + Stuck());
 		PokerModel poker = BattleController.Instance.BattleModel.PokerModel;
 		int chips = poker.ChipCount;
 
 		Tap("BattleUI/BetPanel/BetMoreContainer/Button");
 		Tap("BattleUI/BetPanel/DealButtonContainer/Button");
-		Assert.True(RunUntilReal(() => BattleStep() is PlayerSelectCardsBattleState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + Stuck());
 		Assert.Equal(chips - poker.CurrentBet, poker.ChipCount);
 		int left = poker.ChipCount;
 		Assert.True(Player.RunUntil(() => Find("BattleUI/BottomPanel/BoostButton03").GetComponent<UnityEngine.UI.Button>().interactable, 5f));
 
 		Tap("BattleUI/BottomPanel/BoostButton03");
-		Assert.True(RunUntilReal(() => poker.ChipCount == left - 15 && BattleStep() is BetState));
+		Assert.True(WallClock.RunUntil(() => poker.ChipCount == left - 15 && BattleStep() is BetState), "in " + Stuck());
 		Tap("BattleUI/BetPanel/DealButtonContainer/Button");
-		Assert.True(RunUntilReal(() => BattleStep() is PlayerSelectCardsBattleState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + Stuck());
 		Assert.Equal(3, poker.SelectionCards.Count);
 	}
 
@@ -250,9 +234,9 @@ public class BattleJobTests
 		StartAtMissionSelect();
 		TapMission("1");
 		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
-		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + Stuck());
 		Tap("BattleUI/BetPanel_NoBet/DealButtonContainer/Button");
-		Assert.True(RunUntilReal(() => BattleStep() is PlayerSelectCardsBattleState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + Stuck());
 		PokerView poker = BattleController.Instance.PokerView;
 		CardModel card = BattleController.Instance.BattleModel.PokerModel.SelectionCards[1];
 		CardView view = poker.GetCardView(card, false);
@@ -285,17 +269,17 @@ public class BattleJobTests
 		GameStateMachine machine = StartAtMissionSelect();
 		TapMission("1");
 		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
-		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + Stuck());
 		BattlefieldModel battlefield = BattleController.Instance.BattleModel.BattlefieldModel;
 		float enemyHP = battlefield.AllEnemyUnits.Sum(enemy => (float)enemy.HP);
 
 		Tap("BattleUI/BetPanel_NoBet/DealButtonContainer/Button");
 		for (int pick = 0; pick < 3; pick++)
 		{
-			Assert.True(RunUntilReal(() => BattleStep() is PlayerSelectCardsBattleState));
+			Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + Stuck());
 			DragSelectionCard(0);
 		}
 
-		Assert.True(RunUntilReal(() => battlefield.AllEnemyUnits.Sum(enemy => (float)enemy.HP) < enemyHP));
+		Assert.True(WallClock.RunUntil(() => battlefield.AllEnemyUnits.Sum(enemy => (float)enemy.HP) < enemyHP), "in " + Stuck());
 	}
 }

@@ -19,7 +19,7 @@ public class BootTests
 	[Fact]
 	public void Start_BootsANewPlayer_ThroughTheDataRefresh_ToTheTutorialsFirstStep()
 	{
-		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "boot-tests-" + Guid.NewGuid().ToString("N")));
+		NewProcess.Begin(NewProcess.RunFolder("boot"));
 		GameStateMachine machine = Program.BuildScene();
 
 		Assert.True(Player.RunUntil(() => machine.CurrentState is FTUELandingState || machine.CurrentState is LandingState, 30f));

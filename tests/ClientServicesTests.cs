@@ -20,7 +20,7 @@ public class ClientServicesTests
 {
 	static void StartEngine()
 	{
-		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "clientsvc-tests-" + Guid.NewGuid().ToString("N")));
+		NewProcess.Begin(NewProcess.RunFolder("clientsvc"));
 		GooglePlayBilling.Reset();
 	}
 

@@ -24,7 +24,7 @@ public class ClientUiTests
 	/// </summary>
 	static OverlayUI StartOverlay()
 	{
-		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "clientui-tests-" + Guid.NewGuid().ToString("N")));
+		NewProcess.Begin(NewProcess.RunFolder("clientui"));
 		GameObject container = ObjectManager.Instantiate(Resources.Load("UI/UIContainer") as GameObject);
 		container.name = "UI Container";
 		container.GetComponent<UIContainer>();

@@ -57,22 +57,10 @@ public class CoreTests
 		Player.Init(Path.Combine(run, "Resources"), run);
 	}
 
-	static string GameResources()
-	{
-		DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
-
-		while (!Directory.Exists(Path.Combine(dir.FullName, "src", "Resources")))
-		{
-			dir = dir.Parent;
-		}
-
-		return Path.Combine(dir.FullName, "src", "Resources");
-	}
-
 	[Fact]
 	public void NewPlayerSaveSurvivesJSONRoundTrip()
 	{
-		Player.Init(GameResources(), Path.Combine(Path.GetTempPath(), "core-tests-" + Guid.NewGuid().ToString("N")));
+		NewProcess.Begin(NewProcess.RunFolder("core"));
 		PlayerSettingsManager.Init(Resources.Load("Local/android/Bundles/data/data_playersettings"));
 		UnitManager.InitForValidation(Resources.Load<TextAsset>("Local/android/Bundles/data/data_units"), Resources.Load<TextAsset>("Local/android/Bundles/data/data_unitcurves"));
 		PlayerModel.Instance = new PlayerModel();

@@ -30,7 +30,7 @@ public class DataTests
 
 	public DataTests()
 	{
-		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "data-tests-" + Guid.NewGuid().ToString("N")));
+		NewProcess.Begin(NewProcess.RunFolder("data"));
 	}
 
 	static UnityEngine.Object Data(string key)

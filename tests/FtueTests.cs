@@ -29,17 +29,7 @@ public class FtueTests
 	/// </summary>
 	static GameStateMachine Start(string runFolder)
 	{
-		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((IDictionary)typeof(ObjectManager).GetField("pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((IDictionary)typeof(ObjectManager).GetField("pooledObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		foreach (Type manager in new[] { typeof(Poker.Shared.Managers.BoostManager), typeof(Poker.Shared.Managers.SkillManager) })
-		{
-			foreach (FieldInfo listeners in manager.GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
-			{
-				listeners.SetValue(null, null);
-			}
-		}
-		Player.Init(Program.FindResources(), runFolder);
+		NewProcess.Begin(runFolder);
 		GameStateMachine machine = Program.BuildScene();
 		Assert.True(Player.RunUntil(() => machine.CurrentState is FTUELandingState || machine.CurrentState is Poker.Client.GameStates.Landing.LandingState, 30f));
 		Player.Run(0.5f);
@@ -80,14 +70,14 @@ public class FtueTests
 		return PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier).Root;
 	}
 
-	static bool RunUntilReal(Func<bool> done, double seconds = 20)
+	static string Stuck()
 	{
-		Stopwatch watch = Stopwatch.StartNew();
-		while (!done() && watch.Elapsed.TotalSeconds < seconds)
-		{
-			Player.Run(0.1f);
-		}
-		return done();
+		object step = BattleStep();
+		if (step == null) return "no battle";
+		string d = step.GetType().Name + " timeScale=" + UnityEngine.Time.timeScale;
+		foreach (FieldInfo f in step.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance))
+			d += " " + f.Name + "=" + f.GetValue(step);
+		return d;
 	}
 
 	static State<BattleController> BattleStep()
@@ -127,7 +117,7 @@ public class FtueTests
 	{
 		string runFolder = NewRunFolder();
 		TapThroughIntro(Start(runFolder));
-		Assert.True(RunUntilReal(() => Find("OverlayUI/ftue_dialog_commander(Clone)/Content/ButtonsWidget/Button1") != null));
+		Assert.True(WallClock.RunUntil(() => Find("OverlayUI/ftue_dialog_commander(Clone)/Content/ButtonsWidget/Button1") != null), "in " + Stuck());
 		Assert.Contains("FTUE_FIRST_BATTLE_INTRO", CompletedSteps());
 
 		// The steps of a group not finished are dropped when the save is read again.
@@ -147,7 +137,7 @@ public class FtueTests
 	public void ManageSteps_AfterTheAceIsReplaced_DoneAndAForcedHome_FinishTheGroup()
 	{
 		string runFolder = NewRunFolder();
-		Player.Init(Program.FindResources(), runFolder);
+		NewProcess.Begin(runFolder);
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
 		save.Root["ftueData"]["completedEvents"] = new JArray("FIRST_BATTLE", "SECOND_MISSION", "RECRUIT");
 		save.Root["userData"]["missionSetProgressions"] = JArray.Parse("[{\"MissionSetId\": \"1\", \"AllMissionsComplete\": false, \"CompletedMissions\": [\"1\", \"2\"], \"AttemptedMissions\": [\"1\", \"2\"], \"ChipMasteryData\": []}]");

@@ -29,7 +29,7 @@ public class GameSparksTests
 	/// </summary>
 	static void StartEngine()
 	{
-		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "gamesparks-tests-" + Guid.NewGuid().ToString("N")));
+		NewProcess.Begin(NewProcess.RunFolder("gamesparks"));
 	}
 
 	static void StartAndLoadPlayer()

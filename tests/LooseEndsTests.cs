@@ -46,21 +46,7 @@ public class LooseEndsTests
 	/// </summary>
 	PlayerSave BootToLanding(Action<PlayerSave> prepare = null)
 	{
-		typeof(LandingState).GetField("lastDailyRewardsPopTimestamp", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0L);
-		typeof(LandingState).GetField("motdShownThisSession", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		MOTDManager.IsNewSession = true;
-		ForgetInbox();
-		// As in a new process: the assets an earlier scene loaded, the connection check's cache
-		// (taken on that scene's clock) and a check it left waiting are forgotten.
-		typeof(NetworkConnectionManager).GetField("lastVerifiedTimestamp", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0f);
-		typeof(NetworkConnectionManager).GetField("performingCheck", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		((IList)typeof(NetworkConnectionManager).GetField("connectedCallbacks", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		foreach (string map in new string[] { "loadingAssetBundleGroupMap", "assetMap", "assetIdToActiveLoadHandlesMap", "loadHandleToAssetIdMap" })
-		{
-			((IDictionary)typeof(AssetManager).GetField(map, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		}
-		((IList)typeof(AssetManager).GetField("activeLoadProxies", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "loose-tests-" + Guid.NewGuid().ToString("N")));
+		NewProcess.Begin(NewProcess.RunFolder("loose"));
 		PlayerSave me = PlayerSave.Load(SaveFolder, SystemInfo.deviceUniqueIdentifier);
 		me.Root["ftueData"]["completedEvents"] = new JArray("FTUE_SKIPPED");
 		if (prepare != null)
@@ -119,8 +105,7 @@ public class LooseEndsTests
 	[Fact]
 	public void StartupAudio_OnceLoaded_GivesTheMenuMusicItsClip()
 	{
-		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "loose-tests-" + Guid.NewGuid().ToString("N")));
+		NewProcess.Begin(NewProcess.RunFolder("loose"));
 		new GameObject("InternetReachabilityVerifier").AddComponent<InternetReachabilityVerifier>();
 		bool manifestLoaded = false;
 		AssetManager.Init(string.Empty, ok => manifestLoaded = ok);
@@ -137,7 +122,7 @@ public class LooseEndsTests
 	[Fact]
 	public void PassiveSkillOfTheSkillData_AtBattleSetup_RaisesItsCardsAttack()
 	{
-		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "loose-tests-" + Guid.NewGuid().ToString("N")));
+		NewProcess.Begin(NewProcess.RunFolder("loose"));
 		UnitManager.Init(Resources.Load("Local/android/Bundles/data/data_unitmanifest"));
 		SkillManager.Init(Resources.Load("Local/android/Bundles/data/data_skillmanifest"));
 		SkillManager.RegisterSkillEffectClass("PlayerStatMod", typeof(PlayerStatMod));

@@ -92,7 +92,7 @@ public class ModelTests
 	public void APokerRoundDealsTheSelectionsAndKeepsAHeldCardInItsPlace()
 	{
 		string run = Path.Combine(Path.GetTempPath(), "model-tests-" + Guid.NewGuid().ToString("N"));
-		Player.Init(GameResources(), run);
+		NewProcess.Begin(run);
 		const string DATA = "Local/android/Bundles/data/";
 		PlayerSettingsManager.Init(Resources.Load<TextAsset>(DATA + "data_playersettings"));
 		UnitManager.Init(Resources.Load(DATA + "data_unitmanifest"));
@@ -163,21 +163,11 @@ public class ModelTests
 		""Skill Effect Target Criteria"": [{""id"": ""test_this_card"", ""criteriatarget1"": ""Card"", ""criteriatype1"": ""All"", ""criteria1"": """"}]
 	}";
 
-	static string GameResources()
-	{
-		DirectoryInfo dir = new DirectoryInfo(AppContext.BaseDirectory);
-		while (!Directory.Exists(Path.Combine(dir.FullName, "src", "Resources")))
-		{
-			dir = dir.Parent;
-		}
-		return Path.Combine(dir.FullName, "src", "Resources");
-	}
-
 	[Fact]
 	public void ASkillFromSkillDataRaisesTheCardsAttack()
 	{
 		string run = Path.Combine(Path.GetTempPath(), "model-tests-" + Guid.NewGuid().ToString("N"));
-		Player.Init(GameResources(), run);
+		NewProcess.Begin(run);
 		UnitManager.InitForValidation(Resources.Load<TextAsset>("Local/android/Bundles/data/data_units"), Resources.Load<TextAsset>("Local/android/Bundles/data/data_unitcurves"));
 
 		SkillManager.Init(new TextAsset(SKILL_DATA));

@@ -29,23 +29,7 @@ public class PvpJobTests
 	/// </summary>
 	static GameStateMachine Start(Action<JObject> editSave, Func<GameStateMachine, bool> stop, Action<PlayerSave> others = null)
 	{
-		// As in a new process: the player model, the offered opponent, the PvP event, bundle loads,
-		// pooled objects and the battle screen's listeners to the boost and skill managers that an
-		// earlier test's scene left are forgotten.
-		PlayerModel.Instance = new PlayerModel();
-		Poker.Shared.Managers.MatchmakingManager.ClearCachedMatchProfile();
-		typeof(Poker.Client.Managers.PvPEventManager).GetField("pvpEvent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((IDictionary)typeof(ObjectManager).GetField("pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((IDictionary)typeof(ObjectManager).GetField("pooledObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		foreach (Type manager in new[] { typeof(Poker.Shared.Managers.BoostManager), typeof(Poker.Shared.Managers.SkillManager) })
-		{
-			foreach (FieldInfo listeners in manager.GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
-			{
-				listeners.SetValue(null, null);
-			}
-		}
-		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "pvp-tests-" + Guid.NewGuid().ToString("N")));
+		NewProcess.Begin(NewProcess.RunFolder("pvp"));
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
 		editSave(save.Root);
 		save.Save();
@@ -271,18 +255,14 @@ public class PvpJobTests
 		Assert.Contains(saved["ftueData"]["completedEvents"], e => (string)e == "SHOW_PROFILE_SETUP");
 	}
 
-	/// <summary>
-	/// The battlefield's advance is timed by the wall clock (AdvanceBattlefieldState), so frames
-	/// run until the condition holds or 20 real seconds pass.
-	/// </summary>
-	static bool RunUntilReal(Func<bool> done)
+	static string Stuck()
 	{
-		System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
-		while (!done() && watch.Elapsed.TotalSeconds < 20)
-		{
-			Player.Run(0.1f);
-		}
-		return done();
+		object step = BattleStep();
+		if (step == null) return "no battle";
+		string d = step.GetType().Name + " timeScale=" + UnityEngine.Time.timeScale;
+		foreach (FieldInfo f in step.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance))
+			d += " " + f.Name + "=" + f.GetValue(step);
+		return d;
 	}
 
 	static State<BattleController> BattleStep()
@@ -310,8 +290,8 @@ public class PvpJobTests
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f));
 		Player.Run(1f);
 		Tap("InvadeButtonContainer/InvadeButton");
-		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
-		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f), "in " + machine.CurrentState + " " + Stuck());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + Stuck());
 		return machine;
 	}
 

@@ -61,15 +61,7 @@ public class ReviewTests
 	/// </summary>
 	PlayerSave BootToLanding(Action<PlayerSave> prepare = null, bool claimCheckIn = false)
 	{
-		// As in a new process: the session's popups, the last inbox fetch and unfinished bundle
-		// loads of an earlier scene are forgotten.
-		typeof(LandingState).GetField("lastDailyRewardsPopTimestamp", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0L);
-		typeof(LandingState).GetField("motdShownThisSession", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		MOTDManager.IsNewSession = true;
-		typeof(GameStateController).GetField("sessionSent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		typeof(MessageManager).GetField("lastUpdateTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, DateTime.FromFileTime(0));
-		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "review-tests-" + Guid.NewGuid().ToString("N")));
+		NewProcess.Begin(NewProcess.RunFolder("review"));
 		PlayerSave me = ReturningPlayer(SystemInfo.deviceUniqueIdentifier, "Alice");
 		if (prepare != null)
 		{

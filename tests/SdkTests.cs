@@ -18,7 +18,7 @@ public class SdkTests
 {
 	static void StartEngine()
 	{
-		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "sdk-tests-" + Guid.NewGuid().ToString("N")));
+		NewProcess.Begin(NewProcess.RunFolder("sdk"));
 	}
 
 	[Fact]

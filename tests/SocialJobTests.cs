@@ -65,14 +65,7 @@ public class SocialJobTests
 	/// </summary>
 	PlayerSave Boot(Action<PlayerSave> prepare = null)
 	{
-		// As in a new process: bundle loads an earlier scene left unfinished are forgotten, and so
-		// are the session's check-in and news popups and the last inbox fetch.
-		typeof(LandingState).GetField("lastDailyRewardsPopTimestamp", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0L);
-		typeof(LandingState).GetField("motdShownThisSession", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-		MOTDManager.IsNewSession = true;
-		typeof(MessageManager).GetField("lastUpdateTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, DateTime.FromFileTime(0));
-		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "social-tests-" + Guid.NewGuid().ToString("N")));
+		NewProcess.Begin(NewProcess.RunFolder("social"));
 		PlayerSave me = ReturningPlayer(SystemInfo.deviceUniqueIdentifier, "Alice");
 		if (prepare != null)
 		{

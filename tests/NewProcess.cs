@@ -1,0 +1,74 @@
+/*
+ * The tests' one start of the engine as a new process would see it. The game keeps state in
+ * statics that outlive a scene (bundle loads and loaded assets, pooled objects, the battle
+ * screen's listeners to the boost and skill managers, the player model, the session's popups, the
+ * connection check's cache, the last inbox fetch, a data refresh in flight, the PvP event and the
+ * offered opponent); Begin forgets all of it, then resets the engine stand-in on the run folder
+ * given. Every test that boots the engine starts here, so no test sees what an earlier one left.
+ */
+using System;
+using System.Collections;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using Core;
+using Poker.Client.GameStates;
+using Poker.Client.GameStates.Landing;
+using Poker.Client.Managers;
+using Poker.Shared.DataModel;
+using Poker.Shared.Managers;
+using UnityEngine;
+
+public static class NewProcess
+{
+	const BindingFlags STATIC = BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Static;
+
+	/// <summary>
+	/// A run folder no test has used (a new install: a new player's save).
+	/// </summary>
+	public static string RunFolder(string tag)
+	{
+		return Path.Combine(Path.GetTempPath(), tag + "-tests-" + Guid.NewGuid().ToString("N"));
+	}
+
+	/// <summary>
+	/// Forgets the game's statics and resets the engine on the game's resources and runFolder
+	/// (a new one when none is given).
+	/// </summary>
+	public static void Begin(string runFolder = null)
+	{
+		foreach (string map in new string[] { "loadingAssetBundleGroupMap", "assetMap", "assetIdToActiveLoadHandlesMap", "loadHandleToAssetIdMap" })
+		{
+			((IDictionary)Field(typeof(AssetManager), map).GetValue(null)).Clear();
+		}
+		((IList)Field(typeof(AssetManager), "activeLoadProxies").GetValue(null)).Clear();
+		((IDictionary)Field(typeof(ObjectManager), "pools").GetValue(null)).Clear();
+		((IDictionary)Field(typeof(ObjectManager), "pooledObjects").GetValue(null)).Clear();
+		foreach (Type manager in new[] { typeof(BoostManager), typeof(SkillManager) })
+		{
+			foreach (FieldInfo listeners in manager.GetFields(STATIC).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
+			{
+				listeners.SetValue(null, null);
+			}
+		}
+		PlayerModel.Instance = new PlayerModel();
+		MatchmakingManager.ClearCachedMatchProfile();
+		Field(typeof(PvPEventManager), "pvpEvent").SetValue(null, null);
+		Field(typeof(LandingState), "lastDailyRewardsPopTimestamp").SetValue(null, 0L);
+		Field(typeof(LandingState), "motdShownThisSession").SetValue(null, false);
+		MOTDManager.IsNewSession = true;
+		Field(typeof(GameStateController), "sessionSent").SetValue(null, false);
+		Field(typeof(MessageManager), "lastUpdateTime").SetValue(null, DateTime.FromFileTime(0));
+		Field(typeof(DataRefreshManager), "inProgress").SetValue(null, false);
+		Field(typeof(DataRefreshManager), "completeEvent").SetValue(null, null);
+		Field(typeof(NetworkConnectionManager), "lastVerifiedTimestamp").SetValue(null, 0f);
+		Field(typeof(NetworkConnectionManager), "performingCheck").SetValue(null, false);
+		((IList)Field(typeof(NetworkConnectionManager), "connectedCallbacks").GetValue(null)).Clear();
+		Player.Init(Program.FindResources(), runFolder ?? RunFolder("engine"));
+	}
+
+	static FieldInfo Field(Type type, string name)
+	{
+		return type.GetField(name, STATIC) ?? throw new MissingFieldException(type.Name, name);
+	}
+}
