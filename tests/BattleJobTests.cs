@@ -54,7 +54,7 @@ public class BattleJobTests
 			Tap("DailyRewardUI/Content/CheckInButton");
 		}
 		Assert.True(Player.RunUntil(() => machine.CurrentState is LandingState, 5f));
-		ClosePopups();
+		Popups.CloseOffersAndNews();
 		Tap("MissionsButton");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is MissionSelectState, 5f));
 		return machine;
@@ -68,21 +68,6 @@ public class BattleJobTests
 	{
 		save["userData"]["xp"] = 300;
 		save["userData"]["missionSetProgressions"] = JArray.Parse("[{\"MissionSetId\": \"1\", \"AllMissionsComplete\": false, \"CompletedMissions\": [\"1\"], \"AttemptedMissions\": [\"1\"], \"ChipMasteryData\": []}]");
-	}
-
-	/// <summary>
-	/// Closes the offers and news that pop over the screens (the starter pack past level 3, the
-	/// news shown again when a popup above it closes).
-	/// </summary>
-	static void ClosePopups()
-	{
-		foreach (string close in new[] { "StarterPackPopup/Content/CloseButton", "MOTDPopup/Content/TitleBar/CloseButton" })
-		{
-			if (Find(close) != null)
-			{
-				Tap(close);
-			}
-		}
 	}
 
 	static GameObject Find(string name)
@@ -104,16 +89,6 @@ public class BattleJobTests
 		MissionScrollItem row = UnityEngine.Object.FindObjectsOfType<MissionScrollItem>().First(item => item.MissionDef.Id == missionId);
 		Assert.True(Player.Click(row.transform.Find("Content").gameObject));
 		Player.Run(0.5f);
-	}
-
-	static string Stuck()
-	{
-		object step = BattleStep();
-		if (step == null) return "no battle";
-		string d = step.GetType().Name + " timeScale=" + UnityEngine.Time.timeScale;
-		foreach (FieldInfo f in step.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance))
-			d += " " + f.Name + "=" + f.GetValue(step);
-		return d;
 	}
 
 	static State<BattleController> BattleStep()
@@ -144,10 +119,10 @@ public class BattleJobTests
 
 		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
 		Assert.Equal(energy - 3, PlayerModel.Instance.IntEnergy);
-		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + Stuck());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + BattleStep());
 
 		Tap("BattleUI/BetPanel_NoBet/DealButtonContainer/Button");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + Stuck());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + BattleStep());
 		Assert.Equal(3, BattleController.Instance.BattleModel.PokerModel.SelectionCards.Count);
 	}
 
@@ -161,7 +136,7 @@ public class BattleJobTests
 
 		Tap("AlliedCommanderSelectUI/Content/ScrollView/Content/Ally1");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is TeamSelectState, 5f));
-		ClosePopups();
+		Popups.CloseOffersAndNews();
 		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
 
 		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
@@ -176,9 +151,9 @@ public class BattleJobTests
 		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is AlliedCommanderSelectState, 5f));
 		Tap("Ally1");
-		ClosePopups();
+		Popups.CloseOffersAndNews();
 		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + Stuck());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + BattleStep());
 
 		Tap("BattleUI/TopPanel/LeftButtonsGroup/CloseButton");
 		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
@@ -208,23 +183,23 @@ public class BattleJobTests
 		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is AlliedCommanderSelectState, 5f));
 		Tap("Ally1");
-		ClosePopups();
+		Popups.CloseOffersAndNews();
 		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + Stuck());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + BattleStep());
 		PokerModel poker = BattleController.Instance.BattleModel.PokerModel;
 		int chips = poker.ChipCount;
 
 		Tap("BattleUI/BetPanel/BetMoreContainer/Button");
 		Tap("BattleUI/BetPanel/DealButtonContainer/Button");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + Stuck());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + BattleStep());
 		Assert.Equal(chips - poker.CurrentBet, poker.ChipCount);
 		int left = poker.ChipCount;
 		Assert.True(Player.RunUntil(() => Find("BattleUI/BottomPanel/BoostButton03").GetComponent<UnityEngine.UI.Button>().interactable, 5f));
 
 		Tap("BattleUI/BottomPanel/BoostButton03");
-		Assert.True(WallClock.RunUntil(() => poker.ChipCount == left - 15 && BattleStep() is BetState), "in " + Stuck());
+		Assert.True(WallClock.RunUntil(() => poker.ChipCount == left - 15 && BattleStep() is BetState), "in " + BattleStep());
 		Tap("BattleUI/BetPanel/DealButtonContainer/Button");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + Stuck());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + BattleStep());
 		Assert.Equal(3, poker.SelectionCards.Count);
 	}
 
@@ -234,9 +209,9 @@ public class BattleJobTests
 		StartAtMissionSelect();
 		TapMission("1");
 		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + Stuck());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + BattleStep());
 		Tap("BattleUI/BetPanel_NoBet/DealButtonContainer/Button");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + Stuck());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + BattleStep());
 		PokerView poker = BattleController.Instance.PokerView;
 		CardModel card = BattleController.Instance.BattleModel.PokerModel.SelectionCards[1];
 		CardView view = poker.GetCardView(card, false);
@@ -269,17 +244,17 @@ public class BattleJobTests
 		GameStateMachine machine = StartAtMissionSelect();
 		TapMission("1");
 		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + Stuck());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + BattleStep());
 		BattlefieldModel battlefield = BattleController.Instance.BattleModel.BattlefieldModel;
 		float enemyHP = battlefield.AllEnemyUnits.Sum(enemy => (float)enemy.HP);
 
 		Tap("BattleUI/BetPanel_NoBet/DealButtonContainer/Button");
 		for (int pick = 0; pick < 3; pick++)
 		{
-			Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + Stuck());
+			Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + BattleStep());
 			DragSelectionCard(0);
 		}
 
-		Assert.True(WallClock.RunUntil(() => battlefield.AllEnemyUnits.Sum(enemy => (float)enemy.HP) < enemyHP), "in " + Stuck());
+		Assert.True(WallClock.RunUntil(() => battlefield.AllEnemyUnits.Sum(enemy => (float)enemy.HP) < enemyHP), "in " + BattleStep());
 	}
 }

@@ -70,16 +70,6 @@ public class FtueTests
 		return PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier).Root;
 	}
 
-	static string Stuck()
-	{
-		object step = BattleStep();
-		if (step == null) return "no battle";
-		string d = step.GetType().Name + " timeScale=" + UnityEngine.Time.timeScale;
-		foreach (FieldInfo f in step.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance))
-			d += " " + f.Name + "=" + f.GetValue(step);
-		return d;
-	}
-
 	static State<BattleController> BattleStep()
 	{
 		BattleController controller = BattleController.Instance;
@@ -117,7 +107,7 @@ public class FtueTests
 	{
 		string runFolder = NewRunFolder();
 		TapThroughIntro(Start(runFolder));
-		Assert.True(WallClock.RunUntil(() => Find("OverlayUI/ftue_dialog_commander(Clone)/Content/ButtonsWidget/Button1") != null), "in " + Stuck());
+		Assert.True(WallClock.RunUntil(() => Find("OverlayUI/ftue_dialog_commander(Clone)/Content/ButtonsWidget/Button1") != null), "in " + BattleStep());
 		Assert.Contains("FTUE_FIRST_BATTLE_INTRO", CompletedSteps());
 
 		// The steps of a group not finished are dropped when the save is read again.

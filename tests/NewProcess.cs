@@ -1,10 +1,11 @@
 /*
  * The tests' one start of the engine as a new process would see it. The game keeps state in
- * statics that outlive a scene (bundle loads and loaded assets, pooled objects, the battle
- * screen's listeners to the boost and skill managers, the player model, the session's popups, the
- * connection check's cache, the last inbox fetch, a data refresh in flight, the PvP event and the
- * offered opponent); Begin forgets all of it, then resets the engine stand-in on the run folder
- * given. Every test that boots the engine starts here, so no test sees what an earlier one left.
+ * statics that outlive a scene (bundle loads and loaded assets, pooled objects, calls delayed and
+ * tasks queued by an earlier scene, the battle screen's listeners to the boost and skill
+ * managers, the player model, the session's popups, the connection check's cache, the last inbox
+ * fetch, a data refresh in flight, the PvP event and the offered opponent); Begin forgets all of
+ * it, then resets the engine stand-in on the run folder given. Every test that boots the engine
+ * starts here, so no test sees what an earlier one left.
  */
 using System;
 using System.Collections;
@@ -51,6 +52,13 @@ public static class NewProcess
 				listeners.SetValue(null, null);
 			}
 		}
+		// Calls an earlier scene delayed (due on its clock, which starts again at 0) and its tasks.
+		((IList)Field(typeof(DelayedCallController), "pendingCalls").GetValue(null)).Clear();
+		Field(typeof(DelayedCallController), "instance").SetValue(null, null);
+		((IList)Field(typeof(AsyncTaskManager), "taskItems").GetValue(null)).Clear();
+		((IList)Field(typeof(AsyncTaskManager), "activeTaskItems").GetValue(null)).Clear();
+		Field(typeof(AsyncTaskManager), "tasksCompleteCallback").SetValue(null, null);
+		Field(typeof(AsyncTaskManager), "processingTasks").SetValue(null, false);
 		PlayerModel.Instance = new PlayerModel();
 		MatchmakingManager.ClearCachedMatchProfile();
 		Field(typeof(PvPEventManager), "pvpEvent").SetValue(null, null);

@@ -255,16 +255,6 @@ public class PvpJobTests
 		Assert.Contains(saved["ftueData"]["completedEvents"], e => (string)e == "SHOW_PROFILE_SETUP");
 	}
 
-	static string Stuck()
-	{
-		object step = BattleStep();
-		if (step == null) return "no battle";
-		string d = step.GetType().Name + " timeScale=" + UnityEngine.Time.timeScale;
-		foreach (FieldInfo f in step.GetType().GetFields(BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance))
-			d += " " + f.Name + "=" + f.GetValue(step);
-		return d;
-	}
-
 	static State<BattleController> BattleStep()
 	{
 		BattleController controller = BattleController.Instance;
@@ -279,19 +269,13 @@ public class PvpJobTests
 	{
 		GameStateMachine machine = StartWithFortress(save => save["userData"]["xp"] = 300);
 		ToLanding(machine);
-		foreach (string close in new[] { "StarterPackPopup/Content/CloseButton", "MOTDPopup/Content/TitleBar/CloseButton" })
-		{
-			if (Player.ActiveObjects().Any(go => go.activeInHierarchy && Player.PathOf(go).EndsWith(close)))
-			{
-				Tap(close);
-			}
-		}
+		Popups.CloseOffersAndNews();
 		Tap("InvadeButtons/InvadeButton");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f));
 		Player.Run(1f);
 		Tap("InvadeButtonContainer/InvadeButton");
-		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f), "in " + machine.CurrentState + " " + Stuck());
-		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + Stuck());
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f), "in " + machine.CurrentState);
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + BattleStep());
 		return machine;
 	}
 
