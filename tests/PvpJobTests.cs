@@ -389,19 +389,24 @@ public class PvpJobTests
 		Assert.IsType<Poker.Client.GameStates.UnitManagement.UnitManagementState>(machine.CurrentState);
 	}
 
+	/// <summary>
+	/// Another player ("Mallory"), matched with the defender, ends a battle against its fortress.
+	/// </summary>
+	static void Attack(PlayerSave defender, bool won, int waves, int enemies)
+	{
+		string token = (string)Server.Handle(new JObject { ["@class"] = ".DeviceAuthenticationRequest", ["deviceId"] = "attacker" }, null)["authToken"];
+		PlayerSave attacker = PlayerSave.Load(defender.Folder, "attacker");
+		attacker.Name = "Mallory";
+		attacker.Root["pvpMatch"] = new JObject { ["profile"] = defender.Profile(), ["fortress"] = defender.Root["pvpFortress"] };
+		attacker.Save();
+		JObject results = new JObject { ["wonBattle"] = won.ToString(), ["xpEarned"] = "0", ["softCurrencyEarned"] = "0", ["wavesDefeated"] = waves.ToString(), ["enemiesDefeated"] = enemies.ToString() };
+		Server.Handle(new JObject { ["@class"] = ".LogEventRequest", ["eventKey"] = "EndPvPBattle", ["battleResults"] = results.ToString() }, token);
+	}
+
 	[Fact]
 	public void AnAttackTheFortressRepelled_ShowsInTheInbox_AndClaimingItPaysMedals()
 	{
-		GameStateMachine machine = StartWithFortress(null, me =>
-		{
-			// Another player, matched with this one, loses the battle against the fortress.
-			string token = (string)Server.Handle(new JObject { ["@class"] = ".DeviceAuthenticationRequest", ["deviceId"] = "attacker" }, null)["authToken"];
-			PlayerSave attacker = PlayerSave.Load(me.Folder, "attacker");
-			attacker.Name = "Mallory";
-			attacker.Root["pvpMatch"] = new JObject { ["profile"] = me.Profile(), ["fortress"] = me.Root["pvpFortress"] };
-			attacker.Save();
-			Server.Handle(new JObject { ["@class"] = ".LogEventRequest", ["eventKey"] = "EndPvPBattle", ["battleResults"] = "{\"wonBattle\": \"False\", \"xpEarned\": \"0\", \"softCurrencyEarned\": \"0\", \"wavesDefeated\": \"0\", \"enemiesDefeated\": \"1\"}" }, token);
-		});
+		GameStateMachine machine = StartWithFortress(null, me => Attack(me, false, 0, 1));
 		ToLanding(machine);
 
 		Tap("LandingUI/Content/IconButtonsWidget/MailButton");
@@ -414,5 +419,21 @@ public class PvpJobTests
 		Assert.Equal(10, (int)ServerSave()["playerCurrency"]["pvpCurrency"]);
 		Assert.Equal(10, PlayerModel.Instance.PvPCurrency);
 		Assert.NotNull(GameObject.Find("UI Container/InboxUI/Content/ScrollView/Content/PvPActivityItem(Clone)/Content/ClaimedIcon"));
+	}
+
+	[Fact]
+	public void Leaderboard_RanksTheWeeksPlayersByTheirPoints_AndCountsDownToItsEnd()
+	{
+		GameStateMachine machine = StartWithFortress(null, me => Attack(me, true, 2, 2));
+		ToLanding(machine);
+
+		Tap("IconButtonsWidget/LeaderboardButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Leaderboard.LeaderboardState, 5f));
+		Player.Run(1f);
+
+		Func<string, string> row = path => GameObject.Find("UI Container/LeaderboardUI/Content/ScrollView/Content/" + path).GetComponent<TMPro.TextMeshProUGUI>().text;
+		Assert.Equal(new[] { "Mallory", "250", "1" }, new[] { row("LeaderboardItem/Name"), row("LeaderboardItem/Score"), row("LeaderboardItem/Rank") });
+		Assert.Equal(new[] { "0", "2" }, new[] { row("LeaderboardMe/Score"), row("LeaderboardMe/Rank") });
+		Assert.StartsWith(Localization.Get("ends_in"), GameObject.Find("UI Container/LeaderboardUI/Navigation/TitleBar/CompletionTimer/CompletionText").GetComponent<TMPro.TextMeshProUGUI>().text);
 	}
 }
