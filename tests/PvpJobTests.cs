@@ -325,8 +325,7 @@ public class PvpJobTests
 	/// </summary>
 	static void DismissTally()
 	{
-		Poker.Client.GameStates.PostGame.PvPPointTallyWidget tally = UnityEngine.Object.FindObjectsOfType<Poker.Client.GameStates.PostGame.PvPPointTallyWidget>().Single();
-		((Action)typeof(Poker.Client.GameStates.PostGame.PvPPointTallyWidget).GetField("Exiting", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tally))();
+		Assert.True(Player.Hold(GameObject.Find("UI Container/PostGameUI/Content/PvPPointsTallyWidget")));
 		Player.Run(3f);
 	}
 

@@ -168,7 +168,8 @@ namespace GameServer
 
 		/// <summary>
 		/// Pays the attack's PvP energy and sends the matched fortress as a mission whose waves hold
-		/// the defenders' PvP units, paying per enemy as the first mission does.
+		/// the defenders' PvP units (no unit drops from them), paying per enemy as the first
+		/// mission does.
 		/// </summary>
 		private static JObject StartBattle(PlayerSave player, JObject request)
 		{
@@ -204,8 +205,8 @@ namespace GameServer
 					{
 						["unitid"] = PvPUnitId((string)u["unitid"]),
 						["unitlevel"] = u["unitlevel"],
-						["dropunitid"] = "none",
-						["dropunitlevel"] = "0"
+						["dropunitid"] = string.Empty,
+						["dropunitlevel"] = "1"
 					}))
 				}))
 			};
