@@ -1,6 +1,6 @@
 /*
  * Part of the game-server stand-in: the event scripts for PvP. A match is another player's
- * fortress or an NPC from the game data defending with its unit; the battle against it is sent as
+ * fortress or an NPC from the game data defending its fortress; the battle against it is sent as
  * a mission whose waves hold the defenders' PvP units. The attacker is paid the points of the
  * client's tally in PvP currency and scores them in the week's PvP event; a defending player hears
  * of the attack in the inbox. When a week ends, its ranking is shown completed once and its
@@ -78,7 +78,8 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The opponents on offer: the other players with a fortress, and the data's NPCs.
+		/// The opponents on offer: the other players with a fortress, and the data's NPCs, each
+		/// defending the fortress the data gives it (else its unit in each wave).
 		/// </summary>
 		private static List<JObject> Opponents(PlayerSave player)
 		{
@@ -103,7 +104,8 @@ namespace GameServer
 						["tsLastPlayed"] = Server.Now()
 					},
 					["pvpData"] = npc["pvpData"],
-					["fortress"] = Fortress(waveCount, Enumerable.Repeat(Tuple.Create((string)npc["unitid"], unitLevel, string.Empty), waveCount).ToList())
+					["fortress"] = GameData.Rows("data_npc", "PvP Fortresses").FirstOrDefault(row => (string)row["npcid"] == (string)npc["id"])?["fortress"]
+						?? Fortress(waveCount, Enumerable.Repeat(Tuple.Create((string)npc["unitid"], unitLevel, string.Empty), waveCount).ToList())
 				});
 			}
 			return opponents;
