@@ -276,8 +276,8 @@ public class ManageJobTests
 	}
 
 	/// <summary>
-	/// The deck editor in edit mode; every deck of the save holds the same units (those of the
-	/// first), so whichever deck the editor centres is a full one.
+	/// The deck editor in edit mode. It opens on the player's active deck (the first, the full one;
+	/// the others hold only the Ace) and keeps it centred.
 	/// </summary>
 	static PlayerCompanyEditVO EditDeck()
 	{
@@ -286,16 +286,9 @@ public class ManageJobTests
 		Tap("DeckWidgetButtons/EditButton");
 		Player.Run(1f);
 		EditDeckViewInventoryCardContainer card = Shown<EditDeckViewInventoryCardContainer>().First();
-		return (PlayerCompanyEditVO)typeof(BaseInventoryCardContainer).GetField("playerCompanyEditVO", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(card);
-	}
-
-	static void SameDecks(JObject save)
-	{
-		JArray companies = (JArray)save["userData"]["companies"];
-		for (int i = 1; i < companies.Count; i++)
-		{
-			companies[i]["deck"] = companies[0]["deck"].DeepClone();
-		}
+		PlayerCompanyEditVO deck = (PlayerCompanyEditVO)typeof(BaseInventoryCardContainer).GetField("playerCompanyEditVO", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(card);
+		Assert.Equal(0, deck.ActiveCompanyIndex);
+		return deck;
 	}
 
 	/// <summary>
@@ -311,9 +304,9 @@ public class ManageJobTests
 	[Fact]
 	public void Manage_EditDeck_DragInAUnit_SwapTwoCards_TakeOneOut_AndTheServerKeepsTheDeck()
 	{
-		StartReturningPlayer(save => { AddSpareUnit(save); SameDecks(save); });
+		StartReturningPlayer(AddSpareUnit);
 		PlayerCompanyEditVO deck = EditDeck();
-		int index = deck.ActiveCompanyIndex;
+		JArray before = (JArray)ServerSave()["userData"]["companies"];
 
 		// The spare unit from the drawer onto the Two.
 		GameObject spare = Shown<EditDeckViewInventoryCardContainer>().First(card => card.PlayerUnitVO.Id == "u13").gameObject;
@@ -331,8 +324,10 @@ public class ManageJobTests
 
 		Tap("InventoryContent/GreenButton");
 		Player.Run(1f);
-		JArray saved = (JArray)ServerSave()["userData"]["companies"][index]["deck"]["unitIds"];
-		Assert.Equal(new[] { "u13", "uEmpty", "u2", "u3", "u4", "u5", "u6", "u7", "u8", "u9", "u11", "u10", "u12" }, saved.Select(id => (string)id));
+		JArray companies = (JArray)ServerSave()["userData"]["companies"];
+		Assert.Equal(new[] { "u13", "uEmpty", "u2", "u3", "u4", "u5", "u6", "u7", "u8", "u9", "u11", "u10", "u12" }, companies[0]["deck"]["unitIds"].Select(id => (string)id));
+		// The other decks (the one before it, last in the list, sits beside it on screen) are as they were.
+		Assert.True(JToken.DeepEquals(new JArray(before.Skip(1)), new JArray(companies.Skip(1))));
 	}
 
 	[Fact]
@@ -345,7 +340,6 @@ public class ManageJobTests
 			// Two promoted units bring the deck to 152 of the 160 a player of this level may field.
 			save["userData"]["inventory"]["Units"]["u1"]["unitId"] = "unit_paper_t2";
 			save["userData"]["inventory"]["Units"]["u2"]["unitId"] = "unit_rock_t2";
-			SameDecks(save);
 		});
 		PlayerCompanyEditVO deck = EditDeck();
 		Assert.Equal(152, deck.ActiveCompanyVO.Cost);
@@ -373,15 +367,20 @@ public class ManageJobTests
 	}
 
 	/// <summary>
-	/// The drop target of the wave the editor has centred (the last wave, on a first visit).
+	/// The drop target of a wave of the editor (the last wave is centred on a first visit).
 	/// </summary>
+	static GameObject Wave(int index)
+	{
+		return Shown<EditFortressWaveDropHandler>().First(wave => wave.WaveView.WaveIndex == index).gameObject;
+	}
+
 	static GameObject CentredWave()
 	{
-		return Shown<EditFortressWaveDropHandler>().First(wave => wave.WaveView.WaveIndex == 1).gameObject;
+		return Wave(1);
 	}
 
 	[Fact]
-	public void Manage_EditFortress_DragAUnitIntoAWave_AndTheServerKeepsTheFortress()
+	public void Manage_EditFortress_ScrollToTheFirstWave_DragAUnitIntoIt_AndTheServerKeepsTheFortress()
 	{
 		StartReturningPlayer(save =>
 		{
@@ -390,13 +389,15 @@ public class ManageJobTests
 		EditFortressViewInventoryCardContainer card = EditFortress();
 		string id = card.PlayerUnitVO.Id;
 
-		Drag(card.gameObject, CentredWave());
+		// The waves are a column, the last on top; the first is pulled up to the centre.
+		Drag(Wave(0), GameObject.Find("UI Container/EditFortressViewCanvas/Content/FortressSlotScroller"));
+		Drag(card.gameObject, Wave(0));
 		Tap("EditFortressViewCanvas/Content/InventoryWidget/InventoryContent/GreenButton");
 		Player.Run(1f);
 
 		JArray waves = (JArray)ServerSave()["pvpFortress"]["waves"];
-		Assert.Equal(new[] { "u1", id, "" }, waves[1]["enemyunits"].Select(unit => (string)unit["inventoryid"]));
-		Assert.Equal("u0", (string)waves[0]["enemyunits"][0]["inventoryid"]);
+		Assert.Equal(new[] { "u0", id, "" }, waves[0]["enemyunits"].Select(unit => (string)unit["inventoryid"]));
+		Assert.Equal(new[] { "u1", "", "" }, waves[1]["enemyunits"].Select(unit => (string)unit["inventoryid"]));
 	}
 
 	[Fact]

@@ -142,6 +142,7 @@ namespace UnityEngine
 			}
 			activeFlag = value;
 			Player.RefreshActive(this);
+			UI.LayoutGroup.ChildChanged(transform.parent);
 		}
 
 		public Collider collider

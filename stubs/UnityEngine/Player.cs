@@ -735,6 +735,25 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>
+		/// OnTransformChildrenChanged to the scripts on parent, whose children were added,
+		/// removed or reordered.
+		/// </summary>
+		internal static void ChildrenChanged(Transform parent)
+		{
+			if (parent == null || parent.gameObject.destroyed)
+			{
+				return;
+			}
+			foreach (Component c in parent.gameObject.components.ToArray())
+			{
+				if (c is MonoBehaviour && ((MonoBehaviour)c).awakeCalled)
+				{
+					Messages.Send(c, "OnTransformChildrenChanged", null);
+				}
+			}
+		}
+
 		internal static void ParentChanged(Transform t)
 		{
 			foreach (GameObject go in Walk(t.gameObject, false))
@@ -848,6 +867,7 @@ namespace UnityEngine
 			if (parent != null)
 			{
 				parent.children.Remove(go.transform);
+				ChildrenChanged(parent);
 			}
 			roots.Remove(go);
 			foreach (GameObject g in all)

@@ -19,7 +19,9 @@
  * GetComponent answers null for them and the code adds its own: {"absent": ["PopupStateMachine"]}.
  * A node's "position" and "scale" ([x, y] or [x, y, z]) are its local position and scale, where
  * the code lays things out from where the prefab put them (a world unit shows as a pixel, see
- * Camera); its "layer" names its layer (for touches raycast by layer).
+ * Camera); its "size" and "pivot" ([x, y]) the sizeDelta and pivot of its RectTransform, where
+ * layout groups and drop targets go by sizes; its "layer" names its layer (for touches raycast
+ * by layer).
  * A child's name may be a path. A component is named by its full or short type name. An event
  * (onClick, onValueChanged, onEndEdit or any UnityEvent field or property of a component on
  * that object) gets a persistent listener per entry: "Method" calls the nearest component, on
@@ -114,6 +116,16 @@ namespace UnityEngine
 			{
 				go.transform.localPosition = new Vector3((float)position[0], (float)position[1], position.Count > 2 ? (float)position[2] : 0f);
 			}
+			JArray pivot = node["pivot"] as JArray;
+			if (pivot != null && pivot.Count >= 2)
+			{
+				Player.EnsureRectTransform(go).pivot = new Vector2((float)pivot[0], (float)pivot[1]);
+			}
+			JArray size = node["size"] as JArray;
+			if (size != null && size.Count >= 2)
+			{
+				Player.EnsureRectTransform(go).sizeDelta = new Vector2((float)size[0], (float)size[1]);
+			}
 			JArray scale = node["scale"] as JArray;
 			if (scale != null && scale.Count >= 2)
 			{
@@ -207,7 +219,7 @@ namespace UnityEngine
 			foreach (JProperty p in node.Properties())
 			{
 				JArray calls = p.Value as JArray;
-				if (calls == null || p.Name == "children" || p.Name == "components" || p.Name == "absent" || p.Name == "position" || p.Name == "scale")
+				if (calls == null || p.Name == "children" || p.Name == "components" || p.Name == "absent" || p.Name == "position" || p.Name == "scale" || p.Name == "size" || p.Name == "pivot")
 				{
 					continue;
 				}

@@ -1,7 +1,8 @@
 /*
  * Stand-in for the Unity engine: UnityEngine.RectTransform, the transform of UI objects.
  * Keeps anchors, pivot and sizeDelta; anchoredPosition is the local position's x and y; the
- * rect's size is sizeDelta plus the anchored share of the parent's rect.
+ * rect's size is sizeDelta plus the anchored share of the parent's rect. A new sizeDelta lays
+ * out the parent's layout group again.
  */
 namespace UnityEngine
 {
@@ -10,14 +11,24 @@ namespace UnityEngine
 		public Vector2 anchorMin { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 anchorMax { get; set; } = new Vector2(0.5f, 0.5f);
 		public Vector2 pivot { get; set; } = new Vector2(0.5f, 0.5f);
-		public Vector2 sizeDelta { get; set; } = new Vector2(100f, 100f);
+		Vector2 sizeDeltaValue = new Vector2(100f, 100f);
+
+		public Vector2 sizeDelta
+		{
+			get { return sizeDeltaValue; }
+			set
+			{
+				sizeDeltaValue = value;
+				UI.LayoutGroup.ChildChanged(parent);
+			}
+		}
 
 		internal void CopyRect(RectTransform from)
 		{
 			anchorMin = from.anchorMin;
 			anchorMax = from.anchorMax;
 			pivot = from.pivot;
-			sizeDelta = from.sizeDelta;
+			sizeDeltaValue = from.sizeDeltaValue;
 		}
 
 		public Vector2 anchoredPosition

@@ -21,10 +21,38 @@ namespace UnityEngine
 			this.bottom = bottom;
 		}
 
-		public int left { get; set; }
-		public int right { get; set; }
-		public int top { get; set; }
-		public int bottom { get; set; }
+		[SerializeField]
+		int m_Left;
+		[SerializeField]
+		int m_Right;
+		[SerializeField]
+		int m_Top;
+		[SerializeField]
+		int m_Bottom;
+
+		public int left
+		{
+			get { return m_Left; }
+			set { m_Left = value; }
+		}
+
+		public int right
+		{
+			get { return m_Right; }
+			set { m_Right = value; }
+		}
+
+		public int top
+		{
+			get { return m_Top; }
+			set { m_Top = value; }
+		}
+
+		public int bottom
+		{
+			get { return m_Bottom; }
+			set { m_Bottom = value; }
+		}
 
 		public int horizontal
 		{

@@ -2,7 +2,8 @@
  * Stand-in for the Unity engine: UnityEngine.Transform, position, rotation and scale in a
  * parent/child hierarchy. World values are computed from the local ones through the parents.
  * Find(path) walks child names; on an object made from a placeholder prefab it makes the
- * children that are missing (see Resources).
+ * children that are missing (see Resources). A parent whose children are added, removed or
+ * reordered gets OnTransformChildrenChanged.
  */
 using System;
 using System.Collections;
@@ -40,6 +41,7 @@ namespace UnityEngine
 			Vector3 worldPosition = position;
 			Quaternion worldRotation = rotation;
 			Vector3 worldScale = lossyScale;
+			Transform oldParent = parentTransform;
 			if (parentTransform != null)
 			{
 				parentTransform.children.Remove(this);
@@ -66,6 +68,8 @@ namespace UnityEngine
 			}
 			hasChanged = true;
 			Player.ParentChanged(this);
+			Player.ChildrenChanged(oldParent);
+			Player.ChildrenChanged(parent);
 		}
 
 		static float Div(float a, float b)
@@ -180,6 +184,7 @@ namespace UnityEngine
 			List<Transform> list = parentTransform.children;
 			list.Remove(this);
 			list.Insert(Math.Max(0, Math.Min(index, list.Count)), this);
+			Player.ChildrenChanged(parentTransform);
 		}
 
 		public void SetAsFirstSibling()
