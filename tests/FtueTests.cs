@@ -151,6 +151,9 @@ public class FtueTests
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
 		save.Root["ftueData"]["completedEvents"] = new JArray("FIRST_BATTLE", "SECOND_MISSION", "RECRUIT");
 		save.Root["userData"]["missionSetProgressions"] = JArray.Parse("[{\"MissionSetId\": \"1\", \"AllMissionsComplete\": false, \"CompletedMissions\": [\"1\", \"2\"], \"AttemptedMissions\": [\"1\", \"2\"], \"ChipMasteryData\": []}]");
+		// The unit the recruit step drew, in no deck yet.
+		save.Root["userData"]["inventory"]["Units"]["u13"] = new JObject { ["Id"] = "u13", ["unitId"] = "unit_scissors_t1", ["xp"] = 0 };
+		save.Root["userData"]["inventory"]["nextUnitId"] = 14;
 		save.Save();
 		GameStateMachine machine = Start(runFolder);
 		for (int i = 0; i < 5 && Find("OverlayUI/ftue_narrative_manage(Clone)") != null; i++)
