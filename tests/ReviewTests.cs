@@ -2,9 +2,9 @@
  * Jobs walked from the start by a returning player (the tutorial skipped in the game-server
  * stand-in's save), as the host makes the scene: the landing screen's once-a-session popups, a
  * refill offered when a mission needs more energy, the version gate, the background data refresh
- * on a state change and on resume, the inventory's sort popup, the inbox's PvP activity tab and
- * rejecting an invite, an ally's quick view, the Chip-King sale row of the gem store, and the
- * session and currency reports.
+ * on a state change and on resume, the full unit info and its skills tab, the inventory's sort
+ * popup, the inbox's PvP activity tab and rejecting an invite, an ally's quick view, the
+ * Chip-King sale row of the gem store, and the session and currency reports.
  */
 using System;
 using System.Collections;
@@ -19,6 +19,7 @@ using Poker.Client.GameStates.Landing;
 using Poker.Client.GameStates.MissionSelect;
 using Poker.Client.UI;
 using Poker.Client.GameStates.Social;
+using Poker.Client.GameStates.Shared.UnitInfo;
 using Poker.Client.GameStates.UnitManagement;
 using Poker.Client.Managers;
 using Poker.Shared.DataModel;
@@ -250,6 +251,32 @@ public class ReviewTests
 		Assert.True(Player.RunUntil(() => PlayerModel.Instance.IntEnergy == PlayerModel.Instance.MaxEnergy, 5f));
 		Assert.True(PlayerModel.Instance.HardCurrency < gems);
 		Assert.IsType<MissionSelectState>(machine.CurrentState);
+	}
+
+	[Fact]
+	public void UnitInfo_TheQuickViewsViewButton_OpensTheFullInfoOfThatUnit_WithItsSkillsTab_AndBackReturnsToTheInventory()
+	{
+		BootToLanding();
+		Tap("OverlayUI/Navigation/Buttons/Manage");
+		WaitFor<UnitManagementState>();
+		Tap("ViewInventoryButton");
+		AllViewCardContainer card = Cards().First(c => c.PlayerUnitVO.PlayerUnitDef.ProgressiveSkillItem != null && !string.IsNullOrEmpty(c.PlayerUnitVO.PlayerUnitDef.ProgressiveSkillItem.SkillId));
+		PlayerUnitVO unit = card.PlayerUnitVO;
+		Player.Click(card.gameObject);
+		Player.Run(0.5f);
+		Tap("QuickViewPopup/Content/ButtonGroup/ViewButton");
+
+		Assert.True(Player.RunUntil(() => Text("UnitInfo/Navigation/TitleBar/Title/TitleText") == Localization.Get(unit.PlayerUnitDef.DisplayNameId), 5f));
+		Tap("UnitInfo/Content/StatsWidget/Content/Tabs/SkillsTab");
+		SkillDef skill = SkillManager.FindSkillDef(unit.PlayerUnitDef.ProgressiveSkillItem.SkillId);
+		Assert.Equal(Localization.Get(skill.AnnounceTitle), Text("SkillsScrollView/Content/SkillItem1/Name"));
+		Assert.Null(Text("UnitInfo/Content/StatsWidget/Content/BattleStats/Values/ATK"));
+		Tap("UnitInfo/Navigation/TitleBar/BackButton");
+		FieldInfo shown = typeof(UnitInfo).GetField("currentlyActive", BindingFlags.NonPublic | BindingFlags.Instance);
+		Assert.True(Player.RunUntil(() => (GameStateController.Instance.UnitInfo == null || !(bool)shown.GetValue(GameStateController.Instance.UnitInfo)) && Cards().Length > 0, 5f));
+		Player.Click(Cards()[0].gameObject);
+		Player.Run(0.5f);
+		Assert.NotNull(Find("QuickViewPopup/Content/ButtonGroup/ViewButton"));
 	}
 
 	[Fact]
