@@ -24,6 +24,7 @@ using Poker.Client.GameStates.PostGame;
 using Poker.Client.GameStates.TeamSelect;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
+using Poker.Shared.Managers;
 using UnityEngine;
 using Xunit;
 
@@ -280,5 +281,57 @@ public class BattleJobTests
 		}
 
 		Assert.True(RunUntilReal(() => battlefield.AllEnemyUnits.Sum(enemy => (float)enemy.HP) < enemyHP));
+	}
+
+	/// <summary>
+	/// Plays the battle as a person would until done holds: deals without a bet change, drags the
+	/// first offered card onto the hand each time a card is asked for, and attacks when charged
+	/// skills wait to be fired. The waves' advance runs on the wall clock, so at most 40 real
+	/// seconds.
+	/// </summary>
+	static bool Fight(Func<bool> done)
+	{
+		Stopwatch watch = Stopwatch.StartNew();
+		while (!done() && watch.Elapsed.TotalSeconds < 40)
+		{
+			State<BattleController> step = BattleStep();
+			GameObject button = step is BetState ? Find("BetPanel_NoBet/DealButtonContainer/Button") ?? Find("BetPanel/DealButtonContainer/Button")
+				: step is ActivateSkillsBattleState ? Find("SkillPanel/AttackButtonContainer/Button") : null;
+			if (button != null)
+			{
+				Player.Click(button);
+			}
+			if (step is PlayerSelectCardsBattleState && BattleController.Instance.BattleModel.PokerModel.SelectionCards.Count > 0)
+			{
+				DragSelectionCard(0);
+			}
+			Player.Run(0.1f);
+		}
+		return done();
+	}
+
+	[Fact]
+	public void AWonBattle_IsSentToTheServer_AndThePostGameShowsItsRewards()
+	{
+		GameStateMachine machine = StartAtMissionSelect();
+		int coins = PlayerModel.Instance.GetCurrencyAmtByType(PlayerModel.CurrencyTypes.Soft);
+		int level = PlayerModel.Instance.Level;
+		TapMission("1");
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
+		BattleResultVO results = BattleController.Instance.BattleModel.BattleResultVO;
+
+		Assert.True(Fight(() => machine.CurrentState is PostGameState));
+
+		Assert.True(results.WonBattle);
+		Assert.Equal(2, results.WavesDefeated);
+		Assert.Equal(coins + results.CoinsEarned, PlayerModel.Instance.GetCurrencyAmtByType(PlayerModel.CurrencyTypes.Soft));
+		Assert.True(PlayerModel.Instance.Level > level);
+		Assert.True(PlayerModel.Instance.IsMissionComplete("1"));
+		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
+		Assert.Contains("1", save.Root["userData"]["missionSetProgressions"][0]["CompletedMissions"].Select(id => (string)id));
+		Player.Run(2f);
+		Tap("PostGameUI/Content/ButtonsWidget/Content/ContinueButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is MissionSelectState, 10f));
 	}
 }

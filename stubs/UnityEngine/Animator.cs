@@ -7,7 +7,9 @@
  * trigger, sends its events to the animator's GameObject (as SendMessage) in the next frame's
  * animation step (after Update), then the following state is entered. An animator with no
  * controller set loads Resources "Animators/<its GameObject's name without the suffixes in
- * parentheses added to it, such as (Clone)>"; a `.asset.json` there reads, for example:
+ * parentheses added to it, such as (Clone)>", or first "Animators/<its parent's name>/<that name>"
+ * where objects of one name hold different clips (a screen's "Content"); a `.asset.json` there
+ * reads, for example:
  *   {"$type": "UnityEngine.RuntimeAnimatorController", "states": [
  *     {"name": "Enter", "trigger": "Off_Enter", "events": [{"function": "DispatchEvent",
  *      "stringParameter": "entered"}], "next": "Idle"}, {"name": "Idle"}]}
@@ -129,7 +131,14 @@ namespace UnityEngine
 					{
 						name = name.Substring(0, name.LastIndexOf('('));
 					}
-					controller = Resources.Load("Animators/" + name, typeof(RuntimeAnimatorController)) as RuntimeAnimatorController;
+					if (transform.parent != null)
+					{
+						controller = Resources.Load("Animators/" + transform.parent.name + "/" + name, typeof(RuntimeAnimatorController)) as RuntimeAnimatorController;
+					}
+					if (controller == null || controller.states == null)
+					{
+						controller = Resources.Load("Animators/" + name, typeof(RuntimeAnimatorController)) as RuntimeAnimatorController;
+					}
 				}
 				return controller;
 			}

@@ -252,7 +252,7 @@ namespace Poker.Shared.DataModel
 
         public void AddWavesDefeated(int waves)
         {
-            wavesDefeated += waves * 50;
+            wavesDefeated += waves;
         }
 
         public void AddEnemiesDefeated(int enemies)
