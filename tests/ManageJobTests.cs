@@ -17,6 +17,7 @@ using Poker.Client.GameStates;
 using Poker.Client.GameStates.Overlay;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
+using Poker.Client.GameStates.UnitManagement;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -231,7 +232,7 @@ public class ManageJobTests
 	}
 
 	[Fact]
-	public void Manage_PromoteAMaxLevelUnit_PaysCoins_AndTheServerKeepsThePromotedUnit()
+	public void Manage_PromoteAMaxLevelUnit_PaysCoins_TheServerKeepsThePromotedUnit_AndTapToContinueReturns()
 	{
 		StartReturningPlayer(save =>
 		{
@@ -247,12 +248,113 @@ public class ManageJobTests
 		Player.Run(1f);
 		Tap("EvoViewCanvas/Content/EvoButtonsWidget/ButtonBacking/GreenButton");
 		Player.Run(2f);
+		// The promotion's sequence ends on "Tap to continue", which goes back to the quick view.
+		Tap("UI Container/EvoViewCanvas");
+		Assert.Null(GameObject.Find("UI Container/EvoViewCanvas"));
+		Assert.NotNull(GameObject.Find("UI Container/OverlayUI/QuickViewPopup"));
 
 		Assert.Equal("unit_paper_t2", PlayerModel.Instance.Inventory.GetUnit("u13").UnitId);
 		Assert.Equal(coins - 1000, PlayerModel.Instance.SoftCurrency);
 		JObject saved = ServerSave();
 		Assert.Equal("unit_paper_t2", (string)saved["userData"]["inventory"]["Units"]["u13"]["unitId"]);
 		Assert.Equal(coins - 1000, (int)saved["playerCurrency"]["softCurrency"]);
+	}
+
+
+	/// <summary>
+	/// A drag from one object onto another, then a second for the screens to settle.
+	/// </summary>
+	static void Drag(GameObject from, GameObject to)
+	{
+		Assert.True(Player.Drag(from, to));
+		Player.Run(1f);
+	}
+
+	static T[] Shown<T>() where T : Component
+	{
+		return Player.ActiveObjects().Where(go => go.activeInHierarchy).SelectMany(go => go.GetComponents<T>()).ToArray();
+	}
+
+	/// <summary>
+	/// The deck editor in edit mode; every deck of the save holds the same units (those of the
+	/// first), so whichever deck the editor centres is a full one.
+	/// </summary>
+	static PlayerCompanyEditVO EditDeck()
+	{
+		OpenManage();
+		Tap("EditDeckButton");
+		Tap("DeckWidgetButtons/EditButton");
+		Player.Run(1f);
+		EditDeckViewInventoryCardContainer card = Shown<EditDeckViewInventoryCardContainer>().First();
+		return (PlayerCompanyEditVO)typeof(BaseInventoryCardContainer).GetField("playerCompanyEditVO", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(card);
+	}
+
+	static void SameDecks(JObject save)
+	{
+		JArray companies = (JArray)save["userData"]["companies"];
+		for (int i = 1; i < companies.Count; i++)
+		{
+			companies[i]["deck"] = companies[0]["deck"].DeepClone();
+		}
+	}
+
+	/// <summary>
+	/// The card slot of the deck the editor shows.
+	/// </summary>
+	static DeckViewCardContainer Slot(PlayerCompanyEditVO deck, FaceValues faceValue)
+	{
+		FieldInfo companyIndex = typeof(DeckView).GetField("companyIndex", BindingFlags.NonPublic | BindingFlags.Instance);
+		DeckView view = Shown<DeckView>().First(v => (int)companyIndex.GetValue(v) == deck.ActiveCompanyIndex);
+		return view.GetComponentsInChildren<DeckViewCardContainer>().First(slot => slot.FaceValue == faceValue);
+	}
+
+	[Fact]
+	public void Manage_EditDeck_DragInAUnit_SwapTwoCards_TakeOneOut_AndTheServerKeepsTheDeck()
+	{
+		StartReturningPlayer(save => { AddSpareUnit(save); SameDecks(save); });
+		PlayerCompanyEditVO deck = EditDeck();
+		int index = deck.ActiveCompanyIndex;
+
+		// The spare unit from the drawer onto the Two.
+		GameObject spare = Shown<EditDeckViewInventoryCardContainer>().First(card => card.PlayerUnitVO.Id == "u13").gameObject;
+		Drag(spare, Slot(deck, FaceValues.Two).gameObject);
+		Assert.Equal("u13", deck.ActiveCompanyVO.GetUnit(FaceValues.Two).Id);
+
+		// The King onto the Queen.
+		Drag(Slot(deck, FaceValues.King).gameObject, Slot(deck, FaceValues.Queen).gameObject);
+		Assert.Equal("u10", deck.ActiveCompanyVO.GetUnit(FaceValues.King).Id);
+		Assert.Equal("u11", deck.ActiveCompanyVO.GetUnit(FaceValues.Queen).Id);
+
+		// The Three back into the drawer.
+		Drag(Slot(deck, FaceValues.Three).gameObject, GameObject.Find("UI Container/EditDeckViewCanvas/Content/InventoryWidget/InventoryContent"));
+		Assert.True(deck.ActiveCompanyVO.GetUnit(FaceValues.Three).IsEmpty);
+
+		Tap("InventoryContent/GreenButton");
+		Player.Run(1f);
+		JArray saved = (JArray)ServerSave()["userData"]["companies"][index]["deck"]["unitIds"];
+		Assert.Equal(new[] { "u13", "uEmpty", "u2", "u3", "u4", "u5", "u6", "u7", "u8", "u9", "u11", "u10", "u12" }, saved.Select(id => (string)id));
+	}
+
+	[Fact]
+	public void Manage_EditDeck_AUnitThatPutsTheDeckOverItsCostLimit_IsRefused()
+	{
+		StartReturningPlayer(save =>
+		{
+			AddSpareUnit(save);
+			save["userData"]["inventory"]["Units"]["u13"]["unitId"] = "unit_rock_t2";
+			// Two promoted units bring the deck to 152 of the 160 a player of this level may field.
+			save["userData"]["inventory"]["Units"]["u1"]["unitId"] = "unit_paper_t2";
+			save["userData"]["inventory"]["Units"]["u2"]["unitId"] = "unit_rock_t2";
+			SameDecks(save);
+		});
+		PlayerCompanyEditVO deck = EditDeck();
+		Assert.Equal(152, deck.ActiveCompanyVO.Cost);
+
+		GameObject spare = Shown<EditDeckViewInventoryCardContainer>().First(card => card.PlayerUnitVO.Id == "u13").gameObject;
+		Drag(spare, Slot(deck, FaceValues.Two).gameObject);
+
+		Assert.Equal("u0", deck.ActiveCompanyVO.GetUnit(FaceValues.Two).Id);
+		Assert.Equal(Localization.Get("deck_cost_limit_reached"), GameObject.Find("UI Container/OverlayUI/SimpleNotif1BtnPopup/Content/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
 	}
 
 	[Fact]
