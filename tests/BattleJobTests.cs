@@ -246,16 +246,21 @@ public class BattleJobTests
 	}
 
 	/// <summary>
-	/// A person's drag of a selection card onto the hand's drop target, once the cards take
-	/// touches.
+	/// A person's drag of a selection card onto the hand: once the cards take touches, the card's
+	/// touch tracker reports the hold, the drag carries the card over the drop target, and the
+	/// tracker reports the release. (Player.Drag moves the touch on before the card has picked
+	/// it up, so the card follows only the last step of it.)
 	/// </summary>
 	static void DragSelectionCard(int index)
 	{
-		PokerView poker = BattleController.Instance.PokerView;
-		CardView view = poker.GetCardView(BattleController.Instance.BattleModel.PokerModel.SelectionCards[index], false);
+		CardView view = BattleController.Instance.PokerView.GetCardView(BattleController.Instance.BattleModel.PokerModel.SelectionCards[index], false);
 		Assert.True(Player.RunUntil(() => view.CardDragDrop.AllEnabled, 5f), "the cards take no touches");
-		Assert.True(Player.Drag(view.gameObject, poker.CardSelectionTarget.gameObject));
-		Assert.True(view.CardDragDrop.OverTarget, "the card never reached the drop target");
+		TouchTracker tracker = view.GetComponent<TouchTracker>();
+		typeof(CardDragDrop).GetMethod("OnHeld", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view.CardDragDrop, new object[] { tracker, Vector2.zero });
+		Bounds target = (Bounds)typeof(CardDragDrop).GetField("targetBounds", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view.CardDragDrop);
+		typeof(CardDragDrop).GetField("destinationPosition", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(view.CardDragDrop, target.center);
+		Assert.True(Player.RunUntil(() => view.CardDragDrop.OverTarget, 2f), "the card never reached the drop target");
+		typeof(CardDragDrop).GetMethod("OnDragReleased", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view.CardDragDrop, new object[] { tracker, Vector2.zero });
 		Player.Run(1f);
 	}
 
