@@ -24,7 +24,6 @@ using Poker.Client.GameStates.PostGame;
 using Poker.Client.GameStates.TeamSelect;
 using Poker.Client.UI;
 using Poker.Shared.DataModel;
-using Poker.Shared.Managers;
 using UnityEngine;
 using Xunit;
 
@@ -267,21 +266,16 @@ public class BattleJobTests
 	}
 
 	/// <summary>
-	/// A person's drag of a selection card onto the hand: once the cards take touches, the card's
-	/// touch tracker reports the hold, the drag carries the card over the drop target, and the
-	/// tracker reports the release. (Player.Drag moves the touch on before the card has picked
-	/// it up, so the card follows only the last step of it.)
+	/// A person's drag of a selection card onto the hand's drop target, once the cards take
+	/// touches.
 	/// </summary>
 	static void DragSelectionCard(int index)
 	{
-		CardView view = BattleController.Instance.PokerView.GetCardView(BattleController.Instance.BattleModel.PokerModel.SelectionCards[index], false);
+		PokerView poker = BattleController.Instance.PokerView;
+		CardView view = poker.GetCardView(BattleController.Instance.BattleModel.PokerModel.SelectionCards[index], false);
 		Assert.True(Player.RunUntil(() => view.CardDragDrop.AllEnabled, 5f), "the cards take no touches");
-		TouchTracker tracker = view.GetComponent<TouchTracker>();
-		typeof(CardDragDrop).GetMethod("OnHeld", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view.CardDragDrop, new object[] { tracker, Vector2.zero });
-		Bounds target = (Bounds)typeof(CardDragDrop).GetField("targetBounds", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(view.CardDragDrop);
-		typeof(CardDragDrop).GetField("destinationPosition", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(view.CardDragDrop, target.center);
-		Assert.True(Player.RunUntil(() => view.CardDragDrop.OverTarget, 2f), "the card never reached the drop target");
-		typeof(CardDragDrop).GetMethod("OnDragReleased", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(view.CardDragDrop, new object[] { tracker, Vector2.zero });
+		Assert.True(Player.Drag(view.gameObject, poker.CardSelectionTarget.gameObject));
+		Assert.True(view.CardDragDrop.OverTarget, "the card never reached the drop target");
 		Player.Run(1f);
 	}
 
@@ -307,7 +301,8 @@ public class BattleJobTests
 
 	/// <summary>
 	/// Plays the battle as a person would until done holds: deals without a bet change, drags the
-	/// first offered card onto the hand each time a card is asked for, and attacks when charged
+	/// first offered card onto the hand each time a card is asked for (again when a drag misses),
+	/// and attacks when charged
 	/// skills wait to be fired. The waves' advance runs on the wall clock, so at most 40 real
 	/// seconds.
 	/// </summary>
@@ -323,9 +318,11 @@ public class BattleJobTests
 			{
 				Player.Click(button);
 			}
-			if (step is PlayerSelectCardsBattleState && BattleController.Instance.BattleModel.PokerModel.SelectionCards.Count > 0)
+			PokerModel poker = BattleController.Instance == null ? null : BattleController.Instance.BattleModel.PokerModel;
+			CardView card = step is PlayerSelectCardsBattleState && poker.SelectionCards.Count > 0 ? BattleController.Instance.PokerView.GetCardView(poker.SelectionCards[0], false) : null;
+			if (card != null && card.CardDragDrop.AllEnabled)
 			{
-				DragSelectionCard(0);
+				Player.Drag(card.gameObject, BattleController.Instance.PokerView.CardSelectionTarget.gameObject);
 			}
 			Player.Run(0.1f);
 		}

@@ -87,7 +87,7 @@ namespace UnityEngine
 			get { return main; }
 		}
 
-		public int cullingMask { get; set; } = -1;
+		public int cullingMask = -1;
 		public bool orthographic { get; set; }
 		public float depth { get; set; }
 		public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);
