@@ -100,6 +100,7 @@ namespace UnityEngine
 			Directory.CreateDirectory(RunFolder);
 			Time.Reset();
 			Application.targetFrameRate = -1;
+			Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 			PlayerPrefs.Forget();
 			Resources.Forget();
 			Animator.Forget();
