@@ -129,7 +129,7 @@ public class PvpJobTests
 	}
 
 	[Fact]
-	public void Leaderboard_AnEndedEventsReward_IsClaimedIntoTheInbox()
+	public void Leaderboard_AnEndedEventsReward_IsSentToTheInbox_WhereClaimingItPaysMedals()
 	{
 		GameStateMachine machine = StartWithFortress(save => save["pvpEvent"] = new JObject { ["id"] = "pvp_20200106", ["expiration"] = 1578873600, ["score"] = 250 });
 		ToLanding(machine);
@@ -143,8 +143,16 @@ public class PvpJobTests
 		JObject saved = ServerSave();
 		Assert.Equal(JTokenType.Null, saved["pvpEventEnded"].Type);
 		Assert.Contains(saved["messages"], message => (string)message["type"] == "pvpEventReward");
+		// The inbox fetched at landing is kept for a minute; this is later.
+		typeof(Poker.Client.Managers.MessageManager).GetField("lastUpdateTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, DateTime.FromFileTime(0));
 		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Social.InboxState, 5f));
+		Player.Run(1f);
+		Tap("PvPEventRewardItem(Clone)/Content/Button");
+		Player.Run(1f);
+
+		Assert.Equal(200, (int)ServerSave()["playerCurrency"]["pvpCurrency"]);
+		Assert.Equal(200, PlayerModel.Instance.PvPCurrency);
 	}
 
 	[Fact]
