@@ -1,10 +1,11 @@
 /*
  * Jobs walked from the start by a returning player (the tutorial skipped in the game-server
  * stand-in's save), as the host makes the scene: the landing screen's once-a-session popups, a
- * refill offered when a mission needs more energy, the version gate, the background data refresh
- * on a state change and on resume, the full unit info and its skills tab, the inventory's sort
- * popup, the inbox's PvP activity tab and rejecting an invite, an ally's quick view, the
- * Chip-King sale row of the gem store, and the session and currency reports.
+ * refill offered when a mission needs more energy, the reminder scheduled when energy is spent,
+ * the version gate, the background data refresh on a state change and on resume, the full unit
+ * info and its skills tab, the inventory's sort popup, the inbox's PvP activity tab and rejecting
+ * an invite, an ally's quick view, the Chip-King sale row of the gem store, and the session and
+ * currency reports.
  */
 using System;
 using System.Collections;
@@ -277,6 +278,25 @@ public class ReviewTests
 		Player.Click(Cards()[0].gameObject);
 		Player.Run(0.5f);
 		Assert.NotNull(Find("QuickViewPopup/Content/ButtonGroup/ViewButton"));
+	}
+
+	[Fact]
+	public void Notifications_EnergySpentOnAMission_SchedulesAReminderForWhenItRefills()
+	{
+		BootToLanding();
+		IDictionary scheduled = (IDictionary)typeof(EtceteraAndroid).GetField("scheduledNotifications", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+		NotificationDef energy = NotificationManager.Notifications.Single(def => def.TypeId == "EnergyReplenished");
+		Assert.False(scheduled.Contains(energy.AndroidRequestCode));
+
+		Tap("LandingUI/Content/BattleButtonsWidget/MissionsButton");
+		WaitFor<MissionSelectState>();
+		MissionScrollItem row = UnityEngine.Object.FindObjectsOfType<MissionScrollItem>().First(item => item.MissionDef.Id == "2");
+		Player.Click(row.transform.Find("Content").gameObject);
+		Player.Run(0.5f);
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
+
+		Assert.True(Player.RunUntil(() => scheduled.Contains(energy.AndroidRequestCode), 5f));
+		Assert.Equal(Localization.Get(energy.AndroidTitleStringId), scheduled[energy.AndroidRequestCode]);
 	}
 
 	[Fact]
