@@ -359,20 +359,49 @@ public class PvpJobTests
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f));
 	}
 
+	/// <summary>
+	/// Plays the battle as a person would until it ends: deals without a bet, drags the first
+	/// offered card onto the hand each time a card is asked for (again when a drag misses), and
+	/// attacks when charged skills wait to be fired. The waves' advance runs on the wall clock, so
+	/// at most 40 real seconds.
+	/// </summary>
+	static bool Fight(GameStateMachine machine)
+	{
+		System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+		while (machine.CurrentState is BattleState && watch.Elapsed.TotalSeconds < 40)
+		{
+			State<BattleController> step = BattleStep();
+			GameObject button = step is BetState ? BattleController.Instance.BattleUI.BetPanel.transform.Find("DealButtonContainer/Button").gameObject
+				: step is ActivateSkillsBattleState ? Player.ActiveObjects().LastOrDefault(go => Player.PathOf(go).EndsWith("SkillPanel/AttackButtonContainer/Button")) : null;
+			if (button != null)
+			{
+				Player.Click(button);
+			}
+			PokerModel poker = BattleController.Instance == null ? null : BattleController.Instance.BattleModel.PokerModel;
+			CardView card = step is PlayerSelectCardsBattleState && poker.SelectionCards.Count > 0 ? BattleController.Instance.PokerView.GetCardView(poker.SelectionCards[0], false) : null;
+			if (card != null && card.CardDragDrop.AllEnabled)
+			{
+				Player.Drag(card.gameObject, BattleController.Instance.PokerView.CardSelectionTarget.gameObject);
+			}
+			Player.Run(0.1f);
+		}
+		return !(machine.CurrentState is BattleState);
+	}
+
 	[Fact]
-	public void WinningAnInvasion_ScoresItsWavesEnemiesAndTheWin_AndContinueGoesStraightToTheNextMatch()
+	public void AnInvasionPlayedToAWin_IsScoredForItsWavesEnemiesAndTheWin_AndContinueGoesStraightToTheNextMatch()
 	{
 		GameStateMachine machine = InvadeUntilTheBet();
-		int enemies = BattleController.Instance.BattleModel.BattlefieldModel.AllEnemyUnits.Count;
-		int waves = BattleController.Instance.BattleModel.BattlefieldModel.Waves.Count;
+		BattleResultVO results = BattleController.Instance.BattleModel.BattleResultVO;
+		int waves = BattleController.Instance.BattleModel.BattlefieldModel.WaveCount;
 
-		// The debug build's panel wins the battle at once.
-		Tap("OverlayUI/Debug");
-		Tap("DebugPanel/Content/WinBattle");
+		Assert.True(Fight(machine));
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PostGame.PostGameState, 10f));
 		Player.Run(1f);
 
-		int points = 15 * waves + 5 * enemies + 10 + 200;
+		Assert.True(results.WonBattle);
+		Assert.Equal(waves, results.WavesDefeated);
+		int points = 15 * waves + 5 * results.EnemiesDefeated + 10 + 200;
 		Assert.Equal(points, (int)ServerSave()["pvpEvent"]["score"]);
 		Assert.Equal(points, PlayerModel.Instance.PvPCurrency);
 		Assert.Equal(Localization.Get("pts_postfix", new StringList { points.ToString() }), TallyValue("Total"));
