@@ -57,12 +57,15 @@ public class FtueTests
 	static void TapThroughIntro(GameStateMachine machine)
 	{
 		Assert.IsType<FTUELandingState>(machine.CurrentState);
+		Assert.True(Player.RunUntil(() => GameObject.Find("UI Container/OverlayUI/ftue_narrative_intro(Clone)") != null, 5f));
 		for (int i = 0; i < 5 && Find("OverlayUI/ftue_narrative_intro(Clone)") != null; i++)
 		{
 			Tap("ftue_narrative_intro(Clone)");
 		}
 		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
 	}
+
+	const string COMMANDER_OK = "UI Container/OverlayUI/ftue_dialog_commander(Clone)/Content/ButtonsWidget/Button1";
 
 	static GameObject Find(string name)
 	{
@@ -123,11 +126,65 @@ public class FtueTests
 	}
 
 	[Fact]
+	public void NewPlayer_PlaysTheFirstBattleToItsWin_AndLandsOnTheNextStep()
+	{
+		GameStateMachine machine = Start(NewRunFolder());
+		TapThroughIntro(machine);
+		Assert.Contains("FTUE_FIRST_BATTLE", CompletedSteps());
+
+		// The commander's dialogs (the battle's intro, then the armor hint) wait for their button.
+		Assert.True(RunUntilReal(() => GameObject.Find(COMMANDER_OK) != null));
+		Assert.Equal("Your first battle", Find("ftue_dialog_commander(Clone)/Content/Header").GetComponent<TMPro.TextMeshProUGUI>().text);
+		bool taught = false;
+		Assert.True(RunUntilReal(() =>
+		{
+			if (GameObject.Find(COMMANDER_OK) != null)
+			{
+				Assert.True(Player.Click(GameObject.Find(COMMANDER_OK)));
+				Player.Run(0.5f);
+			}
+			else if (BattleStep() is BetState)
+			{
+				Tap("BattleUI/BetPanel_NoBet/DealButtonContainer/Button");
+			}
+			else if (BattleStep() is ActivateSkillsBattleState && Find("BattleUI/SkillPanel/AttackButtonContainer/Button") != null)
+			{
+				Tap("BattleUI/SkillPanel/AttackButtonContainer/Button");
+			}
+			else if (BattleStep() is PlayerSelectCardsBattleState && BattleController.Instance.BattleModel.PokerModel.SelectionCards.Count > 0)
+			{
+				if (!taught)
+				{
+					// The first choice is taught: the dealt cards are the tutorial's, and a tip and
+					// a ghost hand point at the first card until it is dragged up.
+					Assert.True(Player.RunUntil(() => TipText() != null, 5f));
+					Assert.Equal("Drag cards up to make the best hand you can.", TipText());
+					Assert.NotNull(GameObject.Find("UI Container/OverlayUI/FTUEGhostHand"));
+					PokerModel poker = BattleController.Instance.BattleModel.PokerModel;
+					Assert.Equal(new[] { FaceValues.Ace, FaceValues.Ace }, poker.Hand.Where(card => card != null).Select(card => card.FaceValue));
+					taught = true;
+				}
+				DragSelectionCard(0);
+				Assert.Null(GameObject.Find("UI Container/OverlayUI/FTUEGhostHand"));
+			}
+			return machine.CurrentState is PostGameState;
+		}, 40));
+		Assert.True(taught);
+		Assert.True(PlayerModel.Instance.IsMissionComplete("1"));
+		Assert.Contains("FTUE_FIRST_BATTLE_COMPLETE", CompletedSteps());
+		Assert.Contains("FIRST_BATTLE", CompletedSteps());
+
+		// The post-game's continue goes on to the next step: the player names the profile.
+		Tap("PostGameUI/Content/ButtonsWidget/Content/ContinueButton");
+		Assert.True(Player.RunUntil(() => Find("OverlayUI/FTUEProfileSetup/Content/ConfirmButton") != null, 5f));
+	}
+
+	[Fact]
 	public void LeavingTheFirstBattleBeforeItsWin_TheNextStartBeginsTheTutorialAgain()
 	{
 		string runFolder = NewRunFolder();
 		TapThroughIntro(Start(runFolder));
-		Assert.True(RunUntilReal(() => Find("OverlayUI/ftue_dialog_commander(Clone)/Content/ButtonsWidget/Button1") != null));
+		Assert.True(RunUntilReal(() => GameObject.Find(COMMANDER_OK) != null));
 		Assert.Contains("FTUE_FIRST_BATTLE_INTRO", CompletedSteps());
 
 		// The steps of a group not finished are dropped when the save is read again.
