@@ -246,8 +246,13 @@ public class ManageJobTests
 		Player.Run(0.5f);
 		Tap("QuickViewPopup/Content/ButtonGroup/PromoteButtonGreen");
 		Player.Run(1f);
+		Func<string> count = () => GameObject.Find("UI Container/EvoViewCanvas/Content/EvoInventoryWidget/Content/EvoHolderBacking/EvoHolderContainer1/EvoHolder/NumberContainer/Content/Number").GetComponent<TMPro.TextMeshProUGUI>().text;
+		// The material slot counts the player's paper units (the promoted one too) against the one needed.
+		Assert.Equal("<#FFFFFF>5/1", count());
 		Tap("EvoViewCanvas/Content/EvoButtonsWidget/ButtonBacking/GreenButton");
 		Player.Run(2f);
+		// The sequence spends the material: the slot counts down.
+		Assert.Equal("<#FFFFFF>4/1", count());
 		// The promotion's sequence ends on "Tap to continue", which goes back to the quick view.
 		Tap("UI Container/EvoViewCanvas");
 		Assert.Null(GameObject.Find("UI Container/EvoViewCanvas"));
@@ -431,7 +436,15 @@ public class ManageJobTests
 		Tap("UpgradeCanvas/Content/Inventory/BottomButtons/LevelUpButton");
 		// The scrap unit is a promotion material: the upgrade waits for Continue.
 		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
-		Player.Run(2f);
+
+		// The scrap card retires, its star flies to the unit and the XP is tallied; the screen
+		// then waits for a tap to take the next upgrade.
+		UpgradeView view = GameObject.Find("UI Container/UpgradeCanvas").GetComponent<UpgradeView>();
+		FieldInfo state = typeof(UpgradeView).GetField("currentState", BindingFlags.NonPublic | BindingFlags.Instance);
+		Assert.True(Player.RunUntil(() => (UpgradeView.States)state.GetValue(view) == UpgradeView.States.LevelUpComplete, 10f));
+		Tap("UI Container/UpgradeCanvas");
+		Assert.Equal(UpgradeView.States.LevelUpSelect, (UpgradeView.States)state.GetValue(view));
+		Assert.True(UpgradeView.UpgradeCardDraggingEnabled);
 
 		Assert.Null(PlayerModel.Instance.Inventory.GetUnit("u13"));
 		Assert.True(PlayerModel.Instance.Inventory.GetUnit("u12").XP > xp);

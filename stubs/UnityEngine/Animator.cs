@@ -14,7 +14,8 @@
  *     {"name": "Enter", "trigger": "Off_Enter", "events": [{"function": "DispatchEvent",
  *      "stringParameter": "entered"}], "next": "Idle"}, {"name": "Idle"}]}
  * A state's "length" (seconds, default 0) delays its events and its following state by that
- * much game time. The first state listed is the default state: it is entered each time the animator becomes
+ * much game time. Its "show" and "hide" list child paths whose objects its clip turns on or off
+ * (as a clip's curves on their active flag), set as the state is entered. The first state listed is the default state: it is entered each time the animator becomes
  * active and enabled, as Unity's animator starts over on enable.
  */
 using System;
@@ -40,6 +41,8 @@ namespace UnityEngine
 			public AnimationEventData[] events;
 			public string next;
 			public float length;
+			public string[] show;
+			public string[] hide;
 		}
 
 		public StateData[] states;
@@ -168,11 +171,30 @@ namespace UnityEngine
 			RuntimeAnimatorController c = Controller;
 			if (c != null && c.Find(stateHash) != null)
 			{
+				RuntimeAnimatorController.StateData state = c.Find(stateHash);
+				SetActive(state.show, true);
+				SetActive(state.hide, false);
 				entered.Add(stateHash);
 				enteredAt[stateHash] = Time.time;
 				if (!stepping.Contains(this))
 				{
 					stepping.Add(this);
+				}
+			}
+		}
+
+		void SetActive(string[] paths, bool value)
+		{
+			if (paths == null)
+			{
+				return;
+			}
+			foreach (string path in paths)
+			{
+				Transform child = transform.Find(path);
+				if (child != null)
+				{
+					child.gameObject.SetActive(value);
 				}
 			}
 		}
