@@ -353,4 +353,34 @@ public class BattleJobTests
 		Tap("PostGameUI/Content/ButtonsWidget/Content/ContinueButton");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is MissionSelectState, 10f));
 	}
+
+	/// <summary>
+	/// A player whose active deck is the second one: twelve empty cards and one unit, which
+	/// loses its first battle in a few rounds.
+	/// </summary>
+	static void EmptyDeck(JObject save)
+	{
+		save["userData"]["activeCompanyIndex"] = 1;
+	}
+
+	[Fact]
+	public void ALostBattle_OffersARevive_ThatIsPaidInGems_AndTheRoundStartsAgain()
+	{
+		GameStateMachine machine = StartAtMissionSelect(EmptyDeck);
+		int gems = PlayerModel.Instance.HardCurrency;
+		TapMission("1");
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
+		PlayerCompanyBattleModel company = BattleController.Instance.BattleModel.PlayerCompanyBattleModel;
+
+		Assert.True(Fight(() => Find("DesperateBuy/Content/ButtonsWidget/Button2") != null));
+		Assert.True(BattleStep() is PlayerLostBattleState);
+		Tap("DesperateBuy/Content/ButtonsWidget/Button2");
+
+		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+		Assert.Equal(gems - 20, PlayerModel.Instance.HardCurrency);
+		Assert.Equal(company.MaxHP, company.CurrentHP);
+		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
+		Assert.Equal(gems - 20, (int)save.Root["playerCurrency"]["premiumCurrency"]);
+	}
 }
