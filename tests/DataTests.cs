@@ -256,7 +256,7 @@ public class DataTests
 			{
 				Assert.True(SkillManager.FindSkillDef(skillId) != null, skillId);
 			}
-			if (unit.ProgressiveSkillItem != null)
+			if (unit.ProgressiveSkillItem != null && unit.ProgressiveSkillItem.SkillId != "none")
 			{
 				Assert.True(unit.GetAceSkill() != null, unit.ProgressiveSkillItem.SkillId);
 			}
