@@ -257,4 +257,89 @@ public class BattleJobTests
 
 		Assert.True(WallClock.RunUntil(() => battlefield.AllEnemyUnits.Sum(enemy => (float)enemy.HP) < enemyHP), "in " + BattleStep());
 	}
+
+	/// <summary>
+	/// Plays the battle as a person would until done holds: deals without a bet change, drags the
+	/// first offered card onto the hand each time a card is asked for (again when a drag misses),
+	/// and attacks when charged
+	/// skills wait to be fired. The waves' advance runs on the wall clock, so at most 40 real
+	/// seconds.
+	/// </summary>
+	static bool Fight(Func<bool> done)
+	{
+		Stopwatch watch = Stopwatch.StartNew();
+		while (!done() && watch.Elapsed.TotalSeconds < 40)
+		{
+			State<BattleController> step = BattleStep();
+			GameObject button = step is BetState ? Find("BetPanel_NoBet/DealButtonContainer/Button") ?? Find("BetPanel/DealButtonContainer/Button")
+				: step is ActivateSkillsBattleState ? Find("SkillPanel/AttackButtonContainer/Button") : null;
+			if (button != null)
+			{
+				Player.Click(button);
+			}
+			PokerModel poker = BattleController.Instance == null ? null : BattleController.Instance.BattleModel.PokerModel;
+			CardView card = step is PlayerSelectCardsBattleState && poker.SelectionCards.Count > 0 ? BattleController.Instance.PokerView.GetCardView(poker.SelectionCards[0], false) : null;
+			if (card != null && card.CardDragDrop.AllEnabled)
+			{
+				Player.Drag(card.gameObject, BattleController.Instance.PokerView.CardSelectionTarget.gameObject);
+			}
+			Player.Run(0.1f);
+		}
+		return done();
+	}
+
+	[Fact]
+	public void AWonBattle_IsSentToTheServer_AndThePostGameShowsItsRewards()
+	{
+		GameStateMachine machine = StartAtMissionSelect();
+		int coins = PlayerModel.Instance.GetCurrencyAmtByType(PlayerModel.CurrencyTypes.Soft);
+		int level = PlayerModel.Instance.Level;
+		TapMission("1");
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
+		BattleResultVO results = BattleController.Instance.BattleModel.BattleResultVO;
+
+		Assert.True(Fight(() => machine.CurrentState is PostGameState));
+
+		Assert.True(results.WonBattle);
+		Assert.Equal(2, results.WavesDefeated);
+		Assert.Equal(coins + results.CoinsEarned, PlayerModel.Instance.GetCurrencyAmtByType(PlayerModel.CurrencyTypes.Soft));
+		Assert.True(PlayerModel.Instance.Level > level);
+		Assert.True(PlayerModel.Instance.IsMissionComplete("1"));
+		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
+		Assert.Contains("1", save.Root["userData"]["missionSetProgressions"][0]["CompletedMissions"].Select(id => (string)id));
+		Player.Run(2f);
+		Tap("PostGameUI/Content/ButtonsWidget/Content/ContinueButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is MissionSelectState, 10f));
+	}
+
+	/// <summary>
+	/// A player whose active deck is the second one: twelve empty cards and one unit, which
+	/// loses its first battle in a few rounds.
+	/// </summary>
+	static void EmptyDeck(JObject save)
+	{
+		save["userData"]["activeCompanyIndex"] = 1;
+	}
+
+	[Fact]
+	public void ALostBattle_OffersARevive_ThatIsPaidInGems_AndTheRoundStartsAgain()
+	{
+		GameStateMachine machine = StartAtMissionSelect(EmptyDeck);
+		int gems = PlayerModel.Instance.HardCurrency;
+		TapMission("1");
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
+		PlayerCompanyBattleModel company = BattleController.Instance.BattleModel.PlayerCompanyBattleModel;
+
+		Assert.True(Fight(() => Find("DesperateBuy/Content/ButtonsWidget/Button2") != null));
+		Assert.True(BattleStep() is PlayerLostBattleState);
+		Tap("DesperateBuy/Content/ButtonsWidget/Button2");
+
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState));
+		Assert.Equal(gems - 20, PlayerModel.Instance.HardCurrency);
+		Assert.Equal(company.MaxHP, company.CurrentHP);
+		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
+		Assert.Equal(gems - 20, (int)save.Root["playerCurrency"]["premiumCurrency"]);
+	}
 }

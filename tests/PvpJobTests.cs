@@ -113,7 +113,7 @@ public class PvpJobTests
 	}
 
 	[Fact]
-	public void Leaderboard_AnEndedEventsReward_IsClaimedIntoTheInbox()
+	public void Leaderboard_AnEndedEventsReward_IsSentToTheInbox_WhereClaimingItPaysMedals()
 	{
 		GameStateMachine machine = StartWithFortress(save => save["pvpEvent"] = new JObject { ["id"] = "pvp_20200106", ["expiration"] = 1578873600, ["score"] = 250 });
 		ToLanding(machine);
@@ -127,8 +127,16 @@ public class PvpJobTests
 		JObject saved = ServerSave();
 		Assert.Equal(JTokenType.Null, saved["pvpEventEnded"].Type);
 		Assert.Contains(saved["messages"], message => (string)message["type"] == "pvpEventReward");
+		// The inbox fetched at landing is kept for a minute; this is later.
+		typeof(Poker.Client.Managers.MessageManager).GetField("lastUpdateTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, DateTime.FromFileTime(0));
 		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Social.InboxState, 5f));
+		Player.Run(1f);
+		Tap("PvPEventRewardItem(Clone)/Content/Button");
+		Player.Run(1f);
+
+		Assert.Equal(200, (int)ServerSave()["playerCurrency"]["pvpCurrency"]);
+		Assert.Equal(200, PlayerModel.Instance.PvPCurrency);
 	}
 
 	[Fact]
@@ -289,8 +297,7 @@ public class PvpJobTests
 	/// </summary>
 	static void DismissTally()
 	{
-		Poker.Client.GameStates.PostGame.PvPPointTallyWidget tally = UnityEngine.Object.FindObjectsOfType<Poker.Client.GameStates.PostGame.PvPPointTallyWidget>().Single();
-		((Action)typeof(Poker.Client.GameStates.PostGame.PvPPointTallyWidget).GetField("Exiting", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(tally))();
+		Assert.True(Player.Hold(GameObject.Find("UI Container/PostGameUI/Content/PvPPointsTallyWidget")));
 		Player.Run(3f);
 	}
 
@@ -316,20 +323,49 @@ public class PvpJobTests
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f));
 	}
 
+	/// <summary>
+	/// Plays the battle as a person would until it ends: deals without a bet, drags the first
+	/// offered card onto the hand each time a card is asked for (again when a drag misses), and
+	/// attacks when charged skills wait to be fired. The waves' advance runs on the wall clock, so
+	/// at most 40 real seconds.
+	/// </summary>
+	static bool Fight(GameStateMachine machine)
+	{
+		System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
+		while (machine.CurrentState is BattleState && watch.Elapsed.TotalSeconds < 40)
+		{
+			State<BattleController> step = BattleStep();
+			GameObject button = step is BetState ? BattleController.Instance.BattleUI.BetPanel.transform.Find("DealButtonContainer/Button").gameObject
+				: step is ActivateSkillsBattleState ? Player.ActiveObjects().LastOrDefault(go => Player.PathOf(go).EndsWith("SkillPanel/AttackButtonContainer/Button")) : null;
+			if (button != null)
+			{
+				Player.Click(button);
+			}
+			PokerModel poker = BattleController.Instance == null ? null : BattleController.Instance.BattleModel.PokerModel;
+			CardView card = step is PlayerSelectCardsBattleState && poker.SelectionCards.Count > 0 ? BattleController.Instance.PokerView.GetCardView(poker.SelectionCards[0], false) : null;
+			if (card != null && card.CardDragDrop.AllEnabled)
+			{
+				Player.Drag(card.gameObject, BattleController.Instance.PokerView.CardSelectionTarget.gameObject);
+			}
+			Player.Run(0.1f);
+		}
+		return !(machine.CurrentState is BattleState);
+	}
+
 	[Fact]
-	public void WinningAnInvasion_ScoresItsWavesEnemiesAndTheWin_AndContinueGoesStraightToTheNextMatch()
+	public void AnInvasionPlayedToAWin_IsScoredForItsWavesEnemiesAndTheWin_AndContinueGoesStraightToTheNextMatch()
 	{
 		GameStateMachine machine = InvadeUntilTheBet();
-		int enemies = BattleController.Instance.BattleModel.BattlefieldModel.AllEnemyUnits.Count;
-		int waves = BattleController.Instance.BattleModel.BattlefieldModel.Waves.Count;
+		BattleResultVO results = BattleController.Instance.BattleModel.BattleResultVO;
+		int waves = BattleController.Instance.BattleModel.BattlefieldModel.WaveCount;
 
-		// The debug build's panel wins the battle at once.
-		Tap("OverlayUI/Debug");
-		Tap("DebugPanel/Content/WinBattle");
+		Assert.True(Fight(machine));
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PostGame.PostGameState, 10f));
 		Player.Run(1f);
 
-		int points = 15 * waves + 5 * enemies + 10 + 200;
+		Assert.True(results.WonBattle);
+		Assert.Equal(waves, results.WavesDefeated);
+		int points = 15 * waves + 5 * results.EnemiesDefeated + 10 + 200;
 		Assert.Equal(points, (int)ServerSave()["pvpEvent"]["score"]);
 		Assert.Equal(points, PlayerModel.Instance.PvPCurrency);
 		Assert.Equal(Localization.Get("pts_postfix", new StringList { points.ToString() }), TallyValue("Total"));
@@ -353,19 +389,24 @@ public class PvpJobTests
 		Assert.IsType<Poker.Client.GameStates.UnitManagement.UnitManagementState>(machine.CurrentState);
 	}
 
+	/// <summary>
+	/// Another player ("Mallory"), matched with the defender, ends a battle against its fortress.
+	/// </summary>
+	static void Attack(PlayerSave defender, bool won, int waves, int enemies)
+	{
+		string token = (string)Server.Handle(new JObject { ["@class"] = ".DeviceAuthenticationRequest", ["deviceId"] = "attacker" }, null)["authToken"];
+		PlayerSave attacker = PlayerSave.Load(defender.Folder, "attacker");
+		attacker.Name = "Mallory";
+		attacker.Root["pvpMatch"] = new JObject { ["profile"] = defender.Profile(), ["fortress"] = defender.Root["pvpFortress"] };
+		attacker.Save();
+		JObject results = new JObject { ["wonBattle"] = won.ToString(), ["xpEarned"] = "0", ["softCurrencyEarned"] = "0", ["wavesDefeated"] = waves.ToString(), ["enemiesDefeated"] = enemies.ToString() };
+		Server.Handle(new JObject { ["@class"] = ".LogEventRequest", ["eventKey"] = "EndPvPBattle", ["battleResults"] = results.ToString() }, token);
+	}
+
 	[Fact]
 	public void AnAttackTheFortressRepelled_ShowsInTheInbox_AndClaimingItPaysMedals()
 	{
-		GameStateMachine machine = StartWithFortress(null, me =>
-		{
-			// Another player, matched with this one, loses the battle against the fortress.
-			string token = (string)Server.Handle(new JObject { ["@class"] = ".DeviceAuthenticationRequest", ["deviceId"] = "attacker" }, null)["authToken"];
-			PlayerSave attacker = PlayerSave.Load(me.Folder, "attacker");
-			attacker.Name = "Mallory";
-			attacker.Root["pvpMatch"] = new JObject { ["profile"] = me.Profile(), ["fortress"] = me.Root["pvpFortress"] };
-			attacker.Save();
-			Server.Handle(new JObject { ["@class"] = ".LogEventRequest", ["eventKey"] = "EndPvPBattle", ["battleResults"] = "{\"wonBattle\": \"False\", \"xpEarned\": \"0\", \"softCurrencyEarned\": \"0\", \"wavesDefeated\": \"0\", \"enemiesDefeated\": \"1\"}" }, token);
-		});
+		GameStateMachine machine = StartWithFortress(null, me => Attack(me, false, 0, 1));
 		ToLanding(machine);
 
 		Tap("LandingUI/Content/IconButtonsWidget/MailButton");
@@ -378,5 +419,21 @@ public class PvpJobTests
 		Assert.Equal(10, (int)ServerSave()["playerCurrency"]["pvpCurrency"]);
 		Assert.Equal(10, PlayerModel.Instance.PvPCurrency);
 		Assert.NotNull(GameObject.Find("UI Container/InboxUI/Content/ScrollView/Content/PvPActivityItem(Clone)/Content/ClaimedIcon"));
+	}
+
+	[Fact]
+	public void Leaderboard_RanksTheWeeksPlayersByTheirPoints_AndCountsDownToItsEnd()
+	{
+		GameStateMachine machine = StartWithFortress(null, me => Attack(me, true, 2, 2));
+		ToLanding(machine);
+
+		Tap("IconButtonsWidget/LeaderboardButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Leaderboard.LeaderboardState, 5f));
+		Player.Run(1f);
+
+		Func<string, string> row = path => GameObject.Find("UI Container/LeaderboardUI/Content/ScrollView/Content/" + path).GetComponent<TMPro.TextMeshProUGUI>().text;
+		Assert.Equal(new[] { "Mallory", "250", "1" }, new[] { row("LeaderboardItem/Name"), row("LeaderboardItem/Score"), row("LeaderboardItem/Rank") });
+		Assert.Equal(new[] { "0", "2" }, new[] { row("LeaderboardMe/Score"), row("LeaderboardMe/Rank") });
+		Assert.StartsWith(Localization.Get("ends_in"), GameObject.Find("UI Container/LeaderboardUI/Navigation/TitleBar/CompletionTimer/CompletionText").GetComponent<TMPro.TextMeshProUGUI>().text);
 	}
 }

@@ -11,14 +11,14 @@ using UnityEngine;
 public static class WallClock
 {
 	/// <summary>
-	/// Frames until done holds, or until 60 seconds of game time and 30 real seconds have both
-	/// passed; returns done().
+	/// Frames until done holds, or until the given real seconds and twice as many seconds of game
+	/// time have both passed; returns done().
 	/// </summary>
-	public static bool RunUntil(Func<bool> done)
+	public static bool RunUntil(Func<bool> done, float seconds = 30f)
 	{
 		Stopwatch watch = Stopwatch.StartNew();
-		float end = Time.unscaledTime + 60f;
-		while (!done() && (watch.Elapsed.TotalSeconds < 30 || Time.unscaledTime < end) && !Player.Quitting)
+		float end = Time.unscaledTime + 2f * seconds;
+		while (!done() && (watch.Elapsed.TotalSeconds < seconds || Time.unscaledTime < end) && !Player.Quitting)
 		{
 			Player.Run(0.1f);
 		}
