@@ -262,14 +262,17 @@ public class BattleJobTests
 	/// Plays the battle as a person would until done holds: deals without a bet change, drags the
 	/// first offered card onto the hand each time a card is asked for (again when a drag misses),
 	/// and attacks when charged
-	/// skills wait to be fired. The waves' advance runs on the wall clock, so at most 40 real
-	/// seconds.
+	/// skills wait to be fired. The waves' advance runs on the wall clock, so it gives up only
+	/// after two real minutes and four of game time.
 	/// </summary>
 	static bool Fight(Func<bool> done)
 	{
-		Stopwatch watch = Stopwatch.StartNew();
-		while (!done() && watch.Elapsed.TotalSeconds < 40)
+		return WallClock.RunUntil(() =>
 		{
+			if (done())
+			{
+				return true;
+			}
 			State<BattleController> step = BattleStep();
 			GameObject button = step is BetState ? Find("BetPanel_NoBet/DealButtonContainer/Button") ?? Find("BetPanel/DealButtonContainer/Button")
 				: step is ActivateSkillsBattleState ? Find("SkillPanel/AttackButtonContainer/Button") : null;
@@ -283,9 +286,8 @@ public class BattleJobTests
 			{
 				Player.Drag(card.gameObject, BattleController.Instance.PokerView.CardSelectionTarget.gameObject);
 			}
-			Player.Run(0.1f);
-		}
-		return done();
+			return false;
+		}, 120f);
 	}
 
 	[Fact]

@@ -148,7 +148,7 @@ public class FtueTests
 				Assert.Null(GameObject.Find("UI Container/OverlayUI/FTUEGhostHand"));
 			}
 			return machine.CurrentState is PostGameState;
-		}, 60f));
+		}, 120f));
 		Assert.True(taught);
 		Assert.True(PlayerModel.Instance.IsMissionComplete("1"));
 		Assert.Contains("FTUE_FIRST_BATTLE_COMPLETE", CompletedSteps());

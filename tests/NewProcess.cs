@@ -3,9 +3,9 @@
  * statics that outlive a scene (bundle loads and loaded assets, pooled objects, calls delayed and
  * tasks queued by an earlier scene, the battle screen's listeners to the boost and skill
  * managers, the player model, the session's popups, the connection check's cache, the last inbox
- * fetch, a data refresh in flight, the PvP event and the offered opponent); Begin forgets all of
- * it, then resets the engine stand-in on the run folder given. Every test that boots the engine
- * starts here, so no test sees what an earlier one left.
+ * fetch, a data refresh in flight, the PvP event and the offered opponent, flags a scene left
+ * set); Begin forgets all of it, then resets the engine stand-in on the run folder given. Every
+ * test that boots the engine starts here, so no test sees what an earlier one left.
  */
 using System;
 using System.Collections;
@@ -13,9 +13,13 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using Core;
+using Poker.Client;
 using Poker.Client.GameStates;
+using Poker.Client.GameStates.Battle;
 using Poker.Client.GameStates.Landing;
+using Poker.Client.GameStates.UnitManagement;
 using Poker.Client.Managers;
+using Poker.Client.UI.FTUE;
 using Poker.Shared.DataModel;
 using Poker.Shared.Managers;
 using UnityEngine;
@@ -72,6 +76,18 @@ public static class NewProcess
 		Field(typeof(NetworkConnectionManager), "lastVerifiedTimestamp").SetValue(null, 0f);
 		Field(typeof(NetworkConnectionManager), "performingCheck").SetValue(null, false);
 		((IList)Field(typeof(NetworkConnectionManager), "connectedCallbacks").GetValue(null)).Clear();
+		// Flags a scene set for its own run: the battle's card drags and boosts switched off while
+		// it animates, a PvP refresh or store session that was pending, the first landing view,
+		// the tutorial's hand tip, a promotion's card tap and the last version check.
+		CardDragDrop.Enabled = true;
+		Field(typeof(BoostManager), "boostsEnabled").SetValue(null, true);
+		UpgradeView.UpgradeCardDraggingEnabled = false;
+		Field(typeof(PvPEventManager), "refreshScheduled").SetValue(null, false);
+		Field(typeof(GooglePaymentUtils), "sessionInitPending").SetValue(null, false);
+		LandingUI.FirstTimeView = true;
+		Field(typeof(FTUETip), "showedHandTap").SetValue(null, false);
+		Field(typeof(PromoteAllUnitsView), "promotionCardClicked").SetValue(null, false);
+		Field(typeof(GameVersionManager), "lastRefresh").SetValue(null, DateTime.FromFileTime(0));
 		Player.Init(Program.FindResources(), runFolder ?? RunFolder("engine"));
 	}
 

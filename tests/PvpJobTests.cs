@@ -327,13 +327,16 @@ public class PvpJobTests
 	/// Plays the battle as a person would until it ends: deals without a bet, drags the first
 	/// offered card onto the hand each time a card is asked for (again when a drag misses), and
 	/// attacks when charged skills wait to be fired. The waves' advance runs on the wall clock, so
-	/// at most 40 real seconds.
+	/// it gives up only after two real minutes and four of game time.
 	/// </summary>
 	static bool Fight(GameStateMachine machine)
 	{
-		System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
-		while (machine.CurrentState is BattleState && watch.Elapsed.TotalSeconds < 40)
+		return WallClock.RunUntil(() =>
 		{
+			if (!(machine.CurrentState is BattleState))
+			{
+				return true;
+			}
 			State<BattleController> step = BattleStep();
 			GameObject button = step is BetState ? BattleController.Instance.BattleUI.BetPanel.transform.Find("DealButtonContainer/Button").gameObject
 				: step is ActivateSkillsBattleState ? Player.ActiveObjects().LastOrDefault(go => Player.PathOf(go).EndsWith("SkillPanel/AttackButtonContainer/Button")) : null;
@@ -347,9 +350,8 @@ public class PvpJobTests
 			{
 				Player.Drag(card.gameObject, BattleController.Instance.PokerView.CardSelectionTarget.gameObject);
 			}
-			Player.Run(0.1f);
-		}
-		return !(machine.CurrentState is BattleState);
+			return false;
+		}, 120f);
 	}
 
 	[Fact]

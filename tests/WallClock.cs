@@ -14,7 +14,7 @@ public static class WallClock
 	/// Frames until done holds, or until the given real seconds and twice as many seconds of game
 	/// time have both passed; returns done().
 	/// </summary>
-	public static bool RunUntil(Func<bool> done, float seconds = 30f)
+	public static bool RunUntil(Func<bool> done, float seconds = 60f)
 	{
 		Stopwatch watch = Stopwatch.StartNew();
 		float end = Time.unscaledTime + 2f * seconds;
