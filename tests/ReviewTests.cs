@@ -2,8 +2,8 @@
  * Jobs walked from the start by a returning player (the tutorial skipped in the game-server
  * stand-in's save), as the host makes the scene: the landing screen's once-a-session popups, a
  * refill offered when a mission needs more energy, the reminder scheduled when energy is spent,
- * the version gate, the background data refresh on a state change and on resume, the full unit
- * info and its skills tab, the inventory's sort popup, the inbox's PvP activity tab and rejecting
+ * the version gate, the background data refresh on a state change and on resume, the quick view's
+ * skills button, the full unit info and its skills tab, the inventory's sort popup, the inbox's PvP activity tab and rejecting
  * an invite, an ally's quick view, the Chip-King sale row of the gem store, and the session and
  * currency reports.
  */
@@ -297,6 +297,26 @@ public class ReviewTests
 
 		Assert.True(Player.RunUntil(() => scheduled.Contains(energy.AndroidRequestCode), 5f));
 		Assert.Equal(Localization.Get(energy.AndroidTitleStringId), scheduled[energy.AndroidRequestCode]);
+	}
+
+	[Fact]
+	public void QuickView_TheSkillsButton_ShowsTheUnitsSkills_AndTheChoiceIsKept()
+	{
+		BootToLanding();
+		Tap("OverlayUI/Navigation/Buttons/Manage");
+		WaitFor<UnitManagementState>();
+		Tap("ViewInventoryButton");
+		AllViewCardContainer card = Cards().First(c => c.PlayerUnitVO.PlayerUnitDef.ProgressiveSkillItem != null && !string.IsNullOrEmpty(c.PlayerUnitVO.PlayerUnitDef.ProgressiveSkillItem.SkillId));
+		Player.Click(card.gameObject);
+		Player.Run(0.5f);
+		SkillDef skill = SkillManager.FindSkillDef(card.PlayerUnitVO.PlayerUnitDef.ProgressiveSkillItem.SkillId);
+		Assert.Null(Text("QuickViewPopup/Content/SkillsGroup/CardSkill/Name"));
+
+		Tap("QuickViewPopup/Content/SkillsGroup/SkillButton");
+
+		Assert.Equal(Localization.Get(skill.AnnounceTitle), Text("QuickViewPopup/Content/SkillsGroup/CardSkill/Name"));
+		Assert.Equal(Localization.Get("hide_skills"), Text("QuickViewPopup/Content/SkillsGroup/SkillButton/Label"));
+		Assert.Equal(0, PlayerPrefs.GetInt("quickViewHideSkills", 1));
 	}
 
 	[Fact]
