@@ -3,9 +3,9 @@
  * stand-in's save), as the host makes the scene: the landing screen's once-a-session popups, a
  * refill offered when a mission needs more energy, the reminder scheduled when energy is spent,
  * the version gate, the background data refresh on a state change and on resume, the quick view's
- * skills button, the full unit info and its skills tab, the inventory's sort popup, the inbox's PvP activity tab and rejecting
- * an invite, an ally's quick view, the Chip-King sale row of the gem store, and the session and
- * currency reports.
+ * skills button, the full unit info and its skills tab, the inventory's sort popup, the inbox's
+ * PvP activity tab and rejecting an invite, an ally's quick view, the Chip-King sale row of the
+ * gem store, and the session and currency reports.
  */
 using System;
 using System.Collections;
