@@ -117,12 +117,12 @@ public class BattleJobTests
 		TapMission("2");
 		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
 
-		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f), NewProcess.Describe());
 		Assert.Equal(energy - 3, PlayerModel.Instance.IntEnergy);
-		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + BattleStep());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), NewProcess.Describe());
 
 		Tap("BattleUI/BetPanel_NoBet/DealButtonContainer/Button");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + BattleStep());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), NewProcess.Describe());
 		Assert.Equal(3, BattleController.Instance.BattleModel.PokerModel.SelectionCards.Count);
 	}
 
@@ -139,7 +139,7 @@ public class BattleJobTests
 		Popups.CloseOffersAndNews();
 		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
 
-		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f), NewProcess.Describe());
 		Assert.NotNull(BattleController.Instance.BattleInfo.AlliedCommander);
 	}
 
@@ -153,7 +153,7 @@ public class BattleJobTests
 		Tap("Ally1");
 		Popups.CloseOffersAndNews();
 		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + BattleStep());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), NewProcess.Describe());
 
 		Tap("BattleUI/TopPanel/LeftButtonsGroup/CloseButton");
 		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
@@ -185,21 +185,21 @@ public class BattleJobTests
 		Tap("Ally1");
 		Popups.CloseOffersAndNews();
 		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + BattleStep());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), NewProcess.Describe());
 		PokerModel poker = BattleController.Instance.BattleModel.PokerModel;
 		int chips = poker.ChipCount;
 
 		Tap("BattleUI/BetPanel/BetMoreContainer/Button");
 		Tap("BattleUI/BetPanel/DealButtonContainer/Button");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + BattleStep());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), NewProcess.Describe());
 		Assert.Equal(chips - poker.CurrentBet, poker.ChipCount);
 		int left = poker.ChipCount;
 		Assert.True(Player.RunUntil(() => Find("BattleUI/BottomPanel/BoostButton03").GetComponent<UnityEngine.UI.Button>().interactable, 5f));
 
 		Tap("BattleUI/BottomPanel/BoostButton03");
-		Assert.True(WallClock.RunUntil(() => poker.ChipCount == left - 15 && BattleStep() is BetState), "in " + BattleStep());
+		Assert.True(WallClock.RunUntil(() => poker.ChipCount == left - 15 && BattleStep() is BetState), NewProcess.Describe());
 		Tap("BattleUI/BetPanel/DealButtonContainer/Button");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + BattleStep());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), NewProcess.Describe());
 		Assert.Equal(3, poker.SelectionCards.Count);
 	}
 
@@ -209,9 +209,9 @@ public class BattleJobTests
 		StartAtMissionSelect();
 		TapMission("1");
 		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + BattleStep());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), NewProcess.Describe());
 		Tap("BattleUI/BetPanel_NoBet/DealButtonContainer/Button");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + BattleStep());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), NewProcess.Describe());
 		PokerView poker = BattleController.Instance.PokerView;
 		CardModel card = BattleController.Instance.BattleModel.PokerModel.SelectionCards[1];
 		CardView view = poker.GetCardView(card, false);
@@ -244,18 +244,18 @@ public class BattleJobTests
 		GameStateMachine machine = StartAtMissionSelect();
 		TapMission("1");
 		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + BattleStep());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), NewProcess.Describe());
 		BattlefieldModel battlefield = BattleController.Instance.BattleModel.BattlefieldModel;
 		float enemyHP = battlefield.AllEnemyUnits.Sum(enemy => (float)enemy.HP);
 
 		Tap("BattleUI/BetPanel_NoBet/DealButtonContainer/Button");
 		for (int pick = 0; pick < 3; pick++)
 		{
-			Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + BattleStep());
+			Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), NewProcess.Describe());
 			DragSelectionCard(0);
 		}
 
-		Assert.True(WallClock.RunUntil(() => battlefield.AllEnemyUnits.Sum(enemy => (float)enemy.HP) < enemyHP), "in " + BattleStep());
+		Assert.True(WallClock.RunUntil(() => battlefield.AllEnemyUnits.Sum(enemy => (float)enemy.HP) < enemyHP), NewProcess.Describe());
 	}
 
 	/// <summary>
@@ -298,10 +298,10 @@ public class BattleJobTests
 		int level = PlayerModel.Instance.Level;
 		TapMission("1");
 		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
-		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f), NewProcess.Describe());
 		BattleResultVO results = BattleController.Instance.BattleModel.BattleResultVO;
 
-		Assert.True(Fight(() => machine.CurrentState is PostGameState));
+		Assert.True(Fight(() => machine.CurrentState is PostGameState), NewProcess.Describe());
 
 		Assert.True(results.WonBattle);
 		Assert.Equal(2, results.WavesDefeated);
@@ -331,14 +331,14 @@ public class BattleJobTests
 		int gems = PlayerModel.Instance.HardCurrency;
 		TapMission("1");
 		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
-		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f), NewProcess.Describe());
 		PlayerCompanyBattleModel company = BattleController.Instance.BattleModel.PlayerCompanyBattleModel;
 
-		Assert.True(Fight(() => Find("DesperateBuy/Content/ButtonsWidget/Button2") != null));
+		Assert.True(Fight(() => Find("DesperateBuy/Content/ButtonsWidget/Button2") != null), NewProcess.Describe());
 		Assert.True(BattleStep() is PlayerLostBattleState);
 		Tap("DesperateBuy/Content/ButtonsWidget/Button2");
 
-		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), NewProcess.Describe());
 		Assert.Equal(gems - 20, PlayerModel.Instance.HardCurrency);
 		Assert.Equal(company.MaxHP, company.CurrentHP);
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);

@@ -52,7 +52,7 @@ public class FtueTests
 		{
 			Tap("ftue_narrative_intro(Clone)");
 		}
-		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f), NewProcess.Describe());
 	}
 
 	const string COMMANDER_OK = "UI Container/OverlayUI/ftue_dialog_commander(Clone)/Content/ButtonsWidget/Button1";
@@ -113,7 +113,7 @@ public class FtueTests
 		Assert.Contains("FTUE_FIRST_BATTLE", CompletedSteps());
 
 		// The commander's dialogs (the battle's intro, then the armor hint) wait for their button.
-		Assert.True(WallClock.RunUntil(() => GameObject.Find(COMMANDER_OK) != null));
+		Assert.True(WallClock.RunUntil(() => GameObject.Find(COMMANDER_OK) != null), NewProcess.Describe());
 		Assert.Equal("Your first battle", Find("ftue_dialog_commander(Clone)/Content/Header").GetComponent<TMPro.TextMeshProUGUI>().text);
 		bool taught = false;
 		Assert.True(WallClock.RunUntil(() =>
@@ -148,7 +148,7 @@ public class FtueTests
 				Assert.Null(GameObject.Find("UI Container/OverlayUI/FTUEGhostHand"));
 			}
 			return machine.CurrentState is PostGameState;
-		}, 120f));
+		}, 120f), NewProcess.Describe());
 		Assert.True(taught);
 		Assert.True(PlayerModel.Instance.IsMissionComplete("1"));
 		Assert.Contains("FTUE_FIRST_BATTLE_COMPLETE", CompletedSteps());
@@ -164,7 +164,7 @@ public class FtueTests
 	{
 		string runFolder = NewRunFolder();
 		TapThroughIntro(Start(runFolder));
-		Assert.True(WallClock.RunUntil(() => GameObject.Find(COMMANDER_OK) != null));
+		Assert.True(WallClock.RunUntil(() => GameObject.Find(COMMANDER_OK) != null), NewProcess.Describe());
 		Assert.Contains("FTUE_FIRST_BATTLE_INTRO", CompletedSteps());
 
 		// The steps of a group not finished are dropped when the save is read again.

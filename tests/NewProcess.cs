@@ -91,6 +91,20 @@ public static class NewProcess
 		Player.Init(Program.FindResources(), runFolder ?? RunFolder("engine"));
 	}
 
+	/// <summary>
+	/// Where the game stands, for a failed wait's message: the game state, the battle's step, the
+	/// time scale, the bundles still loading and the popups open over the screens.
+	/// </summary>
+	public static string Describe()
+	{
+		GameStateController controller = GameStateController.Instance;
+		BattleController battle = BattleController.Instance;
+		object step = battle == null ? null : typeof(StateMachine<BattleController>).GetField("currentState", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(battle.GetComponent<BattleStateMachine>());
+		IDictionary loading = (IDictionary)Field(typeof(AssetManager), "loadingAssetBundleGroupMap").GetValue(null);
+		return "state " + (controller == null ? null : controller.StateMachine.CurrentState) + ", battle step " + step + ", time scale " + Time.timeScale
+			+ ", loading [" + string.Join(" ", loading.Keys.Cast<object>()) + "], popups [" + string.Join(" ", Player.ActiveObjects().Where(go => go.name.Contains("Popup") || go.name.Contains("Dialog") || go.name.Contains("dialog")).Select(go => go.name)) + "]";
+	}
+
 	static FieldInfo Field(Type type, string name)
 	{
 		return type.GetField(name, STATIC) ?? throw new MissingFieldException(type.Name, name);

@@ -40,7 +40,7 @@ public class PvpJobTests
 
 		GameStateMachine machine = Program.BuildScene();
 
-		Assert.True(Player.RunUntil(() => stop(machine), 30f), "in " + machine.CurrentState);
+		Assert.True(Player.RunUntil(() => stop(machine), 30f), NewProcess.Describe());
 		Player.Run(0.5f);
 		return machine;
 	}
@@ -282,8 +282,8 @@ public class PvpJobTests
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f));
 		Player.Run(1f);
 		Tap("InvadeButtonContainer/InvadeButton");
-		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f), "in " + machine.CurrentState);
-		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + BattleStep());
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f), NewProcess.Describe());
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), NewProcess.Describe());
 		return machine;
 	}
 
@@ -361,7 +361,7 @@ public class PvpJobTests
 		BattleResultVO results = BattleController.Instance.BattleModel.BattleResultVO;
 		int waves = BattleController.Instance.BattleModel.BattlefieldModel.WaveCount;
 
-		Assert.True(Fight(machine));
+		Assert.True(Fight(machine), NewProcess.Describe());
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PostGame.PostGameState, 10f));
 		Player.Run(1f);
 

@@ -202,11 +202,10 @@ public class ReviewTests
 		}
 		finally
 		{
-			// The app quits here, so the refresh it was in never ends; the next start begins anew.
+			// The app quits here, so the refresh it was in never ends (NewProcess.Begin forgets it);
+			// the environment's switches are put back.
 			local.SetValue(Core.Environment.Instance, true);
 			roots[environment] = root;
-			typeof(DataRefreshManager).GetField("inProgress", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
-			typeof(DataRefreshManager).GetField("completeEvent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		}
 	}
 

@@ -229,8 +229,11 @@ namespace Poker.Shared.DataModel
 
 		void Shuffle()
 		{
-			// The comparer answers at random, so the order differs on every call.
-			deck.Sort(ShuffleSortMethod);
+			// Each card draws one random key and the deck is put in its order, so the order differs
+			// on every call (a comparer answering at random breaks .NET's sort now and then).
+			List<CardModel> shuffled = deck.OrderBy(ShuffleSortKey).ToList();
+			deck.Clear();
+			deck.AddRange(shuffled);
 
 			// Test cards are pulled out and reinserted: the first two go on top and the rest go to
 			// random positions in 2 to 3, 5 to 6 and 8 to 9, since Unity's integer Random.Range
@@ -310,9 +313,9 @@ namespace Poker.Shared.DataModel
 			}
 		}
 
-		int ShuffleSortMethod(CardModel c0, CardModel c1)
+		float ShuffleSortKey(CardModel card)
 		{
-			return UnityEngine.Random.value > 0.5f ? -1 : 1;
+			return UnityEngine.Random.value;
 		}
 
 	}
