@@ -41,7 +41,7 @@ public class FtueTests
 		}
 		Player.Init(Program.FindResources(), runFolder);
 		GameStateMachine machine = Program.BuildScene();
-		Assert.True(Player.RunUntil(() => machine.CurrentState is FTUELandingState || machine.CurrentState is Poker.Client.GameStates.Landing.LandingState, 30f));
+		Assert.True(Player.RunUntil(() => machine.CurrentState is FTUELandingState || machine.CurrentState is Poker.Client.GameStates.Landing.LandingState || machine.CurrentState is DailyRewardState, 30f));
 		Player.Run(0.5f);
 		return machine;
 	}
@@ -241,5 +241,47 @@ public class FtueTests
 		Assert.Equal("Back to the missions!", TipText());
 		Assert.Contains("MANAGE", CompletedSteps());
 		Assert.Contains("FTUE_RETURN_HOME_FROM_MANAGE", CompletedSteps());
+	}
+
+	/// <summary>
+	/// Past the tutorial's groups and at level 2, where betting opens: the first bet panel of a
+	/// battle explains it once.
+	/// </summary>
+	[Fact]
+	public void BettingUnlocked_TheFirstBetPanelExplainsIt()
+	{
+		string runFolder = NewRunFolder();
+		Player.Init(Program.FindResources(), runFolder);
+		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
+		save.Root["ftueData"]["completedEvents"] = new JArray("FIRST_BATTLE", "SECOND_MISSION", "RECRUIT", "MANAGE", "SHOW_PROFILE_SETUP");
+		save.Root["userData"]["xp"] = 150;
+		save.Root["userData"]["missionSetProgressions"] = JArray.Parse("[{\"MissionSetId\": \"1\", \"AllMissionsComplete\": false, \"CompletedMissions\": [\"1\"], \"AttemptedMissions\": [\"1\"], \"ChipMasteryData\": []}]");
+		save.Save();
+		GameStateMachine machine = Start(runFolder);
+		while (!(machine.CurrentState is Poker.Client.GameStates.Landing.LandingState) && Find("DailyRewardUI/Content/CheckInButton") != null)
+		{
+			Tap("DailyRewardUI/Content/CheckInButton");
+		}
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Landing.LandingState, 5f));
+		Tap("MissionsButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.MissionSelect.MissionSelectState, 5f));
+		Poker.Client.GameStates.MissionSelect.MissionScrollItem row = UnityEngine.Object.FindObjectsOfType<Poker.Client.GameStates.MissionSelect.MissionScrollItem>().First(item => item.MissionDef.Id == "1");
+		Assert.True(Player.Click(row.transform.Find("Content").gameObject));
+		Player.Run(0.5f);
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
+
+		Assert.True(RunUntilReal(() =>
+		{
+			if (GameObject.Find(COMMANDER_OK) != null)
+			{
+				Assert.True(Player.Click(GameObject.Find(COMMANDER_OK)));
+				Player.Run(0.5f);
+			}
+			return GameObject.Find("UI Container/OverlayUI/ftue_popup(Clone)/Content/ButtonsWidget/Button1") != null;
+		}));
+		Assert.IsType<BetState>(BattleStep());
+		Assert.Equal("You can now bet chips on your hands.", Find("ftue_popup(Clone)/Content/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
+		Assert.Contains("SHOW_BETTING_ENABLED_DIALOG", CompletedSteps());
 	}
 }
