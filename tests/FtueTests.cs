@@ -63,6 +63,8 @@ public class FtueTests
 			Tap("ftue_narrative_intro(Clone)");
 		}
 		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
+		// The step's save is answered a few frames after it is sent.
+		Player.Run(0.5f);
 	}
 
 	const string COMMANDER_OK = "UI Container/OverlayUI/ftue_dialog_commander(Clone)/Content/ButtonsWidget/Button1";
@@ -170,6 +172,7 @@ public class FtueTests
 			return machine.CurrentState is PostGameState;
 		}, 40));
 		Assert.True(taught);
+		Player.Run(0.5f);
 		Assert.True(PlayerModel.Instance.IsMissionComplete("1"));
 		Assert.Contains("FTUE_FIRST_BATTLE_COMPLETE", CompletedSteps());
 		Assert.Contains("FIRST_BATTLE", CompletedSteps());
@@ -185,6 +188,7 @@ public class FtueTests
 		string runFolder = NewRunFolder();
 		TapThroughIntro(Start(runFolder));
 		Assert.True(RunUntilReal(() => GameObject.Find(COMMANDER_OK) != null));
+		Player.Run(0.5f);
 		Assert.Contains("FTUE_FIRST_BATTLE_INTRO", CompletedSteps());
 
 		// The steps of a group not finished are dropped when the save is read again.
@@ -282,6 +286,7 @@ public class FtueTests
 		}));
 		Assert.IsType<BetState>(BattleStep());
 		Assert.Equal("You can now bet chips on your hands.", Find("ftue_popup(Clone)/Content/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
+		Tap("ftue_popup(Clone)/Content/ButtonsWidget/Button1");
 		Assert.Contains("SHOW_BETTING_ENABLED_DIALOG", CompletedSteps());
 	}
 }
