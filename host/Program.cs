@@ -165,11 +165,19 @@ public static class Program
 					Type(parts[1], parts.Length > 2 ? parts[2] : "");
 				}
 				break;
+			case "key":
+				KeyCode key;
+				if (parts.Length > 1 && Enum.TryParse(parts[1], true, out key))
+				{
+					Player.Key(key);
+					Player.Run(SETTLE_SECONDS);
+				}
+				break;
 			case "network":
 				Application.internetReachability = parts.Length > 1 && parts[1] == "off" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
 				break;
 			default:
-				Console.WriteLine("? commands: click NAME, drag NAME TARGET, hold NAME, type NAME TEXT, wait SECONDS, network off|on, show, quit");
+				Console.WriteLine("? commands: click NAME, drag NAME TARGET, hold NAME, type NAME TEXT, key escape, wait SECONDS, network off|on, show, quit");
 				break;
 		}
 		return true;

@@ -1,7 +1,8 @@
 /*
  * Jobs walked from the start by a returning player (the tutorial skipped in the game-server
- * stand-in's save), as the host makes the scene: the landing screen's once-a-session popups, a
- * refill offered when a mission needs more energy, the reminder scheduled when energy is spent,
+ * stand-in's save), as the host makes the scene: the landing screen's once-a-session popups and
+ * its back key asking to quit, a refill offered when a mission needs more energy, the reminder
+ * scheduled when energy is spent,
  * the version gate, the background data refresh on a state change and on resume, the quick view's
  * skills button, the full unit info and its skills tab, the inventory's sort popup, the inbox's
  * PvP activity tab and rejecting an invite, an ally's quick view, the Chip-King sale row of the
@@ -231,6 +232,21 @@ public class ReviewTests
 		Assert.IsType<LandingState>(machine.CurrentState);
 		Assert.Null(Find("MOTDPopup/Content/TitleBar/CloseButton"));
 		Assert.NotNull(Find("LandingUI/Content/BattleButtonsWidget/MissionsButton"));
+	}
+
+	[Fact]
+	public void Landing_TheBackKey_AsksToQuit_AndQuitQuitsTheApp()
+	{
+		BootToLanding();
+		Player.Key(KeyCode.Escape);
+		Player.Run(0.5f);
+
+		Assert.Equal(Localization.Get("quit_confirmation"), Text("SimpleNotif2BtnPopup/Content/Text"));
+		Assert.False(Player.Quitting);
+		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
+		Assert.True(Player.Quitting);
+		// The key's cooldown is on the engine clock, which the next test starts anew.
+		typeof(ESCKeyHandler).GetField("lastHandledTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, float.MinValue);
 	}
 
 	[Fact]

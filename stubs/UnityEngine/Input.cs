@@ -3,7 +3,8 @@
  * answers for it too), put down, moved and lifted by Player (see Player.Drag, Player.Hold). Each
  * phase lasts one frame as on a device: the frame the finger goes down sees Began, a frame in
  * which it has moved sees Moved, frames in which it rests see Stationary, the frame it lifts sees
- * Ended, and after that there are no touches. No key is ever pressed.
+ * Ended, and after that there are no touches. A key pressed by Player.Key is down for the one
+ * frame that follows.
  */
 namespace UnityEngine
 {
@@ -13,6 +14,7 @@ namespace UnityEngine
 		static TouchPhase phase;
 		static Vector2 position;
 		static Vector2 delta;
+		static KeyCode keyDown;
 
 		public static bool multiTouchEnabled { get; set; } = true;
 
@@ -57,12 +59,15 @@ namespace UnityEngine
 
 		public static bool GetKeyDown(KeyCode key)
 		{
-			return false;
+			return key != KeyCode.None && key == keyDown;
 		}
 
-		public static bool GetKeyDown(string name)
+		/// <summary>
+		/// The key goes down for the next frame.
+		/// </summary>
+		internal static void PressKey(KeyCode key)
 		{
-			return false;
+			keyDown = key;
 		}
 
 		/// <summary>
@@ -101,6 +106,7 @@ namespace UnityEngine
 		/// </summary>
 		internal static void EndFrame()
 		{
+			keyDown = KeyCode.None;
 			if (phase == TouchPhase.Ended || phase == TouchPhase.Canceled)
 			{
 				down = false;
@@ -111,6 +117,7 @@ namespace UnityEngine
 
 		internal static void Forget()
 		{
+			keyDown = KeyCode.None;
 			down = false;
 			phase = TouchPhase.Stationary;
 			position = Vector2.zero;

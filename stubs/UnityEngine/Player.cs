@@ -24,6 +24,7 @@
  *                             as Unity sends them; false if either object is inactive.
  *   Player.Hold(GameObject)   a finger put down on the object's screen point, resting a second,
  *                             then lifted (with pointer down, up and click for UI handlers).
+ *   Player.Key(KeyCode)       a key pressed and released: Input.GetKeyDown answers it in one frame.
  *   Player.ScreenPoint(GameObject)  where the object shows on the screen: a UI object's rect
  *                             centre through its root canvas's camera; another object's collider
  *                             centre (or position) through the first camera whose culling mask
@@ -306,6 +307,15 @@ namespace UnityEngine
 			Rest(data, point, HOLD_SECONDS);
 			Lift(data, target, point);
 			return true;
+		}
+
+		/// <summary>
+		/// A key down for one frame (the frame run here), as a device's back key sends Escape.
+		/// </summary>
+		public static void Key(KeyCode key)
+		{
+			Input.PressKey(key);
+			Tick();
 		}
 
 		static PointerEventData Press(GameObject target, Vector2 point)
