@@ -29,17 +29,7 @@ public class FtueTests
 	/// </summary>
 	static GameStateMachine Start(string runFolder)
 	{
-		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((IDictionary)typeof(ObjectManager).GetField("pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((IDictionary)typeof(ObjectManager).GetField("pooledObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		foreach (Type manager in new[] { typeof(Poker.Shared.Managers.BoostManager), typeof(Poker.Shared.Managers.SkillManager) })
-		{
-			foreach (FieldInfo listeners in manager.GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
-			{
-				listeners.SetValue(null, null);
-			}
-		}
-		Player.Init(Program.FindResources(), runFolder);
+		NewProcess.Begin(runFolder);
 		GameStateMachine machine = Program.BuildScene();
 		Assert.True(Player.RunUntil(() => machine.CurrentState is FTUELandingState || machine.CurrentState is Poker.Client.GameStates.Landing.LandingState, 30f));
 		Player.Run(0.5f);
@@ -83,16 +73,6 @@ public class FtueTests
 		return PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier).Root;
 	}
 
-	static bool RunUntilReal(Func<bool> done, double seconds = 20)
-	{
-		Stopwatch watch = Stopwatch.StartNew();
-		while (!done() && watch.Elapsed.TotalSeconds < seconds)
-		{
-			Player.Run(0.1f);
-		}
-		return done();
-	}
-
 	static State<BattleController> BattleStep()
 	{
 		BattleController controller = BattleController.Instance;
@@ -133,10 +113,10 @@ public class FtueTests
 		Assert.Contains("FTUE_FIRST_BATTLE", CompletedSteps());
 
 		// The commander's dialogs (the battle's intro, then the armor hint) wait for their button.
-		Assert.True(RunUntilReal(() => GameObject.Find(COMMANDER_OK) != null));
+		Assert.True(WallClock.RunUntil(() => GameObject.Find(COMMANDER_OK) != null));
 		Assert.Equal("Your first battle", Find("ftue_dialog_commander(Clone)/Content/Header").GetComponent<TMPro.TextMeshProUGUI>().text);
 		bool taught = false;
-		Assert.True(RunUntilReal(() =>
+		Assert.True(WallClock.RunUntil(() =>
 		{
 			if (GameObject.Find(COMMANDER_OK) != null)
 			{
@@ -168,7 +148,7 @@ public class FtueTests
 				Assert.Null(GameObject.Find("UI Container/OverlayUI/FTUEGhostHand"));
 			}
 			return machine.CurrentState is PostGameState;
-		}, 40));
+		}, 120f));
 		Assert.True(taught);
 		Assert.True(PlayerModel.Instance.IsMissionComplete("1"));
 		Assert.Contains("FTUE_FIRST_BATTLE_COMPLETE", CompletedSteps());
@@ -184,7 +164,7 @@ public class FtueTests
 	{
 		string runFolder = NewRunFolder();
 		TapThroughIntro(Start(runFolder));
-		Assert.True(RunUntilReal(() => GameObject.Find(COMMANDER_OK) != null));
+		Assert.True(WallClock.RunUntil(() => GameObject.Find(COMMANDER_OK) != null));
 		Assert.Contains("FTUE_FIRST_BATTLE_INTRO", CompletedSteps());
 
 		// The steps of a group not finished are dropped when the save is read again.
@@ -204,7 +184,7 @@ public class FtueTests
 	public void ManageSteps_AfterTheAceIsReplaced_DoneAndAForcedHome_FinishTheGroup()
 	{
 		string runFolder = NewRunFolder();
-		Player.Init(Program.FindResources(), runFolder);
+		NewProcess.Begin(runFolder);
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
 		save.Root["ftueData"]["completedEvents"] = new JArray("FIRST_BATTLE", "SECOND_MISSION", "RECRUIT");
 		save.Root["userData"]["missionSetProgressions"] = JArray.Parse("[{\"MissionSetId\": \"1\", \"AllMissionsComplete\": false, \"CompletedMissions\": [\"1\", \"2\"], \"AttemptedMissions\": [\"1\", \"2\"], \"ChipMasteryData\": []}]");

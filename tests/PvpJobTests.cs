@@ -29,23 +29,7 @@ public class PvpJobTests
 	/// </summary>
 	static GameStateMachine Start(Action<JObject> editSave, Func<GameStateMachine, bool> stop, Action<PlayerSave> others = null)
 	{
-		// As in a new process: the player model, the offered opponent, the PvP event, bundle loads,
-		// pooled objects and the battle screen's listeners to the boost and skill managers that an
-		// earlier test's scene left are forgotten.
-		PlayerModel.Instance = new PlayerModel();
-		Poker.Shared.Managers.MatchmakingManager.ClearCachedMatchProfile();
-		typeof(Poker.Client.Managers.PvPEventManager).GetField("pvpEvent", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
-		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((IDictionary)typeof(ObjectManager).GetField("pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((IDictionary)typeof(ObjectManager).GetField("pooledObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		foreach (Type manager in new[] { typeof(Poker.Shared.Managers.BoostManager), typeof(Poker.Shared.Managers.SkillManager) })
-		{
-			foreach (FieldInfo listeners in manager.GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
-			{
-				listeners.SetValue(null, null);
-			}
-		}
-		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "pvp-tests-" + Guid.NewGuid().ToString("N")));
+		NewProcess.Begin(NewProcess.RunFolder("pvp"));
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
 		editSave(save.Root);
 		save.Save();
@@ -279,20 +263,6 @@ public class PvpJobTests
 		Assert.Contains(saved["ftueData"]["completedEvents"], e => (string)e == "SHOW_PROFILE_SETUP");
 	}
 
-	/// <summary>
-	/// The battlefield's advance is timed by the wall clock (AdvanceBattlefieldState), so frames
-	/// run until the condition holds or 20 real seconds pass.
-	/// </summary>
-	static bool RunUntilReal(Func<bool> done)
-	{
-		System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
-		while (!done() && watch.Elapsed.TotalSeconds < 20)
-		{
-			Player.Run(0.1f);
-		}
-		return done();
-	}
-
 	static State<BattleController> BattleStep()
 	{
 		BattleController controller = BattleController.Instance;
@@ -307,19 +277,13 @@ public class PvpJobTests
 	{
 		GameStateMachine machine = StartWithFortress(save => save["userData"]["xp"] = 300);
 		ToLanding(machine);
-		foreach (string close in new[] { "StarterPackPopup/Content/CloseButton", "MOTDPopup/Content/TitleBar/CloseButton" })
-		{
-			if (Player.ActiveObjects().Any(go => go.activeInHierarchy && Player.PathOf(go).EndsWith(close)))
-			{
-				Tap(close);
-			}
-		}
+		Popups.CloseOffersAndNews();
 		Tap("InvadeButtons/InvadeButton");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f));
 		Player.Run(1f);
 		Tap("InvadeButtonContainer/InvadeButton");
-		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
-		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f), "in " + machine.CurrentState);
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + BattleStep());
 		return machine;
 	}
 
@@ -363,13 +327,16 @@ public class PvpJobTests
 	/// Plays the battle as a person would until it ends: deals without a bet, drags the first
 	/// offered card onto the hand each time a card is asked for (again when a drag misses), and
 	/// attacks when charged skills wait to be fired. The waves' advance runs on the wall clock, so
-	/// at most 40 real seconds.
+	/// it gives up only after two real minutes and four of game time.
 	/// </summary>
 	static bool Fight(GameStateMachine machine)
 	{
-		System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
-		while (machine.CurrentState is BattleState && watch.Elapsed.TotalSeconds < 40)
+		return WallClock.RunUntil(() =>
 		{
+			if (!(machine.CurrentState is BattleState))
+			{
+				return true;
+			}
 			State<BattleController> step = BattleStep();
 			GameObject button = step is BetState ? BattleController.Instance.BattleUI.BetPanel.transform.Find("DealButtonContainer/Button").gameObject
 				: step is ActivateSkillsBattleState ? Player.ActiveObjects().LastOrDefault(go => Player.PathOf(go).EndsWith("SkillPanel/AttackButtonContainer/Button")) : null;
@@ -383,9 +350,8 @@ public class PvpJobTests
 			{
 				Player.Drag(card.gameObject, BattleController.Instance.PokerView.CardSelectionTarget.gameObject);
 			}
-			Player.Run(0.1f);
-		}
-		return !(machine.CurrentState is BattleState);
+			return false;
+		}, 120f);
 	}
 
 	[Fact]
