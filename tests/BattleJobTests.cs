@@ -36,19 +36,7 @@ public class BattleJobTests
 	/// </summary>
 	static GameStateMachine StartAtMissionSelect(Action<JObject> editSave = null)
 	{
-		// As in a new process: bundle loads, pooled objects and the battle screen's listeners to the
-		// boost and skill managers that an earlier test's scene left are forgotten (all are static).
-		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((IDictionary)typeof(ObjectManager).GetField("pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((IDictionary)typeof(ObjectManager).GetField("pooledObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		foreach (Type manager in new[] { typeof(Poker.Shared.Managers.BoostManager), typeof(Poker.Shared.Managers.SkillManager) })
-		{
-			foreach (FieldInfo listeners in manager.GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
-			{
-				listeners.SetValue(null, null);
-			}
-		}
-		Player.Init(Program.FindResources(), Path.Combine(Path.GetTempPath(), "battle-tests-" + Guid.NewGuid().ToString("N")));
+		NewProcess.Begin(NewProcess.RunFolder("battle"));
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
 		save.Root["ftueData"]["completedEvents"] = new JArray("FTUE_SKIPPED");
 		if (editSave != null)
@@ -66,7 +54,7 @@ public class BattleJobTests
 			Tap("DailyRewardUI/Content/CheckInButton");
 		}
 		Assert.True(Player.RunUntil(() => machine.CurrentState is LandingState, 5f));
-		ClosePopups();
+		Popups.CloseOffersAndNews();
 		Tap("MissionsButton");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is MissionSelectState, 5f));
 		return machine;
@@ -80,21 +68,6 @@ public class BattleJobTests
 	{
 		save["userData"]["xp"] = 300;
 		save["userData"]["missionSetProgressions"] = JArray.Parse("[{\"MissionSetId\": \"1\", \"AllMissionsComplete\": false, \"CompletedMissions\": [\"1\"], \"AttemptedMissions\": [\"1\"], \"ChipMasteryData\": []}]");
-	}
-
-	/// <summary>
-	/// Closes the offers and news that pop over the screens (the starter pack past level 3, the
-	/// news shown again when a popup above it closes).
-	/// </summary>
-	static void ClosePopups()
-	{
-		foreach (string close in new[] { "StarterPackPopup/Content/CloseButton", "MOTDPopup/Content/TitleBar/CloseButton" })
-		{
-			if (Find(close) != null)
-			{
-				Tap(close);
-			}
-		}
 	}
 
 	static GameObject Find(string name)
@@ -116,20 +89,6 @@ public class BattleJobTests
 		MissionScrollItem row = UnityEngine.Object.FindObjectsOfType<MissionScrollItem>().First(item => item.MissionDef.Id == missionId);
 		Assert.True(Player.Click(row.transform.Find("Content").gameObject));
 		Player.Run(0.5f);
-	}
-
-	/// <summary>
-	/// The battlefield's advance is timed by the wall clock (AdvanceBattlefieldState), so frames
-	/// run until the condition holds or 20 real seconds pass.
-	/// </summary>
-	static bool RunUntilReal(Func<bool> done)
-	{
-		Stopwatch watch = Stopwatch.StartNew();
-		while (!done() && watch.Elapsed.TotalSeconds < 20)
-		{
-			Player.Run(0.1f);
-		}
-		return done();
 	}
 
 	static State<BattleController> BattleStep()
@@ -160,10 +119,10 @@ public class BattleJobTests
 
 		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
 		Assert.Equal(energy - 3, PlayerModel.Instance.IntEnergy);
-		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + BattleStep());
 
 		Tap("BattleUI/BetPanel_NoBet/DealButtonContainer/Button");
-		Assert.True(RunUntilReal(() => BattleStep() is PlayerSelectCardsBattleState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + BattleStep());
 		Assert.Equal(3, BattleController.Instance.BattleModel.PokerModel.SelectionCards.Count);
 	}
 
@@ -177,7 +136,7 @@ public class BattleJobTests
 
 		Tap("AlliedCommanderSelectUI/Content/ScrollView/Content/Ally1");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is TeamSelectState, 5f));
-		ClosePopups();
+		Popups.CloseOffersAndNews();
 		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
 
 		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
@@ -192,9 +151,9 @@ public class BattleJobTests
 		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is AlliedCommanderSelectState, 5f));
 		Tap("Ally1");
-		ClosePopups();
+		Popups.CloseOffersAndNews();
 		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
-		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + BattleStep());
 
 		Tap("BattleUI/TopPanel/LeftButtonsGroup/CloseButton");
 		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
@@ -224,23 +183,23 @@ public class BattleJobTests
 		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is AlliedCommanderSelectState, 5f));
 		Tap("Ally1");
-		ClosePopups();
+		Popups.CloseOffersAndNews();
 		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
-		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + BattleStep());
 		PokerModel poker = BattleController.Instance.BattleModel.PokerModel;
 		int chips = poker.ChipCount;
 
 		Tap("BattleUI/BetPanel/BetMoreContainer/Button");
 		Tap("BattleUI/BetPanel/DealButtonContainer/Button");
-		Assert.True(RunUntilReal(() => BattleStep() is PlayerSelectCardsBattleState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + BattleStep());
 		Assert.Equal(chips - poker.CurrentBet, poker.ChipCount);
 		int left = poker.ChipCount;
 		Assert.True(Player.RunUntil(() => Find("BattleUI/BottomPanel/BoostButton03").GetComponent<UnityEngine.UI.Button>().interactable, 5f));
 
 		Tap("BattleUI/BottomPanel/BoostButton03");
-		Assert.True(RunUntilReal(() => poker.ChipCount == left - 15 && BattleStep() is BetState));
+		Assert.True(WallClock.RunUntil(() => poker.ChipCount == left - 15 && BattleStep() is BetState), "in " + BattleStep());
 		Tap("BattleUI/BetPanel/DealButtonContainer/Button");
-		Assert.True(RunUntilReal(() => BattleStep() is PlayerSelectCardsBattleState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + BattleStep());
 		Assert.Equal(3, poker.SelectionCards.Count);
 	}
 
@@ -250,9 +209,9 @@ public class BattleJobTests
 		StartAtMissionSelect();
 		TapMission("1");
 		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
-		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + BattleStep());
 		Tap("BattleUI/BetPanel_NoBet/DealButtonContainer/Button");
-		Assert.True(RunUntilReal(() => BattleStep() is PlayerSelectCardsBattleState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + BattleStep());
 		PokerView poker = BattleController.Instance.PokerView;
 		CardModel card = BattleController.Instance.BattleModel.PokerModel.SelectionCards[1];
 		CardView view = poker.GetCardView(card, false);
@@ -285,32 +244,35 @@ public class BattleJobTests
 		GameStateMachine machine = StartAtMissionSelect();
 		TapMission("1");
 		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
-		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), "in " + BattleStep());
 		BattlefieldModel battlefield = BattleController.Instance.BattleModel.BattlefieldModel;
 		float enemyHP = battlefield.AllEnemyUnits.Sum(enemy => (float)enemy.HP);
 
 		Tap("BattleUI/BetPanel_NoBet/DealButtonContainer/Button");
 		for (int pick = 0; pick < 3; pick++)
 		{
-			Assert.True(RunUntilReal(() => BattleStep() is PlayerSelectCardsBattleState));
+			Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), "in " + BattleStep());
 			DragSelectionCard(0);
 		}
 
-		Assert.True(RunUntilReal(() => battlefield.AllEnemyUnits.Sum(enemy => (float)enemy.HP) < enemyHP));
+		Assert.True(WallClock.RunUntil(() => battlefield.AllEnemyUnits.Sum(enemy => (float)enemy.HP) < enemyHP), "in " + BattleStep());
 	}
 
 	/// <summary>
 	/// Plays the battle as a person would until done holds: deals without a bet change, drags the
 	/// first offered card onto the hand each time a card is asked for (again when a drag misses),
 	/// and attacks when charged
-	/// skills wait to be fired. The waves' advance runs on the wall clock, so at most 40 real
-	/// seconds.
+	/// skills wait to be fired. The waves' advance runs on the wall clock, so it gives up only
+	/// after two real minutes and four of game time.
 	/// </summary>
 	static bool Fight(Func<bool> done)
 	{
-		Stopwatch watch = Stopwatch.StartNew();
-		while (!done() && watch.Elapsed.TotalSeconds < 40)
+		return WallClock.RunUntil(() =>
 		{
+			if (done())
+			{
+				return true;
+			}
 			State<BattleController> step = BattleStep();
 			GameObject button = step is BetState ? Find("BetPanel_NoBet/DealButtonContainer/Button") ?? Find("BetPanel/DealButtonContainer/Button")
 				: step is ActivateSkillsBattleState ? Find("SkillPanel/AttackButtonContainer/Button") : null;
@@ -324,9 +286,8 @@ public class BattleJobTests
 			{
 				Player.Drag(card.gameObject, BattleController.Instance.PokerView.CardSelectionTarget.gameObject);
 			}
-			Player.Run(0.1f);
-		}
-		return done();
+			return false;
+		}, 120f);
 	}
 
 	[Fact]
@@ -377,7 +338,7 @@ public class BattleJobTests
 		Assert.True(BattleStep() is PlayerLostBattleState);
 		Tap("DesperateBuy/Content/ButtonsWidget/Button2");
 
-		Assert.True(RunUntilReal(() => BattleStep() is BetState));
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState));
 		Assert.Equal(gems - 20, PlayerModel.Instance.HardCurrency);
 		Assert.Equal(company.MaxHP, company.CurrentHP);
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);

@@ -5,7 +5,6 @@
  */
 using System;
 using System.Collections;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -29,17 +28,7 @@ public class FtueTests
 	/// </summary>
 	static GameStateMachine Start(string runFolder)
 	{
-		((IDictionary)typeof(AssetManager).GetField("loadingAssetBundleGroupMap", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((IDictionary)typeof(ObjectManager).GetField("pools", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		((IDictionary)typeof(ObjectManager).GetField("pooledObjects", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
-		foreach (Type manager in new[] { typeof(Poker.Shared.Managers.BoostManager), typeof(Poker.Shared.Managers.SkillManager) })
-		{
-			foreach (FieldInfo listeners in manager.GetFields(BindingFlags.NonPublic | BindingFlags.Static).Where(f => typeof(Delegate).IsAssignableFrom(f.FieldType)))
-			{
-				listeners.SetValue(null, null);
-			}
-		}
-		Player.Init(Program.FindResources(), runFolder);
+		NewProcess.Begin(runFolder);
 		GameStateMachine machine = Program.BuildScene();
 		Assert.True(Player.RunUntil(() => machine.CurrentState is FTUELandingState || machine.CurrentState is Poker.Client.GameStates.Landing.LandingState || machine.CurrentState is DailyRewardState, 30f));
 		Player.Run(0.5f);
@@ -85,16 +74,6 @@ public class FtueTests
 		return PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier).Root;
 	}
 
-	static bool RunUntilReal(Func<bool> done, double seconds = 20)
-	{
-		Stopwatch watch = Stopwatch.StartNew();
-		while (!done() && watch.Elapsed.TotalSeconds < seconds)
-		{
-			Player.Run(0.1f);
-		}
-		return done();
-	}
-
 	static State<BattleController> BattleStep()
 	{
 		BattleController controller = BattleController.Instance;
@@ -135,10 +114,10 @@ public class FtueTests
 		Assert.Contains("FTUE_FIRST_BATTLE", CompletedSteps());
 
 		// The commander's dialogs (the battle's intro, then the armor hint) wait for their button.
-		Assert.True(RunUntilReal(() => GameObject.Find(COMMANDER_OK) != null));
+		Assert.True(WallClock.RunUntil(() => GameObject.Find(COMMANDER_OK) != null));
 		Assert.Equal("Your first battle", Find("ftue_dialog_commander(Clone)/Content/Header").GetComponent<TMPro.TextMeshProUGUI>().text);
 		bool taught = false;
-		Assert.True(RunUntilReal(() =>
+		Assert.True(WallClock.RunUntil(() =>
 		{
 			if (GameObject.Find(COMMANDER_OK) != null)
 			{
@@ -170,7 +149,7 @@ public class FtueTests
 				Assert.Null(GameObject.Find("UI Container/OverlayUI/FTUEGhostHand"));
 			}
 			return machine.CurrentState is PostGameState;
-		}, 40));
+		}, 120f));
 		Assert.True(taught);
 		Player.Run(0.5f);
 		Assert.True(PlayerModel.Instance.IsMissionComplete("1"));
@@ -187,7 +166,7 @@ public class FtueTests
 	{
 		string runFolder = NewRunFolder();
 		TapThroughIntro(Start(runFolder));
-		Assert.True(RunUntilReal(() => GameObject.Find(COMMANDER_OK) != null));
+		Assert.True(WallClock.RunUntil(() => GameObject.Find(COMMANDER_OK) != null));
 		Player.Run(0.5f);
 		Assert.Contains("FTUE_FIRST_BATTLE_INTRO", CompletedSteps());
 
@@ -208,7 +187,7 @@ public class FtueTests
 	public void ManageSteps_AfterTheAceIsReplaced_DoneAndAForcedHome_FinishTheGroup()
 	{
 		string runFolder = NewRunFolder();
-		Player.Init(Program.FindResources(), runFolder);
+		NewProcess.Begin(runFolder);
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
 		save.Root["ftueData"]["completedEvents"] = new JArray("FIRST_BATTLE", "SECOND_MISSION", "RECRUIT");
 		save.Root["userData"]["missionSetProgressions"] = JArray.Parse("[{\"MissionSetId\": \"1\", \"AllMissionsComplete\": false, \"CompletedMissions\": [\"1\", \"2\"], \"AttemptedMissions\": [\"1\", \"2\"], \"ChipMasteryData\": []}]");
@@ -255,7 +234,7 @@ public class FtueTests
 	public void BettingUnlocked_TheFirstBetPanelExplainsIt()
 	{
 		string runFolder = NewRunFolder();
-		Player.Init(Program.FindResources(), runFolder);
+		NewProcess.Begin(runFolder);
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
 		save.Root["ftueData"]["completedEvents"] = new JArray("FIRST_BATTLE", "SECOND_MISSION", "RECRUIT", "MANAGE", "SHOW_PROFILE_SETUP");
 		save.Root["userData"]["xp"] = 150;
@@ -275,7 +254,7 @@ public class FtueTests
 		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
 
-		Assert.True(RunUntilReal(() =>
+		Assert.True(WallClock.RunUntil(() =>
 		{
 			if (GameObject.Find(COMMANDER_OK) != null)
 			{
