@@ -2,11 +2,11 @@
  * Jobs walked from the start by a returning player (the tutorial skipped in the game-server
  * stand-in's save), as the host makes the scene: the landing screen's once-a-session popups and
  * its back key asking to quit, a refill offered when a mission needs more energy, the reminder
- * scheduled when energy is spent,
- * the version gate, the background data refresh on a state change and on resume, the quick view's
- * skills button, the full unit info and its skills tab, the inventory's sort popup, the inbox's
- * PvP activity tab and rejecting an invite, an ally's quick view, the Chip-King sale row of the
- * gem store, and the session and currency reports.
+ * scheduled when energy is spent, the version gate, the background data refresh on a state change
+ * and on resume, the quick view's skills button, the full unit info and its skills tab, the
+ * inventory's sort popup and its PvP tab, the inbox's PvP activity tab and rejecting an invite,
+ * an ally's quick view, the Chip-King sale row of the gem store, and the session and currency
+ * reports.
  */
 using System;
 using System.Collections;
@@ -351,6 +351,29 @@ public class ReviewTests
 			Assert.True(PlayerUnitVO.SortOnCost(byCost[i - 1], byCost[i]) >= 0);
 		}
 		Assert.All(Cards(), card => Assert.Equal("<#a0edff>" + Localization.Get("cost_label") + "<#FFFFFF>" + card.PlayerUnitVO.PlayerUnitDef.Cost, Stat(card)));
+	}
+
+	[Fact]
+	public void SortPopup_ThePvPTab_OffersThePvPSortStats_AndTheNormalTabTheNormalOnes()
+	{
+		BootToLanding();
+		Tap("OverlayUI/Navigation/Buttons/Manage");
+		WaitFor<UnitManagementState>();
+		Tap("ViewInventoryButton");
+		Tap("EditInventoryButtons/SortButton");
+		Assert.NotNull(Find("SortingPopup/Content/StatToggles/XP"));
+		Assert.Null(Find("SortingPopup/Content/StatToggles/Size"));
+
+		Tap("SortingPopup/Content/Tabs/StatsTypeButtons/PvP");
+		Assert.Null(Find("SortingPopup/Content/StatToggles/XP"));
+		Assert.NotNull(Find("SortingPopup/Content/StatToggles/Size"));
+		Assert.NotNull(Find("SortingPopup/Content/StatToggles/Turns"));
+		Assert.Null(Find("SortingPopup/Content/Tabs/StatsTypeButtons/PvP"));
+
+		Tap("SortingPopup/Content/Tabs/StatsTypeButtons/Normal");
+		Assert.NotNull(Find("SortingPopup/Content/StatToggles/XP"));
+		Assert.Null(Find("SortingPopup/Content/StatToggles/Size"));
+		Assert.NotNull(Find("SortingPopup/Content/Tabs/StatsTypeButtons/PvP"));
 	}
 
 	[Fact]

@@ -3,9 +3,9 @@
  * GameObject) is cloned with its whole hierarchy: every component is made anew and its
  * serialized fields copied (Unity's rules: see Serialization; the stand-in's own components
  * copy all their state), with references to objects inside the clone pointing at the clone's
- * objects. A UnityEvent keeps its persistent listeners (targets remapped), not the run-time
- * ones. The clone is named "<name>(Clone)", then gets Awake/OnEnable like any new active
- * object.
+ * objects. A UnityEvent keeps its persistent listeners (targets and Object arguments remapped),
+ * not the run-time ones. The clone is named "<name>(Clone)", then gets Awake/OnEnable like any
+ * new active object.
  */
 using System;
 using System.Collections;
@@ -157,7 +157,7 @@ namespace UnityEngine
 				UnityEventBase fresh = (UnityEventBase)Activator.CreateInstance(t, true);
 				foreach (UnityEventBase.PersistentCall call in unityEvent.persistent)
 				{
-					fresh.AddPersistent((Object)Copy(call.target, map, depth + 1), call.method, call.argument);
+					fresh.AddPersistent((Object)Copy(call.target, map, depth + 1), call.method, Copy(call.argument, map, depth + 1));
 				}
 				return fresh;
 			}

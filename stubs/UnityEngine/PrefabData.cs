@@ -27,7 +27,9 @@
  * that object) gets a persistent listener per entry: "Method" calls the nearest component, on
  * the object or above it, that has such a method; "Type.Method" the nearest of that type;
  * "Type.Method(1)" or "Method(GemStore)" calls it with that one argument (an int where the text
- * is a number, else the string), as a Unity persistent call with its argument does. A reference
+ * is a number, else the string; where the method takes a GameObject or Component, the object at
+ * that path as references are written: "OnClickTab(.)" passes the object itself), as a Unity
+ * persistent call with its argument does. A reference
  * path beginning with "/" is taken from the prefab's root, and a property of an Object type
  * is set as a field is ({"fields": {"Toggle": {"group": "/Content/List"}}}). The
  * built prefab is still a placeholder: what it does not describe is made when asked for.
@@ -261,6 +263,19 @@ namespace UnityEngine
 					{
 						Debug.LogError("Prefab data: no target for " + spec + " on " + Player.PathOf(go));
 						continue;
+					}
+					// A method taking an Object gets the object at the argument's path, as a
+					// persistent call carries an Object argument.
+					MethodInfo taking = argument == null ? null : UnityEventBase.FindMethod(target.GetType(), method, 1);
+					Type parameter = taking == null || taking.GetParameters().Length == 0 ? null : taking.GetParameters()[0].ParameterType;
+					if (parameter != null && typeof(Object).IsAssignableFrom(parameter))
+					{
+						argument = Reference(go, argument.ToString(), parameter);
+						if (argument == null)
+						{
+							Debug.LogError("Prefab data: no " + parameter.Name + " for " + (string)call + " on " + Player.PathOf(go));
+							continue;
+						}
 					}
 					unityEvent.AddPersistent(target, method, argument);
 				}

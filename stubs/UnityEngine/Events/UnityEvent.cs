@@ -3,9 +3,9 @@
  * persistent listeners (a target object and a method name, which a prefab's data sets: see
  * Resources) and the listeners added at run time; Invoke calls the persistent ones, then the
  * others, in order. A persistent method that takes one parameter gets the event's argument, or
- * the one argument (an int or a string) its listener carries, as Unity's persistent calls do.
- * Instantiate copies the persistent listeners (their targets inside the clone remapped), not
- * the run-time ones.
+ * the one argument (an int, a string or an Object) its listener carries, as Unity's persistent
+ * calls do. Instantiate copies the persistent listeners (their targets and Object arguments
+ * inside the clone remapped), not the run-time ones.
  */
 using System;
 using System.Collections.Generic;
