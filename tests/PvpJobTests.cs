@@ -99,6 +99,22 @@ public class PvpJobTests
 		Player.Run(0.5f);
 	}
 
+	/// <summary>
+	/// Closes the notices a finished purchase leaves.
+	/// </summary>
+	static void ClosePopups()
+	{
+		for (int i = 0; i < 3; i++)
+		{
+			GameObject ok = Player.ActiveObjects().LastOrDefault(go => go.activeInHierarchy && Player.PathOf(go).EndsWith("SimpleNotif1BtnPopup/Content/ButtonsWidget/Button"));
+			if (ok != null)
+			{
+				Player.Click(ok);
+				Player.Run(0.5f);
+			}
+		}
+	}
+
 	static JObject ServerSave()
 	{
 		return PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier).Root;
@@ -471,5 +487,28 @@ public class PvpJobTests
 		Assert.Equal(new[] { "Mallory", "250", "1" }, new[] { row("LeaderboardItem/Name"), row("LeaderboardItem/Score"), row("LeaderboardItem/Rank") });
 		Assert.Equal(new[] { "0", "2" }, new[] { row("LeaderboardMe/Score"), row("LeaderboardMe/Rank") });
 		Assert.StartsWith(Localization.Get("ends_in"), GameObject.Find("UI Container/LeaderboardUI/Navigation/TitleBar/CompletionTimer/CompletionText").GetComponent<TMPro.TextMeshProUGUI>().text);
+	}
+
+	[Fact]
+	public void GoWithoutPvPEnergy_OffersARefillPaidInGems_AfterWhichGoStartsTheInvasion()
+	{
+		GameStateMachine machine = StartWithFortress(save => save["userData"]["lastServerPvPEnergyValue"] = 0f);
+		ToLanding(machine);
+		Tap("InvadeButtons/InvadeButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f));
+		Player.Run(1f);
+		int gems = (int)ServerSave()["playerCurrency"]["premiumCurrency"];
+
+		Tap("InvadeButtonContainer/InvadeButton");
+		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
+		Tap("ReplenishPvPPopup/Content/ButtonsWidget/RefillButton");
+		Player.Run(1f);
+		JObject saved = ServerSave();
+		Assert.True((int)saved["playerCurrency"]["premiumCurrency"] < gems);
+		Assert.Equal((float)saved["userData"]["maxPvPEnergy"], (float)saved["userData"]["lastServerPvPEnergyValue"]);
+		ClosePopups();
+		Tap("InvadeButtonContainer/InvadeButton");
+
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
 	}
 }
