@@ -310,9 +310,13 @@ namespace Poker.Shared.DataModel
 			}
 		}
 
+		/// <summary>
+		/// A card compares equal to itself (.NET's sort stops its scans on that); any two cards
+		/// compare at random.
+		/// </summary>
 		int ShuffleSortMethod(CardModel c0, CardModel c1)
 		{
-			return UnityEngine.Random.value > 0.5f ? -1 : 1;
+			return c0 == c1 ? 0 : UnityEngine.Random.value > 0.5f ? -1 : 1;
 		}
 
 	}
