@@ -4,7 +4,6 @@
  * effect is read back from the state machines and the save the game-server stand-in keeps.
  */
 using System;
-using System.Collections;
 using System.IO;
 using System.Linq;
 using System.Reflection;
