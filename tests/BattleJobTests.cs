@@ -300,19 +300,22 @@ public class BattleJobTests
 	}
 
 	/// <summary>
-	/// Plays the battle as a person would until done holds: deals without a bet change, drags the
-	/// first offered card onto the hand each time a card is asked for (again when a drag misses),
-	/// and attacks when charged
-	/// skills wait to be fired. The waves' advance runs on the wall clock, so at most 40 real
-	/// seconds.
+	/// Plays the battle as a person would until done holds: deals (betting the least where bets
+	/// are taken), drags the first offered card onto the hand each time a card is asked for (again
+	/// when a drag misses), and attacks when charged skills wait to be fired. The waves' advance
+	/// runs on the wall clock, so at most 60 real seconds.
 	/// </summary>
 	static bool Fight(Func<bool> done)
 	{
 		Stopwatch watch = Stopwatch.StartNew();
-		while (!done() && watch.Elapsed.TotalSeconds < 40)
+		while (!done() && watch.Elapsed.TotalSeconds < 60)
 		{
 			State<BattleController> step = BattleStep();
-			GameObject button = step is BetState ? Find("BetPanel_NoBet/DealButtonContainer/Button") ?? Find("BetPanel/DealButtonContainer/Button")
+			if (step is BetState && BattleController.Instance.BattleUI.BetPanel.name == "BetPanel" && BattleController.Instance.BattleModel.PokerModel.CurrentBet == 0)
+			{
+				Player.Click(Find("BattleUI/BetPanel/BetMoreContainer/Button"));
+			}
+			GameObject button = step is BetState ? Find(BattleController.Instance.BattleUI.BetPanel.name + "/DealButtonContainer/Button")
 				: step is ActivateSkillsBattleState ? Find("SkillPanel/AttackButtonContainer/Button") : null;
 			if (button != null)
 			{
@@ -340,7 +343,7 @@ public class BattleJobTests
 		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
 		BattleResultVO results = BattleController.Instance.BattleModel.BattleResultVO;
 
-		Assert.True(Fight(() => machine.CurrentState is PostGameState));
+		Assert.True(Fight(() => machine.CurrentState is PostGameState), "the battle stopped at " + BattleStep());
 
 		Assert.True(results.WonBattle);
 		Assert.Equal(2, results.WavesDefeated);
@@ -373,7 +376,7 @@ public class BattleJobTests
 		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
 		PlayerCompanyBattleModel company = BattleController.Instance.BattleModel.PlayerCompanyBattleModel;
 
-		Assert.True(Fight(() => Find("DesperateBuy/Content/ButtonsWidget/Button2") != null));
+		Assert.True(Fight(() => Find("DesperateBuy/Content/ButtonsWidget/Button2") != null), "the battle stopped at " + BattleStep());
 		Assert.True(BattleStep() is PlayerLostBattleState);
 		Tap("DesperateBuy/Content/ButtonsWidget/Button2");
 
@@ -382,5 +385,33 @@ public class BattleJobTests
 		Assert.Equal(company.MaxHP, company.CurrentHP);
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
 		Assert.Equal(gems - 20, (int)save.Root["playerCurrency"]["premiumCurrency"]);
+	}
+
+	[Fact]
+	public void AWin_WithTheChipsTheMissionStillNeeds_GrantsTheChipMasteryReward()
+	{
+		GameStateMachine machine = StartAtMissionSelect(save =>
+		{
+			Veteran(save);
+			save["userData"]["missionSetProgressions"][0]["ChipMasteryData"] = JArray.Parse("[{\"missionId\": \"1\", \"chips\": 299}]");
+		});
+		int coins = PlayerModel.Instance.GetCurrencyAmtByType(PlayerModel.CurrencyTypes.Soft);
+		TapMission("1");
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is AlliedCommanderSelectState, 5f));
+		Tap("Ally1");
+		ClosePopups();
+		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
+		BattleResultVO results = BattleController.Instance.BattleModel.BattleResultVO;
+
+		Assert.True(Fight(() => Find("ChipMastery/Content/TapToContinue") != null), "the battle stopped at " + BattleStep());
+		Tap("ChipMastery/Content/TapToContinue");
+
+		Assert.True(Player.RunUntil(() => machine.CurrentState is PostGameState, 10f));
+		Assert.True(results.CoinsEarned >= 500, "the mission's 500-coin mastery reward is among the coins earned");
+		Assert.Equal(coins + results.CoinsEarned, PlayerModel.Instance.GetCurrencyAmtByType(PlayerModel.CurrencyTypes.Soft));
+		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
+		Assert.Equal(300, (int)save.Root["userData"]["missionSetProgressions"][0]["ChipMasteryData"][0]["chips"]);
 	}
 }
