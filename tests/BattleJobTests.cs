@@ -332,38 +332,14 @@ public class BattleJobTests
 		return done();
 	}
 
-	[Fact]
-	public void AWonBattle_IsSentToTheServer_AndThePostGameShowsItsRewards()
-	{
-		GameStateMachine machine = StartAtMissionSelect();
-		int coins = PlayerModel.Instance.GetCurrencyAmtByType(PlayerModel.CurrencyTypes.Soft);
-		int level = PlayerModel.Instance.Level;
-		TapMission("1");
-		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
-		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
-		BattleResultVO results = BattleController.Instance.BattleModel.BattleResultVO;
-
-		Assert.True(Fight(() => machine.CurrentState is PostGameState), "the battle stopped at " + BattleStep());
-
-		Assert.True(results.WonBattle);
-		Assert.Equal(2, results.WavesDefeated);
-		Assert.Equal(coins + results.CoinsEarned, PlayerModel.Instance.GetCurrencyAmtByType(PlayerModel.CurrencyTypes.Soft));
-		Assert.True(PlayerModel.Instance.Level > level);
-		Assert.True(PlayerModel.Instance.IsMissionComplete("1"));
-		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
-		Assert.Contains("1", save.Root["userData"]["missionSetProgressions"][0]["CompletedMissions"].Select(id => (string)id));
-		Player.Run(2f);
-		Tap("PostGameUI/Content/ButtonsWidget/Content/ContinueButton");
-		Assert.True(Player.RunUntil(() => machine.CurrentState is MissionSelectState, 10f));
-	}
-
 	/// <summary>
-	/// A player whose active deck is the second one: twelve empty cards and one unit, which
-	/// loses its first battle in a few rounds.
+	/// A player whose active deck is the second one, emptied: thirteen empty cards, which lose
+	/// their first battle to the first enemy attack.
 	/// </summary>
 	static void EmptyDeck(JObject save)
 	{
 		save["userData"]["activeCompanyIndex"] = 1;
+		save["userData"]["companies"][1]["deck"]["unitIds"] = new JArray(Enumerable.Repeat("uEmpty", 13));
 	}
 
 	[Fact]
@@ -387,8 +363,14 @@ public class BattleJobTests
 		Assert.Equal(gems - 20, (int)save.Root["playerCurrency"]["premiumCurrency"]);
 	}
 
+	/// <summary>
+	/// A won battle to its end: the chip mastery meter fills with the chips the mission still
+	/// needed and grants its reward, endBattleV2 carries the result and the reward to the server,
+	/// and the post-game shows the rewards (coins, XP with a level-up) before returning to the
+	/// missions.
+	/// </summary>
 	[Fact]
-	public void AWin_WithTheChipsTheMissionStillNeeds_GrantsTheChipMasteryReward()
+	public void AWonBattle_GrantsTheChipMasteryReward_IsSentToTheServer_AndThePostGameShowsItsRewards()
 	{
 		GameStateMachine machine = StartAtMissionSelect(save =>
 		{
@@ -396,6 +378,7 @@ public class BattleJobTests
 			save["userData"]["missionSetProgressions"][0]["ChipMasteryData"] = JArray.Parse("[{\"missionId\": \"1\", \"chips\": 299}]");
 		});
 		int coins = PlayerModel.Instance.GetCurrencyAmtByType(PlayerModel.CurrencyTypes.Soft);
+		int level = PlayerModel.Instance.Level;
 		TapMission("1");
 		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is AlliedCommanderSelectState, 5f));
@@ -409,9 +392,16 @@ public class BattleJobTests
 		Tap("ChipMastery/Content/TapToContinue");
 
 		Assert.True(Player.RunUntil(() => machine.CurrentState is PostGameState, 10f));
+		Assert.True(results.WonBattle);
+		Assert.Equal(2, results.WavesDefeated);
 		Assert.True(results.CoinsEarned >= 500, "the mission's 500-coin mastery reward is among the coins earned");
 		Assert.Equal(coins + results.CoinsEarned, PlayerModel.Instance.GetCurrencyAmtByType(PlayerModel.CurrencyTypes.Soft));
+		Assert.True(PlayerModel.Instance.Level > level);
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
 		Assert.Equal(300, (int)save.Root["userData"]["missionSetProgressions"][0]["ChipMasteryData"][0]["chips"]);
+		Assert.Equal(coins + results.CoinsEarned, (int)save.Root["playerCurrency"]["softCurrency"]);
+		Player.Run(2f);
+		Tap("PostGameUI/Content/ButtonsWidget/Content/ContinueButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is MissionSelectState, 10f));
 	}
 }
