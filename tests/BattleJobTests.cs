@@ -259,11 +259,10 @@ public class BattleJobTests
 	}
 
 	/// <summary>
-	/// Plays the battle as a person would until done holds: deals without a bet change, drags the
-	/// first offered card onto the hand each time a card is asked for (again when a drag misses),
-	/// and attacks when charged
-	/// skills wait to be fired. The waves' advance runs on the wall clock, so it gives up only
-	/// after two real minutes and four of game time.
+	/// Plays the battle as a person would until done holds: deals (betting the least where bets
+	/// are taken), drags the first offered card onto the hand each time a card is asked for (again
+	/// when a drag misses), and attacks when charged skills wait to be fired. The waves' advance
+	/// runs on the wall clock, so it gives up only after two real minutes and four of game time.
 	/// </summary>
 	static bool Fight(Func<bool> done)
 	{
@@ -274,7 +273,11 @@ public class BattleJobTests
 				return true;
 			}
 			State<BattleController> step = BattleStep();
-			GameObject button = step is BetState ? Find("BetPanel_NoBet/DealButtonContainer/Button") ?? Find("BetPanel/DealButtonContainer/Button")
+			if (step is BetState && BattleController.Instance.BattleUI.BetPanel.name == "BetPanel" && BattleController.Instance.BattleModel.PokerModel.CurrentBet == 0)
+			{
+				Player.Click(Find("BattleUI/BetPanel/BetMoreContainer/Button"));
+			}
+			GameObject button = step is BetState ? Find(BattleController.Instance.BattleUI.BetPanel.name + "/DealButtonContainer/Button")
 				: step is ActivateSkillsBattleState ? Find("SkillPanel/AttackButtonContainer/Button") : null;
 			if (button != null)
 			{
@@ -290,38 +293,14 @@ public class BattleJobTests
 		}, 120f);
 	}
 
-	[Fact]
-	public void AWonBattle_IsSentToTheServer_AndThePostGameShowsItsRewards()
-	{
-		GameStateMachine machine = StartAtMissionSelect();
-		int coins = PlayerModel.Instance.GetCurrencyAmtByType(PlayerModel.CurrencyTypes.Soft);
-		int level = PlayerModel.Instance.Level;
-		TapMission("1");
-		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
-		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
-		BattleResultVO results = BattleController.Instance.BattleModel.BattleResultVO;
-
-		Assert.True(Fight(() => machine.CurrentState is PostGameState));
-
-		Assert.True(results.WonBattle);
-		Assert.Equal(2, results.WavesDefeated);
-		Assert.Equal(coins + results.CoinsEarned, PlayerModel.Instance.GetCurrencyAmtByType(PlayerModel.CurrencyTypes.Soft));
-		Assert.True(PlayerModel.Instance.Level > level);
-		Assert.True(PlayerModel.Instance.IsMissionComplete("1"));
-		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
-		Assert.Contains("1", save.Root["userData"]["missionSetProgressions"][0]["CompletedMissions"].Select(id => (string)id));
-		Player.Run(2f);
-		Tap("PostGameUI/Content/ButtonsWidget/Content/ContinueButton");
-		Assert.True(Player.RunUntil(() => machine.CurrentState is MissionSelectState, 10f));
-	}
-
 	/// <summary>
-	/// A player whose active deck is the second one: twelve empty cards and one unit, which
-	/// loses its first battle in a few rounds.
+	/// A player whose active deck is the second one, emptied: thirteen empty cards, which lose
+	/// their first battle to the first enemy attack.
 	/// </summary>
 	static void EmptyDeck(JObject save)
 	{
 		save["userData"]["activeCompanyIndex"] = 1;
+		save["userData"]["companies"][1]["deck"]["unitIds"] = new JArray(Enumerable.Repeat("uEmpty", 13));
 	}
 
 	[Fact]
@@ -334,7 +313,7 @@ public class BattleJobTests
 		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
 		PlayerCompanyBattleModel company = BattleController.Instance.BattleModel.PlayerCompanyBattleModel;
 
-		Assert.True(Fight(() => Find("DesperateBuy/Content/ButtonsWidget/Button2") != null));
+		Assert.True(Fight(() => Find("DesperateBuy/Content/ButtonsWidget/Button2") != null), "the battle stopped at " + BattleStep());
 		Assert.True(BattleStep() is PlayerLostBattleState);
 		Tap("DesperateBuy/Content/ButtonsWidget/Button2");
 
@@ -343,5 +322,47 @@ public class BattleJobTests
 		Assert.Equal(company.MaxHP, company.CurrentHP);
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
 		Assert.Equal(gems - 20, (int)save.Root["playerCurrency"]["premiumCurrency"]);
+	}
+
+	/// <summary>
+	/// A won battle to its end: the chip mastery meter fills with the chips the mission still
+	/// needed and grants its reward, endBattleV2 carries the result and the reward to the server,
+	/// and the post-game shows the rewards (coins, XP with a level-up) before returning to the
+	/// missions.
+	/// </summary>
+	[Fact]
+	public void AWonBattle_GrantsTheChipMasteryReward_IsSentToTheServer_AndThePostGameShowsItsRewards()
+	{
+		GameStateMachine machine = StartAtMissionSelect(save =>
+		{
+			Veteran(save);
+			save["userData"]["missionSetProgressions"][0]["ChipMasteryData"] = JArray.Parse("[{\"missionId\": \"1\", \"chips\": 299}]");
+		});
+		int coins = PlayerModel.Instance.GetCurrencyAmtByType(PlayerModel.CurrencyTypes.Soft);
+		int level = PlayerModel.Instance.Level;
+		TapMission("1");
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is AlliedCommanderSelectState, 5f));
+		Tap("Ally1");
+		Popups.CloseOffersAndNews();
+		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
+		BattleResultVO results = BattleController.Instance.BattleModel.BattleResultVO;
+
+		Assert.True(Fight(() => Find("ChipMastery/Content/TapToContinue") != null), "the battle stopped at " + BattleStep());
+		Tap("ChipMastery/Content/TapToContinue");
+
+		Assert.True(Player.RunUntil(() => machine.CurrentState is PostGameState, 10f));
+		Assert.True(results.WonBattle);
+		Assert.Equal(2, results.WavesDefeated);
+		Assert.True(results.CoinsEarned >= 500, "the mission's 500-coin mastery reward is among the coins earned");
+		Assert.Equal(coins + results.CoinsEarned, PlayerModel.Instance.GetCurrencyAmtByType(PlayerModel.CurrencyTypes.Soft));
+		Assert.True(PlayerModel.Instance.Level > level);
+		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
+		Assert.Equal(300, (int)save.Root["userData"]["missionSetProgressions"][0]["ChipMasteryData"][0]["chips"]);
+		Assert.Equal(coins + results.CoinsEarned, (int)save.Root["playerCurrency"]["softCurrency"]);
+		Player.Run(2f);
+		Tap("PostGameUI/Content/ButtonsWidget/Content/ContinueButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is MissionSelectState, 10f));
 	}
 }
