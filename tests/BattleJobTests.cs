@@ -365,4 +365,25 @@ public class BattleJobTests
 		Tap("PostGameUI/Content/ButtonsWidget/Content/ContinueButton");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is MissionSelectState, 10f));
 	}
+
+	[Fact]
+	public void ALostBattle_QuitAfterConfirming_ShowsThePostGameNavigator_AndCostsNoGems()
+	{
+		GameStateMachine machine = StartAtMissionSelect(EmptyDeck);
+		int gems = PlayerModel.Instance.HardCurrency;
+		TapMission("1");
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f));
+		Assert.True(Fight(() => Find("DesperateBuy/Content/ButtonsWidget/Button1") != null), "the battle stopped at " + BattleStep());
+
+		Tap("DesperateBuy/Content/ButtonsWidget/Button1");
+		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
+
+		Assert.True(Player.RunUntil(() => Find("PostGameNavigator/Content/ContinueButton") != null, 10f));
+		Assert.False(BattleController.Instance != null && BattleController.Instance.BattleModel.BattleResultVO.WonBattle);
+		Assert.Equal(gems, PlayerModel.Instance.HardCurrency);
+		Player.Run(1f);
+		Tap("PostGameNavigator/Content/ContinueButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is MissionSelectState, 10f));
+	}
 }
