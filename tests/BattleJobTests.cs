@@ -224,6 +224,33 @@ public class BattleJobTests
 		Assert.Equal(Localization.Get(card.PlayerUnitBattleModel.PlayerUnitVO.UnitDef.DisplayNameId), Find("BattleUI/BattleUnitInfo/Content/BattleStatsWidget/Name").GetComponent<TMPro.TextMeshProUGUI>().text);
 	}
 
+	[Fact]
+	public void Hold_DuringTheCardChoice_HoldsTheTappedCard_AndIsPaidInBattleChips()
+	{
+		GameStateMachine machine = StartAtMissionSelect(Veteran);
+		TapMission("1");
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is AlliedCommanderSelectState, 5f));
+		Tap("Ally1");
+		Popups.CloseOffersAndNews();
+		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), NewProcess.Describe());
+		Tap("BattleUI/BetPanel/BetMoreContainer/Button");
+		Tap("BattleUI/BetPanel/DealButtonContainer/Button");
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), NewProcess.Describe());
+		PokerModel poker = BattleController.Instance.BattleModel.PokerModel;
+		int chips = poker.ChipCount;
+		Assert.True(Player.RunUntil(() => Find("BattleUI/BottomPanel/BoostButton02").GetComponent<UnityEngine.UI.Button>().interactable, 5f));
+
+		Tap("BattleUI/BottomPanel/BoostButton02");
+		Assert.True(WallClock.RunUntil(() => BattleStep() is HoldBoostState), NewProcess.Describe());
+		CardModel card = poker.SelectionCards[1];
+		Assert.True(Player.Click(BattleController.Instance.PokerView.GetCardView(card, false).gameObject));
+
+		Assert.True(poker.IsCardHeld(card));
+		Assert.Equal(chips - 10, poker.ChipCount);
+	}
+
 	/// <summary>
 	/// A person's drag of a selection card onto the hand's drop target, once the cards take
 	/// touches.
