@@ -225,7 +225,7 @@ public class BattleJobTests
 	}
 
 	[Fact]
-	public void Hold_DuringTheCardChoice_HoldsTheTappedCard_AndIsPaidInBattleChips()
+	public void HoldAndCharge_DuringTheCardChoice_ActOnTheTappedCard_AndArePaidInBattleChips()
 	{
 		GameStateMachine machine = StartAtMissionSelect(Veteran);
 		TapMission("1");
@@ -249,6 +249,16 @@ public class BattleJobTests
 
 		Assert.True(poker.IsCardHeld(card));
 		Assert.Equal(chips - 10, poker.ChipCount);
+
+		Assert.True(Player.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState && Find("BattleUI/BottomPanel/BoostButton01").GetComponent<UnityEngine.UI.Button>().interactable, 5f), NewProcess.Describe());
+		Tap("BattleUI/BottomPanel/BoostButton01");
+		Assert.True(WallClock.RunUntil(() => BattleStep() is ChargeBoostState), NewProcess.Describe());
+		card = poker.SelectionCards.First(offered => offered.IsProgressiveSkillMoreThanOneAwayFromMaxed);
+		int count = card.ProgressionCount;
+		Assert.True(Player.Click(BattleController.Instance.PokerView.GetCardView(card, false).gameObject));
+
+		Assert.Equal(count + 1, card.ProgressionCount);
+		Assert.Equal(chips - 20, poker.ChipCount);
 	}
 
 	/// <summary>
