@@ -26,6 +26,7 @@ using Poker.Client.UI;
 using Poker.Shared.DataModel;
 using UnityEngine;
 using Xunit;
+using static Taps;
 
 [Collection("Engine")]
 public class BattleJobTests
@@ -68,20 +69,6 @@ public class BattleJobTests
 	{
 		save["userData"]["xp"] = 300;
 		save["userData"]["missionSetProgressions"] = JArray.Parse("[{\"MissionSetId\": \"1\", \"AllMissionsComplete\": false, \"CompletedMissions\": [\"1\"], \"AttemptedMissions\": [\"1\"], \"ChipMasteryData\": []}]");
-	}
-
-	static GameObject Find(string name)
-	{
-		return Player.ActiveObjects().LastOrDefault(go => go.activeInHierarchy && Player.PathOf(go).EndsWith(name));
-	}
-
-	/// <summary>
-	/// A tap on the active object whose path ends with name, then half a second of frames.
-	/// </summary>
-	static void Tap(string name)
-	{
-		Assert.True(Player.Click(Find(name)), "no active " + name);
-		Player.Run(0.5f);
 	}
 
 	static void TapMission(string missionId)

@@ -18,6 +18,7 @@ using Poker.Client.GameStates.UnitManagement;
 using Poker.Shared.DataModel;
 using UnityEngine;
 using Xunit;
+using static Taps;
 
 [Collection("Engine")]
 public class FtueTests
@@ -56,17 +57,6 @@ public class FtueTests
 	}
 
 	const string COMMANDER_OK = "UI Container/OverlayUI/ftue_dialog_commander(Clone)/Content/ButtonsWidget/Button1";
-
-	static GameObject Find(string name)
-	{
-		return Player.ActiveObjects().LastOrDefault(go => go.activeInHierarchy && Player.PathOf(go).EndsWith(name));
-	}
-
-	static void Tap(string name)
-	{
-		Assert.True(Player.Click(Find(name)), "no active " + name);
-		Player.Run(0.5f);
-	}
 
 	static JObject ServerSave()
 	{

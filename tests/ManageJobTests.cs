@@ -21,6 +21,7 @@ using Poker.Client.GameStates.UnitManagement;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Taps;
 
 [Collection("Engine")]
 public class ManageJobTests
@@ -45,16 +46,6 @@ public class ManageJobTests
 		Assert.True(Player.RunUntil(() => machine.CurrentState is DailyRewardState || machine.CurrentState is Poker.Client.GameStates.Landing.LandingState, 30f));
 		Player.Run(2f);
 		return machine;
-	}
-
-	/// <summary>
-	/// A tap on the active object whose path ends with name, then half a second of frames.
-	/// </summary>
-	static void Tap(string name)
-	{
-		GameObject target = Player.ActiveObjects().LastOrDefault(go => go.activeInHierarchy && Player.PathOf(go).EndsWith(name));
-		Assert.True(Player.Click(target), "no active " + name);
-		Player.Run(0.5f);
 	}
 
 	static JObject ServerSave()

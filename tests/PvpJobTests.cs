@@ -19,6 +19,7 @@ using Poker.Client.UI;
 using Poker.Shared.DataModel;
 using UnityEngine;
 using Xunit;
+using static Taps;
 
 [Collection("Engine")]
 public class PvpJobTests
@@ -74,13 +75,6 @@ public class PvpJobTests
 		}
 		Assert.IsType<Poker.Client.GameStates.Landing.LandingState>(machine.CurrentState);
 		Player.Run(1f);
-	}
-
-	static void Tap(string name)
-	{
-		GameObject target = Player.ActiveObjects().LastOrDefault(go => go.activeInHierarchy && Player.PathOf(go).EndsWith(name));
-		Assert.True(Player.Click(target), "no active " + name);
-		Player.Run(0.5f);
 	}
 
 	/// <summary>

@@ -29,6 +29,7 @@ using Poker.Shared.Managers;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Tappables;
 
 [Collection("Engine")]
 public class ReviewTests
@@ -85,19 +86,6 @@ public class ReviewTests
 		Player.Run(1f);
 		Tap("MOTDPopup/Content/TitleBar/CloseButton");
 		return me;
-	}
-
-	static GameObject Find(string path)
-	{
-		return Player.ActiveObjects().LastOrDefault(go => go.activeInHierarchy && Player.PathOf(go).EndsWith("/" + path)
-			&& go.GetComponents<Component>().Any(c => c is Selectable ? ((Selectable)c).IsInteractable() : c is UnityEngine.EventSystems.IPointerClickHandler));
-	}
-
-	static void Tap(string path)
-	{
-		Assert.True(Player.RunUntil(() => Find(path) != null, 5f), "nothing to tap at " + path);
-		Player.Click(Find(path));
-		Player.Run(0.5f);
 	}
 
 	static string Text(string path)

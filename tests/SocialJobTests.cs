@@ -29,6 +29,7 @@ using Poker.Shared.Managers;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
+using static Tappables;
 
 [Collection("Engine")]
 public class SocialJobTests
@@ -89,22 +90,6 @@ public class SocialJobTests
 		Assert.True(Player.RunUntil(() => machine.CurrentState is LandingState && Find("MOTDPopup/Content/TitleBar/CloseButton") != null, 10f));
 		Tap("MOTDPopup/Content/TitleBar/CloseButton");
 		return me;
-	}
-
-	/// <summary>
-	/// The last active, tappable object whose path ends with the given one, as the host finds it.
-	/// </summary>
-	static GameObject Find(string path)
-	{
-		return Player.ActiveObjects().LastOrDefault(go => go.activeInHierarchy && Player.PathOf(go).EndsWith("/" + path)
-			&& go.GetComponents<Component>().Any(c => c is Selectable ? ((Selectable)c).IsInteractable() : c is UnityEngine.EventSystems.IPointerClickHandler));
-	}
-
-	static void Tap(string path)
-	{
-		Assert.True(Player.RunUntil(() => Find(path) != null, 5f), "nothing to tap at " + path);
-		Player.Click(Find(path));
-		Player.Run(0.5f);
 	}
 
 	static string Text(string path)
