@@ -95,7 +95,7 @@ namespace Poker.Shared.Utilities
                 }
                 else if (schemaField.type == JSONObject.Type.OBJECT)
                 {
-                    ApplySchema(field, schemaSrc);
+                    ApplySchema(field, schemaField);
                 }
                 else if (schemaField.type == JSONObject.Type.ARRAY)
                 {
