@@ -1,6 +1,8 @@
 /*
  * Stand-in for the Unity engine: coroutines and what they yield. Coroutine keeps the running
- * stack of nested IEnumerators and what the top one waits for; Player steps it.
+ * stack of nested IEnumerators and what the top one waits for; Player steps it. A yielded
+ * CustomYieldInstruction (WaitUntil, WWW ...) is waited on until its keepWaiting is false,
+ * asked from the next frame on, not run in the same step as a nested IEnumerator.
  * YieldInstruction, WaitForSeconds, WaitForSecondsRealtime, WaitForEndOfFrame,
  * WaitForFixedUpdate, WaitUntil, WaitWhile, CustomYieldInstruction, AsyncOperation.
  */
@@ -75,6 +77,11 @@ namespace UnityEngine
 			if (operation != null)
 			{
 				return operation.isDone;
+			}
+			CustomYieldInstruction custom = waitingFor as CustomYieldInstruction;
+			if (custom != null)
+			{
+				return !custom.keepWaiting;
 			}
 			return true;
 		}

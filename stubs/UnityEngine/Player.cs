@@ -39,8 +39,8 @@
  * GetComponents<T>() (plural), which never adds.
  *
  * A frame: Start for scripts that have not started, FixedUpdate once for each fixedDeltaTime
- * step the clock has passed, Update, coroutines waiting on a frame, time, another coroutine or
- * an AsyncOperation, Invoke calls that are due, the animators' events (see Animator),
+ * step the clock has passed, Update, coroutines waiting on a frame, time, another coroutine,
+ * an AsyncOperation or a CustomYieldInstruction, Invoke calls that are due, the animators' events (see Animator),
  * LateUpdate, coroutines waiting for the end of the frame, then the Destroy calls that are
  * due; after a frame in which Application.Quit was called, OnApplicationQuit goes to every
  * script.
@@ -986,7 +986,7 @@ namespace UnityEngine
 				}
 				object current = top.Current;
 				IEnumerator nested = current as IEnumerator;
-				if (nested != null)
+				if (nested != null && !(current is CustomYieldInstruction))
 				{
 					co.stack.Push(nested);
 					continue;
