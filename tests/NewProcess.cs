@@ -78,7 +78,8 @@ public static class NewProcess
 		((IList)Field(typeof(NetworkConnectionManager), "connectedCallbacks").GetValue(null)).Clear();
 		// Flags a scene set for its own run: the battle's card drags and boosts switched off while
 		// it animates, a PvP refresh or store session that was pending, the first landing view,
-		// the tutorial's hand tip, a promotion's card tap and the last version check.
+		// the tutorial's hand tip, a promotion's card tap, and the last version check with the
+		// release info it read.
 		CardDragDrop.Enabled = true;
 		Field(typeof(BoostManager), "boostsEnabled").SetValue(null, true);
 		UpgradeView.UpgradeCardDraggingEnabled = false;
@@ -88,6 +89,8 @@ public static class NewProcess
 		Field(typeof(FTUETip), "showedHandTap").SetValue(null, false);
 		Field(typeof(PromoteAllUnitsView), "promotionCardClicked").SetValue(null, false);
 		Field(typeof(GameVersionManager), "lastRefresh").SetValue(null, DateTime.FromFileTime(0));
+		GameVersionManager.CurrentVersion = null;
+		GameVersionManager.LastVersion = null;
 		Player.Init(Program.FindResources(), runFolder ?? RunFolder("engine"));
 	}
 
