@@ -11,7 +11,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Linq;
-using System.Reflection;
 using Core;
 using GameServer;
 using Newtonsoft.Json.Linq;
@@ -65,14 +64,6 @@ public class LooseEndsTests
 		Player.Run(1f);
 		Tap("MOTDPopup/Content/TitleBar/CloseButton");
 		return me;
-	}
-
-	/// <summary>
-	/// The inbox's last fetch is forgotten, as when its refresh interval has passed.
-	/// </summary>
-	static void ForgetInbox()
-	{
-		typeof(MessageManager).GetField("lastUpdateTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, DateTime.FromFileTime(0));
 	}
 
 	static string Text(string path)
@@ -202,7 +193,6 @@ public class LooseEndsTests
 		WaitFor<FriendInviteState>();
 		Tap("RewardTierItem(Clone)/ItemContainer/Buttons/ClaimButton/GreenButton");
 		Assert.True(Player.RunUntil(() => PlayerSave.Load(SaveFolder, SystemInfo.deviceUniqueIdentifier).List("messages").Count == 1, 5f));
-		ForgetInbox();
 		Tap("RewardTierItem(Clone)/ItemContainer/Buttons/InboxButton");
 		Tap("GenericRewardItem(Clone)/Content/Button");
 

@@ -137,8 +137,6 @@ public class PvpJobTests
 		JObject saved = ServerSave();
 		Assert.Equal(JTokenType.Null, saved["pvpEventEnded"].Type);
 		Assert.Contains(saved["messages"], message => (string)message["type"] == "pvpEventReward");
-		// The inbox fetched at landing is kept for a minute; this is later.
-		typeof(Poker.Client.Managers.MessageManager).GetField("lastUpdateTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, DateTime.FromFileTime(0));
 		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Social.InboxState, 5f));
 		Player.Run(1f);
