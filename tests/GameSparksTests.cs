@@ -123,6 +123,21 @@ public class GameSparksTests
 	}
 
 	[Fact]
+	public void GachaRoll_ForAPrizeBox_IsRefused_AndAddsNoUnits()
+	{
+		StartAndLoadPlayer();
+		int units = PlayerModel.Instance.Inventory.UnitCount;
+
+		JSONObject result = null;
+		string error = null;
+		new GameSparksGachaAPI().Roll(GachaDef.GachaTypes.Box, "gacha_box_event", 10, json => result = json, failure => error = failure);
+		Assert.True(Player.RunUntil(() => result != null || error != null, 5f));
+
+		Assert.Null(result);
+		Assert.Equal(units, PlayerModel.Instance.Inventory.UnitCount);
+	}
+
+	[Fact]
 	public void SellUnits_PaysTheSellPrice_AndTheServerDropsTheUnits()
 	{
 		StartAndLoadPlayer();

@@ -477,6 +477,11 @@ public class ManageJobTests
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Gacha.GachaState, 5f));
 		Assert.Equal(180, PlayerModel.Instance.HardCurrency);
 		Assert.Equal(180, (int)ServerSave()["playerCurrency"]["premiumCurrency"]);
+		// The reveal offers the way back, and no standard reroll.
+		Player.Run(2f);
+		Assert.NotNull(Find("GachaUI/Content/Buttons/BackButton"));
+		Assert.Null(Find("GachaUI/Content/Buttons/RollOneButton"));
+		Assert.Null(Find("GachaUI/Content/Buttons/RollTenButton"));
 
 		machine.PopState();
 		Assert.True(Player.RunUntil(() => machine.CurrentState is GachaBoxState, 5f));

@@ -90,7 +90,8 @@ namespace GameServer
 			string gachaId = (string)data["gachaId"];
 			int rollCount = (int)data["rollCount"];
 			JObject definition = Definition(gachaId);
-			if (definition == null)
+			// A prize box is drawn through gachaBoxRoll only.
+			if (definition == null || (string)definition["gachatype"] == "Box")
 			{
 				return new JObject { ["error"] = "error_definition_not_found" };
 			}

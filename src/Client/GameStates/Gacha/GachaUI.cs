@@ -4,7 +4,8 @@
  * the pods and then deals the cards; on a reroll it first clears the previous landing and raises
  * ReadyForResetEvent, so the state can hand over the new units before they land. New units open
  * the unit info reveal, and revealed cards open unit info on tap. Once every card is revealed the
- * roll-again buttons (one or ten) and back become available; RollAgainEvent reports the count.
+ * roll-again buttons (one or ten; none after a prize box) and back become available;
+ * RollAgainEvent reports the count.
  */
 using System;
 using System.Collections.Generic;
@@ -62,6 +63,9 @@ namespace Poker.Client.GameStates.Gacha
 			rollOneButton.onClick.AddListener(() => OnClickRollAgain(1));
 			rollTenButton.onClick.AddListener(() => OnClickRollAgain(10));
 			backButton.onClick.AddListener(OnClickBack);
+			// A prize box is drawn one unit at a time from its own screen: its reveal offers no reroll.
+			rollOneButton.gameObject.SetActive(gachaDef.GachaType != GachaDef.GachaTypes.Box);
+			rollTenButton.gameObject.SetActive(gachaDef.GachaType != GachaDef.GachaTypes.Box);
 
 			GameStateController.Instance.InitUnitInfo();
 			GameStateController.Instance.UnitInfo.HiddenEvent += OnUnitInfoHidden;
