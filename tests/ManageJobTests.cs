@@ -139,6 +139,27 @@ public class ManageJobTests
 		Assert.Null(GameObject.Find("UI Container/OverlayUI/RewardPopup"));
 	}
 
+	[Fact]
+	public void GemStore_AfterTheStarterPack_TheOneTimeSaleRowBuysItsProduct_AndThePackIsNotListed()
+	{
+		GameStateMachine machine = StartReturningPlayer(save => save["activityLog"] = new JObject { ["store_bundle_starter_pack"] = new JObject { ["ts"] = "0" } });
+		int gems = PlayerModel.Instance.HardCurrency;
+
+		GameStateController.Instance.ShowStore();
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Store.StoreState, 5f));
+		Player.Run(0.5f);
+		Tap("StoreMenuItem1");
+		Player.Run(1f);
+		FieldInfo bundle = typeof(PremiumCurrencyStoreItem).GetField("bundle", BindingFlags.NonPublic | BindingFlags.Instance);
+		Assert.DoesNotContain(Player.ActiveObjects().Select(go => go.GetComponent<PremiumCurrencyStoreItem>()).Where(row => row != null), row => ((Bundle)bundle.GetValue(row))?.Type == "starter");
+
+		GooglePlayBilling.SetPurchase("gems_once");
+		Tap("PremiumCurrencyStorePopup/Content/ScrollView/Content/PremiumCurrencyStoreOneTimeOnlyItem/Button1");
+
+		Assert.True(Player.RunUntil(() => GameObject.Find("UI Container/OverlayUI/RewardPopup") != null, 5f));
+		Assert.Equal(gems + 600, PlayerModel.Instance.HardCurrency);
+	}
+
 	/// <summary>
 	/// A unit of the save's inventory that no deck or fortress uses.
 	/// </summary>
