@@ -150,6 +150,19 @@ public class PvpJobTests
 	}
 
 	[Fact]
+	public void Leaderboard_WithNoRunningEvent_ShowsTheNoEventPopup_WhoseInvadeLeadsToThePregame()
+	{
+		GameStateMachine machine = StartWithFortress(others: me => File.WriteAllText(Path.Combine(me.Folder, "pvp-event.json"), "{\"running\": false}"));
+		ToLanding(machine);
+
+		Tap("IconButtonsWidget/LeaderboardButton");
+		Assert.True(Player.RunUntil(() => Find("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2") != null, 5f));
+		Assert.Equal(Localization.Get("no_active_pvp_event"), Find("SimpleNotif2BtnPopup/Content/Text").GetComponent<TMPro.TextMeshProUGUI>().text);
+		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f), machine.CurrentState.GetType().Name);
+	}
+
+	[Fact]
 	public void ABannedPlayer_GetsTheBannedScreen_WithItsHelpButton()
 	{
 		GameStateMachine machine = Start(save =>

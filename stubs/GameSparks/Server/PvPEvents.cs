@@ -4,10 +4,12 @@
  * a mission whose waves hold the defenders' PvP units. The attacker is paid the points of the
  * client's tally in PvP currency and scores them in the week's PvP event; a defending player hears
  * of the attack in the inbox. When a week ends, its ranking is shown completed once and its
- * reward, by rank, sent to the inbox. See shared/server-protocol.md 1.10.
+ * reward, by rank, sent to the inbox. The operator may run no event (pvp-event.json in the
+ * server's folder holding {"running": false}). See shared/server-protocol.md 1.10.
  */
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 
@@ -288,8 +290,22 @@ namespace GameServer
 			return entry;
 		}
 
+		/// <summary>
+		/// Whether the operator runs the weekly event: yes unless pvp-event.json in the server's
+		/// folder says {"running": false}.
+		/// </summary>
+		private static bool EventRunning(PlayerSave player)
+		{
+			string path = Path.Combine(player.Folder, "pvp-event.json");
+			return !File.Exists(path) || (bool?)JObject.Parse(File.ReadAllText(path))["running"] != false;
+		}
+
 		private static void Score(PlayerSave player, int points)
 		{
+			if (!EventRunning(player))
+			{
+				return;
+			}
 			JObject entry = Entry(player);
 			entry["score"] = (int)entry["score"] + points;
 		}
@@ -321,12 +337,16 @@ namespace GameServer
 
 		/// <summary>
 		/// An ended event whose reward is not yet sent comes first, completed; otherwise this
-		/// week's.
+		/// week's, and no data while the operator runs none.
 		/// </summary>
 		private static JObject GetEvent(PlayerSave player, JObject request)
 		{
-			JObject current = Entry(player);
+			JObject current = EventRunning(player) ? Entry(player) : null;
 			JObject ended = player.Root["pvpEventEnded"] as JObject;
+			if (ended == null && current == null)
+			{
+				return new JObject();
+			}
 			return new JObject { ["data"] = ended != null ? Ranking(player, ended, true) : Ranking(player, current, false) };
 		}
 
