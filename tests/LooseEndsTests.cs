@@ -4,8 +4,8 @@
  * a returning player tapping the screens: a new unit's reveal ends on a tap and the recruit
  * screen offers its reroll, the mission select's Spec-ops tab, choosing another language, claiming
  * a friend-invite reward tier through the inbox, the no-connection overlay while the device is
- * off the network, the deep links to the gem store and the fortress editor, and the over-capacity
- * navigator's link to selling units.
+ * off the network, the deep links to the gem store and the fortress editor, the over-capacity
+ * navigator's link to selling units, and Swrve's in-app messages with their buttons.
  */
 using System;
 using System.Collections;
@@ -254,5 +254,48 @@ public class LooseEndsTests
 		Assert.Equal(PlayerModel.Instance.Inventory.UnitCount + "/10", Text("OverCapacityNavigator/Content/Capacity/Value"));
 		Tap("OverCapacityNavigator/Content/SellButton");
 		WaitFor<Poker.Client.GameStates.UnitManagement.UnitManagementState>();
+	}
+
+	[Fact]
+	public void SwrveMessages_AfterAContentRefresh_ShowOnTheirEvents_AndTheirButtonsFollowTheLinkOrOpenTheURL()
+	{
+		BootToLanding(me => File.WriteAllText(Path.Combine(Player.RunFolder, "swrve-campaigns.json"), @"{""messages"": [
+			{""name"": ""recruit"", ""trigger"": ""gameplay.landingui.mission"", ""text"": ""Recruit now!"",
+				""buttons"": [{""name"": ""Recruit"", ""action"": ""swrveEvent=promo.recruit|action=Recruit""}, {""name"": ""Later"", ""action"": """"}]},
+			{""name"": ""forum"", ""trigger"": ""gameplay.navbar.home"", ""text"": ""Join the forum!"",
+				""buttons"": [{""name"": ""Forum"", ""action"": ""url=https://forum.example/""}]}]}"));
+		// New content (J3): its refresh starts the analytics again, now with Swrve initialised.
+		GameVersionManager.Handle_NewContentAvailable();
+		Tap("SimpleNotif1BtnPopup/Content/ButtonsWidget/Button");
+		Assert.True(Player.RunUntil(() => Text("SimpleNotif1BtnPopup/Content/Text") == Localization.Get("content_updated"), 10f));
+		Tap("SimpleNotif1BtnPopup/Content/ButtonsWidget/Button");
+		WaitFor<LandingState>();
+
+		Tap("LandingUI/Content/BattleButtonsWidget/MissionsButton");
+		WaitFor<MissionSelectState>();
+		Tap("SwrveMessage/Later");
+		Player.Run(1f);
+		Assert.Null(Find("SwrveMessage/Recruit"));
+		Assert.IsType<MissionSelectState>(machine.CurrentState);
+
+		Tap("OverlayUI/Navigation/Buttons/Home");
+		WaitFor<LandingState>();
+		TextWriter console = Console.Out;
+		StringWriter printed = new StringWriter();
+		Console.SetOut(printed);
+		try
+		{
+			Tap("SwrveMessage/Forum");
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
+		Assert.Contains("OpenURL: https://forum.example/", printed.ToString());
+
+		Tap("LandingUI/Content/BattleButtonsWidget/MissionsButton");
+		WaitFor<MissionSelectState>();
+		Tap("SwrveMessage/Recruit");
+		WaitFor<GachaStoreState>();
 	}
 }
