@@ -131,6 +131,35 @@ public class BattleJobTests
 	}
 
 	[Fact]
+	public void TheDeckChoice_SwipedToTheSecondDeck_FightsTheBattleWithIt()
+	{
+		GameStateMachine machine = StartAtMissionSelect(save =>
+		{
+			Veteran(save);
+			save["userData"]["companies"][1]["deck"]["unitIds"] = new JArray(Enumerable.Range(0, 13).Reverse().Select(i => "u" + i));
+		});
+		TapMission("1");
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is AlliedCommanderSelectState, 5f));
+		Tap("Ally1");
+		Popups.CloseOffersAndNews();
+		GameObject scroller = Find("TeamSelectUI/Content/DeckWidgetContainer/Scroller");
+		TeamSelectDeckView[] decks = scroller.GetComponentsInChildren<TeamSelectDeckView>();
+		Assert.Equal(5, decks.Length);
+
+		// The first deck is centred, the last left of it; a finger swiping from the centre to the
+		// left brings the page right of it, the second deck, into the centre.
+		Assert.Same(PlayerModel.Instance.Companies[0], decks[1].PlayerCompanyVO);
+		Assert.True(Player.Drag(scroller, decks[0].gameObject));
+		Player.Run(1f);
+		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
+
+		Assert.True(Player.RunUntil(() => machine.CurrentState is BattleState, 10f), NewProcess.Describe());
+		Assert.Equal(1, PlayerModel.Instance.ActiveCompanyIndex);
+		Assert.Same(PlayerModel.Instance.Companies[1], BattleController.Instance.BattleModel.PlayerCompanyBattleModel.PlayerCompanyVO);
+	}
+
+	[Fact]
 	public void Quit_FromTheBattle_AfterConfirming_ReturnsToTheLandingScreen()
 	{
 		GameStateMachine machine = StartAtMissionSelect(Veteran);
