@@ -177,15 +177,44 @@ public class BattleJobTests
 		Assert.True(Player.RunUntil(() => machine.CurrentState is LandingState, 10f));
 	}
 
+	/// <summary>
+	/// Autoplays mission 1 until one is won (at 85% odds, five tries), as a person tries again;
+	/// the won one shows the odds it raised and reveals the captured cards (the boss always drops
+	/// one) a tap each, then Continue returns to the missions.
+	/// </summary>
 	[Fact]
-	public void Autoplay_ShowsTheResult_ThenThePostGame_AndContinueReturnsToMissions()
+	public void Autoplay_ShowsTheResult_ThenThePostGame_WithTheRaisedOddsAndTheCardReveal_AndContinueReturnsToMissions()
 	{
-		GameStateMachine machine = StartAtMissionSelect(Veteran);
-		TapMission("1");
-		Tap("MissionModeSelectPopup/Content/AutoActive/AutoYellow");
+		GameStateMachine machine = StartAtMissionSelect(save =>
+		{
+			Veteran(save);
+			save["autobattleData"] = JArray.Parse("[{\"missionId\": \"1\", \"normalWins\": 1, \"autoWins\": 0, \"autoLosses\": 0, \"autoplayWinPercentageDelta\": 0.35}]");
+		});
+		for (int tries = 1; ; tries++)
+		{
+			TapMission("1");
+			Tap("MissionModeSelectPopup/Content/AutoActive/AutoYellow");
+			Assert.True(Player.RunUntil(() => machine.CurrentState is AutoplayState, 10f));
+			Assert.True(Player.RunUntil(() => machine.CurrentState is PostGameState, 10f));
+			if (Find("PostGameUI/Content/MissionResultsWidget/Result").GetComponent<TMPro.TextMeshProUGUI>().text == Localization.Get("victory"))
+			{
+				break;
+			}
+			Assert.True(tries < 5, "five autoplays lost");
+			Tap("PostGameUI/Content/ButtonsWidget/Content/ContinueButton");
+			Assert.True(Player.RunUntil(() => machine.CurrentState is MissionSelectState, 10f));
+		}
+		PostGameCardTable table = UnityEngine.Object.FindObjectOfType<PostGameCardTable>();
+		Assert.NotEmpty(table.PlayerUnitVOList);
 
-		Assert.True(Player.RunUntil(() => machine.CurrentState is AutoplayState, 10f));
-		Assert.True(Player.RunUntil(() => machine.CurrentState is PostGameState, 10f));
+		Assert.True(Player.RunUntil(() => Tappables.Find("PostGameUI/CardRevealTouchPanel") != null, 10f), NewProcess.Describe());
+		Assert.Equal("90%", Find("PostGameUI/Content/AutoPlayWidget/Bar/Value").GetComponent<TMPro.TextMeshProUGUI>().text);
+		foreach (PlayerUnitVO unit in table.PlayerUnitVOList)
+		{
+			Assert.False(table.HasReveledAllCards());
+			Tappables.Tap("PostGameUI/CardRevealTouchPanel");
+		}
+		Assert.True(table.HasReveledAllCards());
 		Tap("PostGameUI/Content/ButtonsWidget/Content/ContinueButton");
 
 		Assert.True(Player.RunUntil(() => machine.CurrentState is MissionSelectState, 10f));
@@ -380,8 +409,8 @@ public class BattleJobTests
 	/// <summary>
 	/// A won battle to its end: the chip mastery meter fills with the chips the mission still
 	/// needed and grants its reward, endBattleV2 carries the result and the reward to the server,
-	/// and the post-game shows the rewards (coins, XP with a level-up) before returning to the
-	/// missions.
+	/// and the post-game shows the rewards (coins, XP with a level-up: the XP bar fills, the
+	/// level-up widget shows and its event is sent) before returning to the missions.
 	/// </summary>
 	[Fact]
 	public void AWonBattle_GrantsTheChipMasteryReward_IsSentToTheServer_AndThePostGameShowsItsRewards()
@@ -403,14 +432,29 @@ public class BattleJobTests
 		BattleResultVO results = BattleController.Instance.BattleModel.BattleResultVO;
 
 		Assert.True(Fight(() => Find("ChipMastery/Content/TapToContinue") != null), "the battle stopped at " + BattleStep());
-		Tap("ChipMastery/Content/TapToContinue");
-
-		Assert.True(Player.RunUntil(() => machine.CurrentState is PostGameState, 10f));
+		StringWriter log = new StringWriter();
+		TextWriter console = Console.Out;
+		Console.SetOut(TextWriter.Synchronized(log));
+		try
+		{
+			Tap("ChipMastery/Content/TapToContinue");
+			Assert.True(Player.RunUntil(() => machine.CurrentState is PostGameState, 10f));
+			Assert.True(Player.RunUntil(() => Find("PostGameUI/Content/LevelUpWidget/Level/Value") != null, 10f), NewProcess.Describe());
+		}
+		finally
+		{
+			Console.SetOut(console);
+		}
 		Assert.True(results.WonBattle);
 		Assert.Equal(2, results.WavesDefeated);
 		Assert.True(results.CoinsEarned >= 500, "the mission's 500-coin mastery reward is among the coins earned");
 		Assert.Equal(coins + results.CoinsEarned, PlayerModel.Instance.GetCurrencyAmtByType(PlayerModel.CurrencyTypes.Soft));
 		Assert.True(PlayerModel.Instance.Level > level);
+		Assert.Equal(PlayerModel.Instance.Level.ToString(), Find("PostGameUI/Content/LevelUpWidget/Level/Value").GetComponent<TMPro.TextMeshProUGUI>().text);
+		Assert.Contains("[Swrve] event gameplay.playerlevel." + PlayerModel.Instance.Level + " ", log.ToString());
+		PlayerLevelDef levelDef = Poker.Shared.Managers.PlayerSettingsManager.GetLevelDefFromXP(PlayerModel.Instance.XP);
+		float filled = (PlayerModel.Instance.XP - levelDef.XPRange.Min) / (levelDef.XPRange.Max - levelDef.XPRange.Min + 1f);
+		Assert.Equal(filled, Find("PostGameUI/Content/MissionRewardsWidget/RewardsLayoutGroup/XPBar/Fill").GetComponent<UnityEngine.UI.Slider>().value, 3);
 		PlayerSave save = PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier);
 		Assert.Equal(300, (int)save.Root["userData"]["missionSetProgressions"][0]["ChipMasteryData"][0]["chips"]);
 		Assert.Equal(coins + results.CoinsEarned, (int)save.Root["playerCurrency"]["softCurrency"]);

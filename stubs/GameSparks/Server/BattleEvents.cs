@@ -1,7 +1,8 @@
 /*
  * Part of the game-server stand-in: the event scripts for PvE battles and energy. It credits the
  * client's battle results (XP, coins, captured units under new unique ids, chip mastery), keeps
- * mission progress, resolves autoplay from the mission's autoplay odds, spends and refills energy
+ * mission progress, resolves autoplay from the mission's autoplay odds (a won autoplay captures
+ * what its enemies' loot lists roll and raises those odds), spends and refills energy
  * and pays the desperate buy, reporting "insufficient-energy" / "insufficient-funds" when the save
  * says so. See shared/server-protocol.md 1.5, 1.6 and 1.8.
  */
@@ -16,6 +17,11 @@ namespace GameServer
 	public static class BattleEvents
 	{
 		private static readonly Random random = new Random();
+
+		/// <summary>
+		/// How much a won autoplay raises the mission's autoplay odds.
+		/// </summary>
+		private const double AUTOPLAY_WIN_ODDS_STEP = 0.05;
 
 		public static void Register(Dictionary<string, Func<PlayerSave, JObject, JObject>> events)
 		{
@@ -187,7 +193,8 @@ namespace GameServer
 		/// <summary>
 		/// Autoplay: pays the mission's autoplay energy, wins at the mission's least autoplay
 		/// odds plus the player's gain on them (up to the most), and pays the mission's XP and
-		/// coins for each enemy of its waves times the client's bonus multipliers.
+		/// coins for each enemy of its waves times the client's bonus multipliers. A win captures
+		/// each enemy's loot roll and adds a step to the player's gain on the odds.
 		/// </summary>
 		private static JObject PlayAutoBattle(PlayerSave player, JObject request)
 		{
@@ -208,7 +215,8 @@ namespace GameServer
 			JObject record = WinRecord(player, missionId, null);
 			double chance = Math.Min((double)mission["autoplayWinPercentageRange"]["Min"] + (double)record["autoplayWinPercentageDelta"], (double)mission["autoplayWinPercentageRange"]["Max"]);
 			bool won = random.NextDouble() < chance;
-			int enemies = mission["WaveSets"].Sum(waveSet => GameData.Wave((string)waveSet.SelectToken("availableWaveDefs[0].BattlefieldWaveDefId"))?["spawnListIds"]?.Count() ?? 0);
+			List<string> spawnLists = mission["WaveSets"].SelectMany(waveSet => GameData.Wave((string)waveSet.SelectToken("availableWaveDefs[0].BattlefieldWaveDefId"))?["spawnListIds"]?.Select(id => (string)id) ?? Enumerable.Empty<string>()).ToList();
+			int enemies = spawnLists.Count;
 			int xp = won ? (int)Math.Round((int)mission["XpPerEnemy"] * enemies * double.Parse((string)request["xpMultiplier"])) : 0;
 			int coins = won ? (int)Math.Round((int)mission["CoinPerEnemy"] * enemies * double.Parse((string)request["coinMultiplier"])) : 0;
 			player.Add("soft", coins);
@@ -217,10 +225,39 @@ namespace GameServer
 			result["wonBattle"] = won;
 			result["xpEarned"] = xp;
 			result["softCurrencyEarned"] = coins;
-			result["unitsCaptured"] = new JArray();
+			result["unitsCaptured"] = won ? Capture(player, spawnLists) : new JArray();
+			if (won)
+			{
+				record["autoplayWinPercentageDelta"] = (double)record["autoplayWinPercentageDelta"] + AUTOPLAY_WIN_ODDS_STEP;
+			}
 			result["battleWinPercentageData"] = WinRecord(player, missionId, won ? "autoWins" : "autoLosses");
 			result["energyData"] = player.EnergyData();
 			return new JObject { ["result"] = result };
+		}
+
+		/// <summary>
+		/// What the enemies of the spawn lists drop, each by a weighted roll of its loot list
+		/// ("none" drops nothing, "self" the enemy's own drop unit), added to the inventory at
+		/// the entry's level override or level 1.
+		/// </summary>
+		private static JArray Capture(PlayerSave player, IEnumerable<string> spawnListIds)
+		{
+			JArray captured = new JArray();
+			foreach (string spawnListId in spawnListIds)
+			{
+				JToken enemy = GameData.SpawnList(spawnListId)?.SelectToken("spawnListEntries[0]");
+				JObject[] loot = GameData.LootList((string)enemy?["LootListID"])?["lootListEntries"]?.OfType<JObject>().ToArray() ?? new JObject[0];
+				double roll = random.NextDouble() * loot.Sum(entry => (double)entry["Weight"]);
+				JObject drop = loot.FirstOrDefault(entry => (roll -= (double)entry["Weight"]) < 0);
+				string unitId = drop == null ? "none" : (string)drop["DropID"] == "self" ? (string)GameData.EnemyUnit((string)enemy["UnitID"])?["UnitDropId"] : (string)drop["DropID"];
+				if (string.IsNullOrEmpty(unitId) || unitId == "none")
+				{
+					continue;
+				}
+				int level = Math.Max(1, (int)drop["LVL_OVR"]);
+				captured.Add(new JObject { ["playerUnitId"] = player.AddUnit(unitId, level), ["unitId"] = unitId, ["unitLevel"] = level });
+			}
+			return captured;
 		}
 
 		/// <summary>

@@ -94,6 +94,16 @@ namespace GameServer
 			return ManifestMap("data_missionmanifest", "battlefieldWaveMap", waveId);
 		}
 
+		public static JObject SpawnList(string spawnListId)
+		{
+			return ManifestMap("data_missionmanifest", "spawnListMap", spawnListId);
+		}
+
+		public static JObject LootList(string lootListId)
+		{
+			return ManifestMap("data_missionmanifest", "lootListMap", lootListId);
+		}
+
 		/// <summary>
 		/// The least XP of a player unit at that level: its XP curve's entry for the level, the
 		/// level kept within the unit's level range.
