@@ -11,6 +11,9 @@
  *   type NAME TEXT    sets the text of the input field whose path ends with NAME
  *   wait SECONDS      runs frames for that much game time
  *   network off|on    takes the device's network away or gives it back (Application.internetReachability)
+ *   pause             the app goes to the background (OnApplicationPause(true)): no frames run,
+ *                     and a wait lets that much real time pass, until
+ *   resume            the app comes back to the foreground (OnApplicationPause(false))
  *   show              prints the active objects' paths with their texts; [click] marks what can be
  *                     clicked, [drag] what can be dragged; objects with the same path are
  *                     numbered: NAME#2 names the second of them
@@ -36,6 +39,11 @@ using UnityEngine.UI;
 public static class Program
 {
 	const float SETTLE_SECONDS = 0.5f;
+
+	/// <summary>
+	/// In the background (after pause, until resume): no frames run.
+	/// </summary>
+	static bool paused;
 
 	public static int Main(string[] args)
 	{
@@ -78,7 +86,10 @@ public static class Program
 			}
 			else
 			{
-				Player.Tick();
+				if (!paused)
+				{
+					Player.Tick();
+				}
 				Thread.Sleep(Math.Max(1, (int)(Time.unscaledDeltaTime * 1000)));
 			}
 		}
@@ -122,11 +133,19 @@ public static class Program
 		return machine;
 	}
 
-	static bool Execute(string line)
+	/// <summary>
+	/// One typed command; false at quit. The tests type through this too.
+	/// </summary>
+	public static bool Execute(string line)
 	{
 		string[] parts = line.Split(new char[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
 		if (parts.Length == 0)
 		{
+			return true;
+		}
+		if (paused && parts[0] != "wait" && parts[0] != "resume" && parts[0] != "quit")
+		{
+			Console.WriteLine("? the app is in the background: wait SECONDS, resume, quit");
 			return true;
 		}
 		switch (parts[0])
@@ -135,7 +154,33 @@ public static class Program
 				return false;
 			case "wait":
 				float seconds;
-				Player.Run(parts.Length > 1 && float.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds) ? seconds : 1f);
+				if (parts.Length < 2 || !float.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds))
+				{
+					seconds = 1f;
+				}
+				if (paused)
+				{
+					Thread.Sleep((int)(seconds * 1000));
+				}
+				else
+				{
+					Player.Run(seconds);
+				}
+				break;
+			case "pause":
+				if (!paused)
+				{
+					paused = true;
+					Player.Pause(true);
+				}
+				break;
+			case "resume":
+				if (paused)
+				{
+					paused = false;
+					Player.Pause(false);
+					Player.Run(SETTLE_SECONDS);
+				}
 				break;
 			case "show":
 				Show();
@@ -177,7 +222,7 @@ public static class Program
 				Application.internetReachability = parts.Length > 1 && parts[1] == "off" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
 				break;
 			default:
-				Console.WriteLine("? commands: click NAME, drag NAME TARGET, hold NAME, type NAME TEXT, key escape, wait SECONDS, network off|on, show, quit");
+				Console.WriteLine("? commands: click NAME, drag NAME TARGET, hold NAME, type NAME TEXT, key escape, wait SECONDS, network off|on, pause, resume, show, quit");
 				break;
 		}
 		return true;

@@ -158,8 +158,8 @@ public class ReviewTests
 		me.List("allies").Clear();
 		me.Save();
 		RefreshIntervalPassed();
-		Player.Pause(true);
-		Player.Pause(false);
+		Program.Execute("pause");
+		Program.Execute("resume");
 		FieldInfo inProgress = typeof(DataRefreshManager).GetField("inProgress", BindingFlags.NonPublic | BindingFlags.Static);
 		Assert.True(Player.RunUntil(() => !AllyListed("Bob") && !(bool)inProgress.GetValue(null), 5f));
 	}
