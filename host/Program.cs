@@ -21,6 +21,9 @@
  * It ends at quit, at Application.Quit, or when standard input ends.
  * Options: --run DIR (persistent data, caches, PlayerPrefs; default ./run), --resources DIR
  * (default: src/Resources of this checkout).
+ * It also does the native Android platform's part: it reports the platform to PlatformComponent,
+ * with device tracking on and the tracker the install came with, the install referrer: the text
+ * of the run folder's file "install-referrer" (without one, the component's "unknown").
  */
 using System;
 using System.Collections.Concurrent;
@@ -31,6 +34,7 @@ using System.Threading;
 using Core;
 using Poker.Client.Analytics;
 using Poker.Client.GameStates;
+using Poker.Client.Platform;
 using Poker.Client.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -130,6 +134,10 @@ public static class Program
 		GameObject game = new GameObject("GameStateController", typeof(GameStateController));
 		GameStateMachine machine = game.AddComponent<GameStateMachine>();
 		game.GetComponent<GameStateController>().StateMachine = machine;
+		// The native platform's part (see the top): the install referrer is the tracker.
+		string referrer = Path.Combine(Player.RunFolder, "install-referrer");
+		PlatformComponent platform = PlatformComponent.Instance;
+		platform.UpdatePlatform("android", true, File.Exists(referrer) ? File.ReadAllText(referrer).Trim() : platform.LocalTracker);
 		return machine;
 	}
 

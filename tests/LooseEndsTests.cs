@@ -2,8 +2,9 @@
  * Loose ends between areas: the startup sounds the boot preloads can be played, and a passive
  * skill of the game's skill data takes effect when the battle is set up. Then, from the start as
  * a returning player tapping the screens: a new unit's reveal ends on a tap and the recruit
- * screen offers its reroll, the mission select's Spec-ops tab, choosing another language, claiming
- * a friend-invite reward tier through the inbox, the no-connection overlay while the device is
+ * screen offers its reroll, the mission select's Spec-ops tab, choosing another language, a new
+ * player's install through an invite link registered for the inviter, claiming a friend-invite
+ * reward tier through the inbox, the no-connection overlay while the device is
  * off the network, the deep links to the gem store and the fortress editor, and the over-capacity
  * navigator's link to selling units.
  */
@@ -185,6 +186,19 @@ public class LooseEndsTests
 			LanguageSupport.LanguageCode = LanguageSupport.DefaultLanguageCode;
 			Localization.language = LanguageSupport.DefaultLanguageCode;
 		}
+	}
+
+	[Fact]
+	public void InviteCampaign_ANewPlayerInstalledWithAnInviteLinkAsReferrer_IsRegisteredOnTheServerAsThatInstall()
+	{
+		NewProcess.Begin(NewProcess.RunFolder("loose"));
+		PlayerSave inviter = PlayerSave.Load(SaveFolder, "inviter");
+		inviter.Save();
+		string link = "https://www.studio.example/invite/" + inviter.Id;
+		File.WriteAllText(Path.Combine(Player.RunFolder, "install-referrer"), link);
+		Program.BuildScene();
+
+		Assert.True(Player.RunUntil(() => (string)PlayerSave.Load(SaveFolder, SystemInfo.deviceUniqueIdentifier).Root["installTracker"] == link, 30f));
 	}
 
 	[Fact]
