@@ -11,6 +11,9 @@
  *   type NAME TEXT    sets the text of the input field whose path ends with NAME
  *   wait SECONDS      runs frames for that much game time
  *   network off|on    takes the device's network away or gives it back (Application.internetReachability)
+ *   pause             the app goes to the background (OnApplicationPause(true)): no frames run,
+ *                     and a wait lets that much real time pass, until
+ *   resume            the app comes back to the foreground (OnApplicationPause(false))
  *   show              prints the active objects' paths with their texts; [click] marks what can be
  *                     clicked, [drag] what can be dragged; objects with the same path are
  *                     numbered: NAME#2 names the second of them
@@ -18,6 +21,9 @@
  * It ends at quit, at Application.Quit, or when standard input ends.
  * Options: --run DIR (persistent data, caches, PlayerPrefs; default ./run), --resources DIR
  * (default: src/Resources of this checkout).
+ * It also does the native Android platform's part: it reports the platform to PlatformComponent,
+ * with device tracking on and the tracker the install came with, the install referrer: the text
+ * of the run folder's file "install-referrer" (without one, the component's "unknown").
  */
 using System;
 using System.Collections.Concurrent;
@@ -28,6 +34,7 @@ using System.Threading;
 using Core;
 using Poker.Client.Analytics;
 using Poker.Client.GameStates;
+using Poker.Client.Platform;
 using Poker.Client.UI;
 using UnityEngine;
 using UnityEngine.EventSystems;
@@ -36,6 +43,11 @@ using UnityEngine.UI;
 public static class Program
 {
 	const float SETTLE_SECONDS = 0.5f;
+
+	/// <summary>
+	/// In the background (after pause, until resume): no frames run.
+	/// </summary>
+	static bool paused;
 
 	public static int Main(string[] args)
 	{
@@ -78,7 +90,10 @@ public static class Program
 			}
 			else
 			{
-				Player.Tick();
+				if (!paused)
+				{
+					Player.Tick();
+				}
 				Thread.Sleep(Math.Max(1, (int)(Time.unscaledDeltaTime * 1000)));
 			}
 		}
@@ -119,14 +134,26 @@ public static class Program
 		GameObject game = new GameObject("GameStateController", typeof(GameStateController));
 		GameStateMachine machine = game.AddComponent<GameStateMachine>();
 		game.GetComponent<GameStateController>().StateMachine = machine;
+		// The native platform's part (see the top): the install referrer is the tracker.
+		string referrer = Path.Combine(Player.RunFolder, "install-referrer");
+		PlatformComponent platform = PlatformComponent.Instance;
+		platform.UpdatePlatform("android", true, File.Exists(referrer) ? File.ReadAllText(referrer).Trim() : platform.LocalTracker);
 		return machine;
 	}
 
-	static bool Execute(string line)
+	/// <summary>
+	/// One typed command; false at quit. The tests type through this too.
+	/// </summary>
+	public static bool Execute(string line)
 	{
 		string[] parts = line.Split(new char[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries);
 		if (parts.Length == 0)
 		{
+			return true;
+		}
+		if (paused && parts[0] != "wait" && parts[0] != "resume" && parts[0] != "quit")
+		{
+			Console.WriteLine("? the app is in the background: wait SECONDS, resume, quit");
 			return true;
 		}
 		switch (parts[0])
@@ -135,7 +162,33 @@ public static class Program
 				return false;
 			case "wait":
 				float seconds;
-				Player.Run(parts.Length > 1 && float.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds) ? seconds : 1f);
+				if (parts.Length < 2 || !float.TryParse(parts[1], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out seconds))
+				{
+					seconds = 1f;
+				}
+				if (paused)
+				{
+					Thread.Sleep((int)(seconds * 1000));
+				}
+				else
+				{
+					Player.Run(seconds);
+				}
+				break;
+			case "pause":
+				if (!paused)
+				{
+					paused = true;
+					Player.Pause(true);
+				}
+				break;
+			case "resume":
+				if (paused)
+				{
+					paused = false;
+					Player.Pause(false);
+					Player.Run(SETTLE_SECONDS);
+				}
 				break;
 			case "show":
 				Show();
@@ -177,7 +230,7 @@ public static class Program
 				Application.internetReachability = parts.Length > 1 && parts[1] == "off" ? NetworkReachability.NotReachable : NetworkReachability.ReachableViaLocalAreaNetwork;
 				break;
 			default:
-				Console.WriteLine("? commands: click NAME, drag NAME TARGET, hold NAME, type NAME TEXT, key escape, wait SECONDS, network off|on, show, quit");
+				Console.WriteLine("? commands: click NAME, drag NAME TARGET, hold NAME, type NAME TEXT, key escape, wait SECONDS, network off|on, pause, resume, show, quit");
 				break;
 		}
 		return true;
