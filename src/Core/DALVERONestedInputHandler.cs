@@ -11,18 +11,13 @@ namespace Core
 	{
 		protected DALVEROScrollRect parentScrollRect;
 
-		protected override void Awake()
-		{
-			base.Awake();
-
-			if (transform.parent != null)
-			{
-				parentScrollRect = transform.parent.GetComponentInParent<DALVEROScrollRect>();
-			}
-		}
-
+		/// <summary>
+		/// The scroll view is looked up when the drag begins, not in Awake: an element is made
+		/// first and put into its view's content after, so at Awake it has no view above it yet.
+		/// </summary>
 		protected override void BeginDragIgnored(PointerEventData eventData)
 		{
+			parentScrollRect = transform.parent == null ? null : transform.parent.GetComponentInParent<DALVEROScrollRect>();
 			if (parentScrollRect != null)
 			{
 				parentScrollRect.OnBeginDrag(eventData);
