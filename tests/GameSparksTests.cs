@@ -2,9 +2,9 @@
  * Tests of the game's GameSparks API classes against the SDK and game-server stand-ins: a new
  * player's save from the player defaults, a recruit roll charged and kept by the server, a prize
  * box draw counted by the server, a unit sold and a unit upgraded on both sides, the handled error
- * when the upgrade would scrap a deck unit, a won battle credited and kept, a PvP match started,
- * spending and refilling energy, and the runtime refresh. Each test starts a fresh engine and run
- * folder, so the server starts a new player.
+ * when the upgrade would scrap a deck unit, a fortress holding one unit twice refused, a won battle
+ * credited and kept, a PvP match started, spending and refilling energy, and the runtime refresh.
+ * Each test starts a fresh engine and run folder, so the server starts a new player.
  */
 using System;
 using System.IO;
@@ -207,6 +207,29 @@ public class GameSparksTests
 		Assert.Equal(1030, PlayerModel.Instance.SoftCurrency);
 		Assert.Equal("unit_paper_t1", PlayerModel.Instance.Inventory.GetUnit(capturedId).UnitId);
 		Assert.True(PlayerModel.Instance.IsMissionComplete(mission.Id));
+	}
+
+	[Fact]
+	public void UpdateUserFortress_OneUnitInTwoWaves_IsRefused()
+	{
+		StartAndLoadPlayer();
+		GameSparksFortressAPI api = new GameSparksFortressAPI();
+		bool loaded = false;
+		api.GetUserFortress(json => loaded = true, null);
+		Assert.True(Player.RunUntil(() => loaded, 5f));
+		FortressVO fortress = PlayerModel.Instance.FortressVO;
+		fortress.SetFortressUnitInWaveSlot(0, 0, Ace);
+		fortress.SetFortressUnitInWaveSlot(1, 0, Ace);
+
+		bool saved = false;
+		api.UpdateUserFortress(fortress.FortressDef, json => saved = true, null);
+		Player.Run(2f);
+
+		Assert.False(saved);
+		loaded = false;
+		api.GetUserFortress(json => loaded = true, null);
+		Assert.True(Player.RunUntil(() => loaded, 5f));
+		Assert.False(PlayerModel.Instance.FortressVO.IsUnitInFortress(Ace));
 	}
 
 	[Fact]

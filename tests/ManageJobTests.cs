@@ -396,6 +396,35 @@ public class ManageJobTests
 	}
 
 	[Fact]
+	public void Manage_EditFortress_FillBothWavesByDrag_SavesAValidFortress_AndInvadeTakesIt()
+	{
+		GameStateMachine machine = StartReturningPlayer();
+		EditFortressViewInventoryCardContainer card = EditFortress();
+		string last = card.PlayerUnitVO.Id;
+		Drag(card.gameObject, CentredWave());
+		// The placed unit leaves the drawer, so it can't go into the other wave too.
+		Assert.DoesNotContain(last, Shown<EditFortressViewInventoryCardContainer>().Select(shown => shown.PlayerUnitVO.Id));
+
+		// A finger on the first wave's slots pulls it up to the centre.
+		Drag(Shown<EditFortressWaveSlot>().First(slot => slot.WaveIndex == 0).gameObject, GameObject.Find("UI Container/EditFortressViewCanvas/Content/FortressSlotScroller"));
+		card = Shown<EditFortressViewInventoryCardContainer>().First();
+		string first = card.PlayerUnitVO.Id;
+		Drag(card.gameObject, Wave(0));
+		Tap("EditFortressViewCanvas/Content/InventoryWidget/InventoryContent/GreenButton");
+		Player.Run(1f);
+
+		Assert.Null(GameObject.Find("UI Container/OverlayUI/SimpleNotif1BtnPopup"));
+		JObject fortress = (JObject)ServerSave()["pvpFortress"];
+		Assert.Equal("True", (string)fortress["isValidFortress"]);
+		Assert.Equal(new[] { first, last }, fortress["waves"].Select(wave => string.Concat(wave["enemyunits"].Select(unit => (string)unit["inventoryid"]))));
+
+		Tap("OverlayUI/Navigation/Buttons/Home");
+		Player.Run(1f);
+		Tap("InvadeButtons/InvadeButton");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f), machine.CurrentState.GetType().Name);
+	}
+
+	[Fact]
 	public void Manage_EditFortress_AFortressWithAnEmptyWave_IsNotSaved()
 	{
 		StartReturningPlayer();

@@ -176,13 +176,27 @@ namespace GameServer
 			return new JObject { ["userFortress"] = player.Root["pvpFortress"] };
 		}
 
+		/// <summary>
+		/// The fortress as sent, judged here and not by the client's flag: it is valid when it has
+		/// waves, none of them empty, and its units cost no more than the player's cost limit. A
+		/// unit not owned, or placed twice, is refused.
+		/// </summary>
 		private static JObject UpdateUserFortress(PlayerSave player, JObject request)
 		{
 			JObject fortress = Data(request, "newFortress");
-			if (fortress.SelectTokens("waves[*].enemyunits[*].inventoryid").Any(id => !string.IsNullOrEmpty((string)id) && player.Unit((string)id) == null))
+			List<string> unitIds = fortress.SelectTokens("waves[*].enemyunits[*].inventoryid").Select(id => (string)id).Where(id => !string.IsNullOrEmpty(id)).ToList();
+			if (unitIds.Any(id => player.Unit(id) == null))
 			{
 				throw new ScriptError("140");
 			}
+			if (unitIds.Distinct().Count() != unitIds.Count)
+			{
+				throw new ScriptError("100");
+			}
+			JArray waves = (JArray)fortress["waves"];
+			bool noEmptyWave = waves.Count > 0 && waves.All(wave => wave["enemyunits"].Any(unit => !string.IsNullOrEmpty((string)unit["inventoryid"])));
+			int cost = unitIds.Sum(id => GameData.Int(GameData.PlayerUnit((string)player.Unit(id)["unitId"]), "Cost"));
+			fortress["isValidFortress"] = (noEmptyWave && cost <= (int)player.Blob["deckCostLimit"]).ToString();
 			player.Root["pvpFortress"] = fortress;
 			return new JObject { ["updatedFortress"] = fortress };
 		}
