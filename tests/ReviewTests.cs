@@ -332,11 +332,14 @@ public class ReviewTests
 
 		Assert.Null(Find("SortingPopup/Content/ContinueButton"));
 		PlayerUnitVO.List byCost = Shown();
+		// Every unit is still listed, in another order.
+		Assert.Equal(byAttack.OrderBy(id => id), byCost.Select(unit => unit.Id).OrderBy(id => id));
 		Assert.NotEqual(byAttack, byCost.Select(unit => unit.Id).ToArray());
 		for (int i = 1; i < byCost.Count; i++)
 		{
 			Assert.True(PlayerUnitVO.SortOnCost(byCost[i - 1], byCost[i]) >= 0);
 		}
+		Assert.NotEmpty(Cards());
 		Assert.All(Cards(), card => Assert.Equal("<#a0edff>" + Localization.Get("cost_label") + "<#FFFFFF>" + card.PlayerUnitVO.PlayerUnitDef.Cost, Stat(card)));
 	}
 

@@ -177,7 +177,8 @@ namespace UnityEngine.UI
 		{
 		}
 
-		bool on;
+		[SerializeField]
+		bool m_IsOn;
 		ToggleGroup toggleGroup;
 
 		public ToggleEvent onValueChanged = new ToggleEvent();
@@ -196,7 +197,7 @@ namespace UnityEngine.UI
 				if (toggleGroup != null)
 				{
 					toggleGroup.RegisterToggle(this);
-					if (on)
+					if (m_IsOn)
 					{
 						toggleGroup.NotifyToggleOn(this);
 					}
@@ -206,28 +207,28 @@ namespace UnityEngine.UI
 
 		public bool isOn
 		{
-			get { return on; }
+			get { return m_IsOn; }
 			set { Set(value, true); }
 		}
 
 		internal void Set(bool value, bool sendCallback)
 		{
-			if (on == value)
+			if (m_IsOn == value)
 			{
 				return;
 			}
-			on = value;
-			if (toggleGroup != null && on && IsActive())
+			m_IsOn = value;
+			if (toggleGroup != null && m_IsOn && IsActive())
 			{
 				toggleGroup.NotifyToggleOn(this);
 			}
 			if (graphic != null)
 			{
-				graphic.canvasRenderer.SetAlpha(on ? 1f : 0f);
+				graphic.canvasRenderer.SetAlpha(m_IsOn ? 1f : 0f);
 			}
 			if (sendCallback)
 			{
-				onValueChanged.Invoke(on);
+				onValueChanged.Invoke(m_IsOn);
 			}
 		}
 
@@ -237,11 +238,11 @@ namespace UnityEngine.UI
 			{
 				return;
 			}
-			if (on && toggleGroup != null && !toggleGroup.allowSwitchOff)
+			if (m_IsOn && toggleGroup != null && !toggleGroup.allowSwitchOff)
 			{
 				return;
 			}
-			isOn = !on;
+			isOn = !m_IsOn;
 		}
 
 		public virtual void OnPointerClick(PointerEventData eventData)
