@@ -13,7 +13,8 @@
  *   network off|on    takes the device's network away or gives it back (Application.internetReachability)
  *   show              prints the active objects' paths with their texts; [click] marks what can be
  *                     clicked, [drag] what can be dragged; objects with the same path are
- *                     numbered: NAME#2 names the second of them
+ *                     numbered: NAME#2 names the second of them (without a number, a command
+ *                     takes the last of them on the screen)
  *   quit              ends
  * It ends at quit, at Application.Quit, or when standard input ends.
  * Options: --run DIR (persistent data, caches, PlayerPrefs; default ./run), --resources DIR
@@ -243,8 +244,10 @@ public static class Program
 	}
 
 	/// <summary>
-	/// The last accepted active object whose path ends with name (or name and "Button"); with
-	/// "#N" at its end, the N-th of them.
+	/// The last accepted active object whose path ends with name (or name and "Button"), the last
+	/// of them on the screen where some are (a finger touches what the screen shows: the decks
+	/// of the deck editor's row beside the one shown have the same paths); with "#N" at its end,
+	/// the N-th of them.
 	/// </summary>
 	static GameObject Find(string name, Func<GameObject, bool> accept)
 	{
@@ -268,7 +271,17 @@ public static class Program
 			Console.WriteLine("no active " + name + (index > 0 ? "#" + index : ""));
 			return null;
 		}
-		return index > 0 ? found[index - 1] : found[found.Count - 1];
+		if (index > 0)
+		{
+			return found[index - 1];
+		}
+		return found.FindLast(OnScreen) ?? found[found.Count - 1];
+	}
+
+	static bool OnScreen(GameObject go)
+	{
+		Vector2 point = Player.ScreenPoint(go);
+		return point.x >= 0 && point.x <= Screen.width && point.y >= 0 && point.y <= Screen.height;
 	}
 
 	static void Click(string name)

@@ -168,12 +168,21 @@ public class FtueTests
 	}
 
 	/// <summary>
-	/// The manage steps, from the manage intro to the forced tap home: the tutorial's drag of the
-	/// first inventory card onto the centred deck's Ace, its Done, then Home, after which the landing
-	/// points at Missions and the group is saved as done.
+	/// A line typed to the host (host/Program.cs), as a person drives it.
+	/// </summary>
+	static void Type(string line)
+	{
+		typeof(Program).GetMethod("Execute", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { line });
+	}
+
+	/// <summary>
+	/// The manage steps, from the manage intro to the tutorial's end: the host's drag of the new
+	/// unit's card onto the Ace (the deck editor's row holds every deck, the one shown among
+	/// others off the screen with the same paths), its Done, then Home, after which the landing
+	/// points at Missions, the group is saved as done, and the profile's name is the last step.
 	/// </summary>
 	[Fact]
-	public void ManageSteps_AfterTheAceIsReplaced_DoneAndAForcedHome_FinishTheGroup()
+	public void ManageSteps_AfterTheAceIsReplaced_DoneAndAForcedHome_FinishTheTutorial()
 	{
 		string runFolder = NewRunFolder();
 		NewProcess.Begin(runFolder);
@@ -197,10 +206,7 @@ public class FtueTests
 		Player.Run(1f);
 		Assert.Equal("Pick up your new unit.", TipText());
 
-		GameObject card = UnityEngine.Object.FindObjectsOfType<EditDeckViewInventoryCardContainer>().First(container => container.gameObject.activeInHierarchy).gameObject;
-		EditDeckView editor = UnityEngine.Object.FindObjectOfType<EditDeckView>();
-		DeckView deck = (DeckView)typeof(EditDeckView).GetProperty("CurrentDeckView", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(editor);
-		Assert.True(Player.Drag(card, deck.GetSlotTransform(FaceValues.Ace).gameObject));
+		Type("drag CardTemplate AceCardContainer");
 		Player.Run(1f);
 		Assert.Equal("Tap Done.", TipText());
 		Tap("InventoryContent/GreenButton");
@@ -213,6 +219,14 @@ public class FtueTests
 		Assert.Equal("Back to the missions!", TipText());
 		Assert.Contains("MANAGE", CompletedSteps());
 		Assert.Contains("FTUE_RETURN_HOME_FROM_MANAGE", CompletedSteps());
+
+		Tap("MissionsButton");
+		Assert.True(Player.RunUntil(() => Find("OverlayUI/FTUEProfileSetup/Content/NameField") != null, 5f));
+		Type("type FTUEProfileSetup/Content/NameField Tester");
+		Tap("FTUEProfileSetup/Content/ConfirmButton");
+		Player.Run(1f);
+		Assert.Contains("SHOW_PROFILE_SETUP", CompletedSteps());
+		Assert.Equal("Tester", (string)ServerSave()["name"]);
 	}
 
 	/// <summary>
