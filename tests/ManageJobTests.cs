@@ -255,6 +255,67 @@ public class ManageJobTests
 		Assert.Equal(coins - 1000, (int)saved["playerCurrency"]["softCurrency"]);
 	}
 
+	[Fact]
+	public void Manage_PromoteWithAMaterialInTheDeckAndTheFortress_NoDeckOrFortressNamesItAfterwards()
+	{
+		StartReturningPlayer(save =>
+		{
+			save["userData"]["inventory"]["Units"]["u13"] = new JObject { ["Id"] = "u13", ["unitId"] = "unit_paper_t1", ["xp"] = 999999 };
+			save["userData"]["inventory"]["nextUnitId"] = 14;
+			// The first paper unit (the material the promotion takes) holds the first wave alone.
+			save["pvpFortress"] = PvPEvents.Fortress(2, new[] { Tuple.Create("unit_paper_t1", 1, "u1"), Tuple.Create("unit_rock_t1", 1, "u2") });
+		});
+		OpenManage();
+		Tap("ViewInventoryButton");
+		Assert.True(Player.Click(Card(unit => unit != null && unit.Id == "u13")));
+		Player.Run(0.5f);
+		Tap("QuickViewPopup/Content/ButtonGroup/PromoteButtonGreen");
+		Player.Run(1f);
+		Tap("EvoViewCanvas/Content/EvoButtonsWidget/ButtonBacking/GreenButton");
+		Player.Run(2f);
+
+		JObject saved = ServerSave();
+		JObject units = (JObject)saved["userData"]["inventory"]["Units"];
+		Assert.Null(units["u1"]);
+		Assert.Equal("uEmpty", (string)saved["userData"]["companies"][0]["deck"]["unitIds"][1]);
+		Assert.All(saved["userData"]["companies"].SelectMany(company => company["deck"]["unitIds"]), id => Assert.NotNull(units[(string)id]));
+		Assert.Equal(string.Empty, (string)saved["pvpFortress"]["waves"][0]["enemyunits"][0]["inventoryid"]);
+		Assert.Equal("u2", (string)saved["pvpFortress"]["waves"][1]["enemyunits"][0]["inventoryid"]);
+		// Its first wave is left with no unit.
+		Assert.Equal("False", (string)saved["pvpFortress"]["isValidFortress"]);
+	}
+
+	/// <summary>
+	/// The units whose card is shown in the promote-all view.
+	/// </summary>
+	static string[] PromoteAllCards()
+	{
+		return Player.ActiveObjects().Where(go => go.activeInHierarchy).Select(go => go.GetComponent<PromoteAllViewCardContainer>()).Where(card => card != null && card.PlayerUnitVO != null).Select(card => card.PlayerUnitVO.Id).OrderBy(id => id).ToArray();
+	}
+
+	[Fact]
+	public void Manage_PromoteAll_TheMissingTabAddsTheUnitsLackingMaterials_AndTheReadyTabTakesThemAway()
+	{
+		// Without the medic, no rock unit holds its promotion's materials.
+		StartReturningPlayer(save =>
+		{
+			((JObject)save["userData"]["inventory"]["Units"]).Remove("u9");
+			save["userData"]["companies"][0]["deck"]["unitIds"][9] = "uEmpty";
+		});
+		OpenManage();
+		Tap("PromoteAllButton");
+		Player.Run(1f);
+		string[] rocks = { "u12", "u2", "u5", "u8" };
+		Assert.NotEmpty(PromoteAllCards());
+		Assert.Empty(PromoteAllCards().Intersect(rocks));
+
+		Tap("PromoteAllViewCanvas/Content/Tabs/MissingTab");
+		Assert.Equal(rocks, PromoteAllCards().Intersect(rocks));
+
+		Tap("PromoteAllViewCanvas/Content/Tabs/ReadyTab");
+		Assert.Empty(PromoteAllCards().Intersect(rocks));
+	}
+
 
 	/// <summary>
 	/// A drag from one object onto another, then a second for the screens to settle.

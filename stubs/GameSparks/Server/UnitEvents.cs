@@ -103,7 +103,9 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// The unit becomes its definition's promotion target, at the target's starting level.
+		/// The unit becomes its definition's promotion target, at the target's starting level. The
+		/// materials are spent wherever they stood: a deck's slot or a fortress slot that held one
+		/// is left empty (and a fortress with a wave left empty is no longer valid).
 		/// </summary>
 		private static JObject PromoteUnit(PlayerSave player, JObject request)
 		{
@@ -125,6 +127,30 @@ namespace GameServer
 			}
 			player.Spend("soft", (int)data["promotionCost"], "310");
 			materialIds.ForEach(id => player.Units.Remove(id));
+			foreach (JArray deck in player.Blob["companies"].Select(company => company["deck"]["unitIds"]))
+			{
+				for (int i = 0; i < deck.Count; i++)
+				{
+					if (materialIds.Contains((string)deck[i]))
+					{
+						deck[i] = PlayerSave.EMPTY_UNIT_UNIQUE_ID;
+					}
+				}
+			}
+			if (player.Root["pvpFortress"] is JObject fortress)
+			{
+				List<JToken> slots = fortress.SelectTokens("waves[*].enemyunits[*]").Where(slot => materialIds.Contains((string)slot["inventoryid"])).ToList();
+				foreach (JToken slot in slots)
+				{
+					slot["unitid"] = string.Empty;
+					slot["unitlevel"] = string.Empty;
+					slot["inventoryid"] = string.Empty;
+				}
+				if (slots.Count > 0 && fortress["waves"].Any(wave => wave["enemyunits"].All(slot => string.IsNullOrEmpty((string)slot["unitid"]))))
+				{
+					fortress["isValidFortress"] = false.ToString();
+				}
+			}
 			string newUnitId = (string)target["Id"];
 			int newUnitLevel = (int)target["LevelRange"]["Min"];
 			unit["unitId"] = newUnitId;
