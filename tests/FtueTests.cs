@@ -170,7 +170,7 @@ public class FtueTests
 	/// <summary>
 	/// A line typed to the host (host/Program.cs), as a person drives it.
 	/// </summary>
-	static void Type(string line)
+	static void HostCommand(string line)
 	{
 		typeof(Program).GetMethod("Execute", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { line });
 	}
@@ -206,7 +206,7 @@ public class FtueTests
 		Player.Run(1f);
 		Assert.Equal("Pick up your new unit.", TipText());
 
-		Type("drag CardTemplate AceCardContainer");
+		HostCommand("drag CardTemplate AceCardContainer");
 		Player.Run(1f);
 		Assert.Equal("Tap Done.", TipText());
 		Tap("InventoryContent/GreenButton");
@@ -222,7 +222,7 @@ public class FtueTests
 
 		Tap("MissionsButton");
 		Assert.True(Player.RunUntil(() => Find("OverlayUI/FTUEProfileSetup/Content/NameField") != null, 5f));
-		Type("type FTUEProfileSetup/Content/NameField Tester");
+		HostCommand("type FTUEProfileSetup/Content/NameField Tester");
 		Tap("FTUEProfileSetup/Content/ConfirmButton");
 		Player.Run(1f);
 		Assert.Contains("SHOW_PROFILE_SETUP", CompletedSteps());
