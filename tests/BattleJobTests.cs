@@ -191,6 +191,26 @@ public class BattleJobTests
 	}
 
 	[Fact]
+	public void Bets_AreTakenOnlyInTheBetPhase()
+	{
+		GameStateMachine machine = StartAtMissionSelect(Veteran);
+		TapMission("1");
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is AlliedCommanderSelectState, 5f));
+		Tap("Ally1");
+		Popups.CloseOffersAndNews();
+		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), NewProcess.Describe());
+		Tap("BattleUI/BetPanel/BetMoreContainer/Button");
+		Assert.True(BattleController.Instance.BattleModel.PokerModel.CurrentBet > 0);
+
+		Tap("BattleUI/BetPanel/DealButtonContainer/Button");
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), NewProcess.Describe());
+
+		Assert.DoesNotContain(Player.ActiveObjects(), go => Player.PathOf(go).Contains("BattleUI/BetPanel") && go.GetComponents<UnityEngine.UI.Button>().Length > 0);
+	}
+
+	[Fact]
 	public void ATouchOnACard_ShowsItsUnitsInfo()
 	{
 		StartAtMissionSelect();

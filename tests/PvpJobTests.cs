@@ -280,12 +280,13 @@ public class PvpJobTests
 	}
 
 	/// <summary>
-	/// A player past level 3 (the battle's close button) from the landing screen, past the offers
-	/// that pop over it, through the pregame's Go into the PvP battle, until it waits for the bet.
+	/// A player with that much XP (by default past level 3: the battle's close button, betting)
+	/// from the landing screen, past the offers that pop over it, through the pregame's Go into
+	/// the PvP battle, until it waits for the bet.
 	/// </summary>
-	static GameStateMachine InvadeUntilTheBet()
+	static GameStateMachine InvadeUntilTheBet(int xp = 300)
 	{
-		GameStateMachine machine = StartWithFortress(save => save["userData"]["xp"] = 300);
+		GameStateMachine machine = StartWithFortress(save => save["userData"]["xp"] = xp);
 		ToLanding(machine);
 		Popups.CloseOffersAndNews();
 		Tap("InvadeButtons/InvadeButton");
@@ -331,6 +332,18 @@ public class PvpJobTests
 		Tap("PostGameNavigator/Content/ContinueButton");
 
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f));
+	}
+
+	[Fact]
+	public void AnInvasionBeforeBettingUnlocks_ShowsOnlyTheDealButton_WhichDeals()
+	{
+		InvadeUntilTheBet(0);
+		Assert.DoesNotContain(Player.ActiveObjects(), go => Player.PathOf(go).Contains("BattleUI/BetPanel/"));
+
+		Tap("BattleUI/BetPanel_NoBet/DealButtonContainer/Button");
+
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), NewProcess.Describe());
+		Assert.Equal(3, BattleController.Instance.BattleModel.PokerModel.SelectionCards.Count);
 	}
 
 	/// <summary>
