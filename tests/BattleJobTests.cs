@@ -211,6 +211,31 @@ public class BattleJobTests
 	}
 
 	[Fact]
+	public void ACardDroppedOnAScreenButton_GoesBackToItsPlace()
+	{
+		StartAtMissionSelect();
+		TapMission("1");
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleGreen");
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), NewProcess.Describe());
+		Tap("BattleUI/BetPanel_NoBet/DealButtonContainer/Button");
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), NewProcess.Describe());
+		PokerModel poker = BattleController.Instance.BattleModel.PokerModel;
+		CardView view = BattleController.Instance.PokerView.GetCardView(poker.SelectionCards[0], false);
+		Assert.True(Player.RunUntil(() => view.CardDragDrop.AllEnabled, 5f), "the cards take no touches");
+		Vector3 place = view.transform.position;
+		int held = poker.Hand.Count;
+
+		foreach (string button in new[] { "BattleUI/TopPanel/HelpButton", "BattleUI/MiddlePanel/HealthBar/Fill" })
+		{
+			Assert.True(Player.Drag(view.gameObject, Find(button)));
+			Player.Run(1f);
+
+			Assert.Equal(held, poker.Hand.Count);
+			Assert.True((view.transform.position - place).magnitude < 1f, "the card rests at " + view.transform.position + ", not at " + place);
+		}
+	}
+
+	[Fact]
 	public void ATouchOnACard_ShowsItsUnitsInfo()
 	{
 		StartAtMissionSelect();
