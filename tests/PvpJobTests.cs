@@ -378,11 +378,12 @@ public class PvpJobTests
 	}
 
 	[Fact]
-	public void AnInvasionPlayedToAWin_IsScoredForItsWavesEnemiesAndTheWin_AndContinueGoesStraightToTheNextMatch()
+	public void AnInvasionPlayedToAWin_IsScoredForItsWavesEnemiesAndTheWin_ShowsTheCoinsCredited_AndContinueGoesStraightToTheNextMatch()
 	{
 		GameStateMachine machine = InvadeUntilTheBet();
 		BattleResultVO results = BattleController.Instance.BattleModel.BattleResultVO;
 		int waves = BattleController.Instance.BattleModel.BattlefieldModel.WaveCount;
+		int coins = PlayerModel.Instance.SoftCurrency;
 
 		Assert.True(Fight(machine), NewProcess.Describe());
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PostGame.PostGameState, 10f));
@@ -395,6 +396,12 @@ public class PvpJobTests
 		Assert.Equal(points, PlayerModel.Instance.PvPCurrency);
 		Assert.Equal(Localization.Get("pts_postfix", new StringList { points.ToString() }), TallyValue("Total"));
 		DismissTally();
+		JObject saved = ServerSave();
+		int credited = (int)saved["playerCurrency"]["softCurrency"] - coins;
+		Assert.True(credited > 0);
+		Assert.Equal(credited.ToString(), GameObject.Find("UI Container/PostGameUI/Content/MissionRewardsWidget/RewardsLayoutGroup/CoinContainer/Value").GetComponent<TMPro.TextMeshProUGUI>().text);
+		Assert.Equal(coins + credited, PlayerModel.Instance.SoftCurrency);
+		Assert.Equal((int)saved["userData"]["xp"], PlayerModel.Instance.XP);
 		Tap("PostGameUI/Content/ButtonsWidget/Content/ContinueButton");
 
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f));

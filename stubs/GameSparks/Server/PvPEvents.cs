@@ -217,7 +217,8 @@ namespace GameServer
 
 		/// <summary>
 		/// Credits the client's XP and coins and the PvP points of its tally (waves, enemies, the
-		/// win or taking part) as PvP currency.
+		/// win or taking part) as PvP currency, and answers the player's totals after it (the
+		/// client shows and credits what they gained over its own).
 		/// </summary>
 		private static JObject EndBattle(PlayerSave player, JObject request)
 		{
@@ -251,9 +252,9 @@ namespace GameServer
 			{
 				["validatedResults"] = new JObject
 				{
-					["totalXP"] = xp,
-					["totalSoftCurrency"] = coins,
-					["totalPvPCurrency"] = points,
+					["totalXP"] = player.Blob["xp"],
+					["totalSoftCurrency"] = player.Balance("soft"),
+					["totalPvPCurrency"] = player.Balance("pvp"),
 					["energyData"] = player.EnergyData()
 				}
 			};
