@@ -291,12 +291,13 @@ public class PvpJobTests
 	}
 
 	/// <summary>
-	/// A player past level 3 (the battle's close button) from the landing screen, past the offers
-	/// that pop over it, through the pregame's Go into the PvP battle, until it waits for the bet.
+	/// A player with that much XP (by default past level 3: the battle's close button, betting)
+	/// from the landing screen, past the offers that pop over it, through the pregame's Go into
+	/// the PvP battle, until it waits for the bet.
 	/// </summary>
-	static GameStateMachine InvadeUntilTheBet()
+	static GameStateMachine InvadeUntilTheBet(int xp = 300)
 	{
-		GameStateMachine machine = StartWithFortress(save => save["userData"]["xp"] = 300);
+		GameStateMachine machine = StartWithFortress(save => save["userData"]["xp"] = xp);
 		ToLanding(machine);
 		Popups.CloseOffersAndNews();
 		Tap("InvadeButtons/InvadeButton");
@@ -344,6 +345,18 @@ public class PvpJobTests
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f));
 	}
 
+	[Fact]
+	public void AnInvasionBeforeBettingUnlocks_ShowsOnlyTheDealButton_WhichDeals()
+	{
+		InvadeUntilTheBet(0);
+		Assert.DoesNotContain(Player.ActiveObjects(), go => Player.PathOf(go).Contains("BattleUI/BetPanel/"));
+
+		Tap("BattleUI/BetPanel_NoBet/DealButtonContainer/Button");
+
+		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), NewProcess.Describe());
+		Assert.Equal(3, BattleController.Instance.BattleModel.PokerModel.SelectionCards.Count);
+	}
+
 	/// <summary>
 	/// Plays the battle as a person would until it ends: deals without a bet, drags the first
 	/// offered card onto the hand each time a card is asked for (again when a drag misses), and
@@ -376,11 +389,12 @@ public class PvpJobTests
 	}
 
 	[Fact]
-	public void AnInvasionPlayedToAWin_IsScoredForItsWavesEnemiesAndTheWin_AndContinueGoesStraightToTheNextMatch()
+	public void AnInvasionPlayedToAWin_IsScoredForItsWavesEnemiesAndTheWin_ShowsTheCoinsCredited_AndContinueGoesStraightToTheNextMatch()
 	{
 		GameStateMachine machine = InvadeUntilTheBet();
 		BattleResultVO results = BattleController.Instance.BattleModel.BattleResultVO;
 		int waves = BattleController.Instance.BattleModel.BattlefieldModel.WaveCount;
+		int coins = PlayerModel.Instance.SoftCurrency;
 
 		Assert.True(Fight(machine), NewProcess.Describe());
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PostGame.PostGameState, 10f));
@@ -393,6 +407,12 @@ public class PvpJobTests
 		Assert.Equal(points, PlayerModel.Instance.PvPCurrency);
 		Assert.Equal(Localization.Get("pts_postfix", new StringList { points.ToString() }), TallyValue("Total"));
 		DismissTally();
+		JObject saved = ServerSave();
+		int credited = (int)saved["playerCurrency"]["softCurrency"] - coins;
+		Assert.True(credited > 0);
+		Assert.Equal(credited.ToString(), GameObject.Find("UI Container/PostGameUI/Content/MissionRewardsWidget/RewardsLayoutGroup/CoinContainer/Value").GetComponent<TMPro.TextMeshProUGUI>().text);
+		Assert.Equal(coins + credited, PlayerModel.Instance.SoftCurrency);
+		Assert.Equal((int)saved["userData"]["xp"], PlayerModel.Instance.XP);
 		Tap("PostGameUI/Content/ButtonsWidget/Content/ContinueButton");
 
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f));
