@@ -168,14 +168,6 @@ public class FtueTests
 	}
 
 	/// <summary>
-	/// A line typed to the host (host/Program.cs), as a person drives it.
-	/// </summary>
-	static void HostCommand(string line)
-	{
-		typeof(Program).GetMethod("Execute", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, new object[] { line });
-	}
-
-	/// <summary>
 	/// The manage steps, from the manage intro to the tutorial's end: the host's drag of the new
 	/// unit's card onto the Ace (the deck editor's row holds every deck, the one shown among
 	/// others off the screen with the same paths), its Done, then Home, after which the landing
@@ -206,7 +198,7 @@ public class FtueTests
 		Player.Run(1f);
 		Assert.Equal("Pick up your new unit.", TipText());
 
-		HostCommand("drag CardTemplate AceCardContainer");
+		Program.Execute("drag CardTemplate AceCardContainer");
 		Player.Run(1f);
 		Assert.Equal("Tap Done.", TipText());
 		Tap("InventoryContent/GreenButton");
@@ -222,7 +214,7 @@ public class FtueTests
 
 		Tap("MissionsButton");
 		Assert.True(Player.RunUntil(() => Find("OverlayUI/FTUEProfileSetup/Content/NameField") != null, 5f));
-		HostCommand("type FTUEProfileSetup/Content/NameField Tester");
+		Program.Execute("type FTUEProfileSetup/Content/NameField Tester");
 		Tap("FTUEProfileSetup/Content/ConfirmButton");
 		Player.Run(1f);
 		Assert.Contains("SHOW_PROFILE_SETUP", CompletedSteps());
