@@ -78,6 +78,22 @@ public class BattleJobTests
 		Player.Run(0.5f);
 	}
 
+	/// <summary>
+	/// A veteran's battle of mission 1 with the first ally and the active deck, at its first bet.
+	/// </summary>
+	static GameStateMachine StartVeteransBattleAtTheBet()
+	{
+		GameStateMachine machine = StartAtMissionSelect(Veteran);
+		TapMission("1");
+		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
+		Assert.True(Player.RunUntil(() => machine.CurrentState is AlliedCommanderSelectState, 5f));
+		Tap("Ally1");
+		Popups.CloseOffersAndNews();
+		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
+		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), NewProcess.Describe());
+		return machine;
+	}
+
 	static State<BattleController> BattleStep()
 	{
 		BattleController controller = BattleController.Instance;
@@ -162,14 +178,7 @@ public class BattleJobTests
 	[Fact]
 	public void Quit_FromTheBattle_AfterConfirming_ReturnsToTheLandingScreen()
 	{
-		GameStateMachine machine = StartAtMissionSelect(Veteran);
-		TapMission("1");
-		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
-		Assert.True(Player.RunUntil(() => machine.CurrentState is AlliedCommanderSelectState, 5f));
-		Tap("Ally1");
-		Popups.CloseOffersAndNews();
-		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), NewProcess.Describe());
+		GameStateMachine machine = StartVeteransBattleAtTheBet();
 
 		Tap("BattleUI/TopPanel/LeftButtonsGroup/CloseButton");
 		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
@@ -223,14 +232,7 @@ public class BattleJobTests
 	[Fact]
 	public void Redeal_DuringTheCardChoice_IsPaidInBattleChips_AndDealsAgain()
 	{
-		GameStateMachine machine = StartAtMissionSelect(Veteran);
-		TapMission("1");
-		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
-		Assert.True(Player.RunUntil(() => machine.CurrentState is AlliedCommanderSelectState, 5f));
-		Tap("Ally1");
-		Popups.CloseOffersAndNews();
-		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), NewProcess.Describe());
+		StartVeteransBattleAtTheBet();
 		PokerModel poker = BattleController.Instance.BattleModel.PokerModel;
 		int chips = poker.ChipCount;
 
@@ -251,14 +253,7 @@ public class BattleJobTests
 	[Fact]
 	public void Bets_AreTakenOnlyInTheBetPhase()
 	{
-		GameStateMachine machine = StartAtMissionSelect(Veteran);
-		TapMission("1");
-		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
-		Assert.True(Player.RunUntil(() => machine.CurrentState is AlliedCommanderSelectState, 5f));
-		Tap("Ally1");
-		Popups.CloseOffersAndNews();
-		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), NewProcess.Describe());
+		StartVeteransBattleAtTheBet();
 		Tap("BattleUI/BetPanel/BetMoreContainer/Button");
 		Assert.True(BattleController.Instance.BattleModel.PokerModel.CurrentBet > 0);
 
@@ -317,14 +312,7 @@ public class BattleJobTests
 	[Fact]
 	public void HoldAndCharge_DuringTheCardChoice_ActOnTheTappedCard_AndArePaidInBattleChips()
 	{
-		GameStateMachine machine = StartAtMissionSelect(Veteran);
-		TapMission("1");
-		Tap("MissionModeSelectPopup/Content/AutoActive/BattleYellow");
-		Assert.True(Player.RunUntil(() => machine.CurrentState is AlliedCommanderSelectState, 5f));
-		Tap("Ally1");
-		Popups.CloseOffersAndNews();
-		Tap("TeamSelectUI/Content/ConfirmButton/GreenButton");
-		Assert.True(WallClock.RunUntil(() => BattleStep() is BetState), NewProcess.Describe());
+		StartVeteransBattleAtTheBet();
 		Tap("BattleUI/BetPanel/BetMoreContainer/Button");
 		Tap("BattleUI/BetPanel/DealButtonContainer/Button");
 		Assert.True(WallClock.RunUntil(() => BattleStep() is PlayerSelectCardsBattleState), NewProcess.Describe());

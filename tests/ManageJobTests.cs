@@ -53,6 +53,17 @@ public class ManageJobTests
 		return PlayerSave.Load(Path.Combine(Application.persistentDataPath, "gameserver"), SystemInfo.deviceUniqueIdentifier).Root;
 	}
 
+	/// <summary>
+	/// The overlay's Store, then one of its entries.
+	/// </summary>
+	static void OpenStoreItem(GameStateMachine machine, string item)
+	{
+		GameStateController.Instance.ShowStore();
+		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Store.StoreState, 5f));
+		Player.Run(0.5f);
+		Tap(item);
+	}
+
 	[Fact]
 	public void Recruit_StandardRollOfOne_SpendsGems_AndRevealsTheNewCard()
 	{
@@ -85,10 +96,7 @@ public class ManageJobTests
 		int gems = PlayerModel.Instance.HardCurrency;
 		Assert.True(PlayerModel.Instance.IntEnergy < PlayerModel.Instance.MaxEnergy);
 
-		GameStateController.Instance.ShowStore();
-		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Store.StoreState, 5f));
-		Player.Run(0.5f);
-		Tap("StoreMenuItem2");
+		OpenStoreItem(machine, "StoreMenuItem2");
 		Tap("ReplenishEnergyPopup/Content/ButtonsWidget/RefillButton");
 		Player.Run(1f);
 
@@ -105,10 +113,7 @@ public class ManageJobTests
 		GameStateMachine machine = StartReturningPlayer(save => save["playerCurrency"]["premiumCurrency"] = 100);
 		int limit = PlayerModel.Instance.InventoryLimit;
 
-		GameStateController.Instance.ShowStore();
-		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Store.StoreState, 5f));
-		Player.Run(0.5f);
-		Tap("StoreMenuItem3");
+		OpenStoreItem(machine, "StoreMenuItem3");
 		Tap("ExpandArsenalPopup/Content/ButtonsWidget/ExpandButton");
 		Player.Run(1f);
 
@@ -125,10 +130,7 @@ public class ManageJobTests
 		GameStateMachine machine = StartReturningPlayer();
 		int gems = PlayerModel.Instance.HardCurrency;
 
-		GameStateController.Instance.ShowStore();
-		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Store.StoreState, 5f));
-		Player.Run(0.5f);
-		Tap("StoreMenuItem1");
+		OpenStoreItem(machine, "StoreMenuItem1");
 		Player.Run(1f);
 		Tap("PremiumCurrencyStorePopup/Content/ScrollView/Content/PremiumCurrencyStoreItem/Button1");
 		Player.Run(1f);
@@ -145,10 +147,7 @@ public class ManageJobTests
 		GameStateMachine machine = StartReturningPlayer(save => save["activityLog"] = new JObject { ["store_bundle_starter_pack"] = new JObject { ["ts"] = "0" } });
 		int gems = PlayerModel.Instance.HardCurrency;
 
-		GameStateController.Instance.ShowStore();
-		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.Store.StoreState, 5f));
-		Player.Run(0.5f);
-		Tap("StoreMenuItem1");
+		OpenStoreItem(machine, "StoreMenuItem1");
 		Player.Run(1f);
 		FieldInfo bundle = typeof(PremiumCurrencyStoreItem).GetField("bundle", BindingFlags.NonPublic | BindingFlags.Instance);
 		Assert.DoesNotContain(Player.ActiveObjects().Select(go => go.GetComponent<PremiumCurrencyStoreItem>()).Where(row => row != null), row => ((Bundle)bundle.GetValue(row))?.Type == "starter");

@@ -146,9 +146,9 @@ namespace GameServer
 					slot["unitlevel"] = string.Empty;
 					slot["inventoryid"] = string.Empty;
 				}
-				if (slots.Count > 0 && fortress["waves"].Any(wave => wave["enemyunits"].All(slot => string.IsNullOrEmpty((string)slot["unitid"]))))
+				if (slots.Count > 0)
 				{
-					fortress["isValidFortress"] = false.ToString();
+					fortress["isValidFortress"] = IsValidFortress(player, fortress).ToString();
 				}
 			}
 			string newUnitId = (string)target["Id"];
@@ -219,12 +219,21 @@ namespace GameServer
 			{
 				throw new ScriptError("100");
 			}
-			JArray waves = (JArray)fortress["waves"];
-			bool noEmptyWave = waves.Count > 0 && waves.All(wave => wave["enemyunits"].Any(unit => !string.IsNullOrEmpty((string)unit["inventoryid"])));
-			int cost = unitIds.Sum(id => GameData.Int(GameData.PlayerUnit((string)player.Unit(id)["unitId"]), "Cost"));
-			fortress["isValidFortress"] = (noEmptyWave && cost <= (int)player.Blob["deckCostLimit"]).ToString();
+			fortress["isValidFortress"] = IsValidFortress(player, fortress).ToString();
 			player.Root["pvpFortress"] = fortress;
 			return new JObject { ["updatedFortress"] = fortress };
+		}
+
+		/// <summary>
+		/// A fortress is valid when it has waves, none of them empty, and its units cost no more
+		/// than the player's cost limit.
+		/// </summary>
+		private static bool IsValidFortress(PlayerSave player, JObject fortress)
+		{
+			JArray waves = (JArray)fortress["waves"];
+			bool noEmptyWave = waves.Count > 0 && waves.All(wave => wave["enemyunits"].Any(unit => !string.IsNullOrEmpty((string)unit["inventoryid"])));
+			int cost = fortress.SelectTokens("waves[*].enemyunits[*].inventoryid").Select(id => (string)id).Where(id => !string.IsNullOrEmpty(id)).Sum(id => GameData.Int(GameData.PlayerUnit((string)player.Unit(id)["unitId"]), "Cost"));
+			return noEmptyWave && cost <= (int)player.Blob["deckCostLimit"];
 		}
 
 		private static JObject ExpandInventory(PlayerSave player, JObject request)
