@@ -241,6 +241,19 @@ public class ManageJobTests
 		Assert.NotEqual(u12.Level + "/" + u12.PlayerUnitDef.MaxLevel, text("CardGroup/CardInfo/Stats/BattleStats/LevelStatsContainer/Level/Value"));
 	}
 
+	/// <summary>
+	/// The unit's promotion screen, opened from its quick view in the unit list.
+	/// </summary>
+	static void OpenThePromotionOf(string uniqueId)
+	{
+		OpenManage();
+		Tap("ViewInventoryButton");
+		Assert.True(Player.Click(Card(unit => unit != null && unit.Id == uniqueId)));
+		Player.Run(0.5f);
+		Tap("QuickViewPopup/Content/ButtonGroup/PromoteButtonGreen");
+		Player.Run(1f);
+	}
+
 	[Fact]
 	public void Manage_PromoteAMaxLevelUnit_PaysCoins_TheServerKeepsThePromotedUnit_AndTapToContinueReturns()
 	{
@@ -250,12 +263,7 @@ public class ManageJobTests
 			save["userData"]["inventory"]["nextUnitId"] = 14;
 		});
 		int coins = PlayerModel.Instance.SoftCurrency;
-		OpenManage();
-		Tap("ViewInventoryButton");
-		Assert.True(Player.Click(Card(unit => unit != null && unit.Id == "u13")));
-		Player.Run(0.5f);
-		Tap("QuickViewPopup/Content/ButtonGroup/PromoteButtonGreen");
-		Player.Run(1f);
+		OpenThePromotionOf("u13");
 		Func<string> count = () => GameObject.Find("UI Container/EvoViewCanvas/Content/EvoInventoryWidget/Content/EvoHolderBacking/EvoHolderContainer1/EvoHolder/NumberContainer/Content/Number").GetComponent<TMPro.TextMeshProUGUI>().text;
 		// The material slot counts the player's paper units (the promoted one too) against the one needed.
 		Assert.Equal("<#FFFFFF>5/1", count());
@@ -285,12 +293,7 @@ public class ManageJobTests
 			// The first paper unit (the material the promotion takes) holds the first wave alone.
 			save["pvpFortress"] = PvPEvents.Fortress(2, new[] { Tuple.Create("unit_paper_t1", 1, "u1"), Tuple.Create("unit_rock_t1", 1, "u2") });
 		});
-		OpenManage();
-		Tap("ViewInventoryButton");
-		Assert.True(Player.Click(Card(unit => unit != null && unit.Id == "u13")));
-		Player.Run(0.5f);
-		Tap("QuickViewPopup/Content/ButtonGroup/PromoteButtonGreen");
-		Player.Run(1f);
+		OpenThePromotionOf("u13");
 		Tap("EvoViewCanvas/Content/EvoButtonsWidget/ButtonBacking/GreenButton");
 		Player.Run(2f);
 
