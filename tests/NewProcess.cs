@@ -89,6 +89,7 @@ public static class NewProcess
 		Field(typeof(FTUETip), "showedHandTap").SetValue(null, false);
 		Field(typeof(PromoteAllUnitsView), "promotionCardClicked").SetValue(null, false);
 		Field(typeof(GameVersionManager), "lastRefresh").SetValue(null, DateTime.FromFileTime(0));
+		Field(typeof(GameVersionManager), "newContentCallback").SetValue(null, null);
 		GameVersionManager.CurrentVersion = null;
 		GameVersionManager.LastVersion = null;
 		Player.Init(Program.FindResources(), runFolder ?? RunFolder("engine"));

@@ -5,7 +5,8 @@
  * starts at CurrentIndex: cached view i shows list index CurrentIndex + i, wrapping past the
  * end of the list, and each view is handed
  * with its index to onInitializeItem (the owner's initialize method, wired in the prefab); views
- * past the end of a list shorter than the window are hidden. CenterScrollerItem moves the window
+ * past the end of a list shorter than the window are hidden and set aside, so CachedItems holds
+ * the views in use, and come back when the list grows. CenterScrollerItem moves the window
  * so that an item's row sits in its middle (ForceRecenterIndex rows from the top when set).
  */
 using System;
@@ -27,6 +28,7 @@ namespace Core
 		public InitializeItemEvent onInitializeItem = new InitializeItemEvent();
 
 		private List<IFRGOptimizedScrollRectItem> cachedItems = new List<IFRGOptimizedScrollRectItem>();
+		private List<IFRGOptimizedScrollRectItem> spareItems = new List<IFRGOptimizedScrollRectItem>();
 		private List<GameObject> createdItems = new List<GameObject>();
 		private int itemCount;
 		private int currentIndex;
@@ -47,6 +49,7 @@ namespace Core
 		public void Initialize(int count, int startIndex)
 		{
 			cachedItems.Clear();
+			spareItems.Clear();
 
 			if (content != null)
 			{
@@ -72,6 +75,12 @@ namespace Core
 		/// </summary>
 		private void MakeViews(int count)
 		{
+			while (spareItems.Count > 0 && cachedItems.Count < count)
+			{
+				cachedItems.Add(spareItems[0]);
+				spareItems.RemoveAt(0);
+			}
+
 			while (content != null && itemPrefab != null && cachedItems.Count < Mathf.Min(windowSize, count))
 			{
 				GameObject go = ObjectManager.Instantiate(itemPrefab);
@@ -116,21 +125,25 @@ namespace Core
 			currentIndex = itemCount == 0 ? 0 : ((currentIndex % itemCount) + itemCount) % itemCount;
 			MakeViews(itemCount);
 
+			while (cachedItems.Count > itemCount)
+			{
+				IFRGOptimizedScrollRectItem spare = cachedItems[cachedItems.Count - 1];
+				cachedItems.RemoveAt(cachedItems.Count - 1);
+				spareItems.Insert(0, spare);
+				((Component)spare).gameObject.SetActive(false);
+			}
+
 			for (int i = 0; i < cachedItems.Count; i++)
 			{
 				IFRGOptimizedScrollRectItem item = cachedItems[i];
-				bool shown = i < itemCount;
 				GameObject go = ((Component)item).gameObject;
 
-				if (go.activeSelf != shown)
+				if (!go.activeSelf)
 				{
-					go.SetActive(shown);
+					go.SetActive(true);
 				}
 
-				if (shown)
-				{
-					onInitializeItem.Invoke(item, GetIndexFromCachedItemIndex(i), reset);
-				}
+				onInitializeItem.Invoke(item, GetIndexFromCachedItemIndex(i), reset);
 			}
 		}
 
@@ -144,7 +157,7 @@ namespace Core
 		/// </summary>
 		public IFRGOptimizedScrollRectItem GetCachedItemFromIndex(int index)
 		{
-			for (int i = 0; i < cachedItems.Count && i < itemCount; i++)
+			for (int i = 0; i < cachedItems.Count; i++)
 			{
 				if (GetIndexFromCachedItemIndex(i) == index)
 				{
@@ -197,6 +210,7 @@ namespace Core
 
 			createdItems.Clear();
 			cachedItems.Clear();
+			spareItems.Clear();
 		}
 
 		private static IFRGOptimizedScrollRectItem FindItem(GameObject go)

@@ -226,6 +226,7 @@ namespace Poker.Client.API
 				}
 
 				PlayerModel.Instance.Inventory.RemoveUnits(promotionMaterialUnitIds);
+				RemoveUnitsFromCompanies(promotionMaterialUnitIds);
 
 				int serverPromotionCost = JSONUtils.Integer(response, "promotionCost");
 				PlayerModel.Instance.SpendCurrency("FieldPromotion", Poker.Shared.DataModel.PlayerModel.CurrencyTypes.Soft, serverPromotionCost);

@@ -253,6 +253,7 @@ namespace Poker.Client.API
 			{
 				PlayerModel.Instance.Inventory.RemoveUnit(materialUniqueUnitIDs[j]);
 			}
+			RemoveUnitsFromCompanies(materialUniqueUnitIDs);
 
 			// promote and set level to new min level
 			unitToPromote.ChangeUnit(promotedUnitDef.Id, promotedUnitDef.MinLevel);

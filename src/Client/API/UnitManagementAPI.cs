@@ -108,5 +108,29 @@ namespace Poker.Client.API
 
 		public abstract void MarkUnitsAsViewed(StringList viewedUnitIds, 
             SuccessCallbackDelegate successCallback, FailureCallbackDelegate failureCallback);
+
+		/// <summary>
+		/// Spent units leave every deck, the empty unit taking their slots, and the cached
+		/// fortress, as they leave the server's save.
+		/// </summary>
+		protected static void RemoveUnitsFromCompanies(StringList unitIds)
+		{
+			foreach (PlayerCompanyVO company in PlayerModel.Instance.Companies)
+			{
+				foreach (string unitId in unitIds)
+				{
+					int index = company.GetUnitIndex(unitId);
+					if (index >= 0)
+					{
+						company.Deck.SetUnit(index, PlayerModel.EMPTY_UNIT_UNIQUE_ID);
+					}
+				}
+			}
+
+			if (PlayerModel.Instance.FortressVO != null)
+			{
+				PlayerModel.Instance.FortressVO.GenerateUnitVO();
+			}
+		}
 	}
 }

@@ -53,6 +53,10 @@ namespace Poker.Client.Managers
         /// time.
         /// </summary>
         static DateTime lastRefresh = DateTime.FromFileTime(0);
+        /// <summary>
+        /// The callback of the refresh that found new content, kept until that content is loaded.
+        /// </summary>
+        static Action<bool> newContentCallback;
 		public static bool UpdateRequired
 		{
 			get
@@ -139,8 +143,8 @@ namespace Poker.Client.Managers
         static void OnVersionRetrieved( Action<bool> completionCallback, bool shouldWaitForData)
         {
             // Order matters: app-down beats a required update, which beats new content. In those
-            // three branches control passes to a handler and completionCallback is not called;
-            // only the normal path reports true.
+            // three branches control passes to a handler; completionCallback is not called for the
+            // first two, and for new content only once the refreshed content is loaded.
             if (CurrentVersion != null)
             {
                 if (CurrentVersion.AppDown)
@@ -174,6 +178,7 @@ namespace Poker.Client.Managers
                 }
                 else if (LastVersion != null && LastVersion.AssetHash != CurrentVersion.AssetHash)
                 {
+                    newContentCallback = completionCallback;
                     WaitForData( Handle_NewContentAvailable );
                     return;
                 }
@@ -301,6 +306,13 @@ namespace Poker.Client.Managers
             // Closing this popup sends the user back to the landing page with the refreshed
             // content loaded.
             OverlayUI.Instance.ShowSimpleNotif1BtnPopup( Localization.Get("content_updated"), Localization.Get("close"), ForceUserToLandingPage );
+
+            Action<bool> callback = newContentCallback;
+            newContentCallback = null;
+            if( callback != null )
+            {
+                callback( true );
+            }
         }
 
         static void ForceUserToLandingPage( BasePopupState popupState )
