@@ -2,7 +2,8 @@
  * The version gate (J3) through the game's own code: the game set to read its assets from the
  * CDN stand-in boots a returning player to the landing screen through it, and an asset hash
  * changed on the CDN while the game runs brings, at the next version check, the new-content
- * popup, the refresh of the game's data and the way back to the landing screen.
+ * popup, the refresh of the game's data and the way back to the landing screen, after which
+ * the next check runs again.
  */
 using System;
 using System.Collections.Generic;
@@ -13,6 +14,7 @@ using GameServer;
 using Newtonsoft.Json.Linq;
 using Poker.Client.GameStates;
 using Poker.Client.GameStates.Landing;
+using Poker.Client.GameStates.MissionSelect;
 using Poker.Client.Managers;
 using UnityEngine;
 using Xunit;
@@ -35,8 +37,14 @@ public class VersionGateTests
 		return text == null ? null : text.GetComponent<TMPro.TMP_Text>().text;
 	}
 
+	static void AMinutePasses(GameStateMachine machine)
+	{
+		typeof(GameStateMachine).GetField("lastDataRefresh", INSTANCE).SetValue(machine, DateTime.Now.AddMinutes(-1.5));
+		typeof(GameVersionManager).GetField("lastRefresh", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, DateTime.Now.AddMinutes(-1.5));
+	}
+
 	[Fact]
-	public void NewContentOnTheCdn_AtTheNextVersionCheck_RefreshesTheData_AndReturnsToTheLanding()
+	public void NewContentOnTheCdn_AtTheNextVersionCheck_RefreshesTheData_ReturnsToTheLanding_AndTheNextCheckRuns()
 	{
 		NewProcess.Begin(NewProcess.RunFolder("gate"));
 		// The game's CDN: the stand-in's manifests and bundles, under release info of the test's own.
@@ -70,8 +78,7 @@ public class VersionGateTests
 
 			// New content is published, and a minute passes (the checks' interval) before the next tap.
 			File.WriteAllText(releaseInfo, ReleaseInfo("2"));
-			typeof(GameStateMachine).GetField("lastDataRefresh", INSTANCE).SetValue(machine, DateTime.Now.AddMinutes(-1.5));
-			typeof(GameVersionManager).GetField("lastRefresh", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, DateTime.Now.AddMinutes(-1.5));
+			AMinutePasses(machine);
 			Tap("MissionsButton");
 			Assert.True(Player.RunUntil(() => PopupText() == "New content available", 10f), NewProcess.Describe());
 			Assert.Equal("2", AssetManager.Hash);
@@ -81,6 +88,11 @@ public class VersionGateTests
 			Tap(POPUP + "ButtonsWidget/Button");
 			Assert.True(Player.RunUntil(() => machine.CurrentState is LandingState && Find(POPUP + "Text") == null, 10f), NewProcess.Describe());
 			Assert.NotNull(Find("LandingUI/Content/BattleButtonsWidget/MissionsButton"));
+
+			// The refresh that found the new content has completed: a minute on, the next one runs.
+			AMinutePasses(machine);
+			Tap("MissionsButton");
+			Assert.True(Player.RunUntil(() => machine.CurrentState is MissionSelectState, 10f), NewProcess.Describe());
 		}
 		finally
 		{
