@@ -284,7 +284,7 @@ public class ManageJobTests
 	}
 
 	[Fact]
-	public void Manage_PromoteWithAMaterialInTheDeckAndTheFortress_NoDeckOrFortressNamesItAfterwards()
+	public void Manage_PromoteWithAMaterialInTheDeckAndTheFortress_NoDeckOrFortressNamesItAfterwards_AndManageShowsAgain()
 	{
 		StartReturningPlayer(save =>
 		{
@@ -306,6 +306,14 @@ public class ManageJobTests
 		Assert.Equal("u2", (string)saved["pvpFortress"]["waves"][1]["enemyunits"][0]["inventoryid"]);
 		// Its first wave is left with no unit.
 		Assert.Equal("False", (string)saved["pvpFortress"]["isValidFortress"]);
+
+		// Back to Manage, whose selector reads the decks' costs: the client's deck lost the material too.
+		Tap("UI Container/EvoViewCanvas");
+		Tap("QuickViewPopup/Content/ExitButton");
+		Tap("InventoryViewCanvas/Content/Navigation/BackButton");
+		Assert.NotNull(Find("UnitManagementUI/Content/ScrollView/Content/EditDeckButton"));
+		Assert.Equal(PlayerModel.EMPTY_UNIT_UNIQUE_ID, PlayerModel.Instance.ActiveCompanyVO.GetUnit(1).Id);
+		Assert.Equal(122, PlayerModel.Instance.ActiveCompanyVO.Cost);
 	}
 
 	/// <summary>
@@ -506,6 +514,30 @@ public class ManageJobTests
 		Player.Run(1f);
 		Tap("InvadeButtons/InvadeButton");
 		Assert.True(Player.RunUntil(() => machine.CurrentState is Poker.Client.GameStates.PvPPregame.PvPPregameState, 5f), machine.CurrentState.GetType().Name);
+	}
+
+	[Fact]
+	public void Manage_EditFortress_ThreeUnitsDraggedOntoAWavesThreeSlots_AreAllSaved()
+	{
+		StartReturningPlayer(save =>
+		{
+			// The first wave holds a unit, so the fortress may be saved.
+			save["pvpFortress"] = PvPEvents.Fortress(2, new[] { Tuple.Create("pvp_scissors_t1", 1, "u0") });
+		});
+		EditFortress();
+		EditFortressWaveSlot[] slots = Shown<EditFortressWaveSlot>().Where(slot => slot.WaveIndex == 1).OrderBy(slot => slot.SlotIndex).ToArray();
+		Func<int, string> dragOnto = index =>
+		{
+			EditFortressViewInventoryCardContainer card = Shown<EditFortressViewInventoryCardContainer>().First();
+			string id = card.PlayerUnitVO.Id;
+			Drag(card.gameObject, slots[index].gameObject);
+			return id;
+		};
+		string[] placed = { dragOnto(0), dragOnto(1), dragOnto(2) };
+		Tap("EditFortressViewCanvas/Content/InventoryWidget/InventoryContent/GreenButton");
+		Player.Run(1f);
+
+		Assert.Equal(placed, ServerSave()["pvpFortress"]["waves"][1]["enemyunits"].Select(unit => (string)unit["inventoryid"]));
 	}
 
 	[Fact]
