@@ -224,6 +224,70 @@ public class ManageJobTests
 		Assert.Equal(PlayerModel.Instance.SoftCurrency, (int)saved["playerCurrency"]["softCurrency"]);
 	}
 
+	/// <summary>
+	/// The units of the all-units view's cards, in the order the grid shows them.
+	/// </summary>
+	static PlayerUnitVO[] AllViewUnits()
+	{
+		return Shown<AllViewCardContainer>().Where(card => card.PlayerUnitVO != null).Select(card => card.PlayerUnitVO).ToArray();
+	}
+
+	[Fact]
+	public void Manage_SellTwoUnitsSoTheListLosesARow_ThenSortByCost_ListsEveryUnitInCostOrder_AndTakesInputAgain()
+	{
+		// Four spare units make 17, four rows of five; selling two leaves three rows.
+		StartReturningPlayer(save =>
+		{
+			string[] spares = { "unit_rock_t2", "unit_paper_t2", "unit_scissors_t1", "unit_paper_t1" };
+			for (int i = 0; i < spares.Length; i++)
+			{
+				save["userData"]["inventory"]["Units"]["u" + (13 + i)] = new JObject { ["Id"] = "u" + (13 + i), ["unitId"] = spares[i], ["xp"] = 0 };
+			}
+			save["userData"]["inventory"]["nextUnitId"] = 17;
+		});
+		OpenManage();
+		Tap("ViewInventoryButton");
+		Tap("EditInventoryButtons/SellModeButton");
+		Assert.True(Player.Click(Card(unit => unit != null && unit.Id == "u15")));
+		Assert.True(Player.Click(Card(unit => unit != null && unit.Id == "u16")));
+		Player.Run(0.5f);
+		Tap("SellModeButtons/SellButton");
+		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
+		Player.Run(2f);
+		Tap("SellModeButtons/CancelButton");
+
+		Tap("EditInventoryButtons/SortButton");
+		Tap("StatToggles/Cost");
+		Tap("SortDirection/Ascending");
+		Tap("SortingPopup/Content/ContinueButton");
+		Player.Run(2f);
+
+		int[] costs = AllViewUnits().Select(unit => unit.PlayerUnitDef.Cost).ToArray();
+		Assert.Equal(15, costs.Length);
+		Assert.Equal(costs.OrderBy(cost => cost), costs);
+		Assert.NotEmpty(UnityEngine.Object.FindObjectsOfType<GraphicRaycaster>());
+		Assert.All(UnityEngine.Object.FindObjectsOfType<GraphicRaycaster>(), raycaster => Assert.True(raycaster.enabled));
+	}
+
+	[Fact]
+	public void Manage_SortPopup_InUseOffThenOnAgain_ShowsEveryUnitAgain()
+	{
+		StartReturningPlayer(AddSpareUnit);
+		OpenManage();
+		Tap("ViewInventoryButton");
+		Tap("EditInventoryButtons/SortButton");
+		Tap("InUseToggles/InUseToggle");
+		Tap("SortingPopup/Content/ContinueButton");
+		Player.Run(2f);
+		Assert.Equal(new[] { "u13" }, AllViewUnits().Select(unit => unit.Id));
+
+		Tap("EditInventoryButtons/SortButton");
+		Tap("InUseToggles/InUseToggle");
+		Tap("SortingPopup/Content/ContinueButton");
+		Player.Run(2f);
+		Assert.Equal(14, AllViewUnits().Length);
+	}
+
 	[Fact]
 	public void Manage_QuickView_ShowsTheTappedUnit_AndSwipesToTheNext()
 	{
