@@ -67,7 +67,10 @@ namespace Poker.Client.API
 			}
 
 			float roll = UnityEngine.Random.Range(0f, totalWeight);
-			UnityEngine.Random.seed = saveSeed; // Restore the random seed afterwards so it doesn't effect other things
+			if (seed != null)
+			{
+				UnityEngine.Random.seed = saveSeed; // Restore the random seed afterwards so it doesn't effect other things
+			}
 
 			float currentWeightSum = 0;
 
