@@ -39,7 +39,7 @@ namespace Poker.Client.API
                     .SetDisplayName(playerName)
                     .Send((ChangeUserDetailsResponse response) =>
                         {
-                            callback(true);
+                            callback(!response.HasErrors);
                         });
 
                 Logger.Log(LOG_CATEGORY, "Player name set successful");
