@@ -109,7 +109,7 @@ namespace Poker.Client.API.Impl
 
 				// Writes the default player out at once, so the next LoadUserData finds a readable
 				// file.
-				SaveUserData(successCallback, true);
+				SaveUserData(null, true);
 			}
 			catch (Exception ex)
 			{
