@@ -213,6 +213,14 @@ namespace Poker.Client.API
 			this.failureCallback = failureCallback;
 
 			PlayerUnitVO unitToPromote = PlayerModel.Instance.Inventory.GetUnit(uniqueUnitID);
+			if (unitToPromote == null)
+			{
+				if (failureCallback != null)
+				{
+					failureCallback(UNIT_NOT_IN_INVENTORY);
+				}
+				return;
+			}
 
 			// The price is the field promotion cost of the target definition, looked up through
 			// the unit's promotion target id.
