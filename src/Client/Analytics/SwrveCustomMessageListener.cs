@@ -143,7 +143,7 @@ namespace Poker.Client.Analytics
             public static CustomAction Deserialize(String input)
             {
                 // Empty parts are removed, so "=x" or "action=" leaves one part and is rejected.
-                string[] inputs = input.Split(new string[] { "=" }, StringSplitOptions.RemoveEmptyEntries);
+                string[] inputs = input.Split(new string[] { "=" }, 2, StringSplitOptions.RemoveEmptyEntries);
                 if (inputs.Length < 2)
                 {
                     return null;
