@@ -1,6 +1,5 @@
 /*
- * Starts a GameSparksManager.Verify call with a callback that receives the verified flag and does
- * nothing with it.
+ * Starts a GameSparksManager.Verify call and completes the task when Verify answers.
  */
 using Core;
 using GameSparks.Api.Requests;
@@ -27,6 +26,7 @@ namespace Poker.Client.AsyncTasks
 		{
 			GameSparksManager.Verify(delegate (bool verified)
 			{
+				Complete();
 			});
 		}
 	}
