@@ -180,6 +180,7 @@ namespace Poker.Client.GameStates.AllyList
 					// Removing at i and breaking at once keeps the loop from skipping the element
 					// that shifts into slot i.
 					scrollItems.RemoveAt(i);
+					quickViewUnitList.RemoveAt(i);
 
 					UpdateCapacity();
 						
