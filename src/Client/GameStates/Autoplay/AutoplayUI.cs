@@ -79,6 +79,7 @@ namespace Poker.Client.GameStates.Autoplay
 				// Card1 to Card5 take cardUnits[0] to cardUnits[4], so the list needs at least
 				// five entries.
 				card.Init(cardUnits[i - 1]);
+				cards.Add(card);
 			}
 			
 			// Playing on layer 0 at normalized time 0 holds both animators at the start of IdleOff
