@@ -225,7 +225,7 @@ namespace Poker.Client.GameStates.Battle
                 strBannerText = Localization.Get("wave", new StringList() { (TargetObject.BattleModel.BattlefieldModel.CurrentWaveIndex + 1).ToString(), TargetObject.BattleModel.BattlefieldModel.WaveCount.ToString() });
             }
 
-            TargetObject.ShowWaveBanner(strBannerText, unitWaveTypeDef.FXActionPath, Complete);
+            TargetObject.ShowWaveBanner(strBannerText, unitWaveTypeDef != null ? unitWaveTypeDef.FXActionPath : "Battle/FXActions/WaveAnnounceBanner/WaveAnnounceBanner", Complete);
         }
 
         private string BossNameID()
