@@ -25,6 +25,7 @@ namespace Poker.Client.GameStates.Battle
         /// </summary>
         protected int fxActionCount = 0;
         protected List<FXAction> fxActionsToComplete = new List<FXAction>();
+        private List<FXAction> uncountedFxActions = new List<FXAction>();
 
         /// <summary>
         /// Skill queue shared with subclasses; ActivateSkillsBattleState ignores card taps while it
@@ -44,6 +45,10 @@ namespace Poker.Client.GameStates.Battle
                 {
                     fxActionCount++;
                 }
+                else
+                {
+                    uncountedFxActions.Add(fxAction);
+                }
 
                 fxActionsToComplete.Add(fxAction);
                 fxAction.Complete += OnFxActionComplete;
@@ -54,6 +59,11 @@ namespace Poker.Client.GameStates.Battle
         {
             fxAction.Complete -= OnFxActionComplete;
             fxActionsToComplete.Remove(fxAction);
+            if (uncountedFxActions.Remove(fxAction))
+            {
+                return;
+            }
+
             fxActionCount--;
 
             if (fxActionCount == 0)
@@ -94,6 +104,15 @@ namespace Poker.Client.GameStates.Battle
         public override void OnExit()
         {
             base.OnExit();
+
+            SkillManager.AllSkillEffectsApplied -= OnAllSkillEffectsApplied;
+            foreach (FXAction fxAction in fxActionsToComplete)
+            {
+                fxAction.Complete -= OnFxActionComplete;
+            }
+            fxActionsToComplete.Clear();
+            uncountedFxActions.Clear();
+            fxActionCount = 0;
 
             // Targeting is switched off when leaving any battle state whose battlefield view still
             // exists.
