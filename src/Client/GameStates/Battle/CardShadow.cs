@@ -80,6 +80,7 @@ namespace Poker.Client.GameStates.Battle
 			}
 			else
 			{
+				iTween.Stop(this.gameObject);
 				SetAlpha(0);
 				currentlyActive = false;
 			}
