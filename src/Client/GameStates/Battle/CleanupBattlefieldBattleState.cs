@@ -96,6 +96,14 @@ namespace Poker.Client.GameStates.Battle
         private void ProcessDeadEnemy(EnemyKilledResponse enemyKilledAction)
         {
             EnemyUnitView enemyUnitView = TargetObject.BattlefieldView.FindEnemyUnitView(enemyKilledAction.EnemyUnitModel);
+            if(enemyUnitView == null)
+            {
+                if(--enemiesKilled <= 0)
+                {
+                    Complete();
+                }
+                return;
+            }
             if(enemyUnitView != null)
             {
                 if(enemyUnitView.EnemyUnitModel == TargetObject.BattleModel.BattlefieldModel.TargetEnemyUnitModel)
