@@ -222,7 +222,7 @@ namespace Poker.Client.GameStates.Battle
 			if (IsValuePercentage(split[1]))
 			{
 				Single leechValue = ParsePercOrRealValue(split[1]);
-				return (damageAmount * leechValue) * 10000;
+				return (damageAmount * leechValue);
 			}
 
 			return 0;
