@@ -84,6 +84,7 @@ namespace Poker.Client.GameStates.Battle
                 if (enemyUnitView == null)
                 {
                     Core.Logger.LogError(LOG_CATEGORY, "Unable to locate enemy unit view for enemy attack action response");
+                    DecrementAttacksRemaining();
                     return;
                 }
 
