@@ -24,6 +24,7 @@ namespace Poker.Client.GameStates.Battle
         /// it holds no cards; the battlefield actions are built from it.
         /// </summary>
         private CardModel.List currentAttackCards;
+        private int pendingActionCount;
 
 
         public PlayerAttackBattleState (BattleController targetObject, Hashtable stateData = null) : base (targetObject, stateData)
@@ -73,6 +74,7 @@ namespace Poker.Client.GameStates.Battle
             if (TargetObject.BattleModel.PokerModel.AllAttackCards.Count == 0)
             {
                 // Complete if there are no attack cards
+                TargetObject.FxActionController.AllActionsComplete += OnFXActionsComplete;
                 OnFXActionsComplete ();
                 return;
             }
@@ -114,6 +116,7 @@ namespace Poker.Client.GameStates.Battle
             // Action i starts i times this delay, with 0.35 passed as the default; three actions
             // begin at 0, 0.35 and 0.7 seconds.
             float cardAttackDelay = GameSettings.GetFloat ("Battlefield", "per_card_attack_delay", 0.35f);
+            pendingActionCount = battlefieldActions.Count;
             for (int i = 0; i < battlefieldActions.Count; i++)
             {
                 ProcessPlayerActionDelayed (battlefieldActions [i], i * cardAttackDelay);
@@ -130,6 +133,11 @@ namespace Poker.Client.GameStates.Battle
         {
             DelayedCallController.DelayCall (delay, () => {
                 ProcessPlayerAction (battlefieldAction);
+                pendingActionCount--;
+                if (pendingActionCount == 0)
+                {
+                    OnFXActionsComplete ();
+                }
             });
         }
 
@@ -206,8 +214,8 @@ namespace Poker.Client.GameStates.Battle
         /// <summary>
         /// Applies one attack to each enemy it lists. For each, it plays the impact effect for the
         /// enemy's material and action type, records the HP loss, shows the damage number and plays
-        /// the damage animation. A missing view, material definition or impact effect stops the
-        /// loop there, so later enemies in the list take no damage. Returns true when at least one
+        /// the damage animation. A missing view skips that enemy. A missing material definition or
+        /// impact effect stops the loop there, so later enemies in the list take no damage. Returns true when at least one
         /// enemy was damaged.
         /// </summary>
         private bool PlayEnemyUnitDamage (PlayerAttackAction playerAttackAction)
@@ -220,7 +228,7 @@ namespace Poker.Client.GameStates.Battle
 
                 if (enemyUnitView == null)
                 {
-                    return enemyDamaged;
+                    continue;
                 }
 
                 string materialType = enemyUnitModel.VO.EnemyUnitDef.UnitMaterialType;
@@ -355,10 +363,10 @@ namespace Poker.Client.GameStates.Battle
         private void OnFXActionsComplete ()
         {
             // Several paths reach this method: no attack cards, no actions, each finished effect
-            // and the controller's all-complete event. It therefore completes only when the
-            // controller reports nothing running. Removing a handler that was never added does
+            // and the controller's all-complete event. It therefore completes only when every
+            // scheduled action has started and the controller reports nothing running. Removing a handler that was never added does
             // nothing in C#, so the unsubscribe also holds on paths that never subscribed.
-            if (!TargetObject.FxActionController.Complete)
+            if (pendingActionCount > 0 || !TargetObject.FxActionController.Complete)
             {
                 return;
             }
