@@ -3,7 +3,7 @@
  * into battle stats, and it can own a skill created by SkillManager. Init must run after
  * construction to create the skill, and Dispose deactivates and releases it. CheckActivateSkill
  * decides each time whether the skill fires, by combining a trigger-chance roll with a readiness
- * check on every skill effect.
+ * check on every skill effect; a recheck may leave out the roll.
  */
 using UnityEngine;
 using Core;
@@ -63,7 +63,7 @@ namespace Poker.Shared.DataModel
 			}
 		}
 		
-		public bool CheckActivateSkill()
+		public bool CheckActivateSkill(bool rollChance = true)
 		{
 			//We dont have a skill to activate
 			if( skillModel == null ){	return false; }
@@ -79,7 +79,7 @@ namespace Poker.Shared.DataModel
 				float triggerValueFloat = Mathf.Clamp((float)BattleOverrides.Instance.SkillTriggerPercOverride, 0, 100);
 				trigger = triggerValueFloat.ToString() + "%";
 			}
-			triggerChanceResult = TriggerChanceRoll(trigger);
+			triggerChanceResult = !rollChance || TriggerChanceRoll(trigger);
 
 			//Check that every skill effect is ready to activate
 			bool skillReadyToFireResult = true;

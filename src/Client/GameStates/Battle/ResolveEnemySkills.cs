@@ -130,8 +130,8 @@ namespace Poker.Client.GameStates.Battle
                 SkillModel skillModel = processQueue.Peek();
                 EnemyUnitModel enemyUnitModel = skillModel.PropertyList.Get<EnemyUnitModel>( "enemyunitmodel" );
                 // A skill without an "enemyunitmodel" property is never rechecked; a failed
-                // recheck drops just that head skill.
-                if ( enemyUnitModel != null && enemyUnitModel.CheckActivateSkill() == false )
+                // recheck drops just that head skill. Its chance was rolled when it was queued.
+                if ( enemyUnitModel != null && enemyUnitModel.CheckActivateSkill( false ) == false )
                 {
                     processQueue.Dequeue();
                 }
