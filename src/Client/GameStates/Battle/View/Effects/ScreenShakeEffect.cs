@@ -13,8 +13,8 @@ namespace Poker.Client.GameStates.Battle.View.Effects
 	public class ScreenShakeEffect : MonoBehaviour 
 	{
 		/// <summary>
-		/// Shared by all instances: Begin increments it and Stop decrements it, and the anchor is
-		/// captured only while it is 0.
+		/// Shared by all instances: Begin increments it once for each instance and the instance's
+		/// destruction decrements it, and the anchor is captured only while it is 0.
 		/// </summary>
 		static int refCount = 0;
 		
@@ -23,6 +23,8 @@ namespace Poker.Client.GameStates.Battle.View.Effects
 		public Camera TargetCamera;
 		
 		float effectStart;   // time when our BeginShake was called
+		
+		bool counted;   // whether this instance has added itself to refCount
 		
 		private static Vector3 cameraAnchor;
 		
@@ -45,12 +47,16 @@ namespace Poker.Client.GameStates.Battle.View.Effects
 			
 			enabled = true;
 			
-			if (refCount == 0)
+			if (!counted)
 			{
-				cameraAnchor = TargetCamera.transform.position;
+				if (refCount == 0)
+				{
+					cameraAnchor = TargetCamera.transform.position;
+				}
+				
+				refCount++;
+				counted = true;
 			}
-			
-			refCount++;
 			
 			// calc / store when our effect should finish
 			effectStart = Time.time;
@@ -70,8 +76,15 @@ namespace Poker.Client.GameStates.Battle.View.Effects
 			enabled = false;
 			
 			Destroy(this);
-			
-			refCount--;
+		}
+		
+		void OnDestroy()
+		{
+			if (counted)
+			{
+				counted = false;
+				refCount--;
+			}
 		}
 		
 		public void Update() 
