@@ -347,7 +347,7 @@ namespace Poker.Client.GameStates
         /// <summary>
         /// Fades the chip out while sliding it RemoveOffsetX to the left over 0.2 s. The chip stays
         /// active but transparent until a later AnimateAdd or Reset repositions it. Only the chip
-        /// object's tweens are stopped here.
+        /// object's and glow object's tweens are stopped here, and the glow is hidden.
         /// </summary>
         public void AnimateRemove()
         {
@@ -356,6 +356,8 @@ namespace Poker.Client.GameStates
 
             // kill anything currently happening.
             iTween.Stop(gameObject);
+            iTween.Stop(glowGameObject);
+            glowGameObject.SetActive(false);
 
             // alpha out.
             Hashtable hashtable = new Hashtable();
