@@ -114,9 +114,15 @@ namespace Poker.Client.GameStates
 		
 		public void OnSkillDeactivated(SkillModel skillModel)
 		{
-			// Removal matches by buff type only and does not check whom the skill targets.
+			// Removal matches by buff type only, for skills targeting the player.
 			BuffBarItem buffBarItem = FindBuffBarItem(skillModel.Def.BuffType);
 			if(buffBarItem == null)
+			{
+				return;
+			}
+
+			//ignore skill targeting opponent
+			if (!IsSkillModelTargetingPlayer(skillModel))
 			{
 				return;
 			}
