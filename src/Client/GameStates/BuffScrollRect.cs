@@ -56,7 +56,7 @@ namespace Poker.Client.GameStates
 			}
 
 			cachedRectTransform = this.transform as RectTransform;
-			initialAnchorPosition = cachedRectTransform.anchoredPosition;
+			initialAnchorPosition = Content.anchoredPosition;
 
 			Vector3 farRightLocal = new Vector3(cachedRectTransform.rect.xMax, cachedRectTransform.rect.yMax, 0f);
 			Vector3 farRightWorld = cachedRectTransform.localToWorldMatrix.MultiplyPoint3x4(farRightLocal);
