@@ -161,14 +161,23 @@ namespace Poker.Client.GameStates.Gacha {
 
 		private void OnSpriteLoaded(SpriteProxy spriteProxy) {
 			++numUnitSpritesLoaded;
-			// The first callback shows whichever sprite finished first and schedules the first
-			// cycle step after cycleDelay.
+			// The first callback shows whichever sprite finished first, with that unit's text,
+			// and schedules the first cycle step after cycleDelay. A cached sprite calls back
+			// before its proxy is stored, so the unit is found by its asset key.
 			if (numUnitSpritesLoaded == 1) {
+				for (int i = 0; i < playerUnitDefs.Length; ++i) {
+					if (Shared.Managers.UnitManager.GetUnitFullAssetId(playerUnitDefs[i].AssetKey) == spriteProxy.AssetKey) {
+						currentUnitIndex = i;
+						break;
+					}
+				}
+				UpdateUnitView();
 				unitImage.sprite = spriteProxy.Sprite;
 				unitImage.enabled = true;
 				DelayedCallController.DelayCall(cycleDelay, TryShowNextUnit);
 
-			} else if (numUnitSpritesLoaded == gachaDef.PromotionalUnitIds.Length-1) {
+			}
+			if (numUnitSpritesLoaded == gachaDef.PromotionalUnitIds.Length) {
 				if (OnAllUnitsLoaded != null) {
 					OnAllUnitsLoaded.Invoke();
 				}
