@@ -81,7 +81,7 @@ namespace Poker.Client.GameStates {
 
         public void Dispose()
         {
-            animatorEventDispatcher.AnimatorEvent -= OnAnimationComplete;
+            if (animatorEventDispatcher != null) { animatorEventDispatcher.AnimatorEvent -= OnAnimationComplete; }
         }
         
         public void UpdateCount()
