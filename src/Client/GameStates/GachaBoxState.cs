@@ -250,7 +250,7 @@ namespace Poker.Client.GameStates
 
 			GachaAPI.Instance.ResetGachaBox (gachaBox.Id,
 				delegate (JSONObject success) { this.OnResetSuccessful(new GachaBoxResetResponse(success)); },
-				delegate (string fail) { }				
+				delegate (string fail) { this.OnResetFailed(); }				
 			);
 		}
 
