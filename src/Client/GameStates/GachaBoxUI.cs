@@ -284,9 +284,9 @@ namespace Poker.Client.GameStates
 		/// <summary>
 		/// Plays the collect effect on the card recorded by the last build and finds it by walking
 		/// each row's children. Only from the 11th item onward does it scroll the content. It takes
-		/// the card's anchored x plus half its height, subtracts half the viewport height, and sets
-		/// the content y to the negation. For example, x 900, height 200 and viewport 600 give 1000
-		/// − 300, so y becomes −700.
+		/// the distance of the card's top below the content top plus half its height, subtracts half
+		/// the viewport height, and sets the content y to the result. For example, distance 900,
+		/// height 200 and viewport 600 give 1000 − 300, so y becomes 700.
 		/// </summary>
 		public void OnVisible()
 		{
@@ -317,12 +317,12 @@ namespace Poker.Client.GameStates
 						
 						if (state.GachaBox.Items.Count > 10 && state.GachaBox.Items.IndexOf(item.GachaBoxItem) > 9)
 						{
-							float pointToScrollTo = itemTransform.anchoredPosition.x + itemTransform.rect.height/2f;
+							float pointToScrollTo = -scroller.InverseTransformPoint(itemTransform.TransformPoint(new Vector2(0f, itemTransform.rect.yMax))).y + itemTransform.rect.height/2f;
 							float middle = container.rect.height / 2f;
 							
 							Vector2 pos = scroller.anchoredPosition;
 							
-							pos.y = -(pointToScrollTo - middle);
+							pos.y = pointToScrollTo - middle;
 							
 							scroller.anchoredPosition = pos;
 						}
