@@ -234,9 +234,14 @@ namespace Poker.Client.GameStates
             selectedGachaData["unitIds"] = unitIdsList;
             selectedGachaData["newPlayerUnitIds"] = newPlayerUnitIdsList;
 
-            // Analytics gets only the new-player unit ids, and the field gachaDef, which may be
-            // the tutorial definition chosen at select time.
-            TrackGameEvents(gachaDef, newPlayerUnitIdsList, false);
+            // Analytics gets the catalogue ids of all the rolled units, and the field gachaDef,
+            // which may be the tutorial definition chosen at select time.
+            StringList rolledUnitIds = new StringList();
+            foreach (string uniqueUnitId in unitIdsList)
+            {
+                rolledUnitIds.Add(PlayerModel.Instance.Inventory.GetUnit(uniqueUnitId).UnitId);
+            }
+            TrackGameEvents(gachaDef, rolledUnitIds, false);
 
             // GachaState receives the same hashtable, now holding gachaDef, gachaType, rollCount,
             // onConfirm, unitIds and newPlayerUnitIds.

@@ -257,7 +257,12 @@ namespace Poker.Client.GameStates.Gacha
 			stateData["unitIds"] = unitIds;
 			stateData["newPlayerUnitIds"] = newPlayerUnitIds;
 
-			GachaStandardState.TrackGameEvents(stateData["gachaDef"] as GachaDef, newPlayerUnitIds, true);
+			StringList rolledUnitIds = new StringList();
+			foreach (string uniqueUnitId in unitIds)
+			{
+				rolledUnitIds.Add(PlayerModel.Instance.Inventory.GetUnit(uniqueUnitId).UnitId);
+			}
+			GachaStandardState.TrackGameEvents(stateData["gachaDef"] as GachaDef, rolledUnitIds, true);
 
 			// Loads the new units' assets into the secondary proxy while the current ones stay
 			// loaded. This call also rebuilds units from the new ids.
