@@ -240,7 +240,7 @@ namespace Poker.Client.GameStates.Leaderboard
             {
                 if (!ret)
                 {
-                    OverlayUI.Instance.ShowSimpleNotif1BtnPopup(Localization.Get("error"), Localization.Get("general_failure"), click => { }, null);
+                    OverlayUI.Instance.ShowSimpleNotif1BtnPopup(Localization.Get("error"), Localization.Get("general_failure"), click => { State.AddBackListener(); }, null);
                     return;
                 }
 
@@ -265,8 +265,8 @@ namespace Poker.Client.GameStates.Leaderboard
         }
 
         /// <summary>
-        /// On success, marks the event finished and offers a link to the PvP inbox. Back-cancel
-        /// restores the back listener. A failure shows the general error popup with
+        /// On success, marks the event finished and offers a link to the PvP inbox. OK and
+        /// back-cancel restore the back listener. A failure shows the general error popup with
         /// NO_ACTIVE_PVP_EVENT.
         /// </summary>
         public void CollectReward(BasePopupState popupState)
@@ -280,7 +280,10 @@ namespace Poker.Client.GameStates.Leaderboard
                         Localization.Get("pvp_check_your_inbox_for_your_reward"),
                         Localization.Get("ok"),
                         Localization.Get("inbox"),
-                        null,
+                        ok =>
+                        {
+                            State.AddBackListener();
+                        },
                         click =>
                         {
                             DeepLinkManager.FollowLink(DeepLinkManager.Categories.Inbox_PvP);
