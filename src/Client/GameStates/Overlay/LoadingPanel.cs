@@ -49,6 +49,9 @@ namespace Poker.Client.GameStates.Overlay
 
     public virtual void Show()
     {
+      // A later Show overrides any Hide that is still waiting on Enter.
+      hideImmediate = false;
+
       // If we're trying to show while not hidden, do nothing
       if ( currentState != LOADING_STATE_IDLE_OFF && currentState != LOADING_STATE_EXIT )
         return;
