@@ -307,11 +307,12 @@ namespace Poker.Client.GameStates.PvPPregame
             {
 				case States.FindMatch:
                     // True means a profile came back at once and OnMatchFound has already started
-                    // the portrait preload, so the searching animation is skipped and the method
-                    // returns early with currentState set to FindMatch.
+                    // the portrait preload, so the searching animation is skipped. Assigned before
+                    // the search, as in TryAgain, so a preload that completes at once enters
+                    // MatchFound inside FindMatch and keeps it.
+                    currentState = state;
                     if (FindMatch(false))
                     {
-                        currentState = state;
                         return;
                     }
 
@@ -517,7 +518,7 @@ namespace Poker.Client.GameStates.PvPPregame
             if (PlayerModel.Instance.IsCompanyUnlocked(activeCompanyIndex))
             {
                 PlayerModel.Instance.ActiveCompanyIndex = activeCompanyIndex;
-                invadeButton.interactable = true;
+                invadeButton.interactable = currentState == States.MatchFound;
             }
             else
             {
