@@ -92,6 +92,8 @@ namespace Poker.Client.API
 				
 			}, (failure) => {
 				
+				successCallback(false);
+				
 			}, false);
 		}
 

@@ -4,7 +4,7 @@
  * UpdateRewards is then called with the latest DailyRewardsData and moves the tier between
  * counting, ready-to-claim, claimed-in-history and go-to-inbox. It changes animation, button
  * CanvasGroups and item states only when the state changes. A claim goes through the daily reward
- * API, and its callback sets the local claimed flag and re-runs UpdateRewards so the tier shows
+ * API, and a successful claim's callback sets the local claimed flag and re-runs UpdateRewards so the tier shows
  * the inbox button.
  */
 using Core;
@@ -229,12 +229,17 @@ namespace Poker.Client.GameStates
 		{
 			EnableClaimButton(false);
 
-			// The callback sets claimed and re-runs UpdateRewards with the stored data and
+			// On success the callback sets claimed and re-runs UpdateRewards with the stored data and
 			// firstUpdate false, which enters the claimed branch, plays ShowInboxButton and sets
 			// the reward items to Collect.
 			API.DailyRewardAPI.Instance.Claim(rewardSet.Id,
 				(bool response) =>
 				{
+					if (!response)
+					{
+						EnableClaimButton(true);
+						return;
+					}
 					this.claimed = true;
 					UpdateRewards(dailyRewardsData, false);
 				});
