@@ -46,6 +46,7 @@ namespace Poker.Client.GameStates.Social
 
 		private void OnTasksCompleted()
 		{
+			AsyncTaskManager.TasksCompleted -= OnTasksCompleted;
 			OnInitializeComplete();
 		}
 
