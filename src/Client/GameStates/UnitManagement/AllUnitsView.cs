@@ -476,10 +476,10 @@ namespace Poker.Client.GameStates.UnitManagement
                 {
                     AllViewCardContainer container = cardRow.CardContainers[i];
 
-                    // A container counts as last when it is in the last built row and either ends
-                    // the row or is followed by an empty slot; in a last row holding two units,
-                    // the container at index 1 qualifies.
-                    bool lastContainer = (rowIndex == scroller.CachedItems.Count - 1) &&
+                    // A container counts as last when it holds a unit in the last built row and
+                    // either ends the row or is followed by an empty slot; in a last row holding
+                    // two units, the container at index 1 qualifies.
+                    bool lastContainer = (rowIndex == scroller.CachedItems.Count - 1) && container.PlayerUnitVO != null &&
                                          (i == cardRow.CardContainers.Count - 1 || cardRow.CardContainers[i + 1].PlayerUnitVO == null);
 
                     Action animationComplete = lastContainer ? complete : null;
@@ -520,7 +520,7 @@ namespace Poker.Client.GameStates.UnitManagement
                 {
                     AllViewCardContainer container = cardRow.CardContainers[i];
 
-                    bool lastContainer = (rowIndex == scroller.CachedItems.Count - 1) &&
+                    bool lastContainer = (rowIndex == scroller.CachedItems.Count - 1) && container.PlayerUnitVO != null &&
                                          (i == cardRow.CardContainers.Count - 1 || cardRow.CardContainers[i + 1].PlayerUnitVO == null);
 
                     Action animationComplete = lastContainer ? complete : null;
