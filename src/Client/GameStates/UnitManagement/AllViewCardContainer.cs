@@ -129,6 +129,7 @@ namespace Poker.Client.GameStates.UnitManagement
 			// Same unit without reset keeps the current display, after the empty placeholder has
 			// been hidden.
 			if (!reset && playerUnitVO == this.playerUnitVO) {
+				playerCompanyEditVO.SortData.SortChangedEvent += OnSortChanged;
 				return;
 			}
 			this.playerUnitVO = playerUnitVO;
