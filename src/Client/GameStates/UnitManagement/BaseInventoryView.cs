@@ -284,7 +284,7 @@ namespace Poker.Client.GameStates.UnitManagement
 		/// </summary>
 		private void SlideDownLeft( int firstIndex, int lastIndex )
 		{
-			if ( firstIndex == lastIndex )
+			if ( firstIndex == lastIndex || firstIndex > Mathf.Min( lastIndex, scroller.CachedItems.Count - 1 ) )
 			{
 				UpdateWindowAnimated( false );
 				return;
@@ -313,11 +313,17 @@ namespace Poker.Client.GameStates.UnitManagement
 
 		/// <summary>
 		/// Walks downward so that each slot i-1 moves onto slot i's position. The lower bound is
-		/// kept at 1 because slot i-1 is read; for example, lastIndex 0 becomes 1.
+		/// kept at 1 because slot i-1 is read; for example, lastIndex 0 becomes 1. When there is no
+		/// range left to slide, it falls back to the animated rebuild.
 		/// </summary>
 		private void SlideDownRight( int firstIndex, int lastIndex )
 		{
 			lastIndex = Mathf.Max( lastIndex, 1 );
+			if ( firstIndex < lastIndex )
+			{
+				UpdateWindowAnimated( false );
+				return;
+			}
 
 			for ( int i = firstIndex; i >= lastIndex; --i )
 			{
