@@ -82,7 +82,7 @@ namespace Poker.Client.GameStates.UnitManagement
 
         /// <summary>
         /// Must be called after Awake, because it uses the stat view, the overlay and the
-        /// containers found there. The card-held listener added here stays until Dispose.
+        /// containers found there. The card-held listener added here stays until Dispose or the next Init.
         /// </summary>
         public void Init(PlayerCompanyEditVO playerCompanyEditVO, int companyIndex, UICardDragManager dragManager)
         {
@@ -90,6 +90,10 @@ namespace Poker.Client.GameStates.UnitManagement
             this.companyIndex = companyIndex;
             this.playerCompanyVO = this.playerCompanyEditVO.GetCompany(companyIndex);
 
+            if (this.dragManager != null)
+            {
+                this.dragManager.UnregisterCardHeldListener(OnShowQuickViewPopup);
+            }
             this.dragManager = dragManager;
             this.dragManager.RegisterCardHeldListener(OnShowQuickViewPopup);
 
