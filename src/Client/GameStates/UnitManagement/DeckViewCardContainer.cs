@@ -501,6 +501,8 @@ namespace Poker.Client.GameStates.UnitManagement
                 delegate()
                 {
                     UpdateView();
+                    if (completeCallback != null)
+                        completeCallback();
                 });
         }
 
