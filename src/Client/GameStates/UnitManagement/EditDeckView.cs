@@ -764,6 +764,10 @@ namespace Poker.Client.GameStates.UnitManagement
    // callbacks below.
    if (playerCompanyEditVO.DeckEditingEnabled)
    {
+    cardDragManager.CardDroppedEvent -= OnCardDropped;
+    cardDragManager.CardDragBegunEvent -= OnCardDragBegun;
+    cardDragManager.CardOverSlotEvent -= OnCardOverCard;
+    cardDragManager.CardExitSlotEvent -= OnCardOutCard;
     cardDragManager.CardDroppedEvent += OnCardDropped;
     cardDragManager.CardDragBegunEvent += OnCardDragBegun;
     cardDragManager.CardOverSlotEvent += OnCardOverCard;
