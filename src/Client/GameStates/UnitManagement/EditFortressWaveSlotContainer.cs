@@ -55,6 +55,7 @@ namespace Poker.Client.GameStates.UnitManagement
 			}
 
 			//initialize all of the slots, and count the total width of all slots
+			maxWidth = 0;
 			for (int i = 0; i < waveSlots.Length; ++i)
 			{
 				EditFortressWaveSlot waveSlot = waveSlots[i];
