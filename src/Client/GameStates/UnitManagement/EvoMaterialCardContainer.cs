@@ -70,6 +70,7 @@ namespace Poker.Client.GameStates.UnitManagement
 				{
 					card.gameObject.SetActive(true);
 					card.Init(playerUnitDef);
+					emptyLabel.enabled = false;
 				}
 				else
 				{
