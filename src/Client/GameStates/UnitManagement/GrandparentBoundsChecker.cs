@@ -34,10 +34,10 @@ namespace Poker.Client.GameStates.UnitManagement {
             if (parentRectTransform != null) {
                 parentLeft = parentRectTransform.position.x - parentRectTransform.sizeDelta.x * 0.5f;
                 parentRight = parentRectTransform.position.x + parentRectTransform.sizeDelta.x * 0.5f;
+            } else {
+                parentLeft = -100f;
+                parentRight = 1000f;
             }
-
-            parentLeft = -100f;
-            parentRight = 1000f;
         }
 
         /// <summary>
