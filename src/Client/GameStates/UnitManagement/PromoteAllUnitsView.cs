@@ -312,6 +312,7 @@ namespace Poker.Client.GameStates.UnitManagement
             }
 
             base.Show();
+            currentState = States.View;
 
             // Sort changes are only listened to while the view is shown; Hide and Dispose
             // unsubscribe.
@@ -326,6 +327,9 @@ namespace Poker.Client.GameStates.UnitManagement
             }
 
             playerCompanyEditVO.SortData.SortChangedEvent -= OnSortChanged;
+
+            base.Hide();
+            currentState = States.Off;
         }
 
         public void OnClickedSort()
@@ -412,6 +416,7 @@ namespace Poker.Client.GameStates.UnitManagement
                     // cached row, so it fires once. For example, if the last row holds two units,
                     // container 1 gets it because container 2 has no unit.
                     bool hasValidUnit = (i == scroller.CachedItems.Count - 1) &&
+                                        (c == 0 || cardContainer.PlayerUnitVO != null) &&
                                         (c == cardRow.CardContainers.Count - 1 || cardRow.CardContainers[c + 1].PlayerUnitVO == null);
                     Action onComplete = hasValidUnit ? complete : null;
                     cardContainer.ShowShrink(onComplete, i * timeBetweenRows);
@@ -444,6 +449,7 @@ namespace Poker.Client.GameStates.UnitManagement
                     // Same single-callback rule as the shrink: only the final populated container
                     // of the last row restores input.
                     bool hasValidUnit = (i == scroller.CachedItems.Count - 1) && 
+                                        (c == 0 || cardContainer.PlayerUnitVO != null) &&
                                         (c == cardRow.CardContainers.Count - 1 || cardRow.CardContainers[c + 1].PlayerUnitVO == null);
                     Action onComplete = hasValidUnit ? complete : null;
                     cardContainer.ShowGrow(onComplete, i * timeBetweenRows);
