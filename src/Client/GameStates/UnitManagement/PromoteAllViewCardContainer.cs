@@ -73,6 +73,7 @@ namespace Poker.Client.GameStates.UnitManagement
             // reset forces a full refresh.
             if(!reset && playerUnitVO == this.playerUnitVO)
             {
+                this.playerCompanyEditVO.SortData.SortChangedEvent += OnSortChanged;
                 return;
             }
 
