@@ -284,7 +284,7 @@ namespace Poker.Client.GameStates.UnitManagement
 					// Only the last filled container in the last cached row carries the callback:
 					// the fifth slot, or the slot whose right neighbour has no unit. With 2 units
 					// in that row, slot 1 gets it because slot 2 is empty.
-					bool isLast = (i == scroller.CachedItems.Count - 1 && (j == cardRow.CardContainers.Count - 1 || cardRow.CardContainers[j+1].PlayerUnitVO == null)) ? true : false;
+					bool isLast = (i == scroller.CachedItems.Count - 1 && (cardContainer.PlayerUnitVO != null || j == 0) && (j == cardRow.CardContainers.Count - 1 || cardRow.CardContainers[j+1].PlayerUnitVO == null)) ? true : false;
 					System.Action cb = (isLast) ? complete : null;
 					cardContainer.ShowShrink(cb, i * totalDelay, true);
 				}
@@ -312,7 +312,7 @@ namespace Poker.Client.GameStates.UnitManagement
 				for(int j = 0; j < cardRow.CardContainers.Count; j++)
 				{
 					UpgradeAllViewCardContainer cardContainer = cardRow.CardContainers[j];
-					bool isLast = (i == scroller.CachedItems.Count - 1 && (j == cardRow.CardContainers.Count - 1 || cardRow.CardContainers[j+1].PlayerUnitVO == null)) ? true : false;
+					bool isLast = (i == scroller.CachedItems.Count - 1 && (cardContainer.PlayerUnitVO != null || j == 0) && (j == cardRow.CardContainers.Count - 1 || cardRow.CardContainers[j+1].PlayerUnitVO == null)) ? true : false;
 					System.Action cb = (isLast) ? complete : null;
 					cardContainer.ShowGrow(cb, i * totalDelay);
 				}
