@@ -47,8 +47,8 @@ namespace Poker.Client.GameStates.UnitManagement
 		{
 			this.playerCompanyEditVO = playerCompanyEditVO;
 
-			// The sort subscription is dropped up front and added back only at the end of a full
-			// redraw, so it is never held twice.
+			// The sort subscription is dropped up front and added back whenever the slot keeps a
+			// unit, so it is never held twice.
 			playerCompanyEditVO.SortData.SortChangedEvent -= OnSortChanged;
 
 			if(this.rectTransform == null) CacheContent();
@@ -66,6 +66,7 @@ namespace Poker.Client.GameStates.UnitManagement
 
 			if(!reset && !unitChanged)
 			{
+				playerCompanyEditVO.SortData.SortChangedEvent += OnSortChanged;
 				return;
 			}
 
