@@ -154,7 +154,7 @@ namespace Poker.Client.GameStates.UnitManagement
 		{
 			for ( int i = 0; i < scroller.CachedItems.Count; ++i )
 			{
-				if ( !( scroller.CachedItems[ i ] is UpgradeInventoryCardContainer ) )
+				if ( i != index || !( scroller.CachedItems[ i ] is UpgradeInventoryCardContainer ) )
 				{
 					continue;
 				}
