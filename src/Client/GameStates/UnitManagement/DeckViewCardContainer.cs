@@ -59,7 +59,7 @@ namespace Poker.Client.GameStates.UnitManagement
         /// <summary>
         /// Static, so the hover sound throttle is shared by every slot, not kept per slot.
         /// </summary>
-        static float lastOverSoundTime = Time.fixedTime;
+        static float lastOverSoundTime = float.MinValue;
 
         /// <summary>
         /// Child objects are looked up by fixed hierarchy paths, so renaming them in the prefab

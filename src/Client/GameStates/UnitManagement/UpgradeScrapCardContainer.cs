@@ -58,7 +58,7 @@ namespace Poker.Client.GameStates.UnitManagement {
 		/// <summary>
 		/// Static, so the hover sound throttle in OnOver applies across every slot at once.
 		/// </summary>
-		private static float lastOverSoundTime = Time.fixedTime;
+		private static float lastOverSoundTime = float.MinValue;
 
 		/// <summary>
 		/// Hides the highlight, the retired mark and the XP container, and disables the card,
