@@ -3,8 +3,8 @@
  * when the waiting queue has emptied. QueueTask wraps a task in a TaskItem, whose AddDependency
  * records which other tasks must finish first. Run starts every item with no remaining
  * dependencies. Each completion removes that task from the waiting items' dependency lists and
- * runs another pass. When no items are waiting, the stored callback gets true and TasksCompleted
- * fires.
+ * runs another pass. When no items are waiting or still running, the stored callback gets true and
+ * TasksCompleted fires.
  */
 using System.Collections.Generic;
 using Poker.Client.AsyncTasks;
@@ -142,6 +142,8 @@ namespace Poker.Client.Managers
 
 			if(taskItems.Count == 0)
 			{
+				if(activeTaskItems.Count > 0) return;
+
 				if(tasksCompleteCallback != null) tasksCompleteCallback(true);
 				tasksCompleteCallback = null;
 
