@@ -88,7 +88,14 @@ namespace Poker.Client.UI
             }
 
             // The returned proxy is stored so that OnDestroy can unload the assets of this load.
+            AssetManager.AssetLoadProxy previousLoadProxy = this.loadProxy;
             this.loadProxy = AssetManager.PreloadAssets ( new StringList { this.AssetKey }, this.OnLoaded, true );
+
+            // The assets of the load this one replaces are no longer shown, so they are released.
+            if ( previousLoadProxy != null )
+            {
+                AssetManager.UnloadAssets ( previousLoadProxy.LoadHandle );
+            }
         }
 
         public void HideLoadingSpinner()
