@@ -77,6 +77,7 @@ namespace Poker.Client.UI
 
 		private void OnButtonClick_1()
 		{
+			ESCKeyHandler.RemoveListener(OnCancel);
 			btn1WasClicked = true;
 			OverlayUI.EnableGraphicRaycasters(true);
 			this.Complete();
@@ -84,6 +85,7 @@ namespace Poker.Client.UI
 
 		private void OnButtonClick_2()
 		{
+			ESCKeyHandler.RemoveListener(OnCancel);
 			btn2WasClicked = true;
 			OverlayUI.EnableGraphicRaycasters(true);
 			this.Complete();
