@@ -153,8 +153,8 @@ namespace Poker.Client.UI
                 Radical.IndexOf(missionDef.ActiveAffinityGroups, AffinityGroups.Paper) != -1);
 
             loadingSpinner = cachedTransform.Find("Content/MissionInfoScroller/Content/ImageMask/Spinner").gameObject;
-            // The spinner stays visible until both the boss and environment sprites have arrived;
-            // see TryHideLoadingSpinner.
+            // The spinner stays visible until both the boss (when there is one) and environment
+            // sprites have arrived; see TryHideLoadingSpinner.
             loadingSpinner.SetActive(true);
 
             // Chip Mastery
@@ -741,8 +741,9 @@ namespace Poker.Client.UI
 
         private void TryHideLoadingSpinner()
         {
-            // Requires both sprites to be set, because either loader may finish first.
-            if (bossImage != null && bossImage.sprite != null && backgroundImage != null && backgroundImage.sprite != null)
+            // Requires both sprites to be set (the boss sprite only when a boss unit exists),
+            // because either loader may finish first.
+            if ((bossUnit == null || (bossImage != null && bossImage.sprite != null)) && backgroundImage != null && backgroundImage.sprite != null)
             {
                 loadingSpinner.SetActive(false);
             }
