@@ -65,7 +65,7 @@ namespace Poker.Client.UI
         {
             Action<DeepLinkManager.Categories> tmpClickCallback = clickCallback;
             clickCallback = null;
-            tmpClickCallback(category);
+            if (tmpClickCallback != null) tmpClickCallback(category);
         }
         #endregion
 
