@@ -179,6 +179,8 @@ namespace Poker.Client.UI {
 				} else if(content.anchoredPosition.x > viewRect.rect.width) {
 					SwipedOffScreen(SWIPE_DIRECTION.RIGHT);
 				}
+			} else {
+				velocity = content.anchoredPosition - prevPosition;
 			}
 
 			prevPosition = content.anchoredPosition;
