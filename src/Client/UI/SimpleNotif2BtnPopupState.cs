@@ -96,6 +96,9 @@ namespace Poker.Client.UI
 		
 		void OnButtonClick_1()
 		{	
+			if (onCancel != null)
+				ESCKeyHandler.RemoveListener(OnCancel);
+
 			btn1WasClicked = true;
 		
 			OverlayUI.EnableGraphicRaycasters(true);
@@ -105,6 +108,9 @@ namespace Poker.Client.UI
 		
 		void OnButtonClick_2()
 		{	
+			if (onCancel != null)
+				ESCKeyHandler.RemoveListener(OnCancel);
+
 			btn2WasClicked = true;
 		
 			OverlayUI.EnableGraphicRaycasters(true);
