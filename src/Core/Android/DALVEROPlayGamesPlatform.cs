@@ -2,8 +2,9 @@
  * Connects Unity's social API to the Prime31 Play Game Services plugin. A single instance, made on
  * first use, is installed as Social.Active. Sign-in, achievement reports and score reports are
  * each sent to the plugin and finish when the matching GPGManager event fires. Each request
- * subscribes its own pair of success and failure handlers just before calling the plugin, and each
- * handler removes both before it finishes, so a pair lives for one round trip only. Achievement
+ * subscribes a pair of success and failure handlers just before calling the plugin; the handlers
+ * remove the pair when they finish, or for increments and scores once no other such request is
+ * pending. Achievement
  * metadata is parsed into achievementDict after sign-in, and ReportProgress relies on it to tell
  * incremental achievements from standard ones, while caller callbacks wait in dictionaries keyed
  * by achievement or leaderboard id.
@@ -53,6 +54,10 @@ namespace Core.Android
         /// parsed once, and rebuilt from scratch on every parse that finds metadata.
         /// </summary>
         private Dictionary<string, DALVEROPlayGamesAchievement> achievementDict;
+        private Dictionary<string, int> mPendingTargetSteps = new Dictionary<string, int>();
+        private Dictionary<string, int> mReachedTargetSteps = new Dictionary<string, int>();
+        private int mPendingIncrementCount;
+        private int mPendingScoreCount;
 
 
 		/// <summary>
@@ -466,6 +471,8 @@ namespace Core.Android
             if(progress < 0.000001)
             {
                 Logger.Log(LOG_CATEGORY, "Progress 0.00 interpreted as request to reveal.");
+			    Prime31.GPGManager.revealAchievementSucceededEvent -= OnRevealAchievementSucceededEvent;
+			    Prime31.GPGManager.revealAchievementFailedEvent -= OnRevealAchievementFailedEvent;
 			    Prime31.GPGManager.revealAchievementSucceededEvent += OnRevealAchievementSucceededEvent;
 			    Prime31.GPGManager.revealAchievementFailedEvent += OnRevealAchievementFailedEvent;
                 Prime31.PlayGameServices.revealAchievement(achievementID);
@@ -488,6 +495,11 @@ namespace Core.Android
             {
                 incremental = achievement.IsIncremental;
                 currentSteps = achievement.CurrentSteps;
+                int reachedSteps;
+                if (mReachedTargetSteps.TryGetValue(achievementID, out reachedSteps) && reachedSteps > currentSteps)
+                {
+                    currentSteps = reachedSteps;
+                }
                 totalSteps = achievement.TotalSteps;
                 Logger.Log(LOG_CATEGORY, "Achievement is " + (incremental? "INCREMENTAL":"STANDARD"));
                 if(incremental)
@@ -513,8 +525,12 @@ namespace Core.Android
                 Logger.Log(LOG_CATEGORY, "Steps to increment: " + stepsToIncrement);
                 if(stepsToIncrement > 0)
                 {
+                    mPendingTargetSteps[achievementID] = targetSteps;
+                    Prime31.GPGManager.incrementAchievementSucceededEvent -= OnIncrementAchievementSucceededEvent;
+                    Prime31.GPGManager.incrementAchievementFailedEvent -= OnIncrementAchievementFailedEvent;
                     Prime31.GPGManager.incrementAchievementSucceededEvent += OnIncrementAchievementSucceededEvent;
                     Prime31.GPGManager.incrementAchievementFailedEvent += OnIncrementAchievementFailedEvent;
+                    mPendingIncrementCount++;
                     Prime31.PlayGameServices.incrementAchievement(achievementID, stepsToIncrement);
                 }
             }
@@ -523,6 +539,8 @@ namespace Core.Android
                 if (progress >= 100)
                 {
                     Logger.Log(LOG_CATEGORY, "Progress " + progress + " interpreted as UNLOCK.");
+                    Prime31.GPGManager.unlockAchievementSucceededEvent -= OnUnlockAchievementSucceededEvent;
+                    Prime31.GPGManager.unlockAchievementFailedEvent -= OnUnlockAchievementFailedEvent;
                     Prime31.GPGManager.unlockAchievementSucceededEvent += OnUnlockAchievementSucceededEvent;
                     Prime31.GPGManager.unlockAchievementFailedEvent += OnUnlockAchievementFailedEvent;
                     Prime31.PlayGameServices.unlockAchievement(achievementID, true);
@@ -536,51 +554,60 @@ namespace Core.Android
 
 
         /// <summary>
-        /// The reveal, increment and unlock handlers all follow one pattern: detach their own pair
-        /// of handlers, then complete the stored callback for the achievement id the event carries.
+        /// The reveal, increment and unlock handlers are each subscribed once; the increment pair
+        /// detaches once none is pending. Each completes the stored callback for the achievement
+        /// id the event carries.
         /// </summary>
         public void OnRevealAchievementSucceededEvent(string achievementId)
         {
             Logger.Log(LOG_CATEGORY, "revealAchievementSucceededEvent: " + achievementId);
-            Prime31.GPGManager.revealAchievementSucceededEvent -= OnRevealAchievementSucceededEvent;
-            Prime31.GPGManager.revealAchievementFailedEvent -= OnRevealAchievementFailedEvent;
             CallAndClearReportProgressCallback(achievementId, true);
         }
         public void OnRevealAchievementFailedEvent(string achievementId, string error)
         {
             Logger.Log(LOG_CATEGORY, "revealAchievementFailedEvent: " + achievementId + " error: " + error);
-            Prime31.GPGManager.revealAchievementSucceededEvent -= OnRevealAchievementSucceededEvent;
-            Prime31.GPGManager.revealAchievementFailedEvent -= OnRevealAchievementFailedEvent;
             CallAndClearReportProgressCallback(achievementId, false);
         }
         
         public void OnIncrementAchievementSucceededEvent(string achievementId, bool newlyUnlocked)
         {
             Logger.Log(LOG_CATEGORY, "incrementAchievementSucceededEvent: " + achievementId + " newlyUnlocked: " + newlyUnlocked);
-            Prime31.GPGManager.incrementAchievementSucceededEvent -= OnIncrementAchievementSucceededEvent;
-            Prime31.GPGManager.incrementAchievementFailedEvent -= OnIncrementAchievementFailedEvent;
+            int reachedTarget;
+            if (mPendingTargetSteps.TryGetValue(achievementId, out reachedTarget))
+            {
+                mReachedTargetSteps[achievementId] = reachedTarget;
+                mPendingTargetSteps.Remove(achievementId);
+            }
+            mPendingIncrementCount--;
+            if (mPendingIncrementCount <= 0)
+            {
+                mPendingIncrementCount = 0;
+                Prime31.GPGManager.incrementAchievementSucceededEvent -= OnIncrementAchievementSucceededEvent;
+                Prime31.GPGManager.incrementAchievementFailedEvent -= OnIncrementAchievementFailedEvent;
+            }
             CallAndClearReportProgressCallback(achievementId, true);
         }
         public void OnIncrementAchievementFailedEvent(string achievementId, string error)
         {
             Logger.Log(LOG_CATEGORY, "incrementAchievementFailedEvent: " + achievementId + " error: " + error);
-            Prime31.GPGManager.incrementAchievementSucceededEvent -= OnIncrementAchievementSucceededEvent;
-            Prime31.GPGManager.incrementAchievementFailedEvent -= OnIncrementAchievementFailedEvent;
+            mPendingIncrementCount--;
+            if (mPendingIncrementCount <= 0)
+            {
+                mPendingIncrementCount = 0;
+                Prime31.GPGManager.incrementAchievementSucceededEvent -= OnIncrementAchievementSucceededEvent;
+                Prime31.GPGManager.incrementAchievementFailedEvent -= OnIncrementAchievementFailedEvent;
+            }
             CallAndClearReportProgressCallback(achievementId, false);
         }
 
         public void OnUnlockAchievementSucceededEvent(string achievementId, bool newlyUnlocked)
         {
             Logger.Log(LOG_CATEGORY, "unlockAchievementSucceededEvent: " + achievementId + " newlyUnlocked: " + newlyUnlocked);
-            Prime31.GPGManager.unlockAchievementSucceededEvent -= OnUnlockAchievementSucceededEvent;
-            Prime31.GPGManager.unlockAchievementFailedEvent -= OnUnlockAchievementFailedEvent;
             CallAndClearReportProgressCallback(achievementId, true);
         }
         public void OnUnlockAchievementFailedEvent(string achievementId, string error)
         {
             Logger.Log(LOG_CATEGORY, "unlockAchievementFailedEvent: " + achievementId + " error: " + error);
-            Prime31.GPGManager.unlockAchievementSucceededEvent -= OnUnlockAchievementSucceededEvent;
-            Prime31.GPGManager.unlockAchievementFailedEvent -= OnUnlockAchievementFailedEvent;
             CallAndClearReportProgressCallback(achievementId, false);
         }
 
@@ -650,8 +677,11 @@ namespace Core.Android
             SetReportScoreCallback(board, callback);
             Logger.Log(LOG_CATEGORY, "ReportScore: score=" + score + ", board=" + board);
 
+            Prime31.GPGManager.submitScoreSucceededEvent -= OnSubmitScoreSucceededEvent;
+            Prime31.GPGManager.submitScoreFailedEvent -= OnSubmitScoreFailedEvent;
             Prime31.GPGManager.submitScoreSucceededEvent += OnSubmitScoreSucceededEvent;
             Prime31.GPGManager.submitScoreFailedEvent += OnSubmitScoreFailedEvent;
+            mPendingScoreCount++;
             Prime31.PlayGameServices.submitScore(board, score, string.Empty);
 		}
 
@@ -661,15 +691,25 @@ namespace Core.Android
         public void OnSubmitScoreSucceededEvent(string leaderboardId, Dictionary<string, object> dict)
         {
             Logger.Log(LOG_CATEGORY, "submitScoreSucceededEvent: " + leaderboardId);
-            Prime31.GPGManager.submitScoreSucceededEvent -= OnSubmitScoreSucceededEvent;
-            Prime31.GPGManager.submitScoreFailedEvent -= OnSubmitScoreFailedEvent;
+            mPendingScoreCount--;
+            if (mPendingScoreCount <= 0)
+            {
+                mPendingScoreCount = 0;
+                Prime31.GPGManager.submitScoreSucceededEvent -= OnSubmitScoreSucceededEvent;
+                Prime31.GPGManager.submitScoreFailedEvent -= OnSubmitScoreFailedEvent;
+            }
             CallAndClearReportScoreCallback(leaderboardId, true);
         }
         public void OnSubmitScoreFailedEvent(string leaderboardId, string error)
         {
             Logger.Log(LOG_CATEGORY, "submitScoreFailedEvent: leaderboardId: " + leaderboardId + " error: " + error);
-            Prime31.GPGManager.submitScoreSucceededEvent -= OnSubmitScoreSucceededEvent;
-            Prime31.GPGManager.submitScoreFailedEvent -= OnSubmitScoreFailedEvent;
+            mPendingScoreCount--;
+            if (mPendingScoreCount <= 0)
+            {
+                mPendingScoreCount = 0;
+                Prime31.GPGManager.submitScoreSucceededEvent -= OnSubmitScoreSucceededEvent;
+                Prime31.GPGManager.submitScoreFailedEvent -= OnSubmitScoreFailedEvent;
+            }
             CallAndClearReportScoreCallback(leaderboardId, false);
         }
 
