@@ -165,6 +165,15 @@ namespace Core
         
         yield return request;
 
+        if (!string.IsNullOrEmpty(request.error) || request.assetBundle == null) {
+          Logger.LogError(LOG_CATEGORY, "Failed to download asset manifest: " + request.error);
+          if (completionCallback != null) {
+            completionCallback(false);
+          }
+          request.Dispose();
+          yield break;
+        }
+
         AssetBundle assetBundle = request.assetBundle;
         assetManifest = assetBundle.mainAsset as AssetManifest;
 
