@@ -140,7 +140,8 @@ namespace Core
                     break;
 
                 case DownloadItem.DownloadObjectTypes.AssetBundle:
-                    throw new System.Exception("Asset bundle not supported");
+                    downloadItem.DownloadObject = AssetBundle.CreateFromFile(cacheFilename);
+                    break;
             }
             downloadItem.Owner.MarkDownloadItemComplete(downloadItem);
 
