@@ -65,7 +65,12 @@ namespace Core
             // an AssetBundle in memory.
             UnityEngine.Object assetBundleObj = Resources.Load ("Local/Bundles/" + bundleID);
 
-            TextAsset textToBundle = (TextAsset)assetBundleObj;
+            TextAsset textToBundle = assetBundleObj as TextAsset;
+            if(textToBundle == null) {
+                Logger.LogError(LOG_CATEGORY, "AssetBundle with id: " + bundleID + " could not be found.");
+                failure (bundleID);
+                yield break;
+            }
             byte[] txtBytes = textToBundle.bytes;
 
             AssetBundleCreateRequest assetBundleCreateRequest = null;
@@ -86,7 +91,7 @@ namespace Core
                 yield break;
             }
 
-            loadedAssetBundles.Add (bundleID, assetBundle);
+            loadedAssetBundles[bundleID] = assetBundle;
 
             success (bundleID);
         }
@@ -131,7 +136,7 @@ namespace Core
             // The is-test also fails on a null result, so a missing asset logs both the
             // missing-asset error and this cast error and yields default(T).
             if(returnObject is T) {
-                return (T)Convert.ChangeType (returnObject, typeof(T));
+                return (T)(object)returnObject;
             } else {
                 Logger.LogError(LOG_CATEGORY, "Asset with id: " + assetID + " could not be cast to type: " + typeof(T).ToString() + "!");
                 return default(T);
