@@ -127,6 +127,7 @@ namespace Core
             }
 
             var go = new GameObject();
+            Object.DontDestroyOnLoad(go);
             var loader = go.AddComponent<ResourceLoader>();
             // Only newly created loaders are recorded here; a loader popped from freeLoaders is
             // handed out without being recorded again.
