@@ -31,6 +31,7 @@ namespace Core
         
         protected string prefix = string.Empty;
         protected string postfix = string.Empty;
+        protected string rawText = string.Empty;
 
         public TextMeshProUGUI textMesh;
 
@@ -42,7 +43,7 @@ namespace Core
 			this.useSpeed = useSpeed;
 	        this.speedOrTime = speedOrTime;
             this.currentValue = this.targetValue = startingValue;
-            textMesh.text = startingValue.ToString();
+            textMesh.text = rawText = startingValue.ToString();
         }
 
         public void TweenToValue(int value)
@@ -107,7 +108,7 @@ namespace Core
 	        set
 	        {
 	            prefix = value;
-	            Text = Text;
+	            Text = rawText;
 	        }
 	    }
         
@@ -117,14 +118,14 @@ namespace Core
 	        set
 	        {
 	            postfix = value;
-	            Text = Text;
+	            Text = rawText;
 	        }
 	    }
         
 	    public string Text
 	    {
 			get { return textMesh.text; }
-		    set { textMesh.text = prefix + value + postfix; }
+		    set { rawText = value; textMesh.text = prefix + value + postfix; }
 	    }
     }
 }
