@@ -14,7 +14,7 @@ namespace Core
 		public int RepeatCount
 		{
 			get { return _repeatCount; }
-			set { _repeatCount = value; }
+			set { _repeatCount = value; _configuredRepeatCount = value; }
 		}
 	
 	    public float Interval
@@ -34,6 +34,7 @@ namespace Core
 		private float _pauseTime = 0;
 		private float _interval = 0;
 		private int _repeatCount = 0;
+		private int _configuredRepeatCount = 0;
 		private bool _active = false;
 		
 		public event UnityTimerDelegate TimerElapsed;
@@ -45,6 +46,10 @@ namespace Core
 		public void Start()
         {
             _startTime = Time.fixedTime;
+			if (_repeatCount == -1)
+			{
+				_repeatCount = _configuredRepeatCount;
+			}
 			_active = true;
         }
 
