@@ -578,7 +578,7 @@ namespace Crosstales.BadWord
                                 {
                                     foreach (Capture cap in bw.Captures)
                                     {
-                                        cleanedString = cleanedString.Replace(cap.Value, createReplaceString(cap.Value.Length));
+                                        cleanedString = Regex.Replace(cleanedString, exactRegexStart + Regex.Escape(cap.Value) + "(?![\\w\\d])", m => createReplaceString(m.Value.Length));
                                     }
                                 }
                             }
@@ -619,7 +619,7 @@ namespace Crosstales.BadWord
                                     {
                                         foreach (Capture cap in bw.Captures)
                                         {
-                                            cleanedString = cleanedString.Replace(cap.Value, createReplaceString(cap.Value.Length));
+                                            cleanedString = Regex.Replace(cleanedString, exactRegexStart + Regex.Escape(cap.Value) + "(?![\\w\\d])", m => createReplaceString(m.Value.Length));
                                         }
                                     }
                                 }
