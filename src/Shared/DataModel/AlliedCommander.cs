@@ -67,7 +67,8 @@ namespace Poker.Shared.DataModel
             }
             set
             {
-                type = Types.NPC;
+                if (value) { type = Types.NPC; }
+                else if (type == Types.NPC) { type = Types.NonFriend; }
             }
         }
 
@@ -182,7 +183,8 @@ namespace Poker.Shared.DataModel
         public static int SortOnActive(AlliedCommander a, AlliedCommander b)
         {
             PlayerProfile aProfile = a.PlayerProfile, bProfile = b.PlayerProfile;
-            return aProfile.LastPlayedTimeStamp > bProfile.LastPlayedTimeStamp ? -1 : 1;
+            return aProfile.LastPlayedTimeStamp > bProfile.LastPlayedTimeStamp ? -1 :
+                aProfile.LastPlayedTimeStamp < bProfile.LastPlayedTimeStamp ? 1 : 0;
         }
         #endregion
     }
