@@ -25,7 +25,7 @@ namespace Poker.Shared.DataModel
         {
             get
             {
-                return true;
+                return isCriticalHit;
             }
         }
     }
