@@ -69,10 +69,11 @@ namespace Poker.Shared.DataModel
         /// </summary>
         public List<EnemyUnitModel> GenerateUnits(RangedAttribute difficultyRange)
     	{			
-            Core.Logger.Log(LOG_CATEGORY, "Generating " + spawnListIds.Length + " enemy units for wave id " + Id);
+            string[] waveSpawnListIds = spawnListIds ?? new string[0];
+            Core.Logger.Log(LOG_CATEGORY, "Generating " + waveSpawnListIds.Length + " enemy units for wave id " + Id);
 
             List<UnitData> newUnitsData = new List<UnitData>();
-            foreach (string spawnListId in spawnListIds)
+            foreach (string spawnListId in waveSpawnListIds)
             {
                 // Looks each id up again here, so the spawn lists must still be registered with
                 // MissionManager when units are generated.
@@ -92,6 +93,10 @@ namespace Poker.Shared.DataModel
                 if (BattleOverrides.Active && !string.IsNullOrEmpty(BattleOverrides.Instance.EnemyUnit))
                 {
                     enemyUnitVO = new EnemyUnitVO(BattleOverrides.Instance.EnemyUnit, BattleOverrides.Instance.EnemyUnitLevel);
+                }
+                else if (newUnitDef == null)
+                {
+                    continue;
                 }
                 else
                 {
@@ -163,7 +168,10 @@ namespace Poker.Shared.DataModel
                 // to the first entry.
                 float totalWeight = SpawnListVO.TotalWeight;
                 SpawnListEntryDef randomUnit = GetUnit(UnityEngine.Random.Range(0.0f, totalWeight));
-                Core.Logger.Log(LOG_CATEGORY, "Generated random unit id for wave: " + randomUnit.UnitID);
+                if (randomUnit != null)
+                {
+                    Core.Logger.Log(LOG_CATEGORY, "Generated random unit id for wave: " + randomUnit.UnitID);
+                }
     			return randomUnit;
     		}
     	}
