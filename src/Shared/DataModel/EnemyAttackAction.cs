@@ -77,7 +77,10 @@ namespace Poker.Shared.DataModel
                 FXAction announce = damageMod.PlayAnnounce(null);
                 // Each announce sits 0.5 units above the previous one and 8 units forward of its
                 // parent's origin.
-                announce.transform.localPosition = new Vector3(xOffset, yOffset + spacing * i, zOffset);
+                if (announce != null)
+                {
+                    announce.transform.localPosition = new Vector3(xOffset, yOffset + spacing * i, zOffset);
+                }
                 if (i >= maxAnnounces)
                 {
                     break;
