@@ -209,9 +209,9 @@ namespace Poker.Shared.DataModel
                         if (!hasAcquiredUnitClass) return false;
                         break;
                     case Trigger.Conditions.PlayerRequirementId:
-                        // This returns the requirement result at once, so any triggers listed
-                        // after a PlayerRequirementId trigger are not evaluated.
-                        return PlayerRequirementManager.Check(trigger.ConditionData);
+                        // A failed requirement blocks the event; later triggers are still checked.
+                        if (!PlayerRequirementManager.Check(trigger.ConditionData)) return false;
+                        break;
                 }
             }
             return true;
@@ -224,7 +224,7 @@ namespace Poker.Shared.DataModel
         /// </summary>
         public static int SortOnGroupIndex(FTUEEvent a, FTUEEvent b)
         {
-            return a.GroupIndex < b.GroupIndex ? -1 : 1;
+            return a.GroupIndex.CompareTo(b.GroupIndex);
         }
 
         /// <summary>
