@@ -113,13 +113,19 @@ namespace Poker.Shared.DataModel
 							Logger.LogWarning( LOG_CATEGORY, "PlayerUnitVO with inventory id: " + fortressUnitDef.InventoryId + " could not be found." );
 
 							// Clearing the ids makes the stale slot read as empty to HasEmptyWaves
-							// and GetValidUnitsFromWave, and nulling EnemyUnitVO drops it from
-							// widths and stats; PlayerUnitVO is not touched on this path.
+							// and GetValidUnitsFromWave, and nulling the resolved units drops it from
+							// widths, stats and the unit list.
 							fortressUnitDef.InventoryId = string.Empty;
 							fortressUnitDef.UnitId = string.Empty;
 							fortressUnitDef.UnitLevel = string.Empty;
+							fortressUnitDef.PlayerUnitVO = null;
 							fortressUnitDef.EnemyUnitVO = null;
 						}
+					}
+					else
+					{
+						fortressUnitDef.PlayerUnitVO = null;
+						fortressUnitDef.EnemyUnitVO = null;
 					}
 				}
 			}
