@@ -212,13 +212,17 @@ namespace Poker.Shared.DataModel
 			}
 
 			DateTime dateTimeA;
-			if ( !CalendarEntryManager.TryGetEndDateTime( activeGachaEventA.CalendarEntryId, out dateTimeA ) )
-			{
-				return 1;
-			}
+			bool hasEndA = CalendarEntryManager.TryGetEndDateTime( activeGachaEventA.CalendarEntryId, out dateTimeA );
 
 			DateTime dateTimeB;
-			if ( !CalendarEntryManager.TryGetEndDateTime( activeGachaEventB.CalendarEntryId, out dateTimeB ) )
+			bool hasEndB = CalendarEntryManager.TryGetEndDateTime( activeGachaEventB.CalendarEntryId, out dateTimeB );
+
+			if ( !hasEndA )
+			{
+				return hasEndB ? 1 : 0;
+			}
+
+			if ( !hasEndB )
 			{
 				return -1;
 			}
