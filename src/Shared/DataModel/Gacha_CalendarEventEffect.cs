@@ -34,9 +34,9 @@ namespace Poker.Shared.DataModel
 		
 		public override void OnPostDeserialize()
 		{
-			// Keyed by GachaId, not by mission set. A second effect for the same gacha makes
-			// Dictionary.Add throw.
-			effectMap.Add(GachaId, this);
+			// Keyed by GachaId, not by mission set. A later effect for the same gacha replaces
+			// the earlier one.
+			effectMap[GachaId] = this;
 		}
 
 		/// <summary>
