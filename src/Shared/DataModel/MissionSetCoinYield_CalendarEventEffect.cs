@@ -32,12 +32,11 @@ namespace Poker.Shared.DataModel
 		public static Dictionary<string, MissionSetCoinYield_CalendarEventEffect> effectMap = new Dictionary<string, MissionSetCoinYield_CalendarEventEffect>();
 		
 		/// <summary>
-		/// No duplicate check happens here, so a second effect naming the same mission set makes
-		/// Dictionary.Add throw ArgumentException.
+		/// A later effect naming the same mission set replaces the earlier entry in the map.
 		/// </summary>
 		public override void OnPostDeserialize()
 		{
-			effectMap.Add(MissionSetId, this);
+			effectMap[MissionSetId] = this;
 		}
 
 		/// <summary>
