@@ -32,12 +32,11 @@ namespace Poker.Shared.DataModel
 		public static Dictionary<string, MissionSetXPYield_CalendarEventEffect> effectMap = new Dictionary<string, MissionSetXPYield_CalendarEventEffect>();
 		
 		/// <summary>
-		/// No duplicate check happens here, so a second effect with the same MissionSetId makes
-		/// Dictionary.Add throw ArgumentException.
+		/// A later effect with the same MissionSetId replaces the earlier entry in the map.
 		/// </summary>
 		public override void OnPostDeserialize()
 		{
-			effectMap.Add(MissionSetId, this);
+			effectMap[MissionSetId] = this;
 		}
 
 		/// <summary>
