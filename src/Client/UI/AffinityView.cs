@@ -43,7 +43,7 @@ namespace Poker.Client.UI {
                 else if( a.Count < b.Count )
                     return 1;
                 else {
-                    return ( ( int )a.AffinityGroup < ( int )b.AffinityGroup ) ? -1 : 1;
+                    return ( ( int )a.AffinityGroup < ( int )b.AffinityGroup ) ? -1 : (( int )a.AffinityGroup > ( int )b.AffinityGroup ? 1 : 0);
                 }
             }
         }

@@ -293,7 +293,7 @@ namespace Poker.Shared.DataModel
 		/// </summary>
 		public static int Sort(MissionDef defA, MissionDef defB)
 		{
-			return defA.MissionIndex < defB.MissionIndex ? -1 : 1;
+			return defA.MissionIndex < defB.MissionIndex ? -1 : (defA.MissionIndex > defB.MissionIndex ? 1 : 0);
 		}
 
 		public RangedAttribute DifficultyRange

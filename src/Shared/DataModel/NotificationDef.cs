@@ -89,14 +89,13 @@ namespace Poker.Shared.DataModel
         public NotifTypes NotifType { get { return notifType; } }
 
         /// <summary>
-        /// Ascending by DisplayPriority, so priority 1 comes before 4; equal priorities return 1
-        /// rather than 0.
+        /// Ascending by DisplayPriority, so priority 1 comes before 4; equal priorities return 0.
         /// </summary>
         public static int Sort(NotificationDef a, NotificationDef b)
         {
             if (a.DisplayPriority < b.DisplayPriority)
                 return -1;
-            return 1;
+            return a.DisplayPriority > b.DisplayPriority ? 1 : 0;
         }
 
         public override string ToString()
