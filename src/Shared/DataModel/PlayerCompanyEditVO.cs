@@ -955,7 +955,7 @@ namespace Poker.Shared.DataModel {
         }
 
         public bool IsInDeckOrNotSalvageable(PlayerUnitVO playerUnitVO) {
-            return playerUnitVO.PlayerUnitDef.Salvageable == false || IsNotSalvageable(playerUnitVO);
+            return IsInAnyCompanyDeck(playerUnitVO) || IsNotSalvageable(playerUnitVO);
         }
 
         public bool IsNotSalvageable(PlayerUnitVO playerUnitVO) {
@@ -1179,7 +1179,7 @@ namespace Poker.Shared.DataModel {
         }
 
         public void ClearPromotionData() {
-            selectedUpgradeUnit = null;
+            selectedPromotionUnit = null;
             PromotionMaterials.Clear();
         }
 
