@@ -118,8 +118,8 @@ namespace Poker.Shared.DataModel
         if (uniqueId != "uEmpty")
         {
           // Removes the first "u" and parses the rest; e.g. "u41" sets the counter to 42. An id
-          // that does not parse, such as "ux", leaves the counter as it was, and a parsed value
-          // lower than the counter still resets it downward.
+          // that does not parse, such as "ux", leaves the counter as it was, and so does a parsed
+          // value that would not move the counter forward.
           int index = uniqueId.IndexOf("u");
 
           if (index != -1)
@@ -128,7 +128,7 @@ namespace Poker.Shared.DataModel
 
             int parsedUID = 0;
 
-            if (int.TryParse(s, out parsedUID))
+            if (int.TryParse(s, out parsedUID) && parsedUID + 1 > nextUnitId)
             {
               nextUnitId = parsedUID + 1;
             }
