@@ -1137,7 +1137,7 @@ namespace Poker.Shared.DataModel
             // Energy starts at the current MaxEnergy with the server's present time as the
             // reference point, so regeneration counts from profile creation.
             this.LastServerEnergyValue = MaxEnergy;
-			this.LastServerEnergyTimestamp = ServerTimestampManager.Now.ToString ();
+			this.LastServerEnergyTimestamp = ServerTimestampManager.NowTimestamp.ToString ();
             this.InitEnergySystem();
 
 			this.LastPlayedTimestamp = ServerTimestampManager.ServerTimestamp.ToString();
