@@ -42,9 +42,9 @@ namespace Poker.Shared.DataModel
 				model.FriendlyStringId = JSONUtils.GetString(data, "friendlystringid", string.Empty);
 				float.TryParse(JSONUtils.GetString(data, "multiplier", "0.0"), out model.Multiplier);
 				bool.TryParse(JSONUtils.GetString(data, "active", "false"), out model.Active);
-				// Read directly as a float, defaulting to 0 when absent, which overrides the
+				// Read directly as a float, defaulting to 1.0 when absent, which matches the
 				// field's 1.0 initializer.
-				model.BetMultiplier = JSONUtils.Float(data, "betmultiplier", 0f);
+				model.BetMultiplier = JSONUtils.Float(data, "betmultiplier", 1.0f);
 				int.TryParse(JSONUtils.GetString(data, "coinpayout", "0"), out model.CoinPayout);
 				int.TryParse(JSONUtils.GetString(data, "commanderpoints", "0"), out model.CommanderPoints);
 				model.HandFxAction = JSONUtils.String(data, "handfxaction", string.Empty);
