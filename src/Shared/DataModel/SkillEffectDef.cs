@@ -127,7 +127,7 @@ namespace Poker.Shared.DataModel
       
       
       List<SkillEffectVisualFxDef> vfxDefs = new List<SkillEffectVisualFxDef>();
-      StringList vfxData = new StringList();
+      List<string> vfxData = new List<string>();
       
       // Load and add VisualFx Defs
       for (int i = 1;;++i)
@@ -151,6 +151,7 @@ namespace Poker.Shared.DataModel
       if (vfxDefs.Count > 0)
       {
         VisualFx = vfxDefs.ToArray();
+        VisualFxData = vfxData.ToArray();
       }
 
       // Load and add SkillTriggerCriteria Defs
@@ -194,7 +195,10 @@ namespace Poker.Shared.DataModel
       if (TargetCriteriaDefs == null)
         TargetCriteriaDefs = new SkillEffectCriteriaDef[] { skillEffectTargetCriteriaDef };
       else
-        TargetCriteriaDefs.Append(skillEffectTargetCriteriaDef);
+      {
+        Array.Resize(ref TargetCriteriaDefs, TargetCriteriaDefs.Length + 1);
+        TargetCriteriaDefs[TargetCriteriaDefs.Length - 1] = skillEffectTargetCriteriaDef;
+      }
     }
 
     public void AddSkillTriggerCriteriaDef(SkillEffectCriteriaDef skillTriggerCriteriaDef)
@@ -202,7 +206,10 @@ namespace Poker.Shared.DataModel
       if (TriggerCriteriaDefs == null)
         TriggerCriteriaDefs = new SkillEffectCriteriaDef[] { skillTriggerCriteriaDef };
       else
-        TriggerCriteriaDefs.Append(skillTriggerCriteriaDef);
+      {
+        Array.Resize(ref TriggerCriteriaDefs, TriggerCriteriaDefs.Length + 1);
+        TriggerCriteriaDefs[TriggerCriteriaDefs.Length - 1] = skillTriggerCriteriaDef;
+      }
     }
   }
 }
