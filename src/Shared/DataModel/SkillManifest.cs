@@ -39,7 +39,9 @@ namespace Poker.Shared.DataModel
 
     public void AddSkillDefs(List<SkillDef> skillDefs)
     {
-      SkillDefs.Append(skillDefs);
+      List<SkillDef> combined = new List<SkillDef>(SkillDefs);
+      combined.AddRange(skillDefs);
+      SkillDefs = combined.ToArray();
     }
 
 		// ** JSONBinaryInitializable ** //
