@@ -69,6 +69,10 @@ namespace Poker.Shared.DataModel
         /// unless the skill is over time.
         /// </summary>
         private List<string> activatedSkillEffects = new List<string>();
+        /// <summary>
+        /// Set once Activated has been raised for the current activation.
+        /// </summary>
+        private bool activatedRaised;
         
 		// ** Public Functions ** //
 		public SkillModel(SkillDef abilityDef)
@@ -188,6 +192,7 @@ namespace Poker.Shared.DataModel
             if (!AreSkillEffectsActive && AllSkillEffectsApplied != null)
             {
               AllSkillEffectsApplied(this);
+              activatedRaised = true;
 
               if (Activated != null)
                   Activated(this);
@@ -207,6 +212,7 @@ namespace Poker.Shared.DataModel
                 --useCounter;
             
             turnCounter = 0;
+            activatedRaised = false;
 
             if (currentState != States.Inactive)
             {
@@ -216,6 +222,7 @@ namespace Poker.Shared.DataModel
 
             if (skillEffects.Count == 0)
             {
+                activatedRaised = true;
                 if (Activated != null)
                 {
                     Activated(this);
@@ -239,10 +246,10 @@ namespace Poker.Shared.DataModel
             Notify(SkillDef.TriggerLocations.Immediate, null);
 
             // Catch any that weren't activated - In case we missed 
-            if (!AreSkillEffectsActive)
+            if (!AreSkillEffectsActive && !activatedRaised)
             {                  
-                // If no effect is still running after the Immediate pass, Activated is raised
-                // here, because no pending completion is left to raise it.
+                // If no effect is still running after the Immediate pass and Activated has not
+                // been raised yet, it is raised here, because no pending completion is left to raise it.
                 if (Activated != null)
                   Activated(this);
             }
