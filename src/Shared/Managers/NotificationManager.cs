@@ -207,7 +207,7 @@ namespace Poker.Shared.Managers
                     }
                     DateTime expirationTime = DateUtils.FromTimestamp(PvPEventManager.PvPEvent.ExpirationTimestamp);
                     scheduleSeconds = (long)(expirationTime.Subtract(DateTime.Now).TotalSeconds);
-                    EtceteraAndroid.scheduleNotification(scheduleSeconds, Localization.Get(notificationDef.BodyStringId), Localization.Get(notificationDef.TitleStringId), Localization.Get(notificationDef.BodyStringId), notificationDef.AndroidExtraData, notificationDef.AndroidRequestCode);
+                    EtceteraAndroid.scheduleNotification(scheduleSeconds, Localization.Get(notificationDef.TitleStringId), Localization.Get(notificationDef.BodyStringId), Localization.Get(notificationDef.BodyStringId), notificationDef.AndroidExtraData, notificationDef.AndroidRequestCode);
                     Logger.Log(LOG_CATEGORY, "Schedule Android Notif " + notificationDef.TypeId + " in: " + scheduleSeconds + " seconds with requestCode: " + notificationDef.AndroidRequestCode);
 
                     Logger.Log(LOG_CATEGORY, "Scheduled pvp event completed Notif.");
