@@ -282,8 +282,7 @@ namespace Poker.Shared.DataModel
         }
         
         /// <summary>
-        /// IsSubclassOf is used, so an effect whose runtime type is exactly T is left out and only
-        /// types derived from T are returned.
+        /// Returns the effects whose runtime type is T or derives from T.
         /// </summary>
         public List<T> GetSkillEffectsByType<T>() where T : SkillEffect
         {
@@ -292,7 +291,7 @@ namespace Poker.Shared.DataModel
 
             foreach (SkillEffect skillEffect in skillEffects)
             {
-                if (!skillEffect.GetType().IsSubclassOf(type))
+                if (!type.IsAssignableFrom(skillEffect.GetType()))
                     continue;
                 
                 abilityEffects.Add(skillEffect as T);

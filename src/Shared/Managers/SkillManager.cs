@@ -885,7 +885,7 @@ namespace Poker.Shared.Managers
 
 		#region All effects manager
 		/// <summary>
-		/// Collects effects from all active skills whose runtime type derives from T, in
+		/// Collects effects from all active skills whose runtime type is T or derives from T, in
 		/// active-list order. A model contributes one entry for each of its matching effects.
 		/// </summary>
 		public static List<T> GetActiveSkillEFfectsByType<T>() where T : SkillEffect
@@ -897,7 +897,7 @@ namespace Poker.Shared.Managers
 			{
 				 foreach (SkillEffect skillModelSkillEffect in skillModel.SkillEffects)
 				{
-                    if (!skillModelSkillEffect.GetType().IsSubclassOf(type))
+                    if (!type.IsAssignableFrom(skillModelSkillEffect.GetType()))
                     {
                         continue;
                     }
