@@ -40,7 +40,7 @@ namespace Poker.Shared.Utilities
             // branch instead of being parsed.
             if (locationPaths[0].Contains(".csv"))
             {
-                File.Copy(locationPaths[0], destinationPath, true);
+                File.Copy(locationPaths[0], Path.Combine(destinationPath, Path.GetFileName(locationPaths[0])), true);
                 return;
             }
 
