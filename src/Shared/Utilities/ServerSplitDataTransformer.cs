@@ -77,7 +77,7 @@ namespace Poker.Shared.Utilities
             //Json is just being converted to actual json so can just be copied over
             if (locationPath.Contains(".csv"))
             {
-                File.Copy(locationPath, destinationPath, true);
+                File.Copy(locationPath, Path.Combine(destinationPath, Path.GetFileName(locationPath)), true);
                 return;
             }
 
