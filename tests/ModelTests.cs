@@ -7,7 +7,8 @@
  * cards; a passive skill read from skill data is created by SkillManager on a unit's
  * card, activated at battle setup, and raises the card's ATK through its effect class; a PvP event
  * read from the server's JSON finds the current player's entry and rank, and reads back from its
- * cached copy as previously completed.
+ * cached copy as previously completed; a card's heal is critical only when its chance rolls it; an
+ * inventory whose saved ids come out of order still generates ids that are new.
  */
 using System;
 using System.IO;
@@ -191,6 +192,38 @@ public class ModelTests
 		Assert.Equal(atk * 1.5f, card.Stats["ATK"].Value, 2);
 
 		SkillManager.Dispose();
+	}
+
+	[Fact]
+	public void ACardsHealIsCriticalOnlyWhenItsChanceRollsIt()
+	{
+		string run = Path.Combine(Path.GetTempPath(), "model-tests-" + Guid.NewGuid().ToString("N"));
+		NewProcess.Begin(run);
+		UnitManager.InitForValidation(Resources.Load<TextAsset>("Local/android/Bundles/data/data_units"), Resources.Load<TextAsset>("Local/android/Bundles/data/data_unitcurves"));
+		CardModel card = new CardModel(Suits.Hearts, FaceValues.Ace, new PlayerBattleUnitModel(new PlayerUnitVO("u1", UnitManager.GetPlayerUnitDefs()[0].Id)));
+		card.Init();
+
+		card.Stats["CRIT_CHANCE"].RecordValue(this, 0f);
+		MedkitUsedAction heal = new MedkitUsedAction(card, 40);
+		Assert.False(heal.IsCriticalHit);
+		Assert.Equal(40, heal.RecoveryDelta);
+
+		card.Stats["CRIT_CHANCE"].RecordValue(this, 1f);
+		heal = new MedkitUsedAction(card, 40);
+		Assert.True(heal.IsCriticalHit);
+		Assert.Equal(Mathf.CeilToInt(40 * card.Stats["CRIT_DAMAGE"].Value), heal.RecoveryDelta);
+	}
+
+	[Fact]
+	public void AnInventoryLoadedOutOfOrderStillGeneratesNewUnitIds()
+	{
+		NewProcess.Begin(Path.Combine(Path.GetTempPath(), "model-tests-" + Guid.NewGuid().ToString("N")));
+		UnitManager.InitForValidation(Resources.Load<TextAsset>("Local/android/Bundles/data/data_units"), Resources.Load<TextAsset>("Local/android/Bundles/data/data_unitcurves"));
+		string unitId = UnitManager.GetPlayerUnitDefs()[0].Id;
+		PlayerInventoryVO inventory = new PlayerInventoryVO();
+		inventory.AddUnit(unitId, "u10");
+		inventory.AddUnit(unitId, "u3");
+		Assert.Equal("u11", inventory.AddUnit(unitId));
 	}
 
 	[Fact]
