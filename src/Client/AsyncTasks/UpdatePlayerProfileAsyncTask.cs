@@ -21,7 +21,6 @@ namespace Poker.Client.AsyncTasks
 		}
 
 		//--- Methods ---
-        static System.Action<bool> asw;
 		public override void DoTask()
 		{
 			GameSparksManager.Verify(delegate (bool verified)

@@ -44,7 +44,6 @@ namespace Poker.Client.UI
         private float alpha = 1f;
         private Animator contentAnimator;
         private Hashtable tweenParams = new Hashtable();
-        private static Dictionary<string, int> bgs;
 
         public event EventDelegate ReachedDestinationEvent;
         public event EventDelegate MovedEvent;

@@ -28,7 +28,6 @@ namespace Poker.Shared.Managers
         /// rest of the class only reads it.
         /// </summary>
         private static List<NotificationDef> notifications = new List<NotificationDef>();
-		static Dictionary<string, int> boh;
 		#endregion
 
 		#region Methods
