@@ -801,11 +801,11 @@ namespace Poker.Client.GameStates
             var results = battleController.BattleModel.BattleResultVO;
             AlliedCommander commander = battleController.BattleInfo.AlliedCommander;
             // An empty string is sent when there is no allied commander.
-            string commanderStarterPokemonId = (commander == null) ? string.Empty : commander.PlayerProfile.Id; 
+            string allyId = (commander == null) ? string.Empty : commander.PlayerProfile.Id; 
 
             BattleAPI.Instance.EndBattle(
                 results,
-                commanderStarterPokemonId,
+                allyId,
                 delegate(BattleAPI.BattleResult success)
                 {
                     // Victory achievements are granted only after the server accepts the result.

@@ -80,14 +80,14 @@ namespace Poker.Shared.DataModel
             this.battleStats.AddBattleStat("DEF", (float)(playerCompanyVO.Defense + mercDefBonus), 0f);
             this.battleStats.AddBattleStat("RCV", (float)(playerCompanyVO.Recovery + mercRecoveryBonus), 0f);
 
-            foreach(PlayerBattleUnitModel bsbUnitModel in this.battleDeck)
+            foreach(PlayerBattleUnitModel battleUnitModel in this.battleDeck)
             {
-                if (bsbUnitModel == null)
+                if (battleUnitModel == null)
                 {
                     continue;
                 }
 
-                mercAvgAttackBonus += bsbUnitModel.PlayerUnitVO.AttackInt;
+                mercAvgAttackBonus += battleUnitModel.PlayerUnitVO.AttackInt;
             }
 
             // Integer division always divides by all 14 slots, empty ones included, e.g. 7 units

@@ -82,12 +82,12 @@ namespace Poker.Shared.DataModel
                 {
                     JSONObject defData = data.GetField(key);
 
-                    PlayerCompanyDef bspDef = new PlayerCompanyDef(key, defData);
+                    PlayerCompanyDef companyDef = new PlayerCompanyDef(key, defData);
 
                     // Definitions that fail IsValid are dropped without notice.
-                    if (bspDef.IsValid())
+                    if (companyDef.IsValid())
                     {
-                        AvailablePlayerCompanies.Add(bspDef);
+                        AvailablePlayerCompanies.Add(companyDef);
                     }
                 }
             }

@@ -233,15 +233,15 @@ namespace Poker.Shared.Managers
         /// </summary>
         private static AlliedCommanderList GetAlliesInLevelRange(int minLevel, int maxLevel, AlliedCommanderList sortedAllyList)
         {
-            AlliedCommanderList csl = new AlliedCommanderList();
+            AlliedCommanderList alliesInRange = new AlliedCommanderList();
             for (int i = 0; i < sortedAllyList.Count; ++i)
             {
                 if ((sortedAllyList[i].PlayerProfile.Level >= minLevel) && (sortedAllyList[i].PlayerProfile.Level <= maxLevel))
                 {
-                    csl.Add(sortedAllyList[i]);
+                    alliesInRange.Add(sortedAllyList[i]);
                 }
             }
-            return csl;
+            return alliesInRange;
         }
 
         /// <summary>

@@ -136,7 +136,7 @@ namespace Poker.Shared.Managers
                 // replaces it. The lower Rank number wins from then on.
                 int highestHandRank = 100000000;
                 int highestScore = 0;
-                Suits highestRatedJeckerSuit = Suits.Clubs;
+                Suits highestRatedJokerSuit = Suits.Clubs;
                 FaceValues highestRatedJokerFaceValue = FaceValues.Two;
 
                 foreach (Suits eachSuit in Core.EnumUtils.GetValues<Suits>())
@@ -169,7 +169,7 @@ namespace Poker.Shared.Managers
                                 {
                                     highestHandRank = eachHand.Rank;
                                     highestRatedResult = eachResult;
-                                    highestRatedJeckerSuit = eachSuit;
+                                    highestRatedJokerSuit = eachSuit;
                                     highestRatedJokerFaceValue = eachFaceValue;
                                     highestScore = eachScore;
                                 }
@@ -184,7 +184,7 @@ namespace Poker.Shared.Managers
                 // including the joker. Writing the winning suit and face value back here makes
                 // those cards show the values that were scored, not the last values tried in the
                 // loop.
-                joker.Suit = highestRatedJeckerSuit;
+                joker.Suit = highestRatedJokerSuit;
                 // Still null if no definition matched for any joker value.
                 return highestRatedResult;
             }

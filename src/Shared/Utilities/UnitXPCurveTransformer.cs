@@ -15,7 +15,7 @@ namespace Poker.Shared.Utilities {
 		/// <summary>
 		/// Converter used by Array.ConvertAll below to turn each int into its decimal text.
 		/// </summary>
-		static System.Converter<int, string> bom = ( int element) => { return element.ToString(); };
+		static System.Converter<int, string> intToString = ( int element) => { return element.ToString(); };
 
 		public UnitXPCurveTransformer( string[] locationPaths, string destinationPath ) : base( locationPaths, destinationPath ) {
 		}
@@ -56,7 +56,7 @@ namespace Poker.Shared.Utilities {
 				foreach( var key in curveToValueMap.Keys ){
 					curveToValueMap[ key ].Sort();
 					// For example, values read as 300, 0, 100 become the string "0,100,300".
-					var value = string.Join( ",", Array.ConvertAll( curveToValueMap[ key ].ToArray(), bom) );
+					var value = string.Join( ",", Array.ConvertAll( curveToValueMap[ key ].ToArray(), intToString) );
 					scriptCurveMap.Add( key, value );
 				}
 

@@ -209,12 +209,12 @@ namespace Poker.Client.GameStates.UnitManagement {
             }
 
             // Item may be in a deck
-            foreach (PlayerCompanyVO springCompany in PlayerModel.Instance.Companies) {
+            foreach (PlayerCompanyVO company in PlayerModel.Instance.Companies) {
                 // GetUnitIndex gives -1 when the unit isn't in that company. The loop stops at the
                 // first deck that would go over, since one is enough to set the flag.
-                if (springCompany.GetUnitIndex(baseUnitVO) != -1) {
+                if (company.GetUnitIndex(baseUnitVO) != -1) {
                     int cost = evolvedUnitVO.PlayerUnitDef.Cost - baseUnitVO.PlayerUnitDef.Cost;
-                    if ((springCompany.Deck.Cost + cost) > PlayerModel.Instance.DeckCostLimit) {
+                    if ((company.Deck.Cost + cost) > PlayerModel.Instance.DeckCostLimit) {
                         currentEvoStatus = EvoStatuses.WillExceedCost;
                         willExceedDeckCost = true;
                         break;
