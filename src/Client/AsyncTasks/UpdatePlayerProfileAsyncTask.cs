@@ -1,6 +1,5 @@
 /*
- * Starts a GameSparksManager.Verify call with a callback that receives the verified flag and does
- * nothing with it.
+ * Starts a GameSparksManager.Verify call and completes the task when Verify answers.
  */
 using Core;
 using GameSparks.Api.Requests;
@@ -22,11 +21,11 @@ namespace Poker.Client.AsyncTasks
 		}
 
 		//--- Methods ---
-        static System.Action<bool> asw;
 		public override void DoTask()
 		{
 			GameSparksManager.Verify(delegate (bool verified)
 			{
+				Complete();
 			});
 		}
 	}
