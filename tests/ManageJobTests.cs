@@ -357,6 +357,11 @@ public class ManageJobTests
 			// The first paper unit (the material the promotion takes) holds the first wave alone.
 			save["pvpFortress"] = PvPEvents.Fortress(2, new[] { Tuple.Create("unit_paper_t1", 1, "u1"), Tuple.Create("unit_rock_t1", 1, "u2") });
 		});
+		// The fortress screen, seen first, leaves the client its copy of the fortress.
+		OpenManage();
+		Tap("EditFortressButton");
+		Player.Run(1f);
+		Assert.Contains(PlayerModel.Instance.FortressVO.PlayerUnitVOList, unit => unit != null && unit.Id == "u1");
 		OpenThePromotionOf("u13");
 		Tap("EvoViewCanvas/Content/EvoButtonsWidget/ButtonBacking/GreenButton");
 		Player.Run(2f);
@@ -378,6 +383,8 @@ public class ManageJobTests
 		Assert.NotNull(Find("UnitManagementUI/Content/ScrollView/Content/EditDeckButton"));
 		Assert.Equal(PlayerModel.EMPTY_UNIT_UNIQUE_ID, PlayerModel.Instance.ActiveCompanyVO.GetUnit(1).Id);
 		Assert.Equal(122, PlayerModel.Instance.ActiveCompanyVO.Cost);
+		// Nor does the client's copy of the fortress.
+		Assert.DoesNotContain(PlayerModel.Instance.FortressVO.PlayerUnitVOList, unit => unit != null && unit.Id == "u1");
 	}
 
 	/// <summary>
