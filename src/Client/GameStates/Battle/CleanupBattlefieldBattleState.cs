@@ -96,14 +96,6 @@ namespace Poker.Client.GameStates.Battle
         private void ProcessDeadEnemy(EnemyKilledResponse enemyKilledAction)
         {
             EnemyUnitView enemyUnitView = TargetObject.BattlefieldView.FindEnemyUnitView(enemyKilledAction.EnemyUnitModel);
-            if(enemyUnitView == null)
-            {
-                if(--enemiesKilled <= 0)
-                {
-                    Complete();
-                }
-                return;
-            }
             if(enemyUnitView != null)
             {
                 if(enemyUnitView.EnemyUnitModel == TargetObject.BattleModel.BattlefieldModel.TargetEnemyUnitModel)
@@ -169,6 +161,11 @@ namespace Poker.Client.GameStates.Battle
                     TargetObject.BattleModel.BattleResultVO.PvpEventPointsEarned += pointsEarned;
                     TargetObject.BattleUI.UpdatePvPPoints();
                 }
+            }
+            // A killed enemy without a view has no death to wait for, so it is counted at once.
+            else if(--enemiesKilled <= 0)
+            {
+                Complete();
             }
         }
 
