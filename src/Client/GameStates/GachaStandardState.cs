@@ -234,14 +234,9 @@ namespace Poker.Client.GameStates
             selectedGachaData["unitIds"] = unitIdsList;
             selectedGachaData["newPlayerUnitIds"] = newPlayerUnitIdsList;
 
-            // Analytics gets the catalogue ids of all the rolled units, and the field gachaDef,
-            // which may be the tutorial definition chosen at select time.
-            StringList rolledUnitIds = new StringList();
-            foreach (string uniqueUnitId in unitIdsList)
-            {
-                rolledUnitIds.Add(PlayerModel.Instance.Inventory.GetUnit(uniqueUnitId).UnitId);
-            }
-            TrackGameEvents(gachaDef, rolledUnitIds, false);
+            // Analytics gets all the rolled units, and the field gachaDef, which may be the
+            // tutorial definition chosen at select time.
+            TrackGameEvents(gachaDef, unitIdsList, false);
 
             // GachaState receives the same hashtable, now holding gachaDef, gachaType, rollCount,
             // onConfirm, unitIds and newPlayerUnitIds.
@@ -249,13 +244,19 @@ namespace Poker.Client.GameStates
         }
 
         /// <summary>
-        /// Exactly one id records a single event. Its name is the tutorial one while the
+        /// Takes the rolled units' unique ids and reports their catalogue ids. Exactly one id
+        /// records a single event. Its name is the tutorial one while the
         /// premium-recruit tutorial event is pending; otherwise it is the standard name with
         /// GACHA_ID replaced by the definition id, plus a reroll suffix when isReroll. Any other
         /// count, including zero, takes the ten branch, which ignores the tutorial state.
         /// </summary>
-        public static void TrackGameEvents(DataModel.GachaDef gachaDef, List<string> unitIds, bool isReroll)
+        public static void TrackGameEvents(DataModel.GachaDef gachaDef, List<string> uniqueUnitIds, bool isReroll)
         {
+            StringList unitIds = new StringList();
+            foreach (string uniqueUnitId in uniqueUnitIds)
+            {
+                unitIds.Add(PlayerModel.Instance.Inventory.GetUnit(uniqueUnitId).UnitId);
+            }
             bool isFTUE = FTUEManager.CheckEvent("FTUE_SELECT_PREMIUM_RECRUIT");
 
             string gameEventName;

@@ -257,12 +257,7 @@ namespace Poker.Client.GameStates.Gacha
 			stateData["unitIds"] = unitIds;
 			stateData["newPlayerUnitIds"] = newPlayerUnitIds;
 
-			StringList rolledUnitIds = new StringList();
-			foreach (string uniqueUnitId in unitIds)
-			{
-				rolledUnitIds.Add(PlayerModel.Instance.Inventory.GetUnit(uniqueUnitId).UnitId);
-			}
-			GachaStandardState.TrackGameEvents(stateData["gachaDef"] as GachaDef, rolledUnitIds, true);
+			GachaStandardState.TrackGameEvents(stateData["gachaDef"] as GachaDef, unitIds, true);
 
 			// Loads the new units' assets into the secondary proxy while the current ones stay
 			// loaded. This call also rebuilds units from the new ids.
