@@ -28,8 +28,8 @@ namespace Poker.Client.API.Impl
         /// </summary>
         public override void SpendEnergy(PlayerModel.EnergyTypes energyType, int energyAmt, Action<JSONObject> success, Action<string> failure)
         {
-            // The precheck always reads IntEnergy, whichever energy type is being spent.
-            if(PlayerModel.Instance.IntEnergy < energyAmt)
+            // The precheck reads the pool of the energy type being spent.
+            if((energyType == PlayerModel.EnergyTypes.PvE ? PlayerModel.Instance.IntEnergy : PlayerModel.Instance.IntPvPEnergy) < energyAmt)
             {
                 if(failure != null)
                 {
