@@ -161,6 +161,27 @@ public class PvpJobTests
 	}
 
 	[Fact]
+	public void Leaderboard_OfACollectedEvent_InvadingOverCapacity_AndContinuing_ListsEachPlayerOnce()
+	{
+		GameStateMachine machine = StartWithFortress(save => save["userData"]["inventoryLimit"] = 1, me =>
+		{
+			File.WriteAllText(Path.Combine(me.Folder, "pvp-event.json"), "{\"running\": false}");
+			File.WriteAllText(Poker.Client.Managers.PvPEventManager.CachedCompletedEventPath, "{\"id\": \"pvp_1\", \"expiration\": 1578873600, \"completed\": true, \"users\": [{\"id\": \"m\", \"name\": \"Mallory\", \"score\": 250, \"rank\": 1}]}");
+		});
+		ToLanding(machine);
+
+		Tap("IconButtonsWidget/LeaderboardButton");
+		Assert.True(Player.RunUntil(() => Find("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2") != null, 5f));
+		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
+		Assert.True(Player.RunUntil(() => Find("OverCapacityNavigator/Content/ContinueButton") != null, 5f));
+		Player.Run(1f);
+		Tap("OverCapacityNavigator/Content/ContinueButton");
+		Player.Run(1f);
+
+		Assert.Single(Player.ActiveObjects(), go => Player.PathOf(go).EndsWith("LeaderboardUI/Content/ScrollView/Content/LeaderboardItem"));
+	}
+
+	[Fact]
 	public void ABannedPlayer_GetsTheBannedScreen_WithItsHelpButton()
 	{
 		GameStateMachine machine = Start(save =>

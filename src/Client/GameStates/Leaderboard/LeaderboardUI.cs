@@ -81,8 +81,8 @@ namespace Poker.Client.GameStates.Leaderboard
         }
 
         /// <summary>
-        /// With no event, shows a message and the no-active-event popup. Otherwise rows are
-        /// appended to the scroll content on each call.
+        /// With no event, shows a message and the no-active-event popup. Otherwise the scroll
+        /// content's rows are rebuilt on each call.
         /// </summary>
         public void UpdateLeaderboardUI()
         {
@@ -94,6 +94,17 @@ namespace Poker.Client.GameStates.Leaderboard
             else
             {
                 GameObject userLeaderboardEntry = null;
+
+                // Rows of an earlier build are destroyed, so each user is listed once.
+                for (int i = scrollContent.childCount - 1; i >= 0; i--)
+                {
+                    GameObject row = scrollContent.GetChild(i).gameObject;
+                    if (row != leaderboardUserItemTemplate && row != currentLeaderboardUserItemTemplate)
+                    {
+                        row.transform.SetParent(null);
+                        Destroy(row);
+                    }
+                }
 
                 foreach (PvPEvent.PvPEventUser eventUser in PvPEventManager.PvPEvent.EventUsers)
                 {
