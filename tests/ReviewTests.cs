@@ -172,13 +172,17 @@ public class ReviewTests
 		// switched off as in a build that checks its version.
 		string cdn = Path.Combine(Player.RunFolder, "cdn");
 		Directory.CreateDirectory(Path.Combine(cdn, "release"));
-		File.WriteAllText(Path.Combine(cdn, "release", "release-info.json"), "{\"build\": \"7\", \"assetHash\": \"a\", \"requiredClientVersion\": \"9.0\", \"appUpdateUrl\": \"https://store.example/update\"}");
+		File.WriteAllText(Path.Combine(cdn, "release", "release-info.json"), "{\"build\": \"7\", \"assetHash\": \"a\", \"requiredClientVersion\": \"1.10\", \"appUpdateUrl\": \"https://store.example/update\"}");
 		FieldInfo local = typeof(Core.Environment).GetField("useLocalAssets", BindingFlags.NonPublic | BindingFlags.Instance);
 		IDictionary roots = (IDictionary)typeof(Core.Environment).GetField("cdnRoots", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Core.Environment.Instance);
 		object environment = typeof(Core.Environment).GetField("currentEnvironment", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Core.Environment.Instance);
 		object root = roots[environment];
+		// The client is 1.9: a release requiring 1.10 is newer.
+		FieldInfo bundle = typeof(Core.Environment).GetField("latestClientVersion", BindingFlags.NonPublic | BindingFlags.Instance);
+		object version = bundle.GetValue(Core.Environment.Instance);
 		try
 		{
+			bundle.SetValue(Core.Environment.Instance, "1.9");
 			local.SetValue(Core.Environment.Instance, false);
 			roots[environment] = new Uri(cdn).AbsoluteUri + "/";
 			RefreshIntervalPassed();
@@ -195,6 +199,7 @@ public class ReviewTests
 			// the environment's switches are put back.
 			local.SetValue(Core.Environment.Instance, true);
 			roots[environment] = root;
+			bundle.SetValue(Core.Environment.Instance, version);
 		}
 	}
 

@@ -93,6 +93,22 @@ public class VersionGateTests
 			AMinutePasses(machine);
 			Tap("MissionsButton");
 			Assert.True(Player.RunUntil(() => machine.CurrentState is MissionSelectState, 10f), NewProcess.Describe());
+
+			// A release read half written (no required version) is read again; once whole, its
+			// content is the one already loaded, so no new content is offered.
+			File.WriteAllText(releaseInfo, "{\"assetHash\": \"\"}");
+			AMinutePasses(machine);
+			Tap("OverlayUI/Navigation/Buttons/Home");
+			Assert.True(Player.RunUntil(() =>
+			{
+				if (!GameVersionManager.CurrentVersion.IsRequiredClientVersionValid)
+				{
+					File.WriteAllText(releaseInfo, ReleaseInfo("2"));
+				}
+				return machine.CurrentState is LandingState;
+			}, 10f), NewProcess.Describe());
+			Player.Run(2f);
+			Assert.Null(PopupText());
 		}
 		finally
 		{

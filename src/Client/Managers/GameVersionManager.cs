@@ -37,8 +37,8 @@ namespace Poker.Client.Managers
         /// </summary>
         public static GameVersion CurrentVersion;
         /// <summary>
-        /// The version held before the latest download. Its AssetHash is compared to detect new
-        /// content, and it is null after the first fetch.
+        /// The last valid version held before the latest download. Its AssetHash is compared to
+        /// detect new content, and it is null after the first fetch.
         /// </summary>
         public static GameVersion LastVersion;
         public static string GameVersionURL
@@ -61,13 +61,13 @@ namespace Poker.Client.Managers
 		{
 			get
 			{
-				// Both version strings are parsed as floats and compared numerically. With bundle
-				// "1.5" and required "1.6" the result is true; with equal values it is false. A
-				// string that float.Parse rejects throws here.
-				float bundleVersionFloat = float.Parse( Core.Environment.Instance.LatestClientVersion );
-				float requiredVersionFloat = float.Parse( CurrentVersion.RequiredClientVersion );
+				// Both version strings are parsed as versions and compared part by part. With bundle
+				// "1.9" and required "1.10" the result is true; with equal values it is false. A
+				// string that Version rejects throws here.
+				Version bundleVersion = new Version( Core.Environment.Instance.LatestClientVersion );
+				Version requiredVersion = new Version( CurrentVersion.RequiredClientVersion );
 
-				return ( requiredVersionFloat > bundleVersionFloat );
+				return ( requiredVersion > bundleVersion );
 			}
 		}
 
@@ -118,8 +118,11 @@ namespace Poker.Client.Managers
             JSONObject releaseInfoJson = new JSONObject( request.text );
 
             // Keeping the previous version before overwriting it is what lets OnVersionRetrieved
-            // spot an asset hash change.
-            LastVersion = CurrentVersion;
+            // spot an asset hash change; an invalid version, which is retried, is not kept.
+            if (CurrentVersion == null || CurrentVersion.IsRequiredClientVersionValid)
+            {
+                LastVersion = CurrentVersion;
+            }
             CurrentVersion = new GameVersion( releaseInfoJson );
             Logger.Log( LOG_CATEGORY, CurrentVersion.ToString() );
 
