@@ -115,14 +115,15 @@ namespace Poker.Client.UI.FTUE
         /// <summary>
         /// Compares the x values of the bottom-left corner (index 0) and top-right corner (index 2)
         /// with the overlay's. Only horizontal overflow is corrected: a bubble whose left edge sits
-        /// 30 units left of the overlay's is moved 30 units right. The overflow is measured at the
-        /// bubble's current position, then added after its anchored position is reset to zero.
+        /// 30 units left of the overlay's is moved 30 units right. The overflow is measured after the
+        /// bubble's anchored position is reset to zero, then added to it.
         /// </summary>
         private void ClampTipSidesToWindow( TipWidget tipWidget )
         {
             Vector3[] windowCorners = new Vector3[ 4 ];
             ( OverlayUI.Instance.transform as RectTransform ).GetWorldCorners( windowCorners );
 
+            tipWidget.RectTransform.anchoredPosition = Vector2.zero;
             Vector3[] tipSideCorners = new Vector3[ 4 ];
             tipWidget.RectTransform.GetWorldCorners( tipSideCorners );
 
@@ -136,7 +137,6 @@ namespace Poker.Client.UI.FTUE
                 delta.x = windowCorners[ 2 ].x - tipSideCorners[ 2 ].x;
             }
 
-            tipWidget.RectTransform.anchoredPosition = Vector2.zero;
             tipWidget.RectTransform.position = tipWidget.RectTransform.position + new Vector3 ( delta.x, 0, 0 );
         }
 
