@@ -1,5 +1,5 @@
 /*
- * Extension helpers that build a combined array from an array and more elements; the
+ * Extension helpers that build and return a combined array from an array and more elements; the
  * single-element and list overloads convert their input to an array and reuse the array overload.
  */
 using System.Collections.Generic;
@@ -10,7 +10,7 @@ namespace Core
     static public class ArrayExtensions
     {
 		// EXTENSION METHODS....
-		public static void Append<T>(this T[] array, T[] appendArray)
+		public static T[] Append<T>(this T[] array, T[] appendArray)
 		{
 			if (array == null)
 			{
@@ -35,16 +35,17 @@ namespace Core
 				}
 				array = newarray;
 			}
+			return array;
 		}
 
-		public static void Append<T>(this T[] array, T newElement)
+		public static T[] Append<T>(this T[] array, T newElement)
 		{
-			Append(array, new List<T> { newElement });
+			return Append(array, new List<T> { newElement });
 		}
 
-		public static void Append<T>(this T[] array, List<T> appendList)
+		public static T[] Append<T>(this T[] array, List<T> appendList)
 		{
-			Append(array, appendList.ToArray());
+			return Append(array, appendList.ToArray());
 		}
     }
 }
