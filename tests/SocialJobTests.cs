@@ -177,6 +177,15 @@ public class SocialJobTests
 		Tap("MenuItemAllyList");
 		WaitFor<AllyListState>();
 		Assert.Equal("Bob", Text("AllyListItem/Name"));
+		// The ally's quick view, once closed, leaves no view to restore.
+		int restoreStates = Poker.Client.UI.QuickViewPopup.RestoreStates.Count;
+		Tap("AllyListItem/UICard");
+		Assert.True(Player.RunUntil(() => Find("QuickViewPopup/Content/ExitButton") != null, 5f));
+		Player.Run(1f);
+		Tap("QuickViewPopup/Content/ExitButton");
+		Player.Run(1f);
+		Assert.Null(Find("QuickViewPopup/Content/ExitButton"));
+		Assert.Equal(restoreStates, Poker.Client.UI.QuickViewPopup.RestoreStates.Count);
 		Tap("AllyListItem/RemoveButton");
 		Tap("SimpleNotif2BtnPopup/Content/ButtonsWidget/Button2");
 

@@ -237,9 +237,9 @@ namespace Poker.Client.GameStates.AllyList
 					{
 						quickViewCardHighlightEffect.PlayPulseEffect(h.gameObject);
 					}
-					// The method returns after pulsing the matched card, so the restore stack is
-					// popped only when no row holds the closed unit.
-					return;
+					// The loop ends after pulsing the matched card; the restore entry pushed when
+					// the popup opened is popped either way.
+					break;
 				}
 			}
 
