@@ -69,10 +69,9 @@ namespace Poker.Client.UI
 				// cannot run it again.
 				Action cb = retryCallback;
 				retryCallback = null;
-				cb();
-				// Hide runs after the callback. If the callback calls Show, instance still points
-				// at this overlay, so that Show returns early and this overlay is then destroyed.
+				// Hide runs before the callback, so a Show from the callback opens a new overlay.
 				Hide();
+				cb();
 			}
 			else
 			{
