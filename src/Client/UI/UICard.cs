@@ -434,16 +434,16 @@ namespace Poker.Client.UI
 
         private void OnDisappearEffectComplete()
         {
+            // Forgetting the unit makes the next Init with the same unit reload the card instead
+            // of short-circuiting; it is forgotten before the callback, which may Init the card.
+            unitDef = null;
+
             if (disappearEffectComplete != null)
             {
                 System.Action cb = disappearEffectComplete;
                 disappearEffectComplete = null;
                 cb();
             }
-
-            // Forgetting the unit makes the next Init with the same unit reload the card instead
-            // of short-circuiting.
-            unitDef = null;
         }
 
         private void EnableMonobehaviour(MonoBehaviour monobehaviour, bool enabled)
