@@ -1,6 +1,6 @@
 /*
  * Downloads files in sets through one component instance, saving each fetched file under
- * Application.temporaryCachePath and serving later requests for the same file name from there.
+ * Application.temporaryCachePath and serving later requests for the same URL from there.
  * QueueDownloadSet registers a set, pushes its items onto a stack and enables the component.
  * Update then pops items and either loads a cached file at once or starts a WWW request, which the
  * PerformDownload coroutine carries through. Each finished item is reported to its owning
@@ -172,16 +172,16 @@ namespace Core
 
         public static string GetCacheFilename(string url)
         {
-	        // Keeps only the text after the last slash, so a URL ending in /data/a.txt maps to
-	        // temporaryCachePath + "/a.txt". A string with no slash comes back unchanged, as a
-	        // relative path.
+	        // The whole URL, escaped into one file name, names the cache file, so two URLs ending in
+	        // the same file name are cached apart. A string with no slash comes back unchanged, as
+	        // a relative path.
 	        int index = url.LastIndexOf('/');
 	        if (index == -1)
 	        {
 	            return url;
 	        }
 
-	        string filename = url.Substring(index + 1, url.Length - index - 1);
+	        string filename = System.Uri.EscapeDataString(url);
 	        return Application.temporaryCachePath + "/" + filename;
         }
 
