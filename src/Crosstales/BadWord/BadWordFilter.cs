@@ -789,10 +789,10 @@ namespace Crosstales.BadWord
 					foreach (Capture cap in punct.Captures) {
 
 						// Each run is cut to one less than PunctuationCharacterNumber, e.g. with
-						// 4, '?!?!?!' becomes '?!?'. The static must stay between 1 and one more
-						// than the count the regex was built with, or Substring throws
-						// ArgumentOutOfRangeException.
-						result = result.Replace (cap.Value, cap.Value.Substring(0,PunctuationCharacterNumber - 1));
+						// 4, '?!?!?!' becomes '?!?'; a run shorter than that, matched by a regex
+						// built with a lower count, is kept whole. The static must stay at 1 or
+						// above, or Substring throws ArgumentOutOfRangeException.
+						result = result.Replace (cap.Value, cap.Value.Substring(0,System.Math.Min(PunctuationCharacterNumber - 1, cap.Value.Length)));
 					}
 				}
 			}
