@@ -36,13 +36,13 @@ public class DataExportTests
 	[Fact]
 	public void SchemaKeepsOnlyItsFieldsAndTypesInsideEachNamedBlock()
 	{
-		string raw = RawExport("PlayerDefaults.json", "{\"Player Defaults\":{\"coins\":\"1000\",\"tutorial\":\"true\",\"legacy\":\"1\"},"
+		string raw = RawExport("PlayerDefaults.json", "{\"Player Defaults\":{\"coins\":\"1000\",\"tutorial\":\"true\",\"legacy\":\"1\",\"name\":7},"
 			+ "\"Starting Units\":[{\"unitid\":\"u1\",\"level\":\"2\",\"notes\":\"x\"}],\"Scratch\":{\"a\":\"b\"}}");
 		string output = Path.Combine(Path.GetDirectoryName(raw), "playerDefaults.json");
-		JSONObject schema = new JSONObject("{\"Player Defaults\":{\"coins\":0,\"tutorial\":false},\"Starting Units\":[{\"unitid\":\"\",\"level\":0}]}");
+		JSONObject schema = new JSONObject("{\"Player Defaults\":{\"coins\":0,\"tutorial\":false,\"name\":\"\"},\"Starting Units\":[{\"unitid\":\"\",\"level\":0}]}");
 
 		new ServerValidateBlocksCopyDataTransformer(new string[] { raw }, output, new string[] { "Player Defaults", "Starting Units" }, schema).Execute();
 
-		Assert.Equal("{\"Player Defaults\":{\"coins\":1000,\"tutorial\":true},\"Starting Units\":[{\"unitid\":\"u1\",\"level\":2}],\"_id\":\"0\"}", File.ReadAllText(output));
+		Assert.Equal("{\"Player Defaults\":{\"name\":\"7\",\"coins\":1000,\"tutorial\":true},\"Starting Units\":[{\"unitid\":\"u1\",\"level\":2}],\"_id\":\"0\"}", File.ReadAllText(output));
 	}
 }

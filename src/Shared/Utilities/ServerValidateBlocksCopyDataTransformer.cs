@@ -66,8 +66,8 @@ namespace Poker.Shared.Utilities
                             break;
                         case JSONObject.Type.STRING:
                             //Just convert it back to a stringified version, effectively making our new value a type of served by quotes, and the value as the field
-                            var stringToCreateNewStrTypeFrom = field.str;
-                            field.SetField(key, new JSONObject(stringToCreateNewStrTypeFrom));
+                            var stringToCreateNewStrTypeFrom = field.ToString();
+                            src.SetField(key, stringToCreateNewStrTypeFrom);
                             break;
                         case JSONObject.Type.BOOL:
                             src.RemoveField(key);
